@@ -1,0 +1,8 @@
+namespace e_signature_dotnet.DTO;
+
+public class GetWorkSpacesViewDto : FilterDto
+{
+    public int PageNo { get; set; }
+    public int PageSize { get; set; } = 10;
+    public string? Name { get; set; }
+}

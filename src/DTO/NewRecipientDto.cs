@@ -1,0 +1,7 @@
+namespace e_signature_dotnet.DTO;
+
+public class NewRecipientDto
+{
+    public string? Name { get; set; }
+    public string? Email { get; set; }
+}

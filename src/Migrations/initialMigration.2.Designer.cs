@@ -1,0 +1,7 @@
+namespace e_signature_dotnet.Migrations
+{
+    using Microsoft.EntityFrameworkCore.Migrations;
+    public partial class initialMigration : Migration
+    {
+    }
+}
