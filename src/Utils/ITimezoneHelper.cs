@@ -1,5 +1,4 @@
 using e_signature_dotnet.Configurations.DataAccess;
-using e_signature_dotnet.DTO.RegionalSettingDtos;
 using Microsoft.EntityFrameworkCore;
 
 namespace e_signature_dotnet.Utils;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Net.Mail;
 using System.Threading.Tasks;
-using e_signature_dotnet.Helpers;
 using MimeKit;
 using MailKit.Security;
 using MailKit.Net.Smtp;
