@@ -41,5 +41,7 @@ public enum DocumentHistoryStatus
     BulkSent,
     TemplateUsed,
     InProgress,
-    Comment
+    Comment,
+    // Spelled as Documents.6 (DownloadDocument) writes it.
+    Forword
 }
