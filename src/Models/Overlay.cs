@@ -24,6 +24,7 @@ public class Overlay
     public DateTime? OverlayDate { get; set; }
     public string? OverlayText { get; set; }
     public string? TextDescription { get; set; }
+    public string? Comment { get; set; }
     public string? IpAddress { get; set; }
     public int? SignatureId { get; set; }
     public Signature? Signature { get; set; }

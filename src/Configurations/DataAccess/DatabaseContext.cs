@@ -95,7 +95,8 @@ public class DatabaseContext : Microsoft.EntityFrameworkCore.DbContext
             new UserRole { Id = 1, Name = "User" },
             new UserRole { Id = 2, Name = "User Staff" },
             new UserRole { Id = 3, Name = "Admin" },
-            new UserRole { Id = 4, Name = "Admin Staff" });
+            new UserRole { Id = 4, Name = "Admin Staff" },
+            new UserRole { Id = 5, Name = "GuestUser" });
 
         // Names as LookupsController orders them.
         modelBuilder.Entity<PermissionName>().HasData(

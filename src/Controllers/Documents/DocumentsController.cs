@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.Claims;
 using System.Threading.Tasks;
-using e_signature_dotnet.Configurations.CustomAttributes;
 using e_signature_dotnet.Configurations.DataAccess;
 using e_signature_dotnet.DTO;
 using e_signature_dotnet.DTO.Documents;
-using e_signature_dotnet.DTO.GetDocuments;
 using e_signature_dotnet.Models;
 using e_signature_dotnet.Repositories.DocRepo;
 using e_signature_dotnet.src.DTO;
@@ -24,10 +22,7 @@ using Microsoft.Extensions.Primitives;
 using e_signature_dotnet.Repositories.PublicDocument;
 using e_signature_dotnet.src.DTO.PublicDocumentDto;
 using System.Net.Mime;
-using Serilog;
 using Microsoft.AspNetCore.SignalR;
-using e_signature_dotnet.src.RealTime.SignalIR;
-using e_signature_dotnet.src.Models.DTO;
 
 namespace e_signature_dotnet.src.Controllers.Documents
 {

@@ -95,7 +95,7 @@ namespace e_signature_dotnet.src.Controllers.Public
 
             try
             {
-                if (statusUpdateDto.Status != Configurations.Enums.DocumentUpdateStatus.Accepted && statusUpdateDto.Status != Configurations.Enums.DocumentUpdateStatus.Rejected)
+                if (statusUpdateDto.Status != e_signature_dotnet.Configurations.Enums.DocumentUpdateStatus.RevisionRequest && statusUpdateDto.Status != e_signature_dotnet.Configurations.Enums.DocumentUpdateStatus.Declined)
                 {
                     return StatusCode(StatusCodes.Status400BadRequest, new { StatusCode = 400, Message = "Invalid status provided." });
                 }
@@ -322,7 +322,7 @@ namespace e_signature_dotnet.src.Controllers.Public
 
         private string RemoveIPv6MappedPrefix(string ipAddress)
         {
-            if (ipAddress.StartsWith("::ffff:"))
+            if (ipAddress != null && ipAddress.StartsWith("::ffff:"))
             {
                 ipAddress = ipAddress.Substring("::ffff:".Length);
             }

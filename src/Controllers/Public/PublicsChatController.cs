@@ -1,7 +1,6 @@
 using e_signature_dotnet.DTO.PublicChatDto;
 using e_signature_dotnet.Repositories.PublicChat;
 using e_signature_dotnet.Services;
-using e_signature_dotnet.Services.AuthServices;
 using e_signature_dotnet.Utils;
 using Microsoft.AspNetCore.Mvc;
 using static System.Net.Mime.MediaTypeNames;

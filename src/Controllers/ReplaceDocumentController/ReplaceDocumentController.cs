@@ -7,7 +7,7 @@ namespace e_signature_dotnet.src.Controllers.ReplaceDocumentController
 {
     [ApiController]
     [Route("api/replace-document")]
-    [System.Web.Mvc.Authorize]
+    [Microsoft.AspNetCore.Authorization.Authorize]
     public class ReplaceDocumentController : ControllerBase
     {
         private readonly IReplaceDocumentRepo replaceDocumentRepo;

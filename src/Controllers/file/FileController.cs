@@ -9,9 +9,7 @@ using Microsoft.AspNetCore.Http.Features;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.IdentityModel.Tokens;
-using static e_signature_dotnet.Services.Workspaces.IWorkspace;
 using e_signature_dotnet.src.DTO.FileDtos;
-using e_signature_dotnet.Services.AmazonStorages;
 
 namespace e_signature_dotnet.src.Controllers.file {
     [Route("api")]

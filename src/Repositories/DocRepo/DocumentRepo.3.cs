@@ -3,12 +3,9 @@ using Microsoft.EntityFrameworkCore;
 using System.Text.RegularExpressions;
 using Hangfire;
 using e_signature_dotnet.Configurations;
-using e_signature_dotnet.Extensions;
 using e_signature_dotnet.Models;
-using e_signature_dotnet.Repositories.SignDocumentRepo;
 using e_signature_dotnet.src.Models;
 using e_signature_dotnet.Utils;
-using e_signature_dotnet.Utils.Attributes.Filters;
 using e_signature_dotnet.src.Configurations.Enums;
 using e_signature_dotnet.src.SignalRChatHub;
 using e_signature_dotnet.src.SignalRChatHub.Payload;
@@ -23,9 +20,9 @@ namespace e_signature_dotnet.Repositories.DocRepo
     public partial class DocumentRepo : IDocumentRepo
     {
         // Sends an initiated document to other users
-        public async Task<ResponseType> UpdatePartiallyInitiatedDocAndSend(
+        public async Task<ResponseType> FinalizeDocument(
             int docId,
-            string? ipAddress
+            string ipAddress
             )
         {
             // begin a transaction
@@ -119,8 +116,8 @@ namespace e_signature_dotnet.Repositories.DocRepo
                             {
                                 DocumentId = document.Id,
                                 Name = $"{a.FirstName} {a.LastName}",
-                                status = DocumentHistoryStatus.Invited,
-                                message = $"You have been invited as a " + Regex.Replace(Enum.GetCaseNameSpaced(a.UserType.ToString()), @"^([a-z])|\s+([a-z])", x => x.Value.ToUpper()),
+                                status = DocumentHistoryStatus.Notified,
+                                message = $"You have been invited as a " + Regex.Replace(Regex.Replace(a.Authorization.ToString(), @"(?<=[a-z])([A-Z])", " $1"), @"^([a-z])|\s+([a-z])", x => x.Value.ToUpper()),
                                 CreatedAt = DateTime.UtcNow
                             }
                             )
@@ -146,7 +143,7 @@ namespace e_signature_dotnet.Repositories.DocRepo
                 }
 
                 // only standard documents can be updated
-                if (document.Type != DocumentType.Standard)
+                if (document.Type != DocumentType.Document)
                     return new ResponseType
                     {
                         StatusCode = StatusCodes.Status409Conflict,
@@ -207,6 +204,8 @@ namespace e_signature_dotnet.Repositories.DocRepo
                     document.Status = DocumentStatus.Completed;
                 }
                 document.SenderId = userId;
+                // the slug is the document id stamped on every page once all have signed
+                document.Slug ??= Guid.NewGuid();
                 _dbContext.Documents.Update(document);
                 await _dbContext.SaveChangesAsync();
 
@@ -223,53 +222,13 @@ namespace e_signature_dotnet.Repositories.DocRepo
                                 CancellationToken.None
                                 );
 
-                // post workspace refresh notification for account that signed this document
-                // post organization folder refresh for all members of this organization
-                // post new notification using a background job
-                string? documentTitleForNotification = document.Title;
-                int documentIdForNotification = document.Id;
-                int? workspaceIdForNotification = document.WorkspaceId;
-                DocumentStatus? documentStatusForNotification = document.Status;
-
-                Task.Run(async () =>
-                {
-                    // get organization members from organization id and send in-app notification to everyone that this doc has been signed
-                    var senderOrganization = await _dbContext.Workspaces.FirstOrDefaultAsync(w => w.Id == workspaceIdForNotification);
-
-                    if (senderOrganization != null)
-                    {
-                        var userIds = await _dbContext.UserOrganizations.Where(a => a.OrganizationId == senderOrganization.OrganizationId).Select(a => a.UserId).ToListAsync();
-
-                        await Parallel.ForEachAsync(userIds, async (authUserID, cancellationToken) =>
-                        {
-                            try
-                            {
-                                await _notificationService.SendInAppNotificationAsync(
-                                new CreateNewInAppNotificationRequest(
-                                    "Document signed of the owner.",
-                                    $"The document <strong>{documentTitleForNotification}</strong> has been sent to signees. View Documents to track the signees activity or cancel the document.",
-                                    "notification_signer.png",
-                                    authUserID,
-                                    NotificationCategory.Organization_Document_Signer,
-                                    new Dictionary<string, string>()
-                                    {
-                                        {"document_id", $"{documentIdForNotification}"},
-                                        {"workspace_id", $"{workspaceIdForNotification}"},
-                                        {"status", $"{documentStatusForNotification}"},
-                                        { "document_name", $"{documentTitleForNotification}" },
-                                    }
-                                ),
-                                "masterA"
-                                );
-                            }
-                            catch (Exception ex)
-                            {
-                                // log
-                                Console.WriteLine($"Error sending notification to user {authUserID}: {ex.Message}");
-                            }
-                        });
-                    }
-                });
+                // post new notification to the members of the document's workspace
+                await _notificationHelper.CreateDocumentNotificationAsync(
+                    document.Id,
+                    document.WorkspaceId,
+                    NotificationType.DocumentSent,
+                    document.Title,
+                    $"The document {document.Title} has been sent to signees. View Documents to track the signees activity or cancel the document.");
 
                 // create doc history in the database
                 var documentHistory2 = new DocumentHistory

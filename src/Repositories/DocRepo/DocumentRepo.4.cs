@@ -1,4 +1,3 @@
-using e_signature_dotnet.ApplicationDbContext;
 using e_signature_dotnet.Models;
 using e_signature_dotnet.src.DTO.Documents;
 using e_signature_dotnet.Utils;
@@ -7,15 +6,8 @@ using e_signature_dotnet.src.Configurations.Enums;
 using e_signature_dotnet.src.DTO.Overlay;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.AspNetCore.Mvc;
-using e_signature_dotnet.src.DTO.FileLink;
 using Microsoft.Extensions.Configuration;
-using e_signature_dotnet.Models.Subscribe;
-using e_signature_dotnet.Repositories.WorkspaceRepo;
-using e_signature_dotnet.Repositories.UserWorkspaceRepo;
-using e_signature_dotnet.src.Interfaces;
 using MimeKit;
-using e_signature_dotnet.src.Configurations.Common;
-using e_signature_dotnet.src.Repositories.OrganizationRepo;
 
 namespace e_signature_dotnet.Repositories.DocRepo
 {
@@ -27,7 +19,7 @@ namespace e_signature_dotnet.Repositories.DocRepo
         /// workspace/organisation details. Stored media paths are swapped for signed URLs, and
         /// dates are also returned as strings in the user's timezone and formats.
         /// </summary>
-        public async Task<ResponseType> GetFile(int id)
+        public async Task<ResponseType> GetDocumentOverlays(int id)
         {
             // Any exception, including a failure to sign a URL or format a date, becomes a generic
             // 500 with no data, so one bad file or overlay fails the whole response.

@@ -1,7 +1,5 @@
 using AutoMapper;
 using e_signature_dotnet.Configurations.Enums;
-using e_signature_dotnet.EsignatureHub;
-using e_signature_dotnet.EsignatureHub.Payloads;
 using e_signature_dotnet.Models;
 using e_signature_dotnet.Services;
 using e_signature_dotnet.src.Configurations.Enums;
@@ -17,7 +15,7 @@ namespace e_signature_dotnet.Repositories.DocRepo
 {
     public partial class DocumentRepo
     {
-        public async Task<ResponseType> MannualFinalizeDocument(MannuaFinalizeDto mannuaFinalizeDto, bool sameOrganization, string ipAddress)
+        public async Task<ResponseType> MannualFinalizeDocument(MannuaFinalizeDto mannuaFinalizeDto, string ipAddress)
         {
             using var transaction = await _dbContext.Database.BeginTransactionAsync();
             try
@@ -88,7 +86,7 @@ namespace e_signature_dotnet.Repositories.DocRepo
                     foreach (var assignee in copyAssignees)
                     {
                         var attachments = document!.Attachments;
-                        await MannualProcessFinalizedDocument(document.Id, document.Title, attachments!, assignee, user, orgName!, myLogo!);
+                        await ProcessFinalizedDocument(document.Id, document.Title, attachments!, assignee, user, orgName!, myLogo!);
                     }
                     copyAssignees.ForEach(x => x.Status = AssigneeStatus.CopySent);
                     _dbContext.Assignees.UpdateRange(copyAssignees);
@@ -99,7 +97,7 @@ namespace e_signature_dotnet.Repositories.DocRepo
                     foreach (var assignee in signAssignees)
                     {
                         var attachments = document!.Attachments;
-                        await MannualProcessFinalizedDocument(document.Id, document.Title, attachments!, assignee, user, orgName!, myLogo!);
+                        await ProcessFinalizedDocument(document.Id, document.Title, attachments!, assignee, user, orgName!, myLogo!);
                     }
                     signAssignees.ForEach(x => x.Status = AssigneeStatus.Signed);
                     _dbContext.Assignees.UpdateRange(copyAssignees);

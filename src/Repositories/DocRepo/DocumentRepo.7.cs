@@ -14,7 +14,7 @@ namespace e_signature_dotnet.Repositories.DocRepo
 {
     public partial class DocumentRepo : IDocumentRepo
     {
-        public async Task SendDocumentToAssignees(int docId, int userId, SendingOptions sendingOption, string authUserName, string fromWorkspaceName, string organizationName)
+        public async Task SendEmailToOthers(SendingOptions sendingOption, int docId, int userId, string organizationName, string authUserName, string fromWorkspaceName)
         {
             try
             {
@@ -69,7 +69,7 @@ namespace e_signature_dotnet.Repositories.DocRepo
                         foreach (var attachment in attachments)
                         {
                             var fileUrl = await _googleStorage.GenerateSignedUrl(attachment.FilePath, 30, false);
-                            attachmentsList.Add(attachment.Name + Path.GetExtension(attachment.FilePath), await DownloadAttachmentAsync(fileUrl));
+                            attachmentsList.Add(attachment.Name + Path.GetExtension(attachment.FilePath), await DownloadFileContentAsync(fileUrl));
                         }
                     }
 

@@ -3,12 +3,9 @@ using AutoMapper.QueryableExtensions;
 using e_signature_dotnet.Configurations;
 using e_signature_dotnet.Configurations.Enums;
 using e_signature_dotnet.DTO.Documents;
-using e_signature_dotnet.DTO.PackageDto;
 using e_signature_dotnet.Models;
 using e_signature_dotnet.src.Configurations.Enums;
-using e_signature_dotnet.src.DTO.AssigneeDto;
 using e_signature_dotnet.src.DTO.Documents;
-using e_signature_dotnet.src.DTO.FileUpdateeDto;
 using e_signature_dotnet.src.Models;
 using e_signature_dotnet.Utils; // For ResponseType and other response models
 using Microsoft.AspNetCore.Http;
@@ -18,14 +15,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using static e_signature_dotnet.src.DTO.Documents.Responses.GetByIdDocumentResponse;
 
 namespace e_signature_dotnet.Repositories.DocRepo
 {
     public partial class DocumentRepo : IDocumentRepo
     {
 
-        public async Task<ResponseType> UpdateDocument(DocumentUpdateDto docDto, string Ip, int currentUser)
+        public async Task<ResponseType> UpdateDocumentsAsync(DocumentUpdateDto docDto, int currentUser, string Ip)
         {
             var transaction = await _dbContext.Database.BeginTransactionAsync();
             try

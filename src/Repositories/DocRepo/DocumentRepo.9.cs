@@ -1,15 +1,9 @@
 using e_signature_dotnet.Configurations.Enums;
 using e_signature_dotnet.Models;
-using e_signature_dotnet.Repositories.AwsServicesRepo.EmailService;
 using e_signature_dotnet.Services;
-using e_signature_dotnet.src.BackgroundJobs;
 using e_signature_dotnet.src.Configurations.Enums;
-using e_signature_dotnet.src.DataAccess;
-using e_signature_dotnet.src.DTO.Assignee;
-using e_signature_dotnet.src.DTO.AssigneeDto;
 using e_signature_dotnet.src.DTO.Documents;
 using e_signature_dotnet.src.DTO.Overlay;
-using e_signature_dotnet.src.Mapper;
 using e_signature_dotnet.src.Models;
 using e_signature_dotnet.src.Services;
 using e_signature_dotnet.src.SignalRChatHub;
@@ -23,7 +17,7 @@ namespace e_signature_dotnet.Repositories.DocRepo
 {
     public partial class DocumentRepo : IDocumentRepo
     {
-        public async Task<ResponseType> UpdateDocument(DocumentUpdateDto documentDto, int currentUser, string ip)
+        public async Task<ResponseType> UpdateDocumentsAsyncOldMethod(DocumentUpdateDto documentDto, int currentUser, string ip)
         {
             var transaction = await _dbContext.Database.BeginTransactionAsync();
 
@@ -216,7 +210,7 @@ namespace e_signature_dotnet.Repositories.DocRepo
                                 {
                                     return new() { StatusCode = 404, Message = "No such role has been created on the server, Please contact your service provider." };
                                 }
-                                var assignee = await _dbContext.Assignees.FirstOrDefaultAsync(u => u.Email == dtoOverlay.Email);
+                                var assignee = await _dbContext.Assignees.FirstOrDefaultAsync(u => u.Email == dtoOverlay.Email && u.DocumentId == doc.Id);
                                 var overlay = new Models.Overlay()
                                 {
 
@@ -306,7 +300,7 @@ namespace e_signature_dotnet.Repositories.DocRepo
                 doc.CustomLink = documentDto.CustomLink;
                 doc.EmailMessage = documentDto.EmailMessage;
                 doc.UpdatedAd = DateTime.UtcNow;
-                doc.whome = documentDto.whome ?? null;
+                doc.whome = documentDto.whome;
                 doc.EmailSubject = documentDto.EmailSubject;
                 doc.SendingOption = documentDto.SendingOption;
  

@@ -1,5 +1,3 @@
-using Aspose.Words;
-using Aspose.Words.Saving;
 using e_signature_dotnet.Configurations.DataAccess;
 using e_signature_dotnet.Configurations.Enums;
 using e_signature_dotnet.DTO;
@@ -28,14 +26,54 @@ using Font = iTextSharp.text.Font;
 using iTextSharp.text;
 using Microsoft.EntityFrameworkCore.Query;
 using e_signature_dotnet.Models;
-using e_signature_dotnet.Utils.EmailTemplates;
-using e_signature_dotnet.Dtos;
+using e_signature_dotnet.SignalRChatHub;
+using e_signature_dotnet.src.Services.Documents;
+using e_signature_dotnet.src.Services.NotificationServices;
+using e_signature_dotnet.Utils.FileUpload;
+using e_signature_dotnet.Utils.TokenClaims;
+using Microsoft.AspNetCore.SignalR;
+using Microsoft.Extensions.Options;
 
 
 namespace e_signature_dotnet.Repositories.DocRepo
 {
     public partial class DocumentRepo : IDocumentRepo
     {
+        private readonly DatabaseContext _dbContext;
+        private readonly IGoogleStorage _googleStorage;
+        private readonly GCSConfigOptions _options;
+        private readonly IServiceProvider _serviceProvider;
+        private readonly DocInitiatedTemplate _docInitiatedTemplate = new DocInitiatedTemplate();
+        private readonly IMailSender _mailSender;
+        private readonly ILogger<DocumentRepo> _logger;
+        private readonly IConfiguration _configuration;
+        private readonly IWebHostEnvironment _webHostEnvironment;
+        private readonly IUploadFileService _uploadFileService;
+        private readonly HttpClient _httpClient = new HttpClient();
+        private readonly IJwtToken _jwtToken;
+        private readonly IHubContext<ChatHub> _hubContext;
+        private readonly ITimezoneHelper _timezoneHelper;
+        private readonly IDocuments _documents;
+        private readonly NotificationHelper _notificationHelper;
+
+        public DocumentRepo(DatabaseContext dbContext, IGoogleStorage googleStorage, IOptions<GCSConfigOptions> options, IServiceProvider serviceProvider, IMailSender mailSender, ILogger<DocumentRepo> logger, IConfiguration configuration, IWebHostEnvironment webHostEnvironment, IUploadFileService uploadFileService, IJwtToken jwtToken, IHubContext<ChatHub> hubContext, ITimezoneHelper timezoneHelper, IDocuments documents, NotificationHelper notificationHelper)
+        {
+            _dbContext = dbContext;
+            _googleStorage = googleStorage;
+            _options = options.Value;
+            _serviceProvider = serviceProvider;
+            _mailSender = mailSender;
+            _logger = logger;
+            _configuration = configuration;
+            _webHostEnvironment = webHostEnvironment;
+            _uploadFileService = uploadFileService;
+            _jwtToken = jwtToken;
+            _hubContext = hubContext;
+            _timezoneHelper = timezoneHelper;
+            _documents = documents;
+            _notificationHelper = notificationHelper;
+        }
+
         /// <summary>
         /// Mails the manually uploaded file to assignees of docId who receive initiated copies. It
         /// marks them CopySent and records a history entry for each. Errors are logged, not thrown.
@@ -433,7 +471,7 @@ namespace e_signature_dotnet.Repositories.DocRepo
                             yCoordinate += sizeOfContainer;
 
                             BaseFont linkFont = BaseFont.CreateFont(BaseFont.TIMES_ROMAN, "Cp1252", false);
-                            Font fontLink = new Font(linkFont, fontSize, Font.NORMAL, BaseColor.BLUE);
+                            Font fontLink = new Font(linkFont, fontSize, Font.NORMAL, BaseColor.Blue);
 
                             // The column is the text width plus 5, so the link stays on one line.
                             float linkWidth = linkFont.GetWidthPoint(fileLink.Link, fontSize);
@@ -527,7 +565,7 @@ namespace e_signature_dotnet.Repositories.DocRepo
                                                        signHeight);
 
                             var font1 = iTextSharp.text.pdf.BaseFont.CreateFont(iTextSharp.text.pdf.BaseFont.TIMES_ROMAN, "Cp1252", false);
-                            var textFont = new iTextSharp.text.Font(font1, fontSize, Font.NORMAL, BaseColor.BLUE);
+                            var textFont = new iTextSharp.text.Font(font1, fontSize, Font.NORMAL, BaseColor.Blue);
                             Chunk chunk = new Chunk(fileLink.Link, textFont);
                             columnText.AddText(new iTextSharp.text.Phrase(chunk));
                             columnText.AddText(new iTextSharp.text.Phrase(fileLink.Link, textFont));

@@ -8,7 +8,6 @@ using e_signature_dotnet.Models;
 using e_signature_dotnet.src.DTO.Notifications;
 using e_signature_dotnet.Utils;
 using Microsoft.EntityFrameworkCore;
-using Serilog;
 
 namespace e_signature_dotnet.src.Repositories.NotificationRepos
 {

@@ -1,4 +1,3 @@
-using e_signature_dotnet.Data;
 using e_signature_dotnet.DTO.PublicDocumentDto;
 using e_signature_dotnet.Models;
 using e_signature_dotnet.src.Configurations.Enums;
@@ -11,16 +10,11 @@ namespace e_signature_dotnet.Repositories.PublicDocument
 {
     public partial class PublicDocumentRepo : IPublicDocumentRepo
     {
-        public async Task<ResponseType> SignDocument(DocumentSignUpdateDto signUpdateDto, int documentId, string? ipAddress)
+        public async Task<ResponseType> DocumentUpdateSign(int documentId, DocumentSignUpdateDto signUpdateDto, string ipAddress)
         {
             try
             {
-                var overlay = await _dbContext.Overlays
-                    .Include(x => x.Assignee)
-                    .Where(o => o.Id == signUpdateDto.OverlayId
-                        && o.Assignee.DocumentId == (int?)documentId
-                        && o.Assignee.Email == signUpdateDto.Email)
-                    .FirstOrDefaultAsync();
+                var overlay = await FindAssigneeOverlayAsync(documentId, signUpdateDto.OverlayId, signUpdateDto.Email);
 
                 if (overlay == null)
                 {

@@ -1,19 +1,12 @@
 using AutoMapper;
 using e_signature_dotnet.Configurations.Enums;
 using e_signature_dotnet.DTO.PublicDocumentDto;
-using e_signature_dotnet.DTO.QRCode;
-using e_signature_dotnet.Extensions;
-using e_signature_dotnet.Hanfires;
 using e_signature_dotnet.Models;
-using e_signature_dotnet.Repositories.Account;
-using e_signature_dotnet.Services.PdfGenerators;
 using e_signature_dotnet.src.DTO.PublicDocumentDto;
-using e_signature_dotnet.src.DTO.Webinar;
 using e_signature_dotnet.src.Models;
 using e_signature_dotnet.src.SignalRChatHub;
 using e_signature_dotnet.src.SignalRChatHub.Payload;
 using e_signature_dotnet.Utils;
-using iTextSharp.text.pdf.parser;
 using Microsoft.AspNetCore.Http.HttpResults;
 using Microsoft.AspNetCore.SignalR;
 using Microsoft.EntityFrameworkCore;
@@ -28,7 +21,7 @@ namespace e_signature_dotnet.Repositories.PublicDocument
 {
     public partial class PublicDocumentRepo : IPublicDocumentRepo
     {
-        public async Task<ResponseType> GetDocumentById(PublicDocumentGetDto documentGetDto)
+        public async Task<ResponseType> GetDocument(PublicDocumentGetDto documentGetDto)
         {
             var response = new ResponseType();
             await using var connection = await _dbContext.Database.BeginTransactionAsync();

@@ -1,29 +1,23 @@
 using System.Net;
-using e_signature_dotnet.Controllers.PublicDocument;
 using e_signature_dotnet.Utils;
 using e_signature_dotnet.Utils.Mails;
-using e_signature_dotnet.Utils.Google;
 using e_signature_dotnet.EmailTemplates;
-using e_signature_dotnet.Far.Repositories;
 using e_signature_dotnet.Models;
 using e_signature_dotnet.Configurations.Enums;
 using Microsoft.EntityFrameworkCore;
 using e_signature_dotnet.Configurations.DataAccess;
-using e_signature_dotnet.src.Utils.Hangfire;
 using e_signature_dotnet.src.Models;
 using e_signature_dotnet.src.Configurations.Enums;
 using e_signature_dotnet.src.Utils.CustomTokens;
-using e_signature_dotnet.src.Models.Utils;
 using System.Linq.Expressions;
 using Hangfire;
 using Microsoft.Extensions.DependencyInjection;
-using ResponseMessage = e_signature_dotnet.src.Models.ResponseMessage;
 
 namespace e_signature_dotnet.Repositories.PublicDocument
 {
     public partial class PublicDocumentRepo : IPublicDocumentRepo
     {
-        public async Task ProcessDocumentAndSendEmails(int documentId, string email)
+        public async Task SendEmailToOthers(SendingOptions SendingOption, int documentId, string email, int userId, string organizationName, int? groupId, string authUserName, string fromWorkspaceName)
         {
             var document = await _dbContext.Documents
                                             .Include(d => d.Workspace)
@@ -92,7 +86,7 @@ namespace e_signature_dotnet.Repositories.PublicDocument
                         foreach (var attachment in attachmentsList)
                         {
                             var signedUrl = await _googleStorage.GenerateSignedUrl(attachment.FilePath);
-                            attachments.Add(attachment.Name + Path.GetExtension(attachment.FilePath), await DownloadAttachmentAsync(signedUrl));
+                            attachments.Add(attachment.Name + Path.GetExtension(attachment.FilePath), await _documentRepo.DownloadFileContentAsync(signedUrl));
                         }
                     }
 
@@ -171,7 +165,7 @@ namespace e_signature_dotnet.Repositories.PublicDocument
                                             TextMessage = $"{item.FirstName} joined the group.",
                                             MessageType = MessageTypeEnum.Notification,
                                             AssigneeId = item.Id,
-                                            GroupId = groupId,
+                                            GroupId = groupId.Value,
                                         };
                                         _dbContext.Messages.Add(message);
                                     }
@@ -234,7 +228,7 @@ namespace e_signature_dotnet.Repositories.PublicDocument
                                     TextMessage = $"{singleAssignee.FirstName} joined the group.",
                                     MessageType = MessageTypeEnum.Notification,
                                     AssigneeId = singleAssignee.Id,
-                                    GroupId = groupId,
+                                    GroupId = groupId.Value,
                                 };
                                 _dbContext.Messages.Add(message);
                             }
@@ -308,7 +302,7 @@ namespace e_signature_dotnet.Repositories.PublicDocument
                                             TextMessage = $"{assignee.FirstName} joined the group.",
                                             MessageType = MessageTypeEnum.Notification,
                                             AssigneeId = assignee.Id,
-                                            GroupId = groupId,
+                                            GroupId = groupId.Value,
                                         };
                                         _dbContext.Messages.Add(message);
                                     }
@@ -361,7 +355,7 @@ namespace e_signature_dotnet.Repositories.PublicDocument
                                             TextMessage = $"{assignee.FirstName} joined the group.",
                                             MessageType = MessageTypeEnum.Notification,
                                             AssigneeId = assignee.Id,
-                                            GroupId = groupId,
+                                            GroupId = groupId.Value,
                                         };
                                         _dbContext.Messages.Add(message);
                                     }
@@ -434,7 +428,7 @@ namespace e_signature_dotnet.Repositories.PublicDocument
                                             TextMessage = $"{assignee.FirstName} joined the group.",
                                             MessageType = MessageTypeEnum.Notification,
                                             AssigneeId = assignee.Id,
-                                            GroupId = groupId,
+                                            GroupId = groupId.Value,
                                         };
                                         _dbContext.Messages.Add(message);
                                     }
@@ -484,7 +478,7 @@ namespace e_signature_dotnet.Repositories.PublicDocument
                                             TextMessage = $"{assignee.FirstName} joined the group.",
                                             MessageType = MessageTypeEnum.Notification,
                                             AssigneeId = assignee.Id,
-                                            GroupId = groupId,
+                                            GroupId = groupId.Value,
                                         };
                                         _dbContext.Messages.Add(message);
                                     }

@@ -20,7 +20,7 @@ namespace e_signature_dotnet.Repositories.PublicDocument
         /// Stamps the slug onto each chosen file's signed PDF and re-uploads it, but only once no
         /// assignee of document id is still waiting; otherwise nothing changes.
         /// </summary>
-        public async Task DeleteFilesFromAssigneeAndSave(int id, List<int> fileIds, Guid? slug)
+        public async Task WriteSlugOnFiles(List<int> fileIds, int id, Guid? slug)
         {
             using (var scope = _serviceProvider.CreateScope())
             {
@@ -31,7 +31,7 @@ namespace e_signature_dotnet.Repositories.PublicDocument
                     // not CopySent; an empty list lets stamping go ahead.
                     var DocAssignee = await _dbContext.Assignees
                         .OrderByDescending(a => a.Indexing)
-                        .Where(a => a.DocumentId == id && a.Status != (int?)AssigneeStatus.Signed && ((a.Authorization == (int?)FileAuthorizationType.ReceiveInitiatedCopy && a.Status != (int?)AssigneeStatus.CopySent) || a.Authorization != (int?)FileAuthorizationType.ReceiveInitiatedCopy))
+                        .Where(a => a.DocumentId == id && a.Status != AssigneeStatus.Signed && ((a.Authorization == FileAuthorizationType.ReceiveInitiatedCopy && a.Status != AssigneeStatus.CopySent) || a.Authorization != FileAuthorizationType.ReceiveInitiatedCopy))
                         .ToListAsync(); 
 
                     if(DocAssignee.Count == 0)
@@ -58,11 +58,11 @@ namespace e_signature_dotnet.Repositories.PublicDocument
 
                                 _logger.LogError(" ------- PUB-WriteSlugOnFile : " + file.SignedFileContent);
 
-                                IFormFile convertedFile = await this.ConvertUrlToIFormFileAsync(googleCloudPath);
+                                IFormFile convertedFile = await _documentRepo.ConvertUrlToIFormFileAsync(googleCloudPath);
 
-                                string formattedFile = await WriteTextOnPdfBeforeCreating(ConvertIFormFileToBytes(convertedFile), slug);
+                                string formattedFile = await _documentRepo.WriteTextOnPdfBeforeCreating(_documentRepo.ConvertIFormFileToBytes(convertedFile), slug);
 
-                                convertedFile = ConvertFilePathToIFormFile(formattedFile);
+                                convertedFile = _documentRepo.ConvertFilePathToIFormFile(formattedFile);
 
                                 var serverPathImgs = _configuration["FilePaths:Files"];
 

@@ -1,16 +1,13 @@
 using CsvHelper;
 using e_signature_dotnet.Configurations;
 using e_signature_dotnet.Configurations.Enums;
-using e_signature_dotnet.DTO.DocumentDTO;
 using e_signature_dotnet.DTO.PublicDocumentDto;
 using e_signature_dotnet.Models;
-using e_signature_dotnet.Services.Email;
 using e_signature_dotnet.src.Configurations.Enums;
 using e_signature_dotnet.src.Models;
 using e_signature_dotnet.src.SignalRChatHub;
 using e_signature_dotnet.src.SignalRChatHub.Payload;
 using e_signature_dotnet.Utils;
-using e_signature_dotnet.Utils.JwtUtils;
 using Google.Apis.Storage.v1.Data;
 using Hangfire;
 using Hangfire.Server;
@@ -29,13 +26,54 @@ using System.Text.Json;
 using System.Threading.Tasks;
 using static System.Net.WebRequestMethods;
 using File = e_signature_dotnet.Models.File;
-using RC = e_signature_dotnet.src.Configurations.Constants.ResponseConstants;
+using e_signature_dotnet.Configurations.DataAccess;
+using e_signature_dotnet.Repositories.DocRepo;
+using e_signature_dotnet.SignalRChatHub;
+using e_signature_dotnet.src.Services.Documents;
+using e_signature_dotnet.src.Services.NotificationServices;
+using e_signature_dotnet.src.Utils.ConifgOptions;
+using e_signature_dotnet.src.Utils.GoogleStorage;
+using e_signature_dotnet.Utils.FileUpload;
+using e_signature_dotnet.Utils.Mails;
+using e_signature_dotnet.Utils.TokenClaims;
+using Microsoft.Extensions.Options;
 
 namespace e_signature_dotnet.Repositories.PublicDocument
 {
     public partial class PublicDocumentRepo : IPublicDocumentRepo
     {
-        public async Task<ResponseType> FinalizeDocumentAsync(DocumentFinalizeDto finalizeDto, int documentId)
+        private readonly DatabaseContext _dbContext;
+        private readonly IJwtToken _jwtToken;
+        private readonly IHubContext<ChatHub> _hubContext;
+        private readonly IUploadFileService _uploadFileService;
+        private readonly IConfiguration _configuration;
+        private readonly IGoogleStorage _googleStorage;
+        private readonly IServiceProvider _serviceProvider;
+        private readonly ILogger<PublicDocumentRepo> _logger;
+        private readonly GCSConfigOptions _options;
+        private readonly IDocuments _documents;
+        private readonly IMailSender _mailSender;
+        private readonly DocumentRepo _documentRepo;
+        private readonly NotificationHelper _notificationHelper;
+
+        public PublicDocumentRepo(DatabaseContext dbContext, IJwtToken jwtToken, IHubContext<ChatHub> hubContext, IUploadFileService uploadFileService, IConfiguration configuration, IGoogleStorage googleStorage, IServiceProvider serviceProvider, ILogger<PublicDocumentRepo> logger, IOptions<GCSConfigOptions> options, IDocuments documents, IMailSender mailSender, DocumentRepo documentRepo, NotificationHelper notificationHelper)
+        {
+            _dbContext = dbContext;
+            _jwtToken = jwtToken;
+            _hubContext = hubContext;
+            _uploadFileService = uploadFileService;
+            _configuration = configuration;
+            _googleStorage = googleStorage;
+            _serviceProvider = serviceProvider;
+            _logger = logger;
+            _options = options.Value;
+            _documents = documents;
+            _mailSender = mailSender;
+            _documentRepo = documentRepo;
+            _notificationHelper = notificationHelper;
+        }
+
+        public async Task<ResponseType> DocumentFinalize(int documentId, DocumentFinalizeDto finalizeDto, string ipAddress)
         {
             try
             {
@@ -119,12 +157,12 @@ namespace e_signature_dotnet.Repositories.PublicDocument
                 _dbContext.DocumentHistories.Add(history);
                 await _dbContext.SaveChangesAsync();
 
-                string jobId = BackgroundJob.Enqueue(() => ProcessDocument(fileids));
+                string jobId = BackgroundJob.Enqueue<DocumentRepo>(repo => repo.ProcessDocument(fileids));
                 string signId = BackgroundJob.ContinueWith(jobId, () => WriteSlugOnFiles(fileids, document.Id, document.Slug));
 
                 var others_notify_jobId = ""; //for storing the job id for later chaining of jobs
 
-                if (document.whome == ToWhome.SelfOnly || document.whome == ToWhome.OthersOnly)
+                if (document.whome == ToWhome.MeAndOthers || document.whome == ToWhome.OthersOnly)
                 {
                     var groupId = document.Group?.Id;
                     var docUserId = document?.User?.Id ?? 0;
@@ -141,13 +179,6 @@ namespace e_signature_dotnet.Repositories.PublicDocument
                      ));
                 }
 
-                //sending in email to users depending on the sending options selected:
-                var final_notify_jobId = BackgroundJob.ContinueWith(others_notify_jobId, () => SendDocumentToAllRecipients(document.Id, authUser.Email,
-                finalizeDto.Email,
-                organizationName
-                ));
-
-
                 //check if all the assignee has completed:
                 var assignees = await _dbContext.Assignees.OrderBy(a => a.Indexing)
                     .Where(a => a.DocumentId == document.Id && a.Status != AssigneeStatus.Signed && a.Authorization != FileAuthorizationType.ReceiveInitiatedCopy)
@@ -155,6 +186,13 @@ namespace e_signature_dotnet.Repositories.PublicDocument
 
                 if (assignees.Count == 0)
                 {
+                    //sending the completed document to all recipients, after the last signer's slug stamp (an
+                    //earlier signer's jobs must not send a copy without it):
+                    var final_notify_jobId = BackgroundJob.ContinueWith(others_notify_jobId, () => SendDocumentToAllRecipients(document.Id, authUser.Email,
+                    finalizeDto.Email,
+                    organizationName
+                    ));
+
                     document.Status = DocumentStatus.Completed;
 
                     //Update doc status on realtime

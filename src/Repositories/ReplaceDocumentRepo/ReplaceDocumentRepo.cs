@@ -55,7 +55,7 @@ namespace e_signature_dotnet.Repositories.ReplaceDocumentRepo
                     return response;
                 }
 
-                if (newDocument.Type == Configurations.Enums.DocumentType.documents)
+                if (newDocument.Type == Configurations.Enums.DocumentType.Document)
                 {
                     return new ResponseType
                     {
@@ -163,7 +163,7 @@ namespace e_signature_dotnet.Repositories.ReplaceDocumentRepo
                 Document newDuplicatedDocument = new Document
                 {
                     Title = currentDocTitle,
-                    Type = replaceDocumentDto.DocType == "templates" ? Configurations.Enums.DocumentType.templates : Configurations.Enums.DocumentType.documents,// *type set to documents by default!
+                    Type = replaceDocumentDto.DocType == "templates" ? Configurations.Enums.DocumentType.Template : Configurations.Enums.DocumentType.Document,// *type set to documents by default!
                     Status = newDocument.Status,
                     Authorization = newDocument.Authorization,
                     AttachmentVideo = tempVideoPath,

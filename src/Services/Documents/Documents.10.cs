@@ -1,22 +1,13 @@
 using System.Net;
 using System.Security.Cryptography;
 using Amazon.S3;
-using Aspose.Words;
 using AutoMapper;
 using e_signature_dotnet.Configurations.Enums;
-using e_signature_dotnet.DataAccess;
-using e_signature_dotnet.DataAccess.Repositories;
-using e_signature_dotnet.Exceptions;
-using e_signature_dotnet.src.Services.DocuSign;
-using e_signature_dotnet.src.Services.DocuSign.Model;
-using e_signature_dotnet.src.Services.MailService;
 using e_signature_dotnet.Utils;
-using ErrorHandling.Models;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using static System.Net.WebRequestMethods;
 using File = System.IO.File;
-using Constants = e_signature_dotnet.Configurations.Constants.Constants;
 
 using M = iTextSharp.text;
 

@@ -2,15 +2,11 @@ using Microsoft.AspNetCore.Mvc;
 using e_signature_dotnet.Utils;
 using e_signature_dotnet.Models;
 using Microsoft.EntityFrameworkCore;
-using e_signature_dotnet.Dtos;
-using e_signature_dotnet.Middlewares;
 using e_signature_dotnet.Configurations.Enums;
-using e_signature_dotnet.Utils.PushNotificationHelper;
 using Google.Cloud.Storage.V1;
 using Microsoft.AspNetCore.Mvc.ViewFeatures;
 using System.Reflection.Metadata;
 using static Google.Apis.Requests.BatchRequest;
-using e_signature_dotnet.Utils.ShowHideFeatures;
 
 namespace e_signature_dotnet.src.Services.Documents
 {

@@ -13,7 +13,7 @@ namespace e_signature_dotnet.src.Services.Documents
 {
     public partial class Documents : ControllerBase, IDocuments
     {
-        public async Task<ResponseType> GetDocumentsAsync(GetDocumentDTO dto)
+        public async Task<ResponseType> GetDocumentsAsync(GetDocumentViewDto dto)
         {
             try
             {

@@ -21,7 +21,7 @@ namespace e_signature_dotnet.src.Services.Documents
         /// whose Email matches the caller's email. The result is a ResponseType with 200, 404, 409
         /// or 500. Any exception becomes a generic 500, so callers never see the cause.
         /// </summary>
-        public async Task<ResponseType> GetDocumentById(int id)
+        public async Task<ResponseType> GetMyDocumentOverlaysById(int id)
         {
             try
             {

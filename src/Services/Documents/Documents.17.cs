@@ -5,14 +5,11 @@ using System.Threading.Tasks;
 using System.Net.Mail;
 using e_signature_dotnet.Models;
 using e_signature_dotnet.DTO;
-using e_signature_dotnet.Modules;
 using e_signature_dotnet.Utils;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
-using Aspose.Words;
-using Aspose.Words.Saving;
 using Hangfire.Annotations;
 using Amazon.S3;
 using Amazon.S3.Model;
@@ -35,7 +32,7 @@ namespace e_signature_dotnet.src.Services.Documents
 {
     public partial class Documents : ControllerBase, IDocuments
     {
-        public async Task<ResponseType> GetDocumentListByUser(PageDTO dto)
+        public async Task<ResponseType> GetTemplateAsync(GetTemplateViewDto dto)
         {
             // Every lookup below is keyed to the user ID taken from the token. Documents from
             // other users' workspaces are never queried.

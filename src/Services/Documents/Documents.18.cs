@@ -126,17 +126,5 @@ namespace e_signature_dotnet.src.Services.Documents
             }
 
         }
-
-        public async Task<ResponseType> GetAllDocumentsAsync(int organizationId, string query)
-        {
-            var userList = await SearchUserIdByUserName(query);
-
-            var documents = await _dbContext.Documents.Where(d => d.OrganizationId == organizationId && !d.IsDeleted &&
-                            (d.UserId == _authenticationIdData.Id ||
-                            d.Assignees.Any(a => a.OrganizationId == organizationId && !a.IsDeleted &&
-                            a.AssignedUserId == _authenticationIdData.Id)) &&
-                            (d.Title.Contains(query) || userList.Contains(d.UserId))).ToListAsync();
-            return documents;
-        }
     }
 }

@@ -15,7 +15,7 @@ namespace e_signature_dotnet.src.Services.Documents
         /// case-insensitively, and returns them grouped by workspace. Any exception becomes a 500
         /// response carrying the exception message.
         /// </summary>
-        public async Task<ResponseType> GetAll(int organizationId, string query)
+        public async Task<ResponseType> SearchDocument(int organizationId, string query)
         {
             try
             {

@@ -94,6 +94,7 @@ namespace e_signature_dotnet.src.Services.Documents
                         Type = addDocument.Type,
                         WorkspaceId = addDocument.WorkSpaceId,
                         Date = DateTime.UtcNow,
+                        CreatedAt = DateTime.UtcNow,
                         Origin = DocumentType.Document
                     };
 
@@ -117,29 +118,12 @@ namespace e_signature_dotnet.src.Services.Documents
 
                     FileUploadResponseType fileUpload;
 
-                    if (fileExtension == ".docx" || fileExtension == ".doc")
-                    {
-                        doc.Title = Path.GetFileNameWithoutExtension(fileData.FileName) + ".pdf";
-
-                        src.Utils.Coverter.DocumentConverter converter = new src.Utils.Coverter.DocumentConverter();
-
-                        var newFile = await converter.ConvertDocxToPdfAsync(fileData);
-                          fileUpload = await _uploadFileService
-                              .UploadFile(
-                                         filePath,
-                                         newFile,
-                                         null
-                                    );
-                    }
-                    else
-                    {
-                        fileUpload = await _uploadFileService
-                                   .UploadFile(
-                                              filePath,
-                                              fileData,
-                                              null
-                                         );
-                    }
+                    fileUpload = await _uploadFileService
+                               .UploadFile(
+                                          filePath,
+                                          fileData,
+                                          null
+                                     );
                     if (fileUpload.StatusCode != 200)
                     {
                         await tranasction.RollbackAsync();
@@ -152,7 +136,8 @@ namespace e_signature_dotnet.src.Services.Documents
                         Title = Path.GetFileNameWithoutExtension(fileData.FileName) + ".pdf",
                         Size = Convert.ToInt32(fileData.Length),
                         FileContent = fileUpload.FilePath,
-                        DocumentId = doc.Id
+                        DocumentId = doc.Id,
+                        CreatedAt = DateTime.UtcNow
                     };
 
                     _dbContext.Files.Add(file);
@@ -274,54 +259,6 @@ namespace e_signature_dotnet.src.Services.Documents
             {
                 StatusCode = 200,
                 Message = "document fetched successfully.",
-                Data = docs
-            };
-        }
-
-        public async Task<ResponseType>GetDocumentsAsync(GetDocumentViewDto dto)
-        {
-            var docs = await _dbContext.Documents.Select(doc => new
-            {
-                doc.Id,
-                doc.Title,
-                doc.Type,
-                doc.Workspace,
-                doc.Status,
-                doc.Date,
-                doc.SendToSigners,
-                doc.Files,
-                doc.Assignees,
-            })
-            .ToListAsync();
-
-            return new ResponseType()
-            {
-                StatusCode = 200,
-                Message = "Document fetched successfully.",
-                Data = docs
-            };
-        }
-
-        public async Task<ResponseType> GetTemplateAsync(GetTemplateViewDto dto)
-        {
-            var docs = await _dbContext.Documents.Select(doc => new
-            {
-                doc.Id,
-                doc.Title,
-                doc.Type,
-                doc.Workspace,
-                doc.Status,
-                doc.Date,
-                doc.SendToSigners,
-                doc.Files,
-                doc.Assignees,
-            })
-            .ToListAsync();
-
-            return new ResponseType()
-            {
-                StatusCode = 200,
-                Message = "Template fetched successfully.",
                 Data = docs
             };
         }
@@ -506,68 +443,6 @@ namespace e_signature_dotnet.src.Services.Documents
             };
         }
 
-        private async Task SendChatNotificationToOthers(SendingOptions SendingOption, Document document, int groupId)
-        {
-            if (SendingOption == SendingOptions.Email)
-            {
-                foreach (var receiver in document.Assignees)
-                {
-                    if (receiver.Email != null) 
-                    {
-                        var emailReceiver = await _dbContext.Users
-                            .FirstOrDefaultAsync(u => u.Email == receiver.Email);
-                        string url = $"https://app.esign.example/login?redirectUrl=/login/newChat/{groupId}";
-
-                        if (emailReceiver != null)
-                        {
-                            var sendTo = new SendEmailTo 
-                            { 
-                                FirstName = emailReceiver.FirstName, 
-                                LastName = emailReceiver.LastName, 
-                                Email = emailReceiver.Email
-                            };
-
-                            await _emailNotifications.SendNewChatNotification(
-                                sendTo,
-                                url
-    
-                            );
-                        }
-                    }
-                }
-            }
-            else
-            {
-                foreach (var receiver in document.Assignees)
-                {
-                    var userReceiver = await _dbContext.Users
-                        .FirstOrDefaultAsync(u => u.Email == receiver.Email);
-
-                    string content = "You have a new document chat message for the group" + document.Title;
-                    string Url = $"/login/newChat/{groupId}";
-
-                    if (userReceiver != null)
-                    {
-                        var notification = new UserNotification
-                        {
-                            UserId = userReceiver.Id,
-                            Title = "New Document chat",
-                            Content = content,
-                            Type = UserNotificationType.NewChat,
-                            Url = Url
-                        };
-
-                        await _fcmClient.SendNotificationToToken(
-                            documentTitle: content,
-                            url: Url,
-                            userNotification: notification,
-                            pushNotificationToken: userReceiver.PushNotificationToken
-                        );
-                    }
-                }
-            }
-        }
-
         public async Task<ResponseType> SendDocumentChat(int documentId, DocumentChatSendDto sendDocumentChat)
         {
             try
@@ -624,7 +499,7 @@ namespace e_signature_dotnet.src.Services.Documents
                 }
 
                 // Sending notification to others
-                await SendChatNotificationToOthers(document.SendingOption, document, groupId);
+                await BulkSendFileUpload(null, document, groupId, document.SendingOption);
 
                 Message message = new Message
                 {

@@ -2,22 +2,13 @@ using AutoMapper;
 using e_signature_dotnet.Configurations.DataAccess;
 using e_signature_dotnet.Models;
 using e_signature_dotnet.src.Configurations.Enums;
-using e_signature_dotnet.src.Configurations.ModelConfigurations;
-using e_signature_dotnet.src.Interfaces;
-using e_signature_dotnet.src.Interfaces.RootInterfaces;
 using e_signature_dotnet.src.Utils.CustomTokens;
-using e_signature_dotnet.Utils.FileStorage;
-using e_signature_dotnet.Utils.FileSystem;
 using e_signature_dotnet.Utils.Mails;
 using Google.Cloud.Storage.V1;
 using Hangfire;
-using iTextSharp.text;
-using iTextSharp.text.pdf;
 using Microsoft.AspNetCore.Mvc;
-using Microsoft.Data.SqlClient;
 using Microsoft.EntityFrameworkCore;
 using Org.BouncyCastle.Crypto.Generators;
-using Serilog;
 using System.Net.Http.Json;
 
 namespace e_signature_dotnet.src.Services.Documents

@@ -1,30 +1,17 @@
 using Microsoft.AspNetCore.Mvc;
-using e_signature_dotnet.Services.Documents;
-using e_signature_dotnet.Database;
 using Microsoft.AspNetCore.Cors;
 using e_signature_dotnet.src.DTO.Documents;
-using e_signature_dotnet.src.DTO.Document;
-using e_signature_dotnet.src.Utils.FileUpload;
-using e_signature_dotnet.src.DTO.Comments;
 using Microsoft.EntityFrameworkCore;
 using e_signature_dotnet.Models;
+using e_signature_dotnet.Configurations.Enums;
 using e_signature_dotnet.Utils;
-using e_signature_dotnet.src.CustomException;
-using e_signature_dotnet.src.DTO.Assignee;
-using e_signature_dotnet.src.utils.Exceptions;
 using e_signature_dotnet.src.Configurations.Enums;
-using e_signature_dotnet.src.DTO.Mail;
-using e_signature_dotnet.src.Services.Messaging;
-using e_signature_dotnet.src.DTO.ResponseDTO;
 using System.Text.Json;
 using e_signature_dotnet.src.DTO;
 using Google.Cloud.Storage.V1;
-using e_signature_dotnet.src.DTO.DTOs;
 using Microsoft.EntityFrameworkCore.Query.SqlExpressions;
 using Amazon.Runtime.Internal;
 using Hangfire;
-using e_signature_dotnet.src.DTO.AssigneeDto;
-using e_signature_dotnet.src.DTO.File;
 using e_signature_dotnet.src.DTO.Overlay;
 
 namespace e_signature_dotnet.src.Services.Documents;
@@ -32,7 +19,7 @@ namespace e_signature_dotnet.src.Services.Documents;
 public partial class Documents : ControllerBase, IDocuments
 
 {
-    public async Task<ResponseType> updateDocument(DocumentUpdateDto updateDocument)
+    public async Task<ResponseType> UpdateDocumentsAsync(DocumentUpdateDto updateDocument, int CurrentUser, string Ip)
     {
         using (var transaction = await _dbContext.Database.BeginTransactionAsync())
         {

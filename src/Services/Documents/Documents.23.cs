@@ -2,16 +2,13 @@ using CsvHelper;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Query;
 using Newtonsoft.Json;
-using System.Linq.Dynamic.Core;
 using Microsoft.AspNetCore.Mvc;
 using e_signature_dotnet.Models;
 using e_signature_dotnet.src.DTO.Documents;
-using e_signature_dotnet.src.Document;
 using AutoMapper;
 using e_signature_dotnet.Utils;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.EntityFrameworkCore.Storage;
-using e_signature_dotnet.src.DTO.Filter;
 using Hangfire;
 using e_signature_dotnet.src.DTO.Overlay;
 using System;
@@ -20,21 +17,13 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using e_signature_dotnet.src.Models;
-using e_signature;
-using e_signature_dotnet.src.Services.Email;
-using e_signature_dotnet.src.Helpers;
-using league_esignature.src.uploadFileService;
 using Microsoft.AspNetCore.Http.HttpResults;
 using Newtonsoft.Json.Linq;
 using Google.Api.Gax;
 using Microsoft.AspNetCore.Http;
 using static System.Net.Mime.MediaTypeNames;
-using e_signature_dotnet.src.DTO.Activity;
 using e_signature_dotnet.src.Services.Documents;
-using e_signature_dotnet.src.DTO.DocumentDocumentHistory;
-using e_signature_dotnet.src.Services.Notification.Messages;
 using e_signature_dotnet.src.Configurations.Enums;
-using e_signature_dotnet.src.Configurations.Controllers;
 using Microsoft.Extensions.Options;
 using AutoMapper.QueryableExtensions;
 
@@ -42,7 +31,7 @@ namespace e_signature_dotnet.src.Services.Documents
 {
     public partial class Documents : ControllerBase, IDocuments
     {
-        public async Task<ResponseType> updateDocument(TemplateUpdateDto updateDocument)
+        public async Task<ResponseType> UpdateTemplateAsync(TemplateUpdateDto updateDocument, int CurrentUser, string Ip)
         {
 
             using var transaction = await _dbContext.Database.BeginTransactionAsync();
@@ -188,7 +177,7 @@ namespace e_signature_dotnet.src.Services.Documents
 
                     if (Fil == null)
                     {
-                        var newFile = new Models.File();
+                        var newFile = new e_signature_dotnet.Models.File();
 
                         // Add a new file
                         newFile.Overlays = new List<Overlay>();
@@ -233,7 +222,7 @@ namespace e_signature_dotnet.src.Services.Documents
 
                         _dbContext.Activities.Add(insertact);
 
-                        doc.Files ??= new List<Models.File>();
+                        doc.Files ??= new List<e_signature_dotnet.Models.File>();
                         doc.Files.Add(newFile);
                     }
                     else
@@ -405,7 +394,7 @@ namespace e_signature_dotnet.src.Services.Documents
                     doc.EmailSubject = updateDocument.EmailSubject;
                     doc.SendingOption = updateDocument.SendingOption;
                     doc.Type = updateDocument.Type;
-                    doc.UpdatedById = user.Id;
+                    doc.UpdatedBy = user;
                 
 
 

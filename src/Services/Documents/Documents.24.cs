@@ -3,13 +3,10 @@ using System.Linq;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using e_signature_dotnet.Utils;
-using e_signature_dotnet.src.Configurations.Enum;
 using System.Security.Claims;
-using e_signature_dotnet.src.Configurations.Form;
 using e_signature_dotnet.src.Configurations;
 using e_signature_dotnet.src.Configurations.Enums;
 using e_signature_dotnet.Models;
-using e_signature_dotnet.src.Services.Actions;
 using Microsoft.AspNetCore.Components.Web;
 using CsvHelper;
 using System.Data;
@@ -28,7 +25,7 @@ namespace e_signature_dotnet.src.Services.Documents
     {
 
 
-        public async Task<string> GenerateFilledPdfAsync(string refferenceNumber, Document doc)
+        private async Task<string> WriteTextOnPdfForDownloadCertificate(Document doc, string refferenceNumber)
         {
             // Create a temporary file with a random name and .pdf extension
             string? tempPath = Path.GetTempPath();
@@ -45,7 +42,7 @@ namespace e_signature_dotnet.src.Services.Documents
 						var fileImage = Path.Combine(templatePath, "pdfTemplates", "pdficon.png");
 						// The template is loaded into memory, so the reader never holds the
 						// template file open while the output is written.
-						byte[] pdfBytes = File.ReadAllBytes(data);
+						byte[] pdfBytes = System.IO.File.ReadAllBytes(data);
                     using MemoryStream memoryStream = new MemoryStream(pdfBytes);
 
                     using FileStream fileStream = new FileStream(tempFilePath, FileMode.Create, FileAccess.Write);
@@ -60,7 +57,7 @@ namespace e_signature_dotnet.src.Services.Documents
                     float yPosition = PageSize.A4.Height;
 
                     string textReminder = refferenceNumber;
-                    Font reminderFont = new Font(Font.FontFamily.HELVETICA, 13, Font.BOLD); // Adjust the font size and style as needed
+                    Font reminderFont = new Font(Font.HELVETICA, 13, Font.BOLD); // Adjust the font size and style as needed
                     Phrase reminderPhrase = new Phrase(textReminder, reminderFont);
 
                     // Create a ColumnText for the reminder text
@@ -80,7 +77,7 @@ namespace e_signature_dotnet.src.Services.Documents
                                                             .ThenByDescending(x => x.OverlayType == OverlayTypes.IsChecked)
                                                             .ThenByDescending(x => x.OverlayType == OverlayTypes.IsText)
                                                             .ThenByDescending(x => x.OverlayType == OverlayTypes.IsDate)
-                                                            .Where(x => x.OverlayType == OverlayTypes.None || x.OverlayType == OverlayTypes.IsChecked).ToList();
+                                                            .Where(x => x.OverlayType == OverlayTypes.IsSignature || x.OverlayType == OverlayTypes.IsChecked).ToList();
 
                         foreach (var result in overlaysByType)
                         {
@@ -103,11 +100,11 @@ namespace e_signature_dotnet.src.Services.Documents
                             overContent2.AddImage(fileImageInstance);
 
                             // Create a Paragraph with specific lines
-                            Chunk headerLine = new Chunk(signer.Document.Title ?? "", FontFactory.GetFont(FontFactory.HELVETICA_BOLD, 12));
+                            Chunk headerLine = new Chunk(doc.Title ?? "", FontFactory.GetFont(FontFactory.HELVETICA_BOLD, 12));
                             Chunk emailLine = new Chunk("");
-                            emailLine = new Chunk(result.Email, FontFactory.GetFont(FontFactory.HELVETICA, 10, BaseColor.DARK_GRAY));
+                            emailLine = new Chunk(result.Email, FontFactory.GetFont(FontFactory.HELVETICA, 10, BaseColor.DarkGray));
 
-                            Chunk ipLine = new Chunk($"IP : {result.IpAddress}", FontFactory.GetFont(FontFactory.HELVETICA, 10, BaseColor.DARK_GRAY));
+                            Chunk ipLine = new Chunk($"IP : {result.IpAddress}", FontFactory.GetFont(FontFactory.HELVETICA, 10, BaseColor.DarkGray));
                             Phrase phrase = new Phrase();
                             phrase.Add(headerLine);
                             phrase.Add(new Chunk("\n", FontFactory.GetFont(FontFactory.HELVETICA, 2)));
@@ -117,7 +114,7 @@ namespace e_signature_dotnet.src.Services.Documents
                             ColumnText column = new ColumnText(overContent);
                             column.SetSimpleColumn(phrase, x, y + 15, PageSize.A4.Width - 180, y - 60, 12, Element.ALIGN_LEFT);
                             column.Go();
-                            if (result.OverlayType == OverlayTypes.None)
+                            if (result.OverlayType == OverlayTypes.IsSignature)
                             {
                                 using (var webClient = new WebClient())
                                 {
@@ -156,7 +153,7 @@ namespace e_signature_dotnet.src.Services.Documents
                                 if (imageFile != null)
                                 {
                                     var filePath = Path.Combine(templatePath, "images", imageFile);
-                                    byte[] imageBytes = File.ReadAllBytes(filePath);
+                                    byte[] imageBytes = System.IO.File.ReadAllBytes(filePath);
                                     iTextSharp.text.Image pdfImage = iTextSharp.text.Image.GetInstance(imageBytes);
                                     pdfImage.ScaleAbsolute(100, 40);
                                     PdfContentByte overContent3 = pdfStamper.GetOverContent(1);
@@ -173,12 +170,12 @@ namespace e_signature_dotnet.src.Services.Documents
                                     var firstLetters = result.OverlayText.Split(' ').Take(8).ToArray();
                                     var firstLettersString = string.Join(" ", firstLetters);
                                     firstLettersString += "...";
-                                    textPhrase = new Phrase(firstLettersString, new Font(Font.FontFamily.HELVETICA, 12));
+                                    textPhrase = new Phrase(firstLettersString, new Font(Font.HELVETICA, 12));
 
                                 }
                                 else
                                 {
-                                    textPhrase = new Phrase(result.OverlayText, new Font(Font.FontFamily.HELVETICA, 12));
+                                    textPhrase = new Phrase(result.OverlayText, new Font(Font.HELVETICA, 12));
                                 }
                                 literalColumn.SetSimpleColumn(textPhrase, x + 300, y + 20, PageSize.A4.Width + 140, y - 20, 12, Element.ALIGN_RIGHT);
                                 literalColumn.AddElement(textPhrase);
@@ -187,12 +184,12 @@ namespace e_signature_dotnet.src.Services.Documents
                             else
                             {
                                 ColumnText literalColumn = new ColumnText(pdfStamper.GetOverContent(1));
-                                Phrase textPhrase = new Phrase(result.OverlayDate?.ToString("dd, MMM yyyy"), new Font(Font.FontFamily.HELVETICA, 12));
+                                Phrase textPhrase = new Phrase(result.OverlayDate?.ToString("dd, MMM yyyy"), new Font(Font.HELVETICA, 12));
                                 literalColumn.SetSimpleColumn(textPhrase, x + 300, y + 20, PageSize.A4.Width + 140, y - 20, 12, Element.ALIGN_RIGHT);
                                 literalColumn.AddElement(textPhrase);
                                 literalColumn.Go();
                             }
-                            overContent.SetColorStroke(BaseColor.LIGHT_GRAY);
+                            overContent.SetColorStroke(BaseColor.LightGray);
                             overContent.MoveTo(x, y - 48);
                             overContent.LineTo(PageSize.A4.Width - 100, y - 48);
                             overContent.Stroke();

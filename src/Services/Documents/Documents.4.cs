@@ -6,7 +6,6 @@ using e_signature_dotnet.EmailTemplates;
 using e_signature_dotnet.Models;
 using e_signature_dotnet.src.Configurations.Enums;
 using e_signature_dotnet.SignalRChatHub;
-using e_signature_dotnet.src.Configurations.S3FileUpload;
 using e_signature_dotnet.src.DTO.Documents;
 using e_signature_dotnet.src.Models;
 using e_signature_dotnet.src.Services.Documents;
@@ -22,13 +21,11 @@ using Microsoft.AspNetCore.SignalR;
 using Microsoft.EntityFrameworkCore;
 using MimeKit;
 using Newtonsoft.Json;
-using NPOI.OpenXmlFormats.Dml.WordProcessing;
 using MimeKit.Tnef;
 using Microsoft.Extensions.Options;
 using e_signature_dotnet.src.Utils.ConifgOptions;
 using e_signature_dotnet.src.SignalRChatHub.Payload;
 using e_signature_dotnet.src.Utils.GoogleStorage;
-using Google.Rpc;
 using System.IO;
 using System.Security.Policy;
 using DateTime = System.DateTime;
@@ -449,10 +446,10 @@ namespace e_signature_dotnet.src.Services.Documents
                     switch (document.whome)
                     {
                         case ToWhome.MeAndOthers:
-                              await ResendEmailToOthers(document.SendingOption, document, authUserName, organizationName, currentWorkspaceName, orgLogo, workSpaceEmail);
+                              await SendPendingDocuments(document.Workspace.OrganizationId, organizationName, document, document.SendingOption, authUserName, currentWorkspaceName, orgLogo, workSpaceEmail);
                             break;
                         case ToWhome.OthersOnly:
-                            await ResendEmailToOthers(document.SendingOption, document, authUserName, organizationName, currentWorkspaceName, orgLogo, workSpaceEmail);
+                            await SendPendingDocuments(document.Workspace.OrganizationId, organizationName, document, document.SendingOption, authUserName, currentWorkspaceName, orgLogo, workSpaceEmail);
                             break;
 
                     }

@@ -1,10 +1,7 @@
 using e_signature_dotnet.Configurations.Enums;
-using e_signature_dotnet.Configurations.ErrorHandling;
 using e_signature_dotnet.Configurations.DataAccess;
-using e_signature_dotnet.DTO.PaginationDtos;
 using e_signature_dotnet.Models;
 using e_signature_dotnet.Utils;
-using e_signature_dotnet.Utils.ApiResponse;
 using e_signature_dotnet.Utils.TokenClaims;
 using e_signature_dotnet.SignalRChatHub;
 using e_signature_dotnet.src.Models;

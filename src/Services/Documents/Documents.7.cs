@@ -1,11 +1,9 @@
 using System.Text;
-using CsvHelper.TypeConversion;
 using e_signature_dotnet.Configurations.DataAccess;
 using e_signature_dotnet.Configurations.Enums;
 using e_signature_dotnet.Models;
 using e_signature_dotnet.src.Configurations.Enums;
 using e_signature_dotnet.src.Models;
-using e_signature_dotnet.src.Services.EmailSender;
 using e_signature_dotnet.src.Utils.GoogleStorage;
 using e_signature_dotnet.Utils;
 using e_signature_dotnet.Utils.TokenClaims;

@@ -2,14 +2,12 @@ using AutoMapper;
 using System.Text.Json;
 using e_signature_dotnet.Configurations.DataAccess;
 using e_signature_dotnet.src.DTO.Documents;
-using e_signature_dotnet.src.Services.AuditTrail;
 using e_signature_dotnet.Utils;
 using e_signature_dotnet.Utils.FileUpload;
 using e_signature_dotnet.Utils.Mails;
 using e_signature_dotnet.Utils.TokenClaims;
 using Microsoft.EntityFrameworkCore;
 using iTextSharp.text.pdf;
-using e_signature_dotnet.Configurations.Database;
 using e_signature_dotnet.Utils.ObjectStorage;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Http;
@@ -19,7 +17,6 @@ using e_signature_dotnet.src.Utils.ConifgOptions;
 using Microsoft.Extensions.Options;
 using Hangfire;
 using iTextSharp.text;
-using e_signature_dotnet.src.Utils.NotificationSender;
 using e_signature_dotnet.src.Utils.GoogleStorage;
 using System.Net.Http;
 using System;
@@ -32,6 +29,7 @@ using e_signature_dotnet.src.Models;
 using File = e_signature_dotnet.Models.File;
 using System.Security.Cryptography;
 using e_signature_dotnet.src.Configurations;
+using e_signature_dotnet.Configurations.Enums;
 
 namespace e_signature_dotnet.src.Services.Documents
 {

@@ -1,5 +1,4 @@
 using e_signature_dotnet.DTO;
-using e_signature_dotnet.DTO.Signature;
 using e_signature_dotnet.Models;
 using e_signature_dotnet.src.DTO;
 using e_signature_dotnet.src.DTO.Documents;

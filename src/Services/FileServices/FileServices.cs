@@ -1,12 +1,9 @@
-using e_signature_api.Utils.ObjectStorage;
 using e_signature_dotnet.Configurations.DataAccess;
 using e_signature_dotnet.Models;
 using e_signature_dotnet.src.DTO.Documents;
 using e_signature_dotnet.src.DTO.FileDtos;
 using e_signature_dotnet.src.Models;
 using e_signature_dotnet.src.Services.FileServices;
-using e_signature_dotnet.src.Utils.Coverter;
-using e_signature_dotnet.src.Utils.FileUpload;
 using e_signature_dotnet.src.Utils.GoogleStorage;
 using e_signature_dotnet.Utils;
 using e_signature_dotnet.Utils.FileUpload;
@@ -91,23 +88,9 @@ namespace e_signature_dotnet.src.Services.FileServices
                             Message = "Invalid file! Please make sure you are uploading a file with the extension '.pdf'."
                         };
                     }
-                      if (fileExtension == ".docx" || fileExtension == ".doc")
-                      {
-                          var convertToPdf = new DocumentConverter();
-
-                          IFormFile pdfFormFileData = await convertToPdf.ConvertDocxToPdfAsync(fileData);
-                          var convertedDoc = await _uploadFileService.UploadFile(path, pdfFormFileData);
-
-                              newFileData = convertedDoc;
-
-                      }
-                      else
-                          {
                               var uploadedFile =  await _uploadFileService.UploadFile( path, fileData);
 
                               newFileData = uploadedFile;
-
-                          }
                     if (newFileData.StatusCode != StatusCodes.Status200OK)
                     {
                         await transaction.RollbackAsync();
@@ -173,8 +156,6 @@ namespace e_signature_dotnet.src.Services.FileServices
                         return BadRequest(new { Message = "Invalid file! Please ensure that you provide a file with a valid file extension, such as .pdf" });
                     }
 
-                    //Check if file needs to be converted to pdf. Conversion is based on file extension.
-                    var isConverted = false;
                     var fileData = currentFile;
 
                     var doc = await dbContext.Documents.Include(d => d.Files).Where(d => d.Id == fileDto.DocumentId).FirstOrDefaultAsync();
@@ -184,35 +165,10 @@ namespace e_signature_dotnet.src.Services.FileServices
                         return NotFound(new { Message = "No such file found" });
                     }
 
-                    switch (fileExtension)
-                    {
-                        case ".docx":
-                        case ".doc":
-                            isConverted = true;
-
-                            break;
-                        default:
-                            isConverted = false;
-                            break;
-
-                    }
-
                     FileUploadResponseType? uploadedDoc;
 
 
-                    if (isConverted == true)
-                    {
-                        doc.Title = Path.GetFileNameWithoutExtension(currentFile.FileName) + ".pdf";
-                        var convertToPdf = new DocumentConverter();
-
-                        IFormFile pdfFormFileData = await convertToPdf.ConvertDocxToPdfAsync(fileData);
-
-                        uploadedDoc = await _uploadFileService.UploadFile(path, pdfFormFileData);
-                    }
-                    else
-                    {
-                        uploadedDoc = await _uploadFileService.UploadFile(path, fileData);
-                    }
+                    uploadedDoc = await _uploadFileService.UploadFile(path, fileData);
 
                     if (uploadedDoc.StatusCode != StatusCodes.Status200OK)
                     {
@@ -220,7 +176,7 @@ namespace e_signature_dotnet.src.Services.FileServices
                         return BadRequest("Failed to replace file! Please try again.");
                     }
 
-                    var index = doc.Files.Select(x=>x.Index).OrderByDescending(x=>x).Select(x => x).FirstOrDefault();
+                    var index = doc.Files.Select(x=>(int?)x.Index).OrderByDescending(x=>x).Select(x => x).FirstOrDefault();
                     int numberIndex = 0;
 
                     if (index != null)

@@ -1,7 +1,6 @@
 using e_signature_dotnet.Configurations.DataAccess;
 using e_signature_dotnet.Models;
 using e_signature_dotnet.src.DTO.Overlay;
-using e_signature_dotnet.src.Services.OverlayServices.Interfaces;
 using e_signature_dotnet.Utils;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;

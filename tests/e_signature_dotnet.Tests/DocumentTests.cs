@@ -1,0 +1,212 @@
+using System.Net;
+using System.Net.Http.Json;
+using System.Text;
+using e_signature_dotnet.Configurations.DataAccess;
+using e_signature_dotnet.Models;
+using File = System.IO.File;
+using iTextSharp.text.pdf;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using MimeKit;
+using Newtonsoft.Json.Linq;
+
+namespace e_signature_dotnet.Tests;
+
+// Upload, prepare and send a document; the signers open the mailed link, sign and submit until it
+// is completed. Mails are read from the SMTP stand-in's folder.
+[Collection("app")]
+public class DocumentTests(AppFactory factory)
+{
+    static readonly byte[] Pdf = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "../../../../../wwwroot/pdfTemplates/a4_certificate_template.pdf"));
+    static readonly byte[] Png = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "../../../../../wwwroot/images/checked.png"));
+
+    [Fact]
+    public async Task UploadedDocumentIsListedAndOpens()
+    {
+        var (client, workspaceId) = await SenderAsync();
+        var upload = await client.PostAsync("/api/documents", Upload(workspaceId, "contract.pdf"));
+        Assert.Equal(HttpStatusCode.OK, upload.StatusCode);
+
+        var list = await Json(await client.PostAsJsonAsync("/api/get-documents", new { }));
+        var listed = list["data"]!["data"]![0]!;
+        Assert.Equal("contract", (string)listed["documentTitle"]!);
+
+        var opened = await Json(await client.GetAsync($"/api/documents/{listed["documentId"]}"));
+        Assert.Equal(Pdf, await new HttpClient().GetByteArrayAsync((string)opened["data"]!["files"]![0]!["fileContent"]!));
+    }
+
+    [Fact]
+    public async Task UploadRefusesOtherFilesAndUnknownWorkspaces()
+    {
+        var (client, workspaceId) = await SenderAsync();
+        Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsync("/api/documents", Upload(workspaceId, "notes.txt"))).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await client.PostAsync("/api/documents", Upload(workspaceId + 1000, "contract.pdf"))).StatusCode);
+    }
+
+    [Fact]
+    public async Task PreparedFieldsBelongToTheRecipientsOfTheirOwnDocument()
+    {
+        var (client, workspaceId) = await SenderAsync();
+        var signer = NewEmail();
+        var first = await PreparedAsync(client, workspaceId, [signer]);
+        var second = await PreparedAsync(client, workspaceId, [signer]);
+
+        using var scope = factory.Services.CreateScope();
+        var db = scope.ServiceProvider.GetRequiredService<DatabaseContext>();
+        foreach (var doc in new[] { first, second })
+        {
+            var assignee = await db.Assignees.SingleAsync(a => a.DocumentId == doc.Id);
+            Assert.Equal(assignee.Id, (await db.Overlays.SingleAsync(o => o.File.DocumentId == doc.Id)).AssigneeId);
+        }
+    }
+
+    [Fact]
+    public async Task SendingMailsTheSigningLinkAndTemplatesCannotBeSent()
+    {
+        var (client, workspaceId) = await SenderAsync();
+        var signer = NewEmail();
+        var doc = await PreparedAsync(client, workspaceId, [signer]);
+        Assert.Equal(HttpStatusCode.OK, (await client.PutAsync($"/api/finalize-document/{doc.Id}", null)).StatusCode);
+        var link = await SigningLinkAsync(signer);
+        Assert.Equal($"{doc.Id}", link["documentId"]);
+
+        var template = await PreparedAsync(client, workspaceId, [NewEmail()], type: 1);
+        Assert.Equal(HttpStatusCode.Conflict, (await client.PutAsync($"/api/finalize-document/{template.Id}", null)).StatusCode);
+    }
+
+    [Fact]
+    public async Task SignersSignAndSubmitUntilTheStampedDocumentIsCompleted()
+    {
+        var (client, workspaceId) = await SenderAsync();
+        var signers = new[] { NewEmail(), NewEmail() };
+        var doc = await PreparedAsync(client, workspaceId, signers);
+        await client.PutAsync($"/api/finalize-document/{doc.Id}", null);
+
+        var signerClient = SignerClient();
+        for (var i = 0; i < signers.Length; i++)
+        {
+            var link = await SigningLinkAsync(signers[i]);
+            var open = new { DToken = link["dToken"], DocumentId = doc.Id, Email = link["email"] };
+            Assert.Equal(HttpStatusCode.OK, (await signerClient.PostAsJsonAsync("/api/find-documents", open)).StatusCode);
+            Assert.Equal(HttpStatusCode.OK, (await signerClient.PutAsync($"/api/find-documents/documents-sign/{doc.Id}", Signature(doc.OverlayIds[i], signers[i]))).StatusCode);
+            Assert.Equal(HttpStatusCode.OK, (await signerClient.PutAsJsonAsync($"/api/find-documents/documents-finalize/{doc.Id}", new { Email = signers[i] })).StatusCode);
+        }
+
+        var final = MimeMessage.Load(await MailAsync(doc.SenderEmail));
+        var document = (await Json(await client.GetAsync($"/api/documents/{doc.Id}")))["data"]!;
+        Assert.Equal(4, (int)document["status"]!);
+        var stamp = $"Doc ID: {document["slug"]}";
+        using var attached = new MemoryStream();
+        ((MimePart)final.Attachments.Single()).Content.DecodeTo(attached);
+        Assert.Contains(stamp, PageText(attached.ToArray()));
+        Assert.Contains(stamp, PageText(await new HttpClient().GetByteArrayAsync((string)document["files"]![0]!["signedFileContent"]!)));
+    }
+
+    [Fact]
+    public async Task SignersActOnlyOnTheirOwnFieldsWhileTheDocumentIsOut()
+    {
+        var (client, workspaceId) = await SenderAsync();
+        var signers = new[] { NewEmail(), NewEmail() };
+        var doc = await PreparedAsync(client, workspaceId, signers);
+        var signer = SignerClient();
+        var submit = new { Email = signers[0] };
+        Assert.Equal(HttpStatusCode.Conflict, (await signer.PutAsJsonAsync($"/api/find-documents/documents-finalize/{doc.Id}", submit)).StatusCode);
+
+        await client.PutAsync($"/api/finalize-document/{doc.Id}", null);
+        await SigningLinkAsync(signers[0]);
+        Assert.Equal(HttpStatusCode.NotFound, (await signer.PostAsJsonAsync("/api/find-documents", new { DToken = "t", DocumentId = doc.Id, Email = NewEmail() })).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await signer.PutAsync($"/api/find-documents/documents-sign/{doc.Id}", Signature(doc.OverlayIds[1], signers[0]))).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await signer.PutAsJsonAsync($"/api/find-documents/documents-finalize/{doc.Id}", submit)).StatusCode);
+        Assert.Equal(HttpStatusCode.Conflict, (await signer.PostAsJsonAsync("/api/find-documents", new { DToken = "t", DocumentId = doc.Id, Email = signers[0] })).StatusCode);
+    }
+
+    record Prepared(int Id, List<int> OverlayIds, string SenderEmail);
+
+    async Task<(HttpClient, int)> SenderAsync()
+    {
+        var (user, client) = await TestUsers.CreateAsync(factory);
+        client.DefaultRequestHeaders.Add("X-Forwarded-For", "10.0.0.1");
+        using var scope = factory.Services.CreateScope();
+        var db = scope.ServiceProvider.GetRequiredService<DatabaseContext>();
+        var organization = new Organization { Name = "Acme", UserId = user.Id };
+        var workspace = new Workspace { Title = "Main", Email = "main@acme.test", Organization = organization, CreatedAt = DateTime.UtcNow, UpdatedAt = DateTime.UtcNow };
+        db.UserWorkspaces.Add(new UserWorkspace { UserId = user.Id, Workspace = workspace, IsSelected = true });
+        await db.SaveChangesAsync();
+        return (client, workspace.Id);
+    }
+
+    // Uploads a PDF (type 1: a template) and gives it one signature field per signer, sent to them
+    // one by one.
+    async Task<Prepared> PreparedAsync(HttpClient client, int workspaceId, string[] signers, int type = 0)
+    {
+        var upload = Upload(workspaceId, "contract.pdf");
+        upload.Add(new StringContent($"{type}"), "Type");
+        await client.PostAsync("/api/documents", upload);
+        using var scope = factory.Services.CreateScope();
+        var db = scope.ServiceProvider.GetRequiredService<DatabaseContext>();
+        var document = await db.Documents.Include(d => d.Files).Include(d => d.Creator).Where(d => d.WorkspaceId == workspaceId).OrderBy(d => d.Id).LastAsync();
+        var file = document.Files.Single();
+        var body = new
+        {
+            DocumentId = document.Id,
+            Assignees = signers.Select((s, i) => new { FirstName = $"Signer{i}", LastName = "Test", Email = s, Indexing = i + 1, SenderOrReciver = 1 })
+                .Prepend(new { FirstName = "Me", LastName = "Sender", Email = document.Creator!.Email!, Indexing = 0, SenderOrReciver = 0 }),
+            Files = new[] { new { file.Id, file.Title, file.Size, Overlays = signers.Select((s, i) => new { PageNo = 1, Email = s, OverlayType = 0, PositionX = 100, PositionY = 200 + 60 * i, Width = 120, Height = 40 }) } },
+            whome = 2,
+            SendingOption = 0,
+            Type = type
+        };
+        Assert.Equal(HttpStatusCode.OK, (await client.PutAsJsonAsync($"/api/documents/{document.Id}", body)).StatusCode);
+        var overlays = await db.Overlays.Where(o => o.FileId == file.Id).OrderBy(o => o.Id).Select(o => o.Id).ToListAsync();
+        return new Prepared(document.Id, overlays, document.Creator.Email!);
+    }
+
+    // A signer's browser: the public endpoints read the caller's address from the connection.
+    HttpClient SignerClient() => new(factory.Server.CreateHandler(c => c.Connection.RemoteIpAddress = IPAddress.Loopback)) { BaseAddress = factory.Server.BaseAddress };
+
+    static MultipartFormDataContent Upload(int workspaceId, string fileName) => new()
+    {
+        { new ByteArrayContent(Pdf), "Files", fileName },
+        { new StringContent($"{workspaceId}"), "WorkSpaceId" }
+    };
+
+    static MultipartFormDataContent Signature(int overlayId, string email) => new()
+    {
+        { new StringContent($"{overlayId}"), "OverlayId" },
+        { new StringContent(email), "Email" },
+        { new ByteArrayContent(Png), "SignatureImage", "signature.png" }
+    };
+
+    static string NewEmail() => $"{Guid.NewGuid():N}@signers.test";
+
+    static async Task<JObject> Json(HttpResponseMessage response) => JObject.Parse(await response.Content.ReadAsStringAsync());
+
+    // The query of the signing link in the mail to this address.
+    static async Task<Dictionary<string, string>> SigningLinkAsync(string email)
+    {
+        var html = MimeMessage.Load(await MailAsync(email)).HtmlBody;
+        var link = WebUtility.HtmlDecode(System.Text.RegularExpressions.Regex.Match(html, "href=\"([^\"]*documentId=[^\"]*)\"").Groups[1].Value);
+        return link.Split('?')[1].Split('&').Select(p => p.Split('=')).ToDictionary(p => p[0], p => p[1]);
+    }
+
+    // Waits for the first mail to this address in the folder the running SMTP stand-in writes to.
+    static async Task<string> MailAsync(string email)
+    {
+        var args = Directory.GetDirectories("/proc").Select(d => { try { return File.ReadAllText(d + "/cmdline").Split('\0'); } catch { return []; } })
+            .First(a => a.Any(x => x.EndsWith("smtp_stub.py")));
+        var folder = args[Array.IndexOf(args, "--mail") + 1];
+        for (var i = 0; i < 180; i++)
+        {
+            var mail = Directory.GetFiles(folder, $"*_{email}.eml").FirstOrDefault();
+            if (mail != null) return mail;
+            await Task.Delay(1000);
+        }
+        throw new TimeoutException($"no mail to {email}");
+    }
+
+    static string PageText(byte[] pdf)
+    {
+        var reader = new PdfReader(pdf);
+        return string.Concat(Enumerable.Range(1, reader.NumberOfPages).Select(p => Encoding.Latin1.GetString(reader.GetPageContent(p))));
+    }
+}
