@@ -1,6 +1,4 @@
-using e_signature_dotnet.src.DTO.ClosingOffers.Requests;
 using e_signature_dotnet.src.DTO.Otp;
-using e_signature_dotnet.src.Services.ClosingOffersServices.IClosingOffersServices;
 using e_signature_dotnet.src.Services.OtpServices;
 using e_signature_dotnet.Utils;
 using Microsoft.AspNetCore.Authorization;

@@ -62,110 +62,6 @@ namespace e_signature_dotnet.src.Services.Auth
             return jwt;
         }
 
-        public async Task<ResponseType> Me(int id)
-        {
-            var user = await _context.Users.FirstOrDefaultAsync(x => x.Id == id);
-            var isSubscribedPackage = false;
-            var signinUserEmail = "";
-            var isSubcribedTrial = false;
-            var userSubscriptionStatus = "";
-            var userSubscriptionPlan = PackageType.Free;
-            var isUserSubscribedPackage = false;
-            var isUserSubscribedTrial = false;
-            if (user is not null)
-            {
-                var parentId = user.ParentId is not null ? user.ParentId : null;
-               var userWorkSpace = await _context.UserWorkSpace.Include(x => x.WorkSpace).Where(x => x.UserId == id).FirstOrDefaultAsync();
-
-                // A sub-account (ParentId set) reads its parent's newest payment, so it shares the
-                // parent's subscription state.
-                var latestPayment = _context.Payments.Where(x => x.UserId == (user.ParentId == null ? id : user.ParentId)).OrderByDescending(x => x.CreatedAt)
-                .FirstOrDefault();
-                var activeOrganzation = new Organization();
-
-                if (user.ActiveOrganizationId != null)
-                {
-                    activeOrganzation =
-                        await _context.Organizations.Where(a => a.Id == user.ActiveOrganizationId).FirstOrDefaultAsync();
-                }
-
-
-                // A subscription counts only while it is active and is either open-ended (no
-                // EndDate) or ends in the future.
-                if (latestPayment != null && latestPayment.Subscription != null && latestPayment.Subscription.IsActive &&
-           (latestPayment.Subscription.EndDate == null || latestPayment.Subscription.EndDate > DateTime.UtcNow))
-                {
-                    isSubscribedPackage = latestPayment.Subscription.EndDate == null || latestPayment.Subscription.EndDate > DateTime.UtcNow;
-                    userSubscriptionStatus = latestPayment.Subscription.Status;
-                    // A plan without a PackageType is reported as Free.
-                    userSubscriptionPlan = latestPayment.Subscription.SubscriptionPlan.PackageType ?? PackageType.Free;
-                }
-                //Set last session date
-                await SetLastSessionResetDateAsync(user);
-
-                // True once 29 days have passed since LastSessionResetDate. A missing date never
-                // counts as expired.
-                var isLastSessionDateExpired = user.LastSessionResetDate.HasValue && DateTime.UtcNow >= user.LastSessionResetDate.Value.AddDays(29);
-
-                
-                //if subscribed package and active plan than all features will avaliable
-                if (isSubscribedPackage && userSubscriptionStatus == SubscriptionStatus.Active.ToString() && userSubscriptionPlan != PackageType.Free)
-                {
-                    isUserSubscribedPackage = isSubscribedPackage;
-                }
-                else
-                {
-                    // A live subscription that is not an active paid plan is reported as a trial.
-                    if (isSubscribedPackage)
-                    {
-                        isSubcribedTrial = isSubscribedPackage;
-                        isUserSubscribedTrial = true;
-                        isUserSubscribedPackage = isLastSessionDateExpired;
-                    }
-                    else
-                    {
-                        isSubcribedTrial = false;
-                    }
-                    // This assignment decides the final value and overrides the one just above.
-                    // Trial users get the package flag from the session-date check, everyone else
-                    // from the plain subscription check.
-                    isUserSubscribedPackage = isUserSubscribedTrial ? isLastSessionDateExpired : isSubscribedPackage;
-                }
-
-                signinUserEmail = parentId == null ? user.Email : user.Email;
-                // Persists the LastSessionResetDate set above; nothing else on the user is changed
-                // here.
-                await _context.SaveChangesAsync();
-
-                var response = new
-                {
-                    User = user,
-                    IsSubscribedPackage = isUserSubscribedPackage,
-                    Email = signinUserEmail,
-                    IsSubscribedTrial = isSubcribedTrial,
-                    PackageType = userSubscriptionPlan,
-                    isUserSubscribedTrial,
-                    WorkSpaceType = userWorkSpace.WorkSpace.Name,
-                    PlanAmount = latestPayment?.Subscription?.SubscriptionPlan?.PlanAmount ?? 0
-                };
-
-                return new ResponseType
-                {
-                    StatusCode = StatusCodes.Status200OK,
-                    Message = null,
-                    Data = response
-                };
-            }
-
-            // An id with no matching user gets 401, not 404.
-            return new ResponseType
-            {
-                StatusCode = StatusCodes.Status401Unauthorized,
-                Message = null,
-                Data = null
-            };
-        }
-
         public static string GetDisplayName(Enum enumValue)
         {
             // Uses the [Display(Name)] text when present, otherwise the member name. First()
@@ -275,11 +171,11 @@ namespace e_signature_dotnet.src.Services.Auth
                     // Stored as Unix seconds so IsOtpCodeValid can subtract it from the current
                     // time.
                     user.OtpGeneratedTimestamp = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-                    _context.SaveChangesAsync();
+                    await _context.SaveChangesAsync();
                     var subject = "Enable Two Factor Authentication";
                     var body = EmailTemplates._2FAEnableTemplate.GetTemplate(otpCode, orgName, logo);
 
-                    _forgetPassword.SendEmailAsync(user.Email, subject, body);
+                    await _forgetPassword.SendEmailAsync(user.Email, subject, body);
 
                     return new ResponseType
                     {
@@ -336,19 +232,6 @@ namespace e_signature_dotnet.src.Services.Auth
             }
         }
 
-        public async Task<System.Dynamic.ExpandoObject> ResendEmail(ResendEmailDto resendEmailDto)
-        {
-            // Reuses the enable flow with an empty code, so this always sends a fresh "Enable"
-            // code. The user comes from the token, not from the given Email.
-            var result = await TwoFactorAuthentication(new TwoFactorAuthDto
-                { Email = resendEmailDto.Email, OTPCode = string.Empty });
-            dynamic response = new System.Dynamic.ExpandoObject();
-            response.StatusCode = result.StatusCode;
-            response.Message = result.Message;
-            response.Data = result.Data;
-            return response;
-        }
-
         public async Task<ResponseType> DisableTwoFactorAuth(TwoFactorAuthDto dto)
         {
             try
@@ -375,7 +258,7 @@ namespace e_signature_dotnet.src.Services.Auth
                     await _context.SaveChangesAsync();
                     var subject = "Disable Two Factor Authentication";
                     var body = EmailTemplates._2FADisableTemplate.GetTemplate(otpCode, orgName, orgLogo);
-                    _forgetPassword.SendEmailAsync(user.Email, subject, body);
+                    await _forgetPassword.SendEmailAsync(user.Email, subject, body);
                     
                     return new ResponseType
                     {

@@ -14,7 +14,7 @@ public partial class GetLogin : ControllerBase, IGetLogin
 	/// Returns an ExpandoObject holding a StatusCode, a message and, on success, data. Every exit
 	/// passes through one of the early returns below; nothing is thrown for a bad login.
 	/// </summary>
-	public async Task<ExpandoObject> Execute(LoginDto request)
+	public async Task<ExpandoObject> Login(LoginDto request)
 	{
 		dynamic response = new ExpandoObject();
 
@@ -149,5 +149,27 @@ public partial class GetLogin : ControllerBase, IGetLogin
 			response.isEmailSent = false;
 			return response;
 		}
+	}
+
+	/// <summary>
+	/// The same sign-in, open only to the Admin and Admin Staff roles. Any other account gets the
+	/// reply of a wrong e-mail or password.
+	/// </summary>
+	public async Task<ExpandoObject> AdminLogin(LoginDto request)
+	{
+		var roleName = await _context.Users
+			.Where(u => u.Email == request.Email)
+			.Select(u => u.UserRole.Name)
+			.FirstOrDefaultAsync();
+
+		if (roleName != "Admin" && roleName != "Admin Staff")
+		{
+			dynamic response = new ExpandoObject();
+			response.StatusCode = 401;
+			response.message = "Invalid email or password.";
+			return response;
+		}
+
+		return await Login(request);
 	}
 }

@@ -1,7 +1,6 @@
 using System;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
-using e_signature_dotnet.src.Interfaces;
 using e_signature_dotnet.Utils;
 using e_signature_dotnet.Configurations.Enums;
 using e_signature_dotnet.src.Configurations.Enums;
@@ -20,7 +19,7 @@ namespace e_signature_dotnet.src.Services.Auth
         /// and gets subscription, trial and organization details. Any exception is returned as a
         /// 500 response carrying the exception message.
         /// </summary>
-        public async Task<ResponseType> GetLoginAsync(int id)
+        public async Task<ResponseType> Me(int id)
         {
             try
             {

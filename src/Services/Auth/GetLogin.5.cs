@@ -1,26 +1,17 @@
 using AutoMapper;
 using e_signature_dotnet.Configurations;
 using e_signature_dotnet.Configurations.Enums;
-using e_signature_dotnet.DAL.Constants;
 using e_signature_dotnet.DTO.Auth;
 using e_signature_dotnet.EmailTemplates;
 using e_signature_dotnet.Models;
-using e_signature_dotnet.src.DAL;
 using e_signature_dotnet.src.DTO.Auth;
-using e_signature_dotnet.src.DTO.User;
 using e_signature_dotnet.src.Models;
-using e_signature_dotnet.src.Utils.Error;
-using e_signature_dotnet.src.Utils.FileHandlerUtils;
 using e_signature_dotnet.src.Utils.JwtUtils;
-using e_signature_dotnet.src.Utils.MailSender;
-using e_signature_dotnet.src.Utils.OAuthUtils;
-using e_signature_dotnet.src.Utils.TwoFactorAuthUtils;
 using e_signature_dotnet.Utils;
 using Hangfire;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
-using Serilog;
 using System.Dynamic;
 
 namespace e_signature_dotnet.src.Services.Auth

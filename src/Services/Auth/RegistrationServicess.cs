@@ -103,8 +103,8 @@ namespace e_signature_dotnet.src.Services.Auth
                     var orgLogo = organization?.Logo ?? "";
                     if (!string.IsNullOrEmpty(orgLogo))
                     {
-                        var profile_uploadResponse = await _googleStorage.CopyToPublicBucketAsync(_options.GoogleCloudStorageBucketName ?? "", orgLogo, orgLogo);
-                        orgLogo = profile_uploadResponse.FilePath;
+                        var copyResponse = await _googleStorage.CopyToPublicBucketAsync(_options.GoogleCloudStorageBucketName ?? "", orgLogo, orgLogo);
+                        orgLogo = copyResponse.FilePath;
                     }
 
                     string verifyAccountEmailTemplate = VerifyEmailTemplate.GetTemplate(fUrl, Token, orgName, orgLogo);
@@ -114,7 +114,7 @@ namespace e_signature_dotnet.src.Services.Auth
                     //Email cards
                     var CardNames = new List<string> { "Sent Documents", "Draft Documents", "Declined Documents", "Expired Documents", "Completed Documents", "Viewed Documents", "Revised Documents", "Cancelled Documents" };
                     int index = 1;
-                    if (request.OrganizationDetail == false || request.AccountType == src.Configurations.Enums.BusinessAccountType.Solo)
+                    if (request.OrganizationDetail == false || request.AccountType == e_signature_dotnet.Configurations.Enums.UserLoginTypeEnum.Solo)
                     {
                         var DummyorganizationDetail = new Organization
                         {

@@ -126,7 +126,7 @@ namespace e_signature_dotnet.src.Services.OtpServices
         {
             return otpType switch
             {
-                OtpType.Mfa => MfaOtpTemplate.GetTemplate(otpCode),
+                OtpType.MFAOTP => MfaOtpTemplate.GetTemplate(otpCode),
                 _ => MfaOtpTemplate.GetTemplate(otpCode)
             };
         }
@@ -138,7 +138,7 @@ namespace e_signature_dotnet.src.Services.OtpServices
         {
             return otpType switch
             {
-                OtpType.Mfa => "MFA Verification Code",
+                OtpType.MFAOTP => "MFA Verification Code",
                 _ => "OTP Verification Code"
             };
         }

@@ -29,7 +29,7 @@ public static class SessionResetTokenValidator
             return true;
         }
 
-        if (!DateTime.TryParse(claimValue, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.RoundtripKind, out var claimUtc))
+        if (!DateTime.TryParse(claimValue, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out var claimUtc))
         {
             return true;
         }
