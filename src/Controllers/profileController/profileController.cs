@@ -1,7 +1,5 @@
 using e_signature_dotnet.DTO.Profile;
 using e_signature_dotnet.src.DTO.Mfa;
-using e_signature_dotnet.src.DTO.Profile;
-using e_signature_dotnet.src.DTO.ProfileDto;
 using e_signature_dotnet.src.Services.OtpServices;
 using e_signature_dotnet.src.Services.ProfileServices;
 using e_signature_dotnet.Utils;

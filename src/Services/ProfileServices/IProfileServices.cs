@@ -1,7 +1,5 @@
 using e_signature_dotnet.DTO.Profile;
 using e_signature_dotnet.src.DTO.Mfa;
-using e_signature_dotnet.src.DTO.Profile;
-using e_signature_dotnet.src.DTO.ProfileDto;
 using e_signature_dotnet.Utils;
 
 namespace e_signature_dotnet.src.Services.ProfileServices
