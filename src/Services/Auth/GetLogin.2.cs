@@ -166,7 +166,7 @@ namespace e_signature_dotnet.src.Services.Auth
                 if (user != null && data.OTPCode == string.Empty)
                 {
                     string otpCode = GenerateOtpCode();
-                    var orgName = activeOrganization.Name;
+                    var orgName = activeOrganization?.Name;
                     user.OtpCode = otpCode;
                     // Stored as Unix seconds so IsOtpCodeValid can subtract it from the current
                     // time.
@@ -252,7 +252,7 @@ namespace e_signature_dotnet.src.Services.Auth
                 if (user != null && dto.OTPCode == string.Empty)
                 {
                     string otpCode = GenerateOtpCode();
-                    var orgName = activeOrganization.Name;
+                    var orgName = activeOrganization?.Name;
                     user.OtpCode = otpCode;
                     user.OtpGeneratedTimestamp = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
                     await _context.SaveChangesAsync();

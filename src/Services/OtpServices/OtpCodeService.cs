@@ -35,7 +35,8 @@ public class OtpCodeService : IOtpCodeService
             Target = target,
             Type = type,
             ExpiresAt = DateTime.UtcNow.Add(expiresIn),
-            UserId = userId
+            UserId = userId,
+            CreatedAt = DateTime.UtcNow
         };
 
         _context.OtpCodes.Add(otp);

@@ -598,7 +598,7 @@ public class ProfileServices : IProfileServices
             if (updateProfileDto.Password != null && !string.IsNullOrEmpty(updateProfileDto.Password))
             {
 
-                if (BCrypt.Net.BCrypt.Verify(updateProfileDto.NewPassword, user.Password))
+                if (!string.IsNullOrEmpty(updateProfileDto.NewPassword) && BCrypt.Net.BCrypt.Verify(updateProfileDto.NewPassword, user.Password))
                 {
                     return new ResponseType
                     {
