@@ -2,6 +2,14 @@ using System.ComponentModel.DataAnnotations;
 
 namespace e_signature_dotnet.DTO.CustomLinkDto
 {
+    public class CustomLinkRequest
+    {
+        [Required]
+        public int Id { get; set; }
+        [Required]
+        public string Text { get; set; }
+    }
+
     public class ResizeCustomLinkRequest
     {
         [Required]

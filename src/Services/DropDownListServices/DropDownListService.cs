@@ -1,6 +1,5 @@
 using e_signature_dotnet.Configurations.DataAccess;
 using e_signature_dotnet.Models;
-using e_signature_dotnet.src.DTO.SignatureDelegationDtos;
 using e_signature_dotnet.src.Repositories.DropDownListRepositories;
 using e_signature_dotnet.Utils;
 using Microsoft.AspNetCore.Http;

@@ -1,5 +1,4 @@
 using e_signature_dotnet.src.Repositories.SignatureRepos;
-using e_signature_dotnet.src.Utils.Common;
 using e_signature_dotnet.Utils;
 using Microsoft.AspNetCore.Http;
 using System.Collections.Generic;

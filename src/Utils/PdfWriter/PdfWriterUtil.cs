@@ -41,7 +41,7 @@ namespace e_signature_dotnet.Utils.PdfWriter
                 using (HttpClient httpClient = new HttpClient())
                 {
                     // The signed URL only needs to outlive the download on the next line.
-                    var url = await _googleStorage.GenerateSignedUrl(overlays.First().File.FileContent, signedUrlExpiryMinutes: 30);
+                    var url = await _googleStorage.GenerateSignedUrl(overlays.First().File.FileContent, timeOutInMinutes: 30);
                     var inputPdfBytes = await httpClient.GetByteArrayAsync(url);
 
                     using (var inputPdfStream = new MemoryStream(inputPdfBytes))
@@ -122,7 +122,7 @@ namespace e_signature_dotnet.Utils.PdfWriter
                                         {
                                             // A non-success download status throws. That aborts
                                             // the whole document, and the method returns null.
-                                            var signatureImageUrl = await _googleStorage.GenerateSignedUrl(overlay.Signature.Image, signedUrlExpiryMinutes: 30);
+                                            var signatureImageUrl = await _googleStorage.GenerateSignedUrl(overlay.Signature.Image, timeOutInMinutes: 30);
                                             byte[]? imageBytes;
                                             using (HttpClient imgClient = new HttpClient())
                                             {
