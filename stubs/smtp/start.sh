@@ -23,17 +23,16 @@ if [ ! -s "$data/cert.pem" ] || [ ! -s "$data/key.pem" ]; then
     -keyout "$data/key.pem" -out "$data/cert.pem" 2>/dev/null
   echo "smtp stand-in: made certificate $data/cert.pem"
 fi
-if ! cmp -s "$data/cert.pem" "$trusted"; then
-  cp "$data/cert.pem" "$trusted"
-  update-ca-certificates >/dev/null 2>&1
-  echo "smtp stand-in: certificate trusted ($trusted)"
-fi
-
 answers() { (exec 3<>"/dev/tcp/127.0.0.1/$port") 2>/dev/null; }
 
 if answers; then
   echo "smtp stand-in: already answering on 127.0.0.1:$port"
   exit 0
+fi
+if ! cmp -s "$data/cert.pem" "$trusted"; then
+  cp "$data/cert.pem" "$trusted"
+  update-ca-certificates >/dev/null 2>&1
+  echo "smtp stand-in: certificate trusted ($trusted)"
 fi
 nohup /usr/bin/python3 "$here/smtp_stub.py" --port "$port" --cert "$data/cert.pem" --key "$data/key.pem" \
   --mail "$mail" >>"$data/stub.log" 2>&1 &
