@@ -13,7 +13,7 @@ using Newtonsoft.Json.Linq;
 namespace e_signature_dotnet.Tests;
 
 // Upload, prepare and send a document; the signers open the mailed link, sign and submit until it
-// is completed. Mails are read from the SMTP stand-in's folder.
+// is completed.
 [Collection("app")]
 public class DocumentTests(AppFactory factory)
 {
@@ -92,7 +92,7 @@ public class DocumentTests(AppFactory factory)
             Assert.Equal(HttpStatusCode.OK, (await signerClient.PutAsJsonAsync($"/api/find-documents/documents-finalize/{doc.Id}", new { Email = signers[i] })).StatusCode);
         }
 
-        var final = MimeMessage.Load(await MailAsync(doc.SenderEmail));
+        var final = await MailAsync(doc.SenderEmail);
         var document = (await Json(await client.GetAsync($"/api/documents/{doc.Id}")))["data"]!;
         Assert.Equal(4, (int)document["status"]!);
         var stamp = $"Doc ID: {document["slug"]}";
@@ -184,25 +184,13 @@ public class DocumentTests(AppFactory factory)
     // The query of the signing link in the mail to this address.
     static async Task<Dictionary<string, string>> SigningLinkAsync(string email)
     {
-        var html = MimeMessage.Load(await MailAsync(email)).HtmlBody;
+        var html = (await MailAsync(email)).HtmlBody;
         var link = WebUtility.HtmlDecode(System.Text.RegularExpressions.Regex.Match(html, "href=\"([^\"]*documentId=[^\"]*)\"").Groups[1].Value);
         return link.Split('?')[1].Split('&').Select(p => p.Split('=')).ToDictionary(p => p[0], p => p[1]);
     }
 
-    // Waits for the first mail to this address in the folder the running SMTP stand-in writes to.
-    static async Task<string> MailAsync(string email)
-    {
-        var args = Directory.GetDirectories("/proc").Select(d => { try { return File.ReadAllText(d + "/cmdline").Split('\0'); } catch { return []; } })
-            .First(a => a.Any(x => x.EndsWith("smtp_stub.py")));
-        var folder = args[Array.IndexOf(args, "--mail") + 1];
-        for (var i = 0; i < 180; i++)
-        {
-            var mail = Directory.GetFiles(folder, $"*_{email}.eml").FirstOrDefault();
-            if (mail != null) return mail;
-            await Task.Delay(1000);
-        }
-        throw new TimeoutException($"no mail to {email}");
-    }
+    static async Task<MimeMessage> MailAsync(string email) =>
+        MimeMessage.Load(new MemoryStream(Encoding.UTF8.GetBytes((await TestMail.WaitForAsync(email))!)));
 
     static string PageText(byte[] pdf)
     {

@@ -1,7 +1,6 @@
 using System;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
-using e_signature_dotnet.src.Interfaces;
 using e_signature_dotnet.Utils;
 using e_signature_dotnet.Configurations.Enums;
 using e_signature_dotnet.src.Configurations.Enums;
@@ -20,7 +19,7 @@ namespace e_signature_dotnet.src.Services.Auth
         /// and gets subscription, trial and organization details. Any exception is returned as a
         /// 500 response carrying the exception message.
         /// </summary>
-        public async Task<ResponseType> GetLoginAsync(int id)
+        public async Task<ResponseType> Me(int id)
         {
             try
             {
@@ -181,9 +180,9 @@ namespace e_signature_dotnet.src.Services.Auth
                         })
                        .FirstOrDefaultAsync();
 
-                    // The trial runs from UpdatedAd, not CreatedAt. For example, an UpdatedAd of
-                    // day 0 gives a trial end of day 14.
-                    var createdAt = userInfo.UpdatedAd;
+                    // The trial runs from UpdatedAd (CreatedAt while it was never updated). For
+                    // example, an UpdatedAd of day 0 gives a trial end of day 14.
+                    var createdAt = userInfo.UpdatedAd ?? userInfo.CreatedAt;
                     var trialPeriod = TimeSpan.FromDays(14);
                     var trialEndDate = createdAt.Add(trialPeriod);
                     var remainingTimespan = trialEndDate - DateTime.UtcNow;

@@ -75,8 +75,11 @@ namespace e_signature_dotnet.src.Services.Auth
                         UserRoleId = _context.UserRole.Where(ur => ur.Name.ToLower() == "user").FirstOrDefault().Id,
                         Password = BCrypt.Net.BCrypt.HashPassword(request.Password),
                         IsActive = true,
+                        // Pending until the e-mail is verified (VerifyAccount); sign-in needs Active.
+                        Status = src.Configurations.Enums.UserStatus.Pending,
                         SubscriptionStatus = request.SubscriptionStatus,
-                        Is2FaEnabled = true
+                        Is2FaEnabled = true,
+                        CreatedAt = DateTime.UtcNow
                     };
 
                     
@@ -103,8 +106,8 @@ namespace e_signature_dotnet.src.Services.Auth
                     var orgLogo = organization?.Logo ?? "";
                     if (!string.IsNullOrEmpty(orgLogo))
                     {
-                        var profile_uploadResponse = await _googleStorage.CopyToPublicBucketAsync(_options.GoogleCloudStorageBucketName ?? "", orgLogo, orgLogo);
-                        orgLogo = profile_uploadResponse.FilePath;
+                        var copyResponse = await _googleStorage.CopyToPublicBucketAsync(_options.GoogleCloudStorageBucketName ?? "", orgLogo, orgLogo);
+                        orgLogo = copyResponse.FilePath;
                     }
 
                     string verifyAccountEmailTemplate = VerifyEmailTemplate.GetTemplate(fUrl, Token, orgName, orgLogo);
@@ -114,7 +117,7 @@ namespace e_signature_dotnet.src.Services.Auth
                     //Email cards
                     var CardNames = new List<string> { "Sent Documents", "Draft Documents", "Declined Documents", "Expired Documents", "Completed Documents", "Viewed Documents", "Revised Documents", "Cancelled Documents" };
                     int index = 1;
-                    if (request.OrganizationDetail == false || request.AccountType == src.Configurations.Enums.BusinessAccountType.Solo)
+                    if (request.OrganizationDetail == false || request.AccountType == e_signature_dotnet.Configurations.Enums.UserLoginTypeEnum.Solo)
                     {
                         var DummyorganizationDetail = new Organization
                         {
