@@ -344,7 +344,6 @@ namespace e_signature_dotnet.Repositories.DocRepo
                         o.UserId,
                         o.FileId,
                         o.CreatedAt,
-                        o.UpdatedAd,
                         createdAd = _timezoneHelper.ConvertToLocalTime(o.CreatedAt, userTimezone).ToString(_timezoneHelper.ConvertToDotNetDateFormat(userDateFormat) + " " + userTimeFormat),
                         createdAdDate = _timezoneHelper.ConvertToLocalTime(o.CreatedAt, userTimezone).ToString(_timezoneHelper.ConvertToDotNetDateFormat(userDateFormat)),
                         createdAdTime = _timezoneHelper.ConvertToLocalTime(o.CreatedAt, userTimezone).ToString(userTimeFormat),
@@ -365,6 +364,8 @@ namespace e_signature_dotnet.Repositories.DocRepo
                 // The response wraps an anonymous document object, rebuilt so it can carry the
                 // formatted files and date strings, together with the workspace DTO. The JSON
                 // shape is defined here, so any client that reads these names depends on them.
+                // The raw UpdatedAd of the document and of each overlay is left out: in camelCase
+                // JSON it would take the name of the formatted "updatedAd".
                 return new ResponseType
                 {
                     StatusCode = 200,
@@ -393,7 +394,6 @@ namespace e_signature_dotnet.Repositories.DocRepo
                             documentViewDto.Status,
                             documentViewDto.Title,
                             documentViewDto.Type,
-                            documentViewDto.UpdatedAd,
                             documentViewDto.whome,
                             documentViewDto.AttachmentVideo,
                             documentViewDto.AttachmentRecordedVideo,
