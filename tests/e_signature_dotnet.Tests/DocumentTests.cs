@@ -33,6 +33,7 @@ public class DocumentTests(AppFactory factory)
 
         var opened = await Json(await client.GetAsync($"/api/documents/{listed["documentId"]}"));
         Assert.Equal(Pdf, await new HttpClient().GetByteArrayAsync((string)opened["data"]!["files"]![0]!["fileContent"]!));
+        Assert.Equal(HttpStatusCode.OK, (await client.GetAsync($"/api/get-my-document-overlays/{listed["documentId"]}")).StatusCode);
     }
 
     [Fact]
