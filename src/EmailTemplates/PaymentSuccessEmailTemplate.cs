@@ -260,6 +260,17 @@ namespace e_signature_dotnet.EmailTemplates
           Your payment has been processed successfully. If you have any
           questions, feel free to contact us.
         </p>
+        <table>
+          <tbody>
+            <tr><th>Plan</th><td>[[plan]]</td></tr>
+            <tr><th>Amount</th><td>$ [[amount]]</td></tr>
+            <tr><th>Transaction ID</th><td>[[transactionid]]</td></tr>
+            <tr><th>Paid with</th><td>[[cardtype]]</td></tr>
+            <tr><th>Name</th><td>[[username]]</td></tr>
+            <tr><th>Email</th><td>[[email]]</td></tr>
+            <tr><th>Mobile</th><td>[[mobile]]</td></tr>
+          </tbody>
+        </table>
         <a
           href="{{furl}}"
           class="button"
@@ -319,9 +330,9 @@ namespace e_signature_dotnet.EmailTemplates
 
 
 """;
-            // Returned as is. The "{{furl}}" token in the button href reaches the caller
-            // unreplaced, so whatever sends this mail must replace that exact, case-sensitive
-            // token. Otherwise the link points at the literal text.
+            // Returned as is. The "{{furl}}" token in the button href and the "[[...]]" tokens of
+            // the payment table reach the caller unreplaced, so whatever sends this mail must
+            // replace those exact, case-sensitive tokens. Otherwise they show as literal text.
             return template;
         }
     }

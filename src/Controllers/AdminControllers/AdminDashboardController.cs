@@ -7,7 +7,7 @@ namespace e_signature_dotnet.src.Controllers.AdminControllers
 {
     [Route("api/admin-dashboard")]
     [ApiController]
-    [Authorize]
+    [Authorize(Roles = "Admin,Admin Staff")]
     public class AdminDashboardController : ControllerBase
     {
         private readonly IAdminDashboardService _adminDashboardService;

@@ -1,5 +1,4 @@
 using e_signature_dotnet.src.DTO.BillingsDto;
-using e_signature_dotnet.src.Models.WorkspaceModel;
 using e_signature_dotnet.src.Services.BillingServices;
 using e_signature_dotnet.Utils;
 using Microsoft.AspNetCore.Authorization;

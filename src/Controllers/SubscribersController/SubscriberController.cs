@@ -1,5 +1,4 @@
 using e_signature_dotnet.Configurations.DataAccess;
-using e_signature_dotnet.src.DTO.SubscriberDTO;
 using e_signature_dotnet.src.DTO.SubscriberDto;
 using e_signature_dotnet.src.DTO.ViewUserDto;
 using e_signature_dotnet.src.Services.SubscriberRepository;
@@ -11,7 +10,7 @@ namespace e_signature_dotnet.src.Controllers.SubscribersController
 {
     [Route("api/subscribers")]
     [ApiController]
-    [Authorize]
+    [Authorize(Roles = "Admin,Admin Staff")]
     public class SubscriberController : ControllerBase
     {
         private readonly DatabaseContext _dbcontext;
@@ -122,6 +121,10 @@ namespace e_signature_dotnet.src.Controllers.SubscribersController
             catch (ArgumentException ex)
             {
                 return NotFound(ex.Message);
+            }
+            catch (InvalidOperationException ex)
+            {
+                return Conflict(ex.Message);
             }
             catch (Exception ex)
             {

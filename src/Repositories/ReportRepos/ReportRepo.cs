@@ -464,11 +464,11 @@ namespace e_signature_dotnet.src.Repositories.ReportRepos
                         .Where(x => x.Documents.Any(d => d.CreatedAt >= lastWeekStart && d.CreatedAt <= lastWeekEnd));
                     foreach (var organization in documentsWithCreatedAtInRange)
                     {
-                        sentCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Sent));
-                        completedCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Completed));
-                        declinedCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Declined));
-                        expiredCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Expired));
-                        revisedCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.RevisionRequest));
+                        sentCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Sent));
+                        completedCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Completed));
+                        declinedCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Declined));
+                        expiredCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Expired));
+                        revisedCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.RevisionRequest));
                         names.Add(organization.Workspace.Title);
                     }
                     break;
@@ -479,11 +479,11 @@ namespace e_signature_dotnet.src.Repositories.ReportRepos
                         .Where(x => x.Documents.Any(d => d.CreatedAt >= firstDayOfLastMonth && d.CreatedAt <= lastDayOfLastMonth));
                     foreach (var organization in documentsWithCreatedAtInLastMonth)
                     {
-                        sentCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Sent));
-                        completedCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Completed));
-                        declinedCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Declined));
-                        expiredCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Expired));
-                        revisedCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.RevisionRequest));
+                        sentCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Sent));
+                        completedCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Completed));
+                        declinedCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Declined));
+                        expiredCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Expired));
+                        revisedCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.RevisionRequest));
                         names.Add(organization.Workspace.Title);
                     }
                     break;
@@ -495,11 +495,11 @@ namespace e_signature_dotnet.src.Repositories.ReportRepos
                         .Where(x => x.Documents.Any(d => d.CreatedAt >= threeMonthsAgo && d.CreatedAt <= endOfToday));
                     foreach (var organization in documentsWithCreatedAtInLast3Months)
                     {
-                        sentCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Sent));
-                        completedCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Completed));
-                        declinedCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Declined));
-                        expiredCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Expired));
-                        revisedCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.RevisionRequest));
+                        sentCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Sent));
+                        completedCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Completed));
+                        declinedCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Declined));
+                        expiredCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Expired));
+                        revisedCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.RevisionRequest));
                         names.Add(organization.Workspace.Title);
                     }
                     break;
@@ -511,11 +511,11 @@ namespace e_signature_dotnet.src.Repositories.ReportRepos
                         .Where(x => x.Documents.Any(d => d.CreatedAt >= lastYearStart && d.CreatedAt <= lastDayOfLastYear));
                     foreach (var organization in documentsWithCreatedAtInRangeLastYear)
                     {
-                        sentCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Sent));
-                        completedCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Completed));
-                        declinedCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Declined));
-                        expiredCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Expired));
-                        revisedCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.RevisionRequest));
+                        sentCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Sent));
+                        completedCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Completed));
+                        declinedCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Declined));
+                        expiredCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Expired));
+                        revisedCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.RevisionRequest));
                         names.Add(organization.Workspace.Title);
                     }
                     break;
@@ -527,11 +527,11 @@ namespace e_signature_dotnet.src.Repositories.ReportRepos
                         .Where(x => x.Documents.Any(d => d.CreatedAt >= fromDate && d.CreatedAt <= toDate));
                     foreach (var organization in documentsWithCreatedAtInCustomRange)
                     {
-                        sentCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Sent));
-                        completedCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Completed));
-                        declinedCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Declined));
-                        expiredCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Expired));
-                        revisedCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.RevisionRequest));
+                        sentCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Sent));
+                        completedCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Completed));
+                        declinedCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Declined));
+                        expiredCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Expired));
+                        revisedCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.RevisionRequest));
                         names.Add(organization.Workspace.Title);
                     }
                     break;
@@ -542,11 +542,11 @@ namespace e_signature_dotnet.src.Repositories.ReportRepos
                         .Where(x => x.Documents.Any(d => d.CreatedAt >= dlastWeekStart && d.CreatedAt <= dlastWeekEnd));
                     foreach (var organization in ddocumentsWithCreatedAtInRange)
                     {
-                        sentCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Sent));
-                        completedCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Completed));
-                        declinedCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Declined));
-                        expiredCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Expired));
-                        revisedCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.RevisionRequest));
+                        sentCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Sent));
+                        completedCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Completed));
+                        declinedCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Declined));
+                        expiredCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Expired));
+                        revisedCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.RevisionRequest));
                         names.Add(organization.Workspace.Title);
                     }
                     break;
@@ -566,15 +566,15 @@ namespace e_signature_dotnet.src.Repositories.ReportRepos
             // Labels and counts are initialized
 
             var documents = _context.Documents.Where(d => d.WorkspaceId == workspaceId && d.IsDeleted == false);
-            var draftdocuments = documents.Where(r => r.Status == Configurations.Enums.DocumentStatus.Draft);
-            var sentdocuments = documents.Where(r => r.Status == Configurations.Enums.DocumentStatus.Sent);
-            var viewdocuments = documents.Where(r => r.Status == Configurations.Enums.DocumentStatus.Viewed);
-            var revisedocuments = documents.Where(r => r.Status == Configurations.Enums.DocumentStatus.RevisionRequest);
+            var draftdocuments = documents.Where(r => r.Status == DocumentStatus.Draft);
+            var sentdocuments = documents.Where(r => r.Status == DocumentStatus.Sent);
+            var viewdocuments = documents.Where(r => r.Status == DocumentStatus.Viewed);
+            var revisedocuments = documents.Where(r => r.Status == DocumentStatus.RevisionRequest);
 
-            var completeddocuments = documents.Where(r => r.Status == Configurations.Enums.DocumentStatus.Completed);
-            var declineddocuments = documents.Where(r => r.Status == Configurations.Enums.DocumentStatus.Declined);
-            var cancelleddocuments = documents.Where(r => r.Status == Configurations.Enums.DocumentStatus.Cancelled);
-            var expireddocuments = documents.Where(r => r.Status == Configurations.Enums.DocumentStatus.Expired);
+            var completeddocuments = documents.Where(r => r.Status == DocumentStatus.Completed);
+            var declineddocuments = documents.Where(r => r.Status == DocumentStatus.Declined);
+            var cancelleddocuments = documents.Where(r => r.Status == DocumentStatus.Cancelled);
+            var expireddocuments = documents.Where(r => r.Status == DocumentStatus.Expired);
 
             List<int> draftCounts = new List<int>();
             List<int> sentCounts = new List<int>();

@@ -1,11 +1,9 @@
 using e_signature_dotnet.Configurations.DataAccess;
-using e_signature_dotnet.Configurations.MapperService;
 using e_signature_dotnet.src.DTO.BillingsDto;
 using e_signature_dotnet.Models;
 using e_signature_dotnet.src.Repositories.BillingRepositories;
 using e_signature_dotnet.Utils;
 using e_signature_dotnet.Utils.Mails;
-using e_signature_dotnet.Utils.Responses;
 using e_signature_dotnet.Utils.TokenClaims;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.AspNetCore.Hosting;
@@ -15,6 +13,7 @@ using Microsoft.Extensions.Configuration;
 using e_signature_dotnet.EmailTemplates;
 using e_signature_dotnet.Configurations.Enums;
 using e_signature_dotnet.src.Utils.PaymentCards;
+using CardEnums = e_signature_dotnet.src.Configurations.Enums.CardEnums;
 using e_signature_dotnet.src.Models;
 
 namespace e_signature_dotnet.src.Services.BillingServices;
@@ -116,13 +115,15 @@ public class BillingService : IBillingService
 
             //Date Validation
             string inputDateString = subscribePlanDto.ExpirationDate;
-            if (DateTime.TryParseExact(inputDateString, "MM/yy", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var expirationDate))
+            if (!DateTime.TryParseExact(inputDateString, "MM/yy", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var expirationDate)
+                || expirationDate > DateTime.UtcNow.AddYears(10))
             {
-                DateTime maxDate = DateTime.UtcNow.AddYears(10);
-                if (expirationDate > maxDate)
-                {
-                    return new ResponseType { StatusCode = 409, Message = "Invalid date format." };
-                }
+                return new ResponseType { StatusCode = 409, Message = "Invalid date format." };
+            }
+            // A card is valid through the last day of its expiry month.
+            if (expirationDate.AddMonths(1) <= DateTime.UtcNow)
+            {
+                return new ResponseType { StatusCode = 409, Message = "Card has expired." };
             }
 
             if (user != null)
@@ -145,6 +146,10 @@ public class BillingService : IBillingService
                         StripeCustomerId = subscribePlanDto.StripeCustomerId,
                         StripeTransactionId = subscribePlanDto.StripePaymentId
                     };
+
+                    // The account owner pays; a first payment subscribes, a later one renews.
+                    var owner = parentId == user.Id ? user : await _repository.GetUsersAsync(parentId.Value);
+                    owner.SubscriptionStatus = await _repository.GetLatestPaymentAsync(owner.Id) == null ? SubscriptionStatus.Subscribed : SubscriptionStatus.Renewed;
 
                     //Add Billing
                     await _repository.AddPaymentAsync(payment);

@@ -4,7 +4,6 @@ using Microsoft.EntityFrameworkCore;
 using e_signature_dotnet.Configurations.DataAccess;
 using e_signature_dotnet.Models;
 using e_signature_dotnet.src.DTO.PaymentDto;
-using e_signature_dotnet.src.DTO.UserDto;
 using e_signature_dotnet.Utils;
 using e_signature_dotnet.Utils.TokenClaims;
 namespace e_signature_dotnet.src.Services.PaymentServices

@@ -1,5 +1,4 @@
 using e_signature_dotnet.Models;
-using e_signature_dotnet.src.Data;
 using e_signature_dotnet.src.DTO.PlanDto;
 using e_signature_dotnet.src.Utils;
 using Microsoft.AspNetCore.Mvc;

@@ -1,7 +1,7 @@
 using e_signature_dotnet.Configurations.DataAccess;
 using e_signature_dotnet.Models;
 using e_signature_dotnet.src.DTO.PlanDto;
-using e_signature_dotnet.src.PlanModel;
+using e_signature_dotnet.Utils;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 
@@ -30,7 +30,7 @@ public class PlanService : ControllerBase, IPlanService
             // All plans go in one SaveChangesAsync call, so either every update is written or none
             // is.
             await _dbContext.SaveChangesAsync();
-            return Ok(new ResponseModel<String>("Plans updated successfully"));
+            return Ok(new Response<String>("Plans updated successfully"));
         }
         catch (Exception e)
         {

@@ -1,5 +1,4 @@
 using e_signature_dotnet.Configurations.Enums;
-using e_signature_dotnet.src.DTO.ReportDto;
 using static System.Net.Mime.MediaTypeNames;
 
 namespace e_signature_dotnet.src.Services.ReportServices

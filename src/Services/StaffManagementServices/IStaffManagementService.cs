@@ -1,6 +1,5 @@
 using AutoMapper;
 using e_signature_dotnet.DTO;
-using e_signature_dotnet.DTO.ViewUserDto;
 using e_signature_dotnet.Models;
 using e_signature_dotnet.src.DTO.StaffManagementDto;
 using e_signature_dotnet.Utils;

@@ -11,6 +11,7 @@ using e_signature_dotnet.src.DTO.StaffManagementDto;
 using e_signature_dotnet.src.EmailTemplates;
 using e_signature_dotnet.src.Models;
 using e_signature_dotnet.src.Services.Auth;
+using e_signature_dotnet.src.Services.Common;
 using e_signature_dotnet.Utils;
 using e_signature_dotnet.Utils.TokenClaims;
 using Hangfire.Annotations;
@@ -29,24 +30,29 @@ public class StaffManagementService : ControllerBase, IStaffManagementService
     private readonly IForgetPassword _forgetPassword;
     private readonly IJwtToken _jwtToken;
     private readonly IWebHostEnvironment _environment;
+    private readonly ExtractParentService _extractParentService;
 
     public StaffManagementService(DatabaseContext dbContext, IConfiguration configuration,
-        IForgetPassword forgetPassword, IJwtToken jwtToken, IWebHostEnvironment environment)
+        IForgetPassword forgetPassword, IJwtToken jwtToken, IWebHostEnvironment environment,
+        ExtractParentService extractParentService)
     {
         _dbContext = dbContext;
         _configuration = configuration;
         _forgetPassword = forgetPassword;
         _jwtToken = jwtToken;
         _environment = environment;
+        _extractParentService = extractParentService;
     }
 
    public async Task<ActionResult<IEnumerable<GetStaffManagementDto>>> GetStaffManagementListAsync(int userId, int pageNo, int pageSize)
     {
         var skipCount = pageNo * pageSize;
+        // Staff are filed under the account owner (see CreateStaffManagementAsync).
+        var parentId = await _extractParentService.GetParentIdAsync(userId);
 
        // Fetch Users
        var users = await _dbContext.Users
-           .Where(x => x.ParentId == userId)
+           .Where(x => x.ParentId == parentId)
            .ToListAsync();
 
        var staffList = new List<GetStaffManagementDto>();
@@ -85,7 +91,7 @@ public class StaffManagementService : ControllerBase, IStaffManagementService
            .Take(pageSize)
            .ToList();
 
-       var totalCount = _dbContext.Users.Where(x => x.ParentId == userId).Count();
+       var totalCount = _dbContext.Users.Where(x => x.ParentId == parentId).Count();
 
        var hasNextPage = totalCount > skipCount + pageSize;
 
@@ -141,7 +147,7 @@ public class StaffManagementService : ControllerBase, IStaffManagementService
             return dto;
         }
 
-        return Ok(new { message = "Staff not found." });
+        return NotFound(new { message = "Staff not found." });
     }
 
     public async Task<IActionResult> CreateStaffManagementAsync(CreateStaffManagmentDto request)
@@ -236,16 +242,9 @@ public class StaffManagementService : ControllerBase, IStaffManagementService
 
    public async Task<IActionResult> DeleteStaffManagementAsync([FromBody] int id)
     {
-        var user = await _dbContext.Users.FindAsync(id);
-        if (user == null)
-        {
-            return NotFound(new { message = "No such Staff  found" });
-        }
-
-        _dbContext.Users.Remove(user);
-        await _dbContext.SaveChangesAsync();
-
-        return Ok(new { message = "Staff deleted successfully" });
+        // Only the owner's staff, with their signatures, as the bulk delete does.
+        var result = await Delete(new List<int> { id });
+        return StatusCode(result.StatusCode, new { message = result.Message });
     }
 
     private string CreateToken()
@@ -268,7 +267,7 @@ public class StaffManagementService : ControllerBase, IStaffManagementService
         var transaction = await _dbContext.Database.BeginTransactionAsync();
         try
         {
-            var userId = _jwtToken.ExtractUserId();
+            var parentId = await _extractParentService.GetParentIdAsync(_jwtToken.ExtractUserId());
 
             var usersToRemove = new List<User>();
 
@@ -277,7 +276,7 @@ public class StaffManagementService : ControllerBase, IStaffManagementService
             {
                 var user = await _dbContext.Users
                     .Include(u => u.Role)
-                    .Where(u => u.Id == id && u.ParentId == userId)
+                    .Where(u => u.Id == id && u.ParentId == parentId)
                     .FirstOrDefaultAsync();
 
                 if (user != null)
@@ -350,9 +349,9 @@ public class StaffManagementService : ControllerBase, IStaffManagementService
             adminUrl + "/auth/accept-invitation?token=",
             token,
             "&name=",
-            name,
+            Uri.EscapeDataString(name ?? ""),
             "&email=",
-            email
+            Uri.EscapeDataString(email ?? "")
         ];
 
         var url = string.Concat(urls);

@@ -1,5 +1,4 @@
 using e_signature_dotnet.Models;
-using e_signature_dotnet.src.DTO.SubscriberDTO;
 using e_signature_dotnet.src.DTO.SubscriberDto;
 using e_signature_dotnet.src.DTO.ViewUserDto;
 

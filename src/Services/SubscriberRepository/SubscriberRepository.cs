@@ -2,7 +2,6 @@ using e_signature_dotnet.Configurations.DataAccess;
 using e_signature_dotnet.Models;
 using e_signature_dotnet.src.Configurations.Enums;
 using e_signature_dotnet.src.DTO.SubscriberDto;
-using e_signature_dotnet.src.DTO.SubscriberDTO;
 using e_signature_dotnet.src.DTO.ViewUserDto;
 using e_signature_dotnet.src.DTO.OrganizationsDTO;
 using e_signature_dotnet.src.EmailTemplates;
@@ -72,21 +71,11 @@ public class SubscriberRepository : ISubscriberRepository
         {
             user = user.Where(x => x.Email.ToLower().Contains(email.ToLower()));
         }
-        if (!string.IsNullOrEmpty(status))
+        // Parsing ignores case, so "blocked" and "Blocked" match the same enum member. A status
+        // that does not parse as a UserStatus name applies no filter.
+        if (!string.IsNullOrEmpty(status) && Enum.TryParse(status, true, out UserStatus parsedStatus))
         {
-            UserStatus? userStatus;
-            // Parsing ignores case, so "blocked" and "Blocked" match the same enum member.
-            if (Enum.TryParse(status, true, out UserStatus parsedStatus))
-            {   
-                userStatus = parsedStatus;            
-            }
-            else
-            {
-                userStatus = null;
-            }
-            // A status that does not parse as a UserStatus name leaves userStatus null. The filter
-            // then compares against null instead of being skipped.
-            user = user.Where(x=> x.stringEnum == userStatus);
+            user = user.Where(x=> x.stringEnum == parsedStatus);
         }
         // Counts the filtered rows before paging, so the totals describe the whole result and not
         // just one page.
@@ -129,10 +118,10 @@ public class SubscriberRepository : ISubscriberRepository
             PhoneNumber= user.PhoneNumber,
             Email= user.Email,
             Status=user.Status.ToString(),
-            ProfileImage= user.ImageProfile == "" ? "https://ui-avatars.com/api/?name=" + user.FirstName + user.LastName : await _googleStorage.GetSignedUrlAsync(user.ImageProfile, 30),
+            ProfileImage= string.IsNullOrEmpty(user.ImageProfile) ? "https://ui-avatars.com/api/?name=" + user.FirstName + user.LastName : await _googleStorage.GetSignedUrlAsync(user.ImageProfile, 30),
             coverPhoto= user.CoverImage == null ? null : user.CoverImage.Image,
             coverPhotoType= user.CoverImage ==null ? null : user.CoverImage.ImageType.ToString(),
-            coverColor= user.CustomCoverColor =="" ? "#000000" : user.CustomCoverColor,
+            coverColor= string.IsNullOrEmpty(user.CustomCoverColor) ? "#000000" : user.CustomCoverColor,
             CountryCode=user.CountryCode,
             Organizations=new List<OrganizationDto>()
         };
@@ -177,7 +166,8 @@ public class SubscriberRepository : ISubscriberRepository
                 PhoneNumber = subscriber.PhoneNumber,
                 Email=subscriber.Email,
                 Status = UserStatus.Active,
-                UserRoleId = userRole.Id
+                UserRoleId = userRole.Id,
+                CreatedAt = DateTime.UtcNow
             };
             _context.Users.Add(user);
             // Saved first so the user has a database Id before the token is generated and the
@@ -238,11 +228,10 @@ public class SubscriberRepository : ISubscriberRepository
     {
         try
         {
-            // The record is looked up by the Id in the DTO, not by the id parameter.
-            var user = await _context.Users.FindAsync(updatedSubscriber.Id);
+            var user = await _context.Users.FindAsync(id);
             if (user == null) throw new ArgumentException("User not found");
-
-            user.Id = updatedSubscriber.Id;
+            if (updatedSubscriber.Email != null && await _context.Users.AnyAsync(u => u.Email == updatedSubscriber.Email && u.Id != id))
+                throw new InvalidOperationException("Email already taken.");
 
             // A null field in the DTO keeps the stored value, so callers send only the fields they
             // want changed.
@@ -255,7 +244,7 @@ public class SubscriberRepository : ISubscriberRepository
             _context.Users.Update(user);
 
             // Only the first organization owned by the user is updated.
-            var res = await _context.Organizations.Where(o => o.UserId == updatedSubscriber.Id).FirstOrDefaultAsync();
+            var res = await _context.Organizations.Where(o => o.UserId == id).FirstOrDefaultAsync();
             if(res != null)
             {
                 res.Name = updatedSubscriber.OrgName == null ? res.Name : updatedSubscriber.OrgName;
@@ -283,14 +272,18 @@ public class SubscriberRepository : ISubscriberRepository
             if (user != null)
             {
                 // Only "active" and "blocked" (ignoring case) change the status. Any other value
-                // still saves and returns true with the status unchanged.
+                // changes nothing and returns false.
                 if (updateSubscriberStatus.Status.ToLower() == "active")
                 {
                     user.Status = UserStatus.Active;
                 }
-                if (updateSubscriberStatus.Status.ToLower() == "blocked")
+                else if (updateSubscriberStatus.Status.ToLower() == "blocked")
                 {
                     user.Status = UserStatus.Blocked;
+                }
+                else
+                {
+                    return false;
                 }
                 _context.Users.Update(user);
                 await _context.SaveChangesAsync();

@@ -2,7 +2,6 @@ using System.ComponentModel.DataAnnotations;
 using e_signature_dotnet.Configurations.DataAccess;
 using e_signature_dotnet.Models;
 using e_signature_dotnet.src.DTO.StaffManagementDto;
-using e_signature_dotnet.Services.AccountService;
 using e_signature_dotnet.src.Services.StaffManagementServices;
 using e_signature_dotnet.Utils;
 using Microsoft.AspNetCore.Authorization;
@@ -13,7 +12,7 @@ namespace e_signature_dotnet.src.Controllers.AdminControllers.StaffManagementsCo
 {
     [Route("api")]
     [ApiController]
-    [Authorize]
+    [Authorize(Roles = "Admin,Admin Staff")]
     public class StaffManagementController : Controller
     {
         private readonly DatabaseContext _context;
@@ -56,6 +55,10 @@ namespace e_signature_dotnet.src.Controllers.AdminControllers.StaffManagementsCo
         public async Task<object> UpdateRole(int id, UpdateStaffManagmentDto user)
         {
             User? existingUser = _context.Users.Where(x => x.Id == id).FirstOrDefault();
+            if (existingUser == null)
+            {
+                return NotFound(new { message = "Staff not found." });
+            }
             existingUser.FirstName = user.FirstName;
             existingUser.LastName = user.LastName;
             existingUser.RoleId = user.RoleId;
