@@ -1,6 +1,5 @@
 using System.IO.Compression;
 using CsvHelper;
-using CsvHelper.Configuration;
 using e_signature_dotnet.Configurations.DataAccess;
 using e_signature_dotnet.Configurations.Enums;
 using e_signature_dotnet.Models;
@@ -864,11 +863,12 @@ namespace e_signature_dotnet.src.Repositories.ReportRepos
                     var startDateTime = _timezoneHelper.ConvertToLocalTime(currentDate, timezone);
                     var formattedDate = startDateTime.ToString(_timezoneHelper.ConvertToDotNetDateFormat(dateformat));
 
-                    // Add the date and document count to the list of objects
-                    csvData.Add(new
+                    // Add the date and document count to the list of objects (keyed by column name,
+                    // the row shape CsvWriter takes without a [CsvRecord] type)
+                    csvData.Add(new Dictionary<string, object>
                     {
-                        Date = formattedDate,
-                        Total = count
+                        ["Date"] = formattedDate,
+                        ["Total"] = count
                     });
                 }
                 var csvfile = WriteCsv(csvData);
@@ -888,15 +888,13 @@ namespace e_signature_dotnet.src.Repositories.ReportRepos
 
         private string WriteCsv(IEnumerable<object> data)
         {
-            var config = new CsvConfiguration(CultureInfo.InvariantCulture)
-            {
-                Delimiter = ","
-            };
-
+            // Comma separated, invariant culture (CsvWriterOptions.Default); disposing the writer
+            // flushes it into stringWriter.
             using var stringWriter = new StringWriter();
-            using var csvWriter = new CsvWriter(stringWriter, config, false);
-
-            csvWriter.WriteRecords(data);
+            using (var csvWriter = CsvWriter.Create(stringWriter, CsvWriterOptions.Default, true))
+            {
+                csvWriter.WriteRecords(data);
+            }
 
             return stringWriter.ToString();
         }
@@ -910,7 +908,7 @@ namespace e_signature_dotnet.src.Repositories.ReportRepos
             foreach (var pair in dict)
             {
                 string filePath = Path.Combine(tempDir, $"{pair.Key}.csv");
-                File.WriteAllText(filePath, pair.Value);
+                System.IO.File.WriteAllText(filePath, pair.Value);
             }
 
             // Compress the directory containing the files
@@ -918,7 +916,7 @@ namespace e_signature_dotnet.src.Repositories.ReportRepos
             ZipFile.CreateFromDirectory(tempDir, zipFilePath);
             byte[] zipBytes = System.IO.File.ReadAllBytes(zipFilePath);
             Directory.Delete(tempDir, true);
-            File.Delete(zipFilePath);
+            System.IO.File.Delete(zipFilePath);
             return zipBytes;
         }
     }
