@@ -18,7 +18,7 @@ namespace e_signature_dotnet.src.Controllers.AdminControllers
         }
 
         [HttpGet]
-        public async Task<object> DashBoardsStats(string type)
+        public async Task<object> DashBoardsStats(string? type)
         {
             var res = await _adminDashboardService.DashBoardsStats(type);
             return StatusCode(res.StatusCode, res);

@@ -5,18 +5,18 @@ namespace e_signature_dotnet.src.DTO.BillingsDto
     public class SubscribePlanDto
     {
         public int PlanId { get; set; }
-        public string CardNumber { get; set; }
+        public string? CardNumber { get; set; }
         // "MM/yy"
-        public string ExpirationDate { get; set; }
-        public string Cvv { get; set; }
-        public string CardHolderName { get; set; }
-        public string StripeCustomerId { get; set; }
-        public string StripePaymentId { get; set; }
-        public string Country { get; set; }
-        public string State { get; set; }
-        public string City { get; set; }
-        public string Address1 { get; set; }
-        public string Address2 { get; set; }
+        public string? ExpirationDate { get; set; }
+        public string? Cvv { get; set; }
+        public string? CardHolderName { get; set; }
+        public string? StripeCustomerId { get; set; }
+        public string? StripePaymentId { get; set; }
+        public string? Country { get; set; }
+        public string? State { get; set; }
+        public string? City { get; set; }
+        public string? Address1 { get; set; }
+        public string? Address2 { get; set; }
     }
 
     public class ViewAllPackagesDto

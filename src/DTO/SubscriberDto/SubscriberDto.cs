@@ -6,7 +6,7 @@ namespace e_signature_dotnet.src.DTO.SubscriberDto
     {
         public string FirstName { get; set; }
         public string LastName { get; set; }
-        public string PhoneNumber { get; set; }
+        public string? PhoneNumber { get; set; }
         public string Email { get; set; }
     }
 

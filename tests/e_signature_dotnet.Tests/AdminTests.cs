@@ -1,0 +1,268 @@
+using System.Net;
+using System.Net.Http.Json;
+using e_signature_dotnet.Configurations.DataAccess;
+using e_signature_dotnet.Configurations.Enums;
+using e_signature_dotnet.Models;
+using e_signature_dotnet.src.Configurations.Enums;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json.Linq;
+
+namespace e_signature_dotnet.Tests;
+
+[Collection("app")]
+public class AdminTests(AppFactory factory)
+{
+    // ---- admin side ----
+
+    [Fact]
+    public async Task DashboardStatsForEachPeriod()
+    {
+        var (_, admin) = await TestUsers.CreateAsync(factory, "Admin");
+        foreach (var type in new[] { "daily", "weekly", "monthly", "quarterly", "yearly", "" })
+        {
+            var data = (await GetJson(admin, $"/api/admin-dashboard?type={type}"))["data"]!;
+            Assert.True((int)data["activeUsers"]! >= 1);
+            Assert.Equal(JTokenType.Array, data["revenueStats"]!.Type);
+            Assert.Equal(JTokenType.Array, data["subscriberStats"]!.Type);
+        }
+        var unknown = (await GetJson(admin, "/api/admin-dashboard?type=week"))["data"]!;
+        Assert.Equal(JTokenType.Null, unknown["countryStats"]!.Type);
+    }
+
+    [Fact]
+    public async Task RevenueMonthsComeInCalendarOrderWithRenewalsDue()
+    {
+        var (user, admin) = await TestUsers.CreateAsync(factory, "Admin");
+        var now = DateTime.UtcNow;
+        await Db(async db =>
+        {
+            foreach (var months in new[] { 1, 2, 4 })
+                db.Payments.Add(new Payment { UserId = user.Id, PlanId = 1, Amount = 1, Status = PaymentStatus.Paid, CreatedAt = now.AddMonths(-months), StartDate = now.AddMonths(-months), EndDate = now.AddMonths(-months + 1) });
+            await db.SaveChangesAsync();
+        });
+        var stats = (JArray)(await GetJson(admin, "/api/admin-dashboard?type=yearly"))["data"]!["revenueStats"]!;
+        var keys = stats.Select(r => (int)r["year"]! * 12 + DateTime.ParseExact((string)r["month"]!, "MMMM", null).Month).ToList();
+        Assert.Equal(keys.Order(), keys);
+        var dueMonth = now.AddMonths(-1);
+        var due = stats.Single(r => (int)r["year"]! == dueMonth.Year && (string)r["month"]! == dueMonth.ToString("MMMM"));
+        Assert.True((decimal)due["expectedRevenue"]! >= 1);
+        Assert.Equal(stats.ToString(), (await GetJson(admin, "/api/admin-dashboard?type=yearly"))["data"]!["revenueStats"]!.ToString());
+    }
+
+    [Fact]
+    public async Task PlansAreListedAndRepriced()
+    {
+        var (_, admin) = await TestUsers.CreateAsync(factory, "Admin");
+        var monthly = (await GetArray(admin, "/api/plans")).Single(p => (int)p["id"]! == 1);
+        var price = (decimal)monthly["price"]!;
+        Assert.Equal(HttpStatusCode.OK, (await admin.PutAsJsonAsync("/api/plans", new[] { new { id = 1, price = price + 1 } })).StatusCode);
+        Assert.Equal(price + 1, (decimal)(await GetArray(admin, "/api/plans")).Single(p => (int)p["id"]! == 1)["price"]!);
+        await admin.PutAsJsonAsync("/api/plans", new[] { new { id = 1, price } });
+    }
+
+    [Fact]
+    public async Task RepricingNeedsKnownPlans()
+    {
+        var (_, admin) = await TestUsers.CreateAsync(factory, "Admin");
+        Assert.Equal(HttpStatusCode.BadRequest, (await admin.PutAsJsonAsync("/api/plans", new[] { new { id = 999, price = 1 } })).StatusCode);
+        Assert.Contains("No Record", await (await admin.PutAsJsonAsync("/api/plans", Array.Empty<object>())).Content.ReadAsStringAsync());
+    }
+
+    [Fact]
+    public async Task StripeKeysAreSavedAndRead()
+    {
+        var (_, admin) = await TestUsers.CreateAsync(factory, "Admin");
+        var key = "pk_test_" + Guid.NewGuid().ToString("N");
+        Assert.Equal(HttpStatusCode.OK, (await admin.PostAsJsonAsync("/api/StripeSetting", new { stripePublicKey = key, stripePrivateKey = "sk_test_x" })).StatusCode);
+        Assert.Equal(key, (string)(await GetJson(admin, "/api/StripeSetting"))["stripePublicKey"]!);
+    }
+
+    [Fact]
+    public async Task AdminRoutesRefuseUsersAndBillingRefusesAdmins()
+    {
+        var (_, user) = await TestUsers.CreateAsync(factory);
+        var (_, admin) = await TestUsers.CreateAsync(factory, "Admin");
+        foreach (var path in new[] { "/api/admin-dashboard?type=daily", "/api/plans", "/api/subscribers/getAll", "/api/admin/payments" })
+            Assert.Equal(HttpStatusCode.Forbidden, (await user.GetAsync(path)).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await user.PostAsJsonAsync("/api/StripeSetting", new { stripePublicKey = "a", stripePrivateKey = "b" })).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await admin.GetAsync("/api/billing")).StatusCode);
+    }
+
+    [Fact]
+    public async Task SubscriberIsCreatedWithInvitationViewedAndListed()
+    {
+        var (_, admin) = await TestUsers.CreateAsync(factory, "Admin");
+        var email = $"sub+{Guid.NewGuid():N}@example.com";
+        Assert.Equal(HttpStatusCode.OK, (await admin.PostAsJsonAsync("/api/subscribers", new { firstName = "Sam", lastName = "Sub", email })).StatusCode);
+        Assert.Contains("/auth/accept-invitation?token=", await MailTo(email));
+        Assert.Equal(HttpStatusCode.BadRequest, (await admin.PostAsJsonAsync("/api/subscribers", new { firstName = "Sam", lastName = "Again", email })).StatusCode);
+
+        var row = (await GetJson(admin, $"/api/subscribers/getAll?Email={Uri.EscapeDataString(email)}&firstName=SA&status=active"))["recentDocs"]!.Single();
+        var view = await GetJson(admin, $"/api/subscribers/{row["id"]}");
+        Assert.Equal("MyOrganization", (string)view["organizations"]![0]!["name"]!);
+        Assert.StartsWith("https://ui-avatars.com/", (string)view["profileImage"]!);
+        // An unknown status applies no filter rather than an impossible one.
+        Assert.Single((await GetJson(admin, $"/api/subscribers/getAll?Email={Uri.EscapeDataString(email)}&status=nonsense"))["recentDocs"]!);
+    }
+
+    [Fact]
+    public async Task SubscriberIsEditedBlockedActivatedAndDeleted()
+    {
+        var (_, admin) = await TestUsers.CreateAsync(factory, "Admin");
+        var (sub, _) = await TestUsers.CreateAsync(factory);
+        var (other, _) = await TestUsers.CreateAsync(factory);
+
+        // The route names the subscriber; the id in the body is not used.
+        Assert.Equal(HttpStatusCode.OK, (await admin.PutAsJsonAsync($"/api/subscribers/{sub.Id}", new { id = other.Id, firstName = "Edited" })).StatusCode);
+        Assert.Equal("Edited", (string)(await GetJson(admin, $"/api/subscribers/{sub.Id}"))["firstName"]!);
+        Assert.Equal("Test", (string)(await GetJson(admin, $"/api/subscribers/{other.Id}"))["firstName"]!);
+        Assert.Equal(HttpStatusCode.Conflict, (await admin.PutAsJsonAsync($"/api/subscribers/{sub.Id}", new { email = other.Email })).StatusCode);
+
+        Assert.Equal(HttpStatusCode.OK, (await admin.PutAsJsonAsync("/api/subscribers/update-subscriber-status", new { userId = sub.Id, status = "blocked" })).StatusCode);
+        Assert.Equal("Blocked", (string)(await GetJson(admin, $"/api/subscribers/{sub.Id}"))["status"]!);
+        Assert.Equal(HttpStatusCode.Conflict, (await admin.PutAsJsonAsync("/api/subscribers/update-subscriber-status", new { userId = sub.Id, status = "frozen" })).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await admin.PutAsJsonAsync("/api/subscribers/update-subscriber-status", new { userId = sub.Id, status = "Active" })).StatusCode);
+
+        var delete = new HttpRequestMessage(HttpMethod.Delete, "/api/subscribers") { Content = JsonContent.Create(new[] { sub.Id, other.Id }) };
+        Assert.Equal(HttpStatusCode.OK, (await admin.SendAsync(delete)).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await admin.GetAsync($"/api/subscribers/{other.Id}")).StatusCode);
+    }
+
+    [Fact]
+    public async Task PaymentsAreListedWithFilters()
+    {
+        var (_, admin) = await TestUsers.CreateAsync(factory, "Admin");
+        var (user, client) = await TestUsers.CreateAsync(factory);
+        await Subscribe(client, 2);
+        var today = DateTime.UtcNow.ToString("yyyy-MM-dd");
+        var page = await GetJson(admin, $"/api/admin/payments?email={user.Email!.ToUpper()}&packageType=yearly&startDate={today}&endDate={today}");
+        Assert.Equal("Yearly", (string)page["paginatedResponse"]!.Single()["packageType"]!);
+        Assert.Equal(0, (int)(await GetJson(admin, $"/api/admin/payments?email={user.Email}&packageType=monthly"))["totalRecords"]!);
+        Assert.Equal(0, (int)(await GetJson(admin, $"/api/admin/payments?email={user.Email}&startDate=2000-01-01&endDate=2000-01-02"))["totalRecords"]!);
+    }
+
+    // ---- billing, as a User ----
+
+    [Fact]
+    public async Task PlansAndCurrentPackage()
+    {
+        var (_, client) = await TestUsers.CreateAsync(factory);
+        var data = (await GetJson(client, "/api/billing"))["data"]!;
+        Assert.Equal("Monthly", (string)data["finalResult"]!["monthly"]![0]!["name"]!);
+        Assert.Equal("", (string)data["currentPackage"]!);
+        await Subscribe(client, 1);
+        Assert.Equal(1, (int)(await GetJson(client, "/api/billing"))["data"]!["currentPackage"]!);
+    }
+
+    [Fact]
+    public async Task ChoosingAPlanStoresPaymentAndCardAndMailsAReceipt()
+    {
+        var (user, client) = await TestUsers.CreateAsync(factory);
+        var reply = await Subscribe(client, 1, "4000056655665556");
+        Assert.Equal("VisaCard 5556", (string)reply["data"]!["paymentType"]!);
+        var payment = await Db(db => db.Payments.SingleAsync(p => p.UserId == user.Id));
+        Assert.Equal(PaymentStatus.Paid, payment.Status);
+        Assert.InRange((payment.EndDate - payment.StartDate).TotalDays, 29.9, 30.1);
+        Assert.Equal("Austin", (await Db(db => db.billingInfos.SingleAsync(b => b.UserId == user.Id))).City);
+        var mail = await MailTo(user.Email!);
+        Assert.Contains($"<td>{payment.TransactionId}</td>", mail);
+        Assert.Contains("<td>VisaCard 5556</td>", mail);
+    }
+
+    [Fact]
+    public async Task ChoosingAPlanRejectsBadCardsDatesAndPlans()
+    {
+        var (user, client) = await TestUsers.CreateAsync(factory);
+        Assert.Equal(409, (int)(await Subscribe(client, 1, "1234567812345678"))["statusCode"]!);
+        Assert.Equal(409, (int)(await Subscribe(client, 1, expiry: "13/30"))["statusCode"]!);
+        Assert.Equal("Card has expired.", (string)(await Subscribe(client, 1, expiry: "01/20"))["message"]!);
+        Assert.Equal(404, (int)(await Subscribe(client, 999))["statusCode"]!);
+        Assert.False(await Db(db => db.Payments.AnyAsync(p => p.UserId == user.Id)));
+    }
+
+    [Fact]
+    public async Task StaffPaysForTheAccountOwner()
+    {
+        var (owner, ownerClient) = await TestUsers.CreateAsync(factory);
+        var (staff, staffClient) = await TestUsers.CreateAsync(factory, "User Staff");
+        await Db(db => db.Users.Where(u => u.Id == staff.Id).ExecuteUpdateAsync(u => u.SetProperty(x => x.ParentId, owner.Id)));
+
+        await Subscribe(staffClient, 2);
+        Assert.Equal(SubscriptionStatus.Subscribed, (await Db(db => db.Users.SingleAsync(u => u.Id == owner.Id))).SubscriptionStatus);
+        await Subscribe(ownerClient, 1);
+        Assert.Equal(SubscriptionStatus.Renewed, (await Db(db => db.Users.SingleAsync(u => u.Id == owner.Id))).SubscriptionStatus);
+        Assert.Equal(2, await Db(db => db.Payments.CountAsync(p => p.UserId == owner.Id)));
+        Assert.Equal(2, (int)(await GetJson(staffClient, "/api/billing/histories"))["data"]!["totalCount"]!);
+    }
+
+    [Fact]
+    public async Task BillingHistoryIsPaged()
+    {
+        var (_, client) = await TestUsers.CreateAsync(factory);
+        Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync("/api/billing/histories")).StatusCode);
+        await Subscribe(client, 1);
+        await Subscribe(client, 2);
+        var data = (await GetJson(client, "/api/billing/histories?pageNo=0&pageSize=1"))["data"]!;
+        Assert.True((bool)data["hasNext"]!);
+        Assert.Equal("Yearly", (string)data["viewAllBillingHistoryDtos"]!.Single()["subscriptionPlan"]!);
+    }
+
+    [Fact]
+    public async Task ActiveBillingShowsThePlanAndCard()
+    {
+        var (_, client) = await TestUsers.CreateAsync(factory);
+        Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync("/api/billing/active")).StatusCode);
+        await Subscribe(client, 2, "5555555555554444", "11/29");
+        var data = (await GetJson(client, "/api/billing/active"))["data"]!;
+        Assert.Equal("Yearly", (string)data["duration"]!);
+        Assert.Equal(4444, (int)data["lastFourDigits"]!);
+        Assert.Equal("11/29", (string)data["cardExpiry"]!);
+    }
+
+    [Fact]
+    public async Task SavedCardIsRemoved()
+    {
+        var (user, client) = await TestUsers.CreateAsync(factory);
+        await Subscribe(client, 1);
+        Assert.Equal(HttpStatusCode.OK, (await client.DeleteAsync("/api/billing/remove-card")).StatusCode);
+        Assert.False(await Db(db => db.billingInfos.AnyAsync(b => b.UserId == user.Id)));
+        Assert.Equal(HttpStatusCode.Conflict, (await client.DeleteAsync("/api/billing/remove-card")).StatusCode);
+    }
+
+    // ---- helpers ----
+
+    private static async Task<JObject> Subscribe(HttpClient client, int planId, string card = "4242424242424242", string expiry = "12/30")
+    {
+        var response = await client.PostAsJsonAsync("/api/billing/choose-plan", new { planId, cardNumber = card, expirationDate = expiry, cvv = "123", cardHolderName = "Test User", city = "Austin", country = "US" });
+        return JObject.Parse(await response.Content.ReadAsStringAsync());
+    }
+
+    private static async Task<JObject> GetJson(HttpClient client, string path) => JObject.Parse(await client.GetStringAsync(path));
+
+    private static async Task<JArray> GetArray(HttpClient client, string path) => JArray.Parse(await client.GetStringAsync(path));
+
+    private async Task<T> Db<T>(Func<DatabaseContext, Task<T>> work)
+    {
+        using var scope = factory.Services.CreateScope();
+        return await work(scope.ServiceProvider.GetRequiredService<DatabaseContext>());
+    }
+
+    private async Task Db(Func<DatabaseContext, Task> work) => await Db(async db => { await work(db); return 0; });
+
+    // The newest mail the SMTP stand-in wrote for an address, from the folder given to it (--mail).
+    private static async Task<string> MailTo(string email)
+    {
+        var folder = Directory.GetDirectories("/proc").Select(p => Path.Combine(p, "cmdline"))
+            .Select(f => { try { return System.IO.File.ReadAllText(f).Split('\0'); } catch { return Array.Empty<string>(); } })
+            .Where(a => a.Any(x => x.EndsWith("smtp_stub.py")))
+            .Select(a => a[Array.IndexOf(a, "--mail") + 1]).First();
+        for (var i = 0; i < 50; i++)
+        {
+            var file = new DirectoryInfo(folder).GetFiles($"*_{email}.eml").OrderByDescending(f => f.Name).FirstOrDefault();
+            if (file != null) return await System.IO.File.ReadAllTextAsync(file.FullName);
+            await Task.Delay(200);
+        }
+        throw new Xunit.Sdk.XunitException($"no mail to {email}");
+    }
+}
