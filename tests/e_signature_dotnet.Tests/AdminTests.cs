@@ -95,7 +95,7 @@ public class AdminTests(AppFactory factory)
         var (_, admin) = await TestUsers.CreateAsync(factory, "Admin");
         var email = $"sub+{Guid.NewGuid():N}@example.com";
         Assert.Equal(HttpStatusCode.OK, (await admin.PostAsJsonAsync("/api/subscribers", new { firstName = "Sam", lastName = "Sub", email })).StatusCode);
-        Assert.Contains("/auth/accept-invitation?token=", await MailTo(email));
+        Assert.Contains("/auth/accept-invitation?token=", await TestMail.WaitForAsync(email));
         Assert.Equal(HttpStatusCode.BadRequest, (await admin.PostAsJsonAsync("/api/subscribers", new { firstName = "Sam", lastName = "Again", email })).StatusCode);
 
         var row = (await GetJson(admin, $"/api/subscribers/getAll?Email={Uri.EscapeDataString(email)}&firstName=SA&status=active"))["recentDocs"]!.Single();
@@ -165,7 +165,7 @@ public class AdminTests(AppFactory factory)
         Assert.Equal(PaymentStatus.Paid, payment.Status);
         Assert.InRange((payment.EndDate - payment.StartDate).TotalDays, 29.9, 30.1);
         Assert.Equal("Austin", (await Db(db => db.billingInfos.SingleAsync(b => b.UserId == user.Id))).City);
-        var mail = await MailTo(user.Email!);
+        var mail = await TestMail.WaitForAsync(user.Email!);
         Assert.Contains($"<td>{payment.TransactionId}</td>", mail);
         Assert.Contains("<td>VisaCard 5556</td>", mail);
     }
@@ -249,20 +249,4 @@ public class AdminTests(AppFactory factory)
     }
 
     private async Task Db(Func<DatabaseContext, Task> work) => await Db(async db => { await work(db); return 0; });
-
-    // The newest mail the SMTP stand-in wrote for an address, from the folder given to it (--mail).
-    private static async Task<string> MailTo(string email)
-    {
-        var folder = Directory.GetDirectories("/proc").Select(p => Path.Combine(p, "cmdline"))
-            .Select(f => { try { return System.IO.File.ReadAllText(f).Split('\0'); } catch { return Array.Empty<string>(); } })
-            .Where(a => a.Any(x => x.EndsWith("smtp_stub.py")))
-            .Select(a => a[Array.IndexOf(a, "--mail") + 1]).First();
-        for (var i = 0; i < 50; i++)
-        {
-            var file = new DirectoryInfo(folder).GetFiles($"*_{email}.eml").OrderByDescending(f => f.Name).FirstOrDefault();
-            if (file != null) return await System.IO.File.ReadAllTextAsync(file.FullName);
-            await Task.Delay(200);
-        }
-        throw new Xunit.Sdk.XunitException($"no mail to {email}");
-    }
 }
