@@ -142,6 +142,55 @@ public class AdminTests(AppFactory factory)
         Assert.Equal(0, (int)(await GetJson(admin, $"/api/admin/payments?email={user.Email}&startDate=2000-01-01&endDate=2000-01-02"))["totalRecords"]!);
     }
 
+    [Fact]
+    public async Task StaffAreInvitedListedViewedEditedAndDeleted()
+    {
+        var (admin, client) = await TestUsers.CreateAsync(factory, "Admin");
+        var roleId = await NewRole(admin.Id);
+        var emails = new[] { $"staff+{Guid.NewGuid():N}@example.com", $"staff+{Guid.NewGuid():N}@example.com", $"staff+{Guid.NewGuid():N}@example.com" };
+        foreach (var email in emails)
+            Assert.Equal(HttpStatusCode.OK, (await client.PostAsJsonAsync("/api/staffManagement", new { firstName = "Stef", lastName = "Staff", email, roleId })).StatusCode);
+        Assert.Contains("&email=" + Uri.EscapeDataString(emails[0]), await TestMail.WaitForAsync(emails[0]));
+
+        var items = (JArray)(await GetJson(client, "/api/staffManagement"))["items"]!;
+        Assert.Equal(emails.Reverse(), items.Select(i => (string)i["email"]!));
+        var id = (int)items.Last()["id"]!;
+        Assert.Equal(HttpStatusCode.OK, (await client.PutAsJsonAsync($"/api/staffManagement/{id}", new { firstName = "Edited", lastName = "Staff", roleId })).StatusCode);
+        var one = await GetJson(client, $"/api/staffManagement/{id}");
+        Assert.Equal(("Edited", "Admin Staff", "Pending"), ((string)one["firstName"]!, (string)one["userRole"]!, (string)one["invitationStatus"]!));
+
+        Assert.Equal(HttpStatusCode.OK, (await client.DeleteAsync($"/api/staffManagement/{id}")).StatusCode);
+        var many = new HttpRequestMessage(HttpMethod.Delete, "/api/staffManagement") { Content = JsonContent.Create(items.Take(2).Select(i => (int)i["id"]!)) };
+        Assert.Equal(HttpStatusCode.OK, (await client.SendAsync(many)).StatusCode);
+        Assert.Empty((JArray)(await GetJson(client, "/api/staffManagement"))["items"]!);
+    }
+
+    [Fact]
+    public async Task StaffMadeByAStaffMemberBelongToTheAdmin()
+    {
+        var (admin, adminClient) = await TestUsers.CreateAsync(factory, "Admin");
+        var (member, memberClient) = await TestUsers.CreateAsync(factory, "Admin Staff");
+        await Db(db => db.Users.Where(u => u.Id == member.Id).ExecuteUpdateAsync(u => u.SetProperty(x => x.ParentId, admin.Id)));
+        var email = $"staff+{Guid.NewGuid():N}@example.com";
+        await memberClient.PostAsJsonAsync("/api/staffManagement", new { firstName = "New", lastName = "Staff", email, roleId = await NewRole(admin.Id) });
+
+        Assert.Contains(email, (await GetJson(adminClient, "/api/staffManagement")).ToString());
+        var id = (int)((JArray)(await GetJson(memberClient, "/api/staffManagement"))["items"]!).Single(i => (string)i["email"]! == email)["id"]!;
+        var (subscriber, _) = await TestUsers.CreateAsync(factory);
+        Assert.Equal(HttpStatusCode.NotFound, (await memberClient.DeleteAsync($"/api/staffManagement/{subscriber.Id}")).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await memberClient.DeleteAsync($"/api/staffManagement/{id}")).StatusCode);
+    }
+
+    [Fact]
+    public async Task StaffNeedANewEmailARoleAndAKnownId()
+    {
+        var (admin, client) = await TestUsers.CreateAsync(factory, "Admin");
+        Assert.Equal(HttpStatusCode.Conflict, (await client.PostAsJsonAsync("/api/staffManagement", new { firstName = "A", lastName = "B", email = admin.Email, roleId = 1 })).StatusCode);
+        Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsJsonAsync("/api/staffManagement", new { firstName = "A", lastName = "B", email = $"{Guid.NewGuid():N}@example.com", roleId = 0 })).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync("/api/staffManagement/999999")).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await client.PutAsJsonAsync("/api/staffManagement/999999", new { firstName = "A", lastName = "B" })).StatusCode);
+    }
+
     // ---- billing, as a User ----
 
     [Fact]
@@ -237,6 +286,14 @@ public class AdminTests(AppFactory factory)
         var response = await client.PostAsJsonAsync("/api/billing/choose-plan", new { planId, cardNumber = card, expirationDate = expiry, cvv = "123", cardHolderName = "Test User", city = "Austin", country = "US" });
         return JObject.Parse(await response.Content.ReadAsStringAsync());
     }
+
+    private async Task<int> NewRole(int ownerId) => await Db(async db =>
+    {
+        var role = new Role { Name = "Support " + Guid.NewGuid().ToString("N")[..6], UserId = ownerId, CreatedAt = DateTime.UtcNow };
+        db.Roles.Add(role);
+        await db.SaveChangesAsync();
+        return role.Id;
+    });
 
     private static async Task<JObject> GetJson(HttpClient client, string path) => JObject.Parse(await client.GetStringAsync(path));
 
