@@ -1,14 +1,6 @@
-using e_signature_dotnet.src.DTO.Organizations;
 using e_signature_dotnet.Configurations.DataAccess;
 using e_signature_dotnet.Models;
-using e_signature_dotnet.src.DTO.Admin;
 using e_signature_dotnet.DTO.Profile;
-using e_signature_dotnet.src.DTO.Profile;
-using e_signature_dotnet.src.DTO.ProfileDto;
-using e_signature_dotnet.src.Services.EmailExceptionService;
-using e_signature_dotnet.src.Services.TemplateReminderService;
-using e_signature_dotnet.src.Utils.Vault;
-using e_signature_dotnet.src.Utils.StorageService;
 using e_signature_dotnet.src.Configurations.Enums;
 using e_signature_dotnet.EmailTemplates;
 using e_signature_dotnet.Utils;
@@ -16,13 +8,11 @@ using e_signature_dotnet.Utils.FileUpload;
 using e_signature_dotnet.Utils.Mails;
 using e_signature_dotnet.Utils.ObjectStorage;
 using e_signature_dotnet.Utils.TokenClaims;
-using e_signature_dotnet.src.Utils.Polling;
 using e_signature_dotnet.src.Utils.GoogleStorage;
 using e_signature_dotnet.src.Utils.ConifgOptions;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Options;
 using BCrypt.Net;
-using e_signature_dotnet.src.Utils.Workspace;
 using System.Security.Cryptography;
 using System.Web;
 using Microsoft.AspNetCore.Mvc;
@@ -608,7 +598,7 @@ public class ProfileServices : IProfileServices
             if (updateProfileDto.Password != null && !string.IsNullOrEmpty(updateProfileDto.Password))
             {
 
-                if (BCrypt.Net.BCrypt.Verify(updateProfileDto.NewPassword, user.Password))
+                if (!string.IsNullOrEmpty(updateProfileDto.NewPassword) && BCrypt.Net.BCrypt.Verify(updateProfileDto.NewPassword, user.Password))
                 {
                     return new ResponseType
                     {
