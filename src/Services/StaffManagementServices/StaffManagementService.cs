@@ -70,7 +70,8 @@ public class StaffManagementService : ControllerBase, IStaffManagementService
                    ? _dbContext.UserRole.Where(x => x.Id == user.UserRoleId).FirstOrDefault().Name
                    : "",
 
-               InvitationStatus = user.InvitationStatus.ToString()
+               InvitationStatus = user.InvitationStatus.ToString(),
+               RoleId = user.RoleId
            };
 
             if (user.RoleId != null)
