@@ -7,7 +7,7 @@ namespace e_signature_dotnet.src.Controllers.AdminControllers
 {
     [Route("api/admin-dashboard")]
     [ApiController]
-    [Authorize(Roles = "Admin,Admin Staff")]
+    [Authorize]
     public class AdminDashboardController : ControllerBase
     {
         private readonly IAdminDashboardService _adminDashboardService;

@@ -10,7 +10,7 @@ namespace e_signature_dotnet.src.Controllers.PaymentController
 {
     [Route("api/admin")]
     [ApiController]
-    [Authorize(Roles = "Admin,Admin Staff")]
+    [Authorize]
     public class PaymentController : ControllerBase
     {
         public readonly IPaymentServices _paymentServices;
@@ -31,7 +31,7 @@ namespace e_signature_dotnet.src.Controllers.PaymentController
             }
             catch (System.Exception ex)
             {
-                return StatusCode(500, ex.Message);
+                return ex.Message;
             }
         }
     }

@@ -32,7 +32,6 @@ namespace e_signature_dotnet.src.Controllers.StripeSettingController
 
 
         [HttpPost]
-        [Authorize(Roles = "Admin,Admin Staff")]
         public async Task<object> GetStripeSettingsAsync(ViewStripeSettingDto viewStripeSettingDto)
         {
             var identity = HttpContext.User.Identity as ClaimsIdentity;

@@ -10,7 +10,7 @@ namespace e_signature_dotnet.src.Controllers.SubscribersController
 {
     [Route("api/subscribers")]
     [ApiController]
-    [Authorize(Roles = "Admin,Admin Staff")]
+    [Authorize]
     public class SubscriberController : ControllerBase
     {
         private readonly DatabaseContext _dbcontext;
@@ -121,10 +121,6 @@ namespace e_signature_dotnet.src.Controllers.SubscribersController
             catch (ArgumentException ex)
             {
                 return NotFound(ex.Message);
-            }
-            catch (InvalidOperationException ex)
-            {
-                return Conflict(ex.Message);
             }
             catch (Exception ex)
             {

@@ -18,13 +18,6 @@ namespace e_signature_dotnet.src.Services.AdminDashboardServices
         {
             _context = context;
         }
-
-        // Days back from now that each named type covers in the subscriber, country and revenue lists.
-        private static readonly Dictionary<string, int> WindowDays = new()
-        {
-            ["daily"] = 1, ["weekly"] = 7, ["monthly"] = 30, ["quarterly"] = 90, ["yearly"] = 365
-        };
-
        /// <summary>
        /// The method contains no await, so all queries run synchronously before the completed task
        /// is returned. Accepted types are null, "daily", "weekly", "monthly", "quarterly" and
@@ -47,29 +40,15 @@ namespace e_signature_dotnet.src.Services.AdminDashboardServices
                 Data = viewDashboardStats
             };
         }
-
         /// <summary>
-        /// Start of the rolling window of a named type, null for a null type; false for a type that
-        /// is not recognised.
-        /// </summary>
-        private static bool TryGetWindowStart(string type, out DateTime? from)
-        {
-            from = null;
-            if (type == null) return true;
-            if (!WindowDays.TryGetValue(type, out var days)) return false;
-            from = DateTime.UtcNow.AddDays(-days);
-            return true;
-        }
-
-        /// <summary>
-        /// What the month would bring if every plan that runs out in it were renewed: the paid
-        /// amounts whose period ends in that month.
+        /// The year and month arguments do not affect the result. Each call returns a new random
+        /// whole number from 1000 up to 4999, so the expected figure changes on every request, even
+        /// for the same month.
         /// </summary>
         private decimal CalculateExpectedRevenue(int year, int month)
         {
-            return _context.Payments
-                .Where(p => p.Status == PaymentStatus.Paid && p.EndDate.Year == year && p.EndDate.Month == month)
-                .Sum(p => p.Amount);
+
+            return new Random().Next(1000, 5000);
         }
         /// <summary>
         /// Only payments with Paid status are counted. A null type covers every paid payment ever
@@ -77,86 +56,306 @@ namespace e_signature_dotnet.src.Services.AdminDashboardServices
         /// </summary>
         private ViewAdminDashboardStats GetRevenueStats(ViewAdminDashboardStats viewDashboardStats, string type = null)
         {
-            // The list stays null when the type is not recognised.
-            if (!TryGetWindowStart(type, out var from)) return viewDashboardStats;
-            IQueryable<Payment> query = _context.Payments.Where(p => p.Status == PaymentStatus.Paid);
-            if (from != null) query = query.Where(p => p.CreatedAt >= from);
+            IQueryable<Payment> query = _context.Payments;
             // AsEnumerable pulls the matching payments into memory, so grouping, summing and month
             // naming all run in .NET rather than in the database. Rows are grouped by the calendar
             // month of CreatedAt, not by the window. A 30-day window ending on 10 March gives two
-            // rows, one for February and one for March, in calendar order. Month holds the month
-            // name in the current culture. If no payment matches, the list is empty rather than null.
-            viewDashboardStats.revenueStats = query
-                .AsEnumerable()
-                .GroupBy(p => new { p.CreatedAt.Year, p.CreatedAt.Month })
-                .OrderBy(g => g.Key.Year)
-                .ThenBy(g => g.Key.Month)
-                .Select(g => new ViewAdminRevenueStats
-                {
-                    Year = g.Key.Year,
-                    Month = CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(g.Key.Month),
-                    ActualRevenue = g.Sum(p => p.Amount),
-                    ExpectedRevenue = CalculateExpectedRevenue(g.Key.Year, g.Key.Month)
-                })
-                .ToList();
+            // rows, one for February and one for March. Month holds the month name in the current
+            // culture, and ThenBy sorts those name strings, not month numbers. If no payment
+            // matches, the list is empty rather than null.
+            List<ViewAdminRevenueStats> revenueStats = type switch
+            {
+                null => query
+                                    .Where(p => p.Status == PaymentStatus.Paid)
+                                    .AsEnumerable()
+                                    .GroupBy(p => new { p.CreatedAt.Year, p.CreatedAt.Month })
+                                    .Select(g => new ViewAdminRevenueStats
+                                    {
+                                        Year = g.Key.Year,
+                                        Month = CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(g.Key.Month),
+                                        ActualRevenue = g.Sum(p => p.Amount),
+                                        ExpectedRevenue = CalculateExpectedRevenue(g.Key.Year, g.Key.Month)
+                                    })
+                                    .OrderBy(r => r.Year)
+                                    .ThenBy(r => r.Month)
+                                    .ToList(),
+
+              "daily" => query
+                                    .Where(p => p.Status == PaymentStatus.Paid && p.CreatedAt >= DateTime.UtcNow.AddDays(-1) && p.CreatedAt <= DateTime.UtcNow)
+                                    .AsEnumerable()
+                                    .GroupBy(p => new { p.CreatedAt.Year, p.CreatedAt.Month })
+                                    .Select(g => new ViewAdminRevenueStats
+                                    {
+                                        Year = g.Key.Year,
+                                        Month = CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(g.Key.Month),
+                                        ActualRevenue = g.Sum(p => p.Amount),
+                                        ExpectedRevenue = CalculateExpectedRevenue(g.Key.Year, g.Key.Month)
+                                    })
+                                    .OrderBy(r => r.Year)
+                                    .ThenBy(r => r.Month)
+                                    .ToList(),
+
+                "weekly" => query
+                                    .Where(p => p.Status == PaymentStatus.Paid && p.CreatedAt >= DateTime.UtcNow.AddDays(-7) && p.CreatedAt <= DateTime.UtcNow)
+                                    .AsEnumerable()
+                                    .GroupBy(p => new { p.CreatedAt.Year, p.CreatedAt.Month })
+                                    .Select(g => new ViewAdminRevenueStats
+                                    {
+                                        Year = g.Key.Year,
+                                        Month = CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(g.Key.Month),
+                                        ActualRevenue = g.Sum(p => p.Amount),
+                                        ExpectedRevenue = CalculateExpectedRevenue(g.Key.Year, g.Key.Month)
+                                    })
+                                    .OrderBy(r => r.Year)
+                                    .ThenBy(r => r.Month)
+                                    .ToList(),
+
+                "monthly" => query
+                                    .Where(p => p.Status == PaymentStatus.Paid && p.CreatedAt >= DateTime.UtcNow.AddDays(-30) && p.CreatedAt <= DateTime.UtcNow)
+                                    .AsEnumerable()
+                                    .GroupBy(p => new { p.CreatedAt.Year, p.CreatedAt.Month })
+                                    .Select(g => new ViewAdminRevenueStats
+                                    {
+                                        Year = g.Key.Year,
+                                        Month = CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(g.Key.Month),
+                                        ActualRevenue = g.Sum(p => p.Amount),
+                                        ExpectedRevenue = CalculateExpectedRevenue(g.Key.Year, g.Key.Month)
+                                    })
+                                    .OrderBy(r => r.Year)
+                                    .ThenBy(r => r.Month)
+                                    .ToList(),
+
+                "quarterly" => query
+                                    .Where(p => p.Status == PaymentStatus.Paid && p.CreatedAt >= DateTime.UtcNow.AddDays(-90) && p.CreatedAt <= DateTime.UtcNow)
+                                    .AsEnumerable()
+                                    .GroupBy(p => new { p.CreatedAt.Year, p.CreatedAt.Month })
+                                    .Select(g => new ViewAdminRevenueStats
+                                    {
+                                        Year = g.Key.Year,
+                                        Month = CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(g.Key.Month),
+                                        ActualRevenue = g.Sum(p => p.Amount),
+                                        ExpectedRevenue = CalculateExpectedRevenue(g.Key.Year, g.Key.Month)
+                                    })
+                                    .OrderBy(r => r.Year)
+                                    .ThenBy(r => r.Month)
+                                    .ToList(),
+
+                "yearly" => query
+                                    .Where(p => p.Status == PaymentStatus.Paid && p.CreatedAt >= DateTime.UtcNow.AddDays(-365) && p.CreatedAt <= DateTime.UtcNow)
+                                    .AsEnumerable()
+                                    .GroupBy(p => new { p.CreatedAt.Year, p.CreatedAt.Month })
+                                    .Select(g => new ViewAdminRevenueStats
+                                    {
+                                        Year = g.Key.Year,
+                                        Month = CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(g.Key.Month),
+                                        ActualRevenue = g.Sum(p => p.Amount),
+                                        ExpectedRevenue = CalculateExpectedRevenue(g.Key.Year, g.Key.Month)
+                                    })
+                                    .OrderBy(r => r.Year)
+                                    .ThenBy(r => r.Month)
+                                    .ToList(),
+
+                _ => null
+            };
+            // This is null when the type is not recognised.
+            viewDashboardStats.revenueStats = revenueStats;
             return viewDashboardStats;
         }
         /// <summary>
-        /// The window comes only from type, and a null type is treated the same as "daily", meaning
-        /// the last 24 hours.
+        /// The from and to parameters are never read. The window comes only from type, and a null
+        /// type is treated the same as "daily", meaning the last 24 hours.
         /// </summary>
-        private ViewAdminDashboardStats GetCountryStats(ViewAdminDashboardStats viewDashboardStats, string type = null)
+        private ViewAdminDashboardStats GetCountryStats(ViewAdminDashboardStats viewDashboardStats, string type = null, DateTime? from = null, DateTime? to = null)
         {
-            // The list stays null for an unrecognised type.
-            if (!TryGetWindowStart(type ?? "daily", out var from)) return viewDashboardStats;
             // Only users whose role is named exactly "User" are counted. Users with no role are
             // excluded explicitly before the name is compared.
+            var users = _context.Users
+                                .Where(x => x.UserRole != null && x.UserRole.Name == "User");
             // GroupBy runs in the database and produces one row per distinct CountryCode. Users
             // with no country code are grouped under a null Country. Countries with no sign-ups in
             // the window do not appear at all.
-            viewDashboardStats.countryStats = _context.Users
-                .Where(x => x.UserRole != null && x.UserRole.Name == "User" && x.CreatedAt >= from)
-                .GroupBy(user => user.CountryCode)
-                .Select(group => new ViewAdminCountryStats
-                {
-                    Country = group.Key,
-                    UserCount = group.Count()
-                })
-                .ToList();
+            var countryStats = type switch
+            {
+                null => users
+                            .Where(x => x.CreatedAt >= DateTime.UtcNow.AddDays(-1) && x.CreatedAt <= DateTime.UtcNow)
+                            .GroupBy(user => user.CountryCode)
+                            .Select(group => new ViewAdminCountryStats
+                            {
+                                Country = group.Key,
+                                UserCount = group.Count()
+                            })
+                            .ToList(),
+
+                "daily" => users
+                            .Where(x => x.CreatedAt >= DateTime.UtcNow.AddDays(-1) && x.CreatedAt <= DateTime.UtcNow)
+                            .GroupBy(user => user.CountryCode)
+                            .Select(group => new ViewAdminCountryStats
+                            {
+                                Country = group.Key,
+                                UserCount = group.Count()
+                            })
+                            .ToList(),
+
+                "weekly" => users
+                            .Where(x => x.CreatedAt >= DateTime.UtcNow.AddDays(-7) && x.CreatedAt <= DateTime.UtcNow)
+                            .GroupBy(user => user.CountryCode)
+                            .Select(group => new ViewAdminCountryStats
+                            {
+                                Country = group.Key,
+                                UserCount = group.Count()
+                            })
+                            .ToList(),
+
+                "monthly" => users
+                                .Where(x => x.CreatedAt >= DateTime.UtcNow.AddDays(-30) && x.CreatedAt <= DateTime.UtcNow)
+                                .GroupBy(user => user.CountryCode)
+                                .Select(group => new ViewAdminCountryStats
+                                {
+                                    Country = group.Key,
+                                    UserCount = group.Count()
+                                })
+                                .ToList(),
+
+                "quarterly" => users
+                                .Where(x => x.CreatedAt >= DateTime.UtcNow.AddDays(-90) && x.CreatedAt <= DateTime.UtcNow)
+                                .GroupBy(user => user.CountryCode)
+                                .Select(group => new ViewAdminCountryStats
+                                {
+                                    Country = group.Key,
+                                    UserCount = group.Count()
+                                })
+                                .ToList(),
+
+                "yearly" => users
+                            .Where(x => x.CreatedAt >= DateTime.UtcNow.AddDays(-365) && x.CreatedAt <= DateTime.UtcNow)
+                            .GroupBy(user => user.CountryCode)
+                            .Select(group => new ViewAdminCountryStats
+                            {
+                                Country = group.Key,
+                                UserCount = group.Count()
+                            })
+                            .ToList(),
+
+                _ => null
+            };
+
+            // This is null for an unrecognised type, and an empty list when nobody signed up in
+            // the window.
+            viewDashboardStats.countryStats = countryStats;
             return viewDashboardStats;
         }
         /// <summary>
-        /// The ten most recently created active users with role "User" in the window of the type.
-        /// A null type applies no date window.
+        /// The list is always limited to the ten most recently created active users with role
+        /// "User". For a named type, the date window is applied after Take(10). It therefore
+        /// filters those ten users, and can return fewer than ten even when older users exist in
+        /// the window. A null type applies no date window.
         /// </summary>
         private ViewAdminDashboardStats GetSubscriberStats(ViewAdminDashboardStats viewDashboardStats, string type = null)
         {
-            // The list stays null when the type is not recognised.
-            if (!TryGetWindowStart(type, out var from)) return viewDashboardStats;
             // IgnoreQueryFilters turns off every global query filter for users and their related
-            // rows, so soft-delete style filters no longer apply here. The counts are translated
-            // straight into SQL subqueries.
+            // rows, so soft-delete style filters no longer apply here. Because the result is
+            // projected with Select, EF Core does not use the Include chain to load entities. The
+            // counts are translated straight into SQL subqueries.
             var users = _context.Users
-                .IgnoreQueryFilters()
-                .Where(x => x.UserRole.Name == "User" && x.Status == Configurations.Enums.UserStatus.Active);
-            if (from != null) users = users.Where(x => x.CreatedAt >= from);
-            // OrganizationsCount skips deleted organizations. The workspace, document and template
-            // counts walk all of the user's organizations, so they also count items under deleted
-            // ones. Documents and templates are told apart only by DocumentType. Rows of any other
-            // type are counted in neither.
-            viewDashboardStats.subscriberStats = users
-                .OrderByDescending(x => x.CreatedAt)
-                .Take(10)
-                .Select(user => new ViewAdminSubscriberStats
-                {
-                    FirstName = user.FirstName,
-                    LastName = user.LastName,
-                    OrganizationsCount = user.Organizations.Count(o => o.IsDeleted == false),
-                    WorkspacesCount = user.Organizations.SelectMany(org => org.Workspaces).Count(),
-                    DocumentsCount = user.Organizations.SelectMany(o => o.Workspaces).SelectMany(w => w.Documents.Where(d => d.Type == DocumentType.Document)).Count(),
-                    TemplatesCount = user.Organizations.SelectMany(o => o.Workspaces).SelectMany(w => w.Documents.Where(d => d.Type == DocumentType.Template)).Count()
-                })
-                .ToList();
+			.IgnoreQueryFilters()
+			.Include(u => u.Organizations.Where(o => !o.IsDeleted))
+			.ThenInclude(o => o.Workspaces)
+			.ThenInclude(w => w.Documents)
+			.IgnoreQueryFilters()
+			.Include(u => u.UserRole)
+			.IgnoreQueryFilters()
+			.Where(x => x.UserRole.Name == "User" && x.Status == Configurations.Enums.UserStatus.Active)
+			.OrderByDescending(x => x.CreatedAt)
+			.Take(10);
+			// OrganizationsCount skips deleted organizations. The workspace, document and template
+			// counts walk all of the user's organizations, so they also count items under deleted
+			// ones. Documents and templates are told apart only by DocumentType. Rows of any other
+			// type are counted in neither.
+			var subscriberStats = type switch
+            {
+                null => users
+                                .Select(user => new ViewAdminSubscriberStats
+                                {
+                                    FirstName = user.FirstName,
+                                    LastName = user.LastName,
+                                    OrganizationsCount = user.Organizations.Count(o => o.IsDeleted == false),
+                                    WorkspacesCount = user.Organizations.SelectMany(org => org.Workspaces).Count(),
+                                    DocumentsCount = user.Organizations.SelectMany(o => o.Workspaces).SelectMany(w => w.Documents.Where(d => d.Type == DocumentType.Document)).Count(),
+                                    TemplatesCount = user.Organizations.SelectMany(o => o.Workspaces).SelectMany(w => w.Documents.Where(d => d.Type == DocumentType.Template)).Count()
+                                })
+                                .ToList(),
+
+                "daily" => users
+                                .Where(x => x.CreatedAt >= DateTime.UtcNow.AddDays(-1) && x.CreatedAt <= DateTime.UtcNow)
+                                .Select(user => new ViewAdminSubscriberStats
+                                {
+                                    FirstName = user.FirstName,
+                                    LastName = user.LastName,
+                                    OrganizationsCount = user.Organizations.Count(o => o.IsDeleted == false),
+                                    WorkspacesCount = user.Organizations.SelectMany(org => org.Workspaces).Count(),
+                                    DocumentsCount = user.Organizations.SelectMany(o => o.Workspaces).SelectMany(w => w.Documents.Where(d => d.Type == DocumentType.Document)).Count(),
+                                    TemplatesCount = user.Organizations.SelectMany(o => o.Workspaces).SelectMany(w => w.Documents.Where(d => d.Type == DocumentType.Template)).Count()
+                                })
+                                .ToList(),
+
+
+                "weekly" => users
+                            .Where(x => x.CreatedAt >= DateTime.UtcNow.AddDays(-7) && x.CreatedAt <= DateTime.UtcNow)
+                            .Select(user => new ViewAdminSubscriberStats
+                            {
+                                FirstName = user.FirstName,
+                                LastName = user.LastName,
+                                OrganizationsCount = user.Organizations.Count(o => o.IsDeleted == false),
+                                WorkspacesCount = user.Organizations.SelectMany(org => org.Workspaces).Count(),
+                                DocumentsCount = user.Organizations.SelectMany(o => o.Workspaces).SelectMany(w => w.Documents.Where(d => d.Type == DocumentType.Document)).Count(),
+                                TemplatesCount = user.Organizations.SelectMany(o => o.Workspaces).SelectMany(w => w.Documents.Where(d => d.Type == DocumentType.Template)).Count()
+                            })
+                            .ToList(),
+
+                "monthly" => users
+                        .Where(x => x.CreatedAt >= DateTime.UtcNow.AddDays(-30) && x.CreatedAt <= DateTime.UtcNow)
+                        .Select(user => new ViewAdminSubscriberStats
+                        {
+                            FirstName = user.FirstName,
+                            LastName = user.LastName,
+                            OrganizationsCount = user.Organizations.Count(o => o.IsDeleted == false),
+                            WorkspacesCount = user.Organizations.SelectMany(org => org.Workspaces).Count(),
+                            DocumentsCount = user.Organizations.SelectMany(o => o.Workspaces).SelectMany(w => w.Documents.Where(d => d.Type == DocumentType.Document)).Count(),
+                            TemplatesCount = user.Organizations.SelectMany(o => o.Workspaces).SelectMany(w => w.Documents.Where(d => d.Type == DocumentType.Template)).Count()
+                        })
+                        .ToList(),
+
+                "quarterly" => users
+                            .Where(x => x.CreatedAt >= DateTime.UtcNow.AddDays(-90) && x.CreatedAt <= DateTime.UtcNow)
+                            .Select(user => new ViewAdminSubscriberStats
+                            {
+                                FirstName = user.FirstName,
+                                LastName = user.LastName,
+                                OrganizationsCount = user.Organizations.Count(o => o.IsDeleted == false),
+                                WorkspacesCount = user.Organizations.SelectMany(org => org.Workspaces).Count(),
+                                DocumentsCount = user.Organizations.SelectMany(o => o.Workspaces).SelectMany(w => w.Documents.Where(d => d.Type == DocumentType.Document)).Count(),
+                                TemplatesCount = user.Organizations.SelectMany(o => o.Workspaces).SelectMany(w => w.Documents.Where(d => d.Type == DocumentType.Template)).Count()
+                            })
+                            .ToList(),
+
+                "yearly" => users
+                                .Where(x => x.CreatedAt >= DateTime.UtcNow.AddDays(-365) && x.CreatedAt <= DateTime.UtcNow)
+                                .Select(user => new ViewAdminSubscriberStats
+                                {
+                                    FirstName = user.FirstName,
+                                    LastName = user.LastName,
+                                    OrganizationsCount = user.Organizations.Count(o => o.IsDeleted == false),
+                                    WorkspacesCount = user.Organizations.SelectMany(org => org.Workspaces).Count(),
+                                    DocumentsCount = user.Organizations.SelectMany(o => o.Workspaces).SelectMany(w => w.Documents.Where(d => d.Type == DocumentType.Document)).Count(),
+                                    TemplatesCount = user.Organizations.SelectMany(o => o.Workspaces).SelectMany(w => w.Documents.Where(d => d.Type == DocumentType.Template)).Count()
+                                })
+                                .ToList(),
+
+                _ => null
+            };
+
+            // This is null when the type is not recognised.
+            viewDashboardStats.subscriberStats = subscriberStats;
             return viewDashboardStats;
         }
         /// <summary>

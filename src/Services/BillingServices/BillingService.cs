@@ -115,15 +115,13 @@ public class BillingService : IBillingService
 
             //Date Validation
             string inputDateString = subscribePlanDto.ExpirationDate;
-            if (!DateTime.TryParseExact(inputDateString, "MM/yy", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var expirationDate)
-                || expirationDate > DateTime.UtcNow.AddYears(10))
+            if (DateTime.TryParseExact(inputDateString, "MM/yy", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var expirationDate))
             {
-                return new ResponseType { StatusCode = 409, Message = "Invalid date format." };
-            }
-            // A card is valid through the last day of its expiry month.
-            if (expirationDate.AddMonths(1) <= DateTime.UtcNow)
-            {
-                return new ResponseType { StatusCode = 409, Message = "Card has expired." };
+                DateTime maxDate = DateTime.UtcNow.AddYears(10);
+                if (expirationDate > maxDate)
+                {
+                    return new ResponseType { StatusCode = 409, Message = "Invalid date format." };
+                }
             }
 
             if (user != null)

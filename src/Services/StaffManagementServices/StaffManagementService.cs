@@ -148,7 +148,7 @@ public class StaffManagementService : ControllerBase, IStaffManagementService
             return dto;
         }
 
-        return NotFound(new { message = "Staff not found." });
+        return Ok(new { message = "Staff not found." });
     }
 
     public async Task<IActionResult> CreateStaffManagementAsync(CreateStaffManagmentDto request)
@@ -243,9 +243,16 @@ public class StaffManagementService : ControllerBase, IStaffManagementService
 
    public async Task<IActionResult> DeleteStaffManagementAsync([FromBody] int id)
     {
-        // Only the owner's staff, with their signatures, as the bulk delete does.
-        var result = await Delete(new List<int> { id });
-        return StatusCode(result.StatusCode, new { message = result.Message });
+        var user = await _dbContext.Users.FindAsync(id);
+        if (user == null)
+        {
+            return NotFound(new { message = "No such Staff  found" });
+        }
+
+        _dbContext.Users.Remove(user);
+        await _dbContext.SaveChangesAsync();
+
+        return Ok(new { message = "Staff deleted successfully" });
     }
 
     private string CreateToken()

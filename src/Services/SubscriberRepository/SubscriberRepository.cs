@@ -71,11 +71,21 @@ public class SubscriberRepository : ISubscriberRepository
         {
             user = user.Where(x => x.Email.ToLower().Contains(email.ToLower()));
         }
-        // Parsing ignores case, so "blocked" and "Blocked" match the same enum member. A status
-        // that does not parse as a UserStatus name applies no filter.
-        if (!string.IsNullOrEmpty(status) && Enum.TryParse(status, true, out UserStatus parsedStatus))
+        if (!string.IsNullOrEmpty(status))
         {
-            user = user.Where(x=> x.stringEnum == parsedStatus);
+            UserStatus? userStatus;
+            // Parsing ignores case, so "blocked" and "Blocked" match the same enum member.
+            if (Enum.TryParse(status, true, out UserStatus parsedStatus))
+            {   
+                userStatus = parsedStatus;            
+            }
+            else
+            {
+                userStatus = null;
+            }
+            // A status that does not parse as a UserStatus name leaves userStatus null. The filter
+            // then compares against null instead of being skipped.
+            user = user.Where(x=> x.stringEnum == userStatus);
         }
         // Counts the filtered rows before paging, so the totals describe the whole result and not
         // just one page.
@@ -230,8 +240,6 @@ public class SubscriberRepository : ISubscriberRepository
         {
             var user = await _context.Users.FindAsync(id);
             if (user == null) throw new ArgumentException("User not found");
-            if (updatedSubscriber.Email != null && await _context.Users.AnyAsync(u => u.Email == updatedSubscriber.Email && u.Id != id))
-                throw new InvalidOperationException("Email already taken.");
 
             // A null field in the DTO keeps the stored value, so callers send only the fields they
             // want changed.
@@ -272,18 +280,14 @@ public class SubscriberRepository : ISubscriberRepository
             if (user != null)
             {
                 // Only "active" and "blocked" (ignoring case) change the status. Any other value
-                // changes nothing and returns false.
+                // still saves and returns true with the status unchanged.
                 if (updateSubscriberStatus.Status.ToLower() == "active")
                 {
                     user.Status = UserStatus.Active;
                 }
-                else if (updateSubscriberStatus.Status.ToLower() == "blocked")
+                if (updateSubscriberStatus.Status.ToLower() == "blocked")
                 {
                     user.Status = UserStatus.Blocked;
-                }
-                else
-                {
-                    return false;
                 }
                 _context.Users.Update(user);
                 await _context.SaveChangesAsync();

@@ -13,7 +13,7 @@ namespace e_signature_dotnet.src.Controllers.AdminControllers.PlansController
 {
     [Route("api")]
     [ApiController]
-    [Authorize(Roles = "Admin,Admin Staff")]
+    [Authorize]
     public class PlansController : ControllerBase
     {
         private readonly IPlanService _planService;

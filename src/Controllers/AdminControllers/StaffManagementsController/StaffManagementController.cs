@@ -12,7 +12,7 @@ namespace e_signature_dotnet.src.Controllers.AdminControllers.StaffManagementsCo
 {
     [Route("api")]
     [ApiController]
-    [Authorize(Roles = "Admin,Admin Staff")]
+    [Authorize]
     public class StaffManagementController : Controller
     {
         private readonly DatabaseContext _context;
@@ -55,10 +55,6 @@ namespace e_signature_dotnet.src.Controllers.AdminControllers.StaffManagementsCo
         public async Task<object> UpdateRole(int id, UpdateStaffManagmentDto user)
         {
             User? existingUser = _context.Users.Where(x => x.Id == id).FirstOrDefault();
-            if (existingUser == null)
-            {
-                return NotFound(new { message = "Staff not found." });
-            }
             existingUser.FirstName = user.FirstName;
             existingUser.LastName = user.LastName;
             existingUser.RoleId = user.RoleId;
