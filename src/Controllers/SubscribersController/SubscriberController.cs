@@ -1,5 +1,4 @@
 using e_signature_dotnet.Configurations.DataAccess;
-using e_signature_dotnet.src.DTO.SubscriberDTO;
 using e_signature_dotnet.src.DTO.SubscriberDto;
 using e_signature_dotnet.src.DTO.ViewUserDto;
 using e_signature_dotnet.src.Services.SubscriberRepository;

@@ -2,7 +2,6 @@ using e_signature_dotnet.Configurations.DataAccess;
 using e_signature_dotnet.Models;
 using e_signature_dotnet.src.Configurations.Enums;
 using e_signature_dotnet.src.DTO.SubscriberDto;
-using e_signature_dotnet.src.DTO.SubscriberDTO;
 using e_signature_dotnet.src.DTO.ViewUserDto;
 using e_signature_dotnet.src.DTO.OrganizationsDTO;
 using e_signature_dotnet.src.EmailTemplates;
@@ -129,10 +128,10 @@ public class SubscriberRepository : ISubscriberRepository
             PhoneNumber= user.PhoneNumber,
             Email= user.Email,
             Status=user.Status.ToString(),
-            ProfileImage= user.ImageProfile == "" ? "https://ui-avatars.com/api/?name=" + user.FirstName + user.LastName : await _googleStorage.GetSignedUrlAsync(user.ImageProfile, 30),
+            ProfileImage= string.IsNullOrEmpty(user.ImageProfile) ? "https://ui-avatars.com/api/?name=" + user.FirstName + user.LastName : await _googleStorage.GetSignedUrlAsync(user.ImageProfile, 30),
             coverPhoto= user.CoverImage == null ? null : user.CoverImage.Image,
             coverPhotoType= user.CoverImage ==null ? null : user.CoverImage.ImageType.ToString(),
-            coverColor= user.CustomCoverColor =="" ? "#000000" : user.CustomCoverColor,
+            coverColor= string.IsNullOrEmpty(user.CustomCoverColor) ? "#000000" : user.CustomCoverColor,
             CountryCode=user.CountryCode,
             Organizations=new List<OrganizationDto>()
         };
@@ -177,7 +176,8 @@ public class SubscriberRepository : ISubscriberRepository
                 PhoneNumber = subscriber.PhoneNumber,
                 Email=subscriber.Email,
                 Status = UserStatus.Active,
-                UserRoleId = userRole.Id
+                UserRoleId = userRole.Id,
+                CreatedAt = DateTime.UtcNow
             };
             _context.Users.Add(user);
             // Saved first so the user has a database Id before the token is generated and the
@@ -238,11 +238,8 @@ public class SubscriberRepository : ISubscriberRepository
     {
         try
         {
-            // The record is looked up by the Id in the DTO, not by the id parameter.
-            var user = await _context.Users.FindAsync(updatedSubscriber.Id);
+            var user = await _context.Users.FindAsync(id);
             if (user == null) throw new ArgumentException("User not found");
-
-            user.Id = updatedSubscriber.Id;
 
             // A null field in the DTO keeps the stored value, so callers send only the fields they
             // want changed.
@@ -255,7 +252,7 @@ public class SubscriberRepository : ISubscriberRepository
             _context.Users.Update(user);
 
             // Only the first organization owned by the user is updated.
-            var res = await _context.Organizations.Where(o => o.UserId == updatedSubscriber.Id).FirstOrDefaultAsync();
+            var res = await _context.Organizations.Where(o => o.UserId == id).FirstOrDefaultAsync();
             if(res != null)
             {
                 res.Name = updatedSubscriber.OrgName == null ? res.Name : updatedSubscriber.OrgName;

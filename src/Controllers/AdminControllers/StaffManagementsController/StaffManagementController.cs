@@ -2,7 +2,6 @@ using System.ComponentModel.DataAnnotations;
 using e_signature_dotnet.Configurations.DataAccess;
 using e_signature_dotnet.Models;
 using e_signature_dotnet.src.DTO.StaffManagementDto;
-using e_signature_dotnet.Services.AccountService;
 using e_signature_dotnet.src.Services.StaffManagementServices;
 using e_signature_dotnet.Utils;
 using Microsoft.AspNetCore.Authorization;
