@@ -15,10 +15,8 @@ namespace e_signature_dotnet.Tests;
 // Upload, prepare and send a document; the signers open the mailed link, sign and submit until it
 // is completed.
 [Collection("app")]
-public class DocumentTests(AppFactory factory)
+public class DocumentTests(AppFactory factory) : DocumentFlow(factory)
 {
-    static readonly byte[] Pdf = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "../../../../../wwwroot/pdfTemplates/a4_certificate_template.pdf"));
-    static readonly byte[] Png = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "../../../../../wwwroot/images/checked.png"));
 
     [Fact]
     public async Task UploadedDocumentIsListedAndOpens()
@@ -119,83 +117,5 @@ public class DocumentTests(AppFactory factory)
         Assert.Equal(HttpStatusCode.NotFound, (await signer.PutAsync($"/api/find-documents/documents-sign/{doc.Id}", Signature(doc.OverlayIds[1], signers[0]))).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await signer.PutAsJsonAsync($"/api/find-documents/documents-finalize/{doc.Id}", submit)).StatusCode);
         Assert.Equal(HttpStatusCode.Conflict, (await signer.PostAsJsonAsync("/api/find-documents", new { DToken = "t", DocumentId = doc.Id, Email = signers[0] })).StatusCode);
-    }
-
-    record Prepared(int Id, List<int> OverlayIds, string SenderEmail);
-
-    async Task<(HttpClient, int)> SenderAsync()
-    {
-        var (user, client) = await TestUsers.CreateAsync(factory);
-        client.DefaultRequestHeaders.Add("X-Forwarded-For", "10.0.0.1");
-        using var scope = factory.Services.CreateScope();
-        var db = scope.ServiceProvider.GetRequiredService<DatabaseContext>();
-        var organization = new Organization { Name = "Acme", UserId = user.Id };
-        var workspace = new Workspace { Title = "Main", Email = "main@acme.test", Organization = organization, CreatedAt = DateTime.UtcNow, UpdatedAt = DateTime.UtcNow };
-        db.UserWorkspaces.Add(new UserWorkspace { UserId = user.Id, Workspace = workspace, IsSelected = true });
-        await db.SaveChangesAsync();
-        return (client, workspace.Id);
-    }
-
-    // Uploads a PDF (type 1: a template) and gives it one signature field per signer, sent to them
-    // one by one.
-    async Task<Prepared> PreparedAsync(HttpClient client, int workspaceId, string[] signers, int type = 0)
-    {
-        var upload = Upload(workspaceId, "contract.pdf");
-        upload.Add(new StringContent($"{type}"), "Type");
-        await client.PostAsync("/api/documents", upload);
-        using var scope = factory.Services.CreateScope();
-        var db = scope.ServiceProvider.GetRequiredService<DatabaseContext>();
-        var document = await db.Documents.Include(d => d.Files).Include(d => d.Creator).Where(d => d.WorkspaceId == workspaceId).OrderBy(d => d.Id).LastAsync();
-        var file = document.Files.Single();
-        var body = new
-        {
-            DocumentId = document.Id,
-            Assignees = signers.Select((s, i) => new { FirstName = $"Signer{i}", LastName = "Test", Email = s, Indexing = i + 1, SenderOrReciver = 1 })
-                .Prepend(new { FirstName = "Me", LastName = "Sender", Email = document.Creator!.Email!, Indexing = 0, SenderOrReciver = 0 }),
-            Files = new[] { new { file.Id, file.Title, file.Size, Overlays = signers.Select((s, i) => new { PageNo = 1, Email = s, OverlayType = 0, PositionX = 100, PositionY = 200 + 60 * i, Width = 120, Height = 40 }) } },
-            whome = 2,
-            SendingOption = 0,
-            Type = type
-        };
-        Assert.Equal(HttpStatusCode.OK, (await client.PutAsJsonAsync($"/api/documents/{document.Id}", body)).StatusCode);
-        var overlays = await db.Overlays.Where(o => o.FileId == file.Id).OrderBy(o => o.Id).Select(o => o.Id).ToListAsync();
-        return new Prepared(document.Id, overlays, document.Creator.Email!);
-    }
-
-    // A signer's browser: the public endpoints read the caller's address from the connection.
-    HttpClient SignerClient() => new(factory.Server.CreateHandler(c => c.Connection.RemoteIpAddress = IPAddress.Loopback)) { BaseAddress = factory.Server.BaseAddress };
-
-    static MultipartFormDataContent Upload(int workspaceId, string fileName) => new()
-    {
-        { new ByteArrayContent(Pdf), "Files", fileName },
-        { new StringContent($"{workspaceId}"), "WorkSpaceId" }
-    };
-
-    static MultipartFormDataContent Signature(int overlayId, string email) => new()
-    {
-        { new StringContent($"{overlayId}"), "OverlayId" },
-        { new StringContent(email), "Email" },
-        { new ByteArrayContent(Png), "SignatureImage", "signature.png" }
-    };
-
-    static string NewEmail() => $"{Guid.NewGuid():N}@signers.test";
-
-    static async Task<JObject> Json(HttpResponseMessage response) => JObject.Parse(await response.Content.ReadAsStringAsync());
-
-    // The query of the signing link in the mail to this address.
-    static async Task<Dictionary<string, string>> SigningLinkAsync(string email)
-    {
-        var html = (await MailAsync(email)).HtmlBody;
-        var link = WebUtility.HtmlDecode(System.Text.RegularExpressions.Regex.Match(html, "href=\"([^\"]*documentId=[^\"]*)\"").Groups[1].Value);
-        return link.Split('?')[1].Split('&').Select(p => p.Split('=')).ToDictionary(p => p[0], p => p[1]);
-    }
-
-    static async Task<MimeMessage> MailAsync(string email) =>
-        MimeMessage.Load(new MemoryStream(Encoding.UTF8.GetBytes((await TestMail.WaitForAsync(email))!)));
-
-    static string PageText(byte[] pdf)
-    {
-        var reader = new PdfReader(pdf);
-        return string.Concat(Enumerable.Range(1, reader.NumberOfPages).Select(p => Encoding.Latin1.GetString(reader.GetPageContent(p))));
     }
 }
