@@ -61,7 +61,7 @@ public class PolicyConditionController : Controller
         }
         catch (Exception ex)
         {
-            var result = new Utils.ResponseType
+            var result = new e_signature_dotnet.Utils.ResponseType
             {
                 StatusCode = 500,
                 Message = ex.Message

@@ -33,7 +33,7 @@ namespace e_signature_dotnet.src.Controllers.RequestTypeController
                 }
                 catch (Exception ex)
                 {
-                    return new Utils.ResponseType { StatusCode = StatusCodes.Status500InternalServerError, Message = ex.Message };
+                    return new e_signature_dotnet.Utils.ResponseType { StatusCode = StatusCodes.Status500InternalServerError, Message = ex.Message };
                 }
             }
 
@@ -47,7 +47,7 @@ namespace e_signature_dotnet.src.Controllers.RequestTypeController
             }
             catch (Exception ex)
             {
-                var response = new Utils.ResponseType { StatusCode = StatusCodes.Status500InternalServerError, Message = ex.Message };
+                var response = new e_signature_dotnet.Utils.ResponseType { StatusCode = StatusCodes.Status500InternalServerError, Message = ex.Message };
                 return StatusCode(response.StatusCode, new { message = response.Message });
             }
         }
@@ -63,7 +63,7 @@ namespace e_signature_dotnet.src.Controllers.RequestTypeController
             }
             catch (Exception ex)
             {
-                var response = new Utils.ResponseType { StatusCode = StatusCodes.Status500InternalServerError, Message = ex.Message };
+                var response = new e_signature_dotnet.Utils.ResponseType { StatusCode = StatusCodes.Status500InternalServerError, Message = ex.Message };
                 return StatusCode(response.StatusCode, new { message = response.Message });
             }
         }
@@ -78,7 +78,7 @@ namespace e_signature_dotnet.src.Controllers.RequestTypeController
             }
             catch (Exception ex)
             {
-                var response = new Utils.ResponseType { StatusCode = StatusCodes.Status500InternalServerError, Message = ex.Message };
+                var response = new e_signature_dotnet.Utils.ResponseType { StatusCode = StatusCodes.Status500InternalServerError, Message = ex.Message };
                 return StatusCode(response.StatusCode, new { message = response.Message });
             }
         }
@@ -100,7 +100,7 @@ namespace e_signature_dotnet.src.Controllers.RequestTypeController
             }
             catch (Exception ex)
             {
-                var response = new Utils.ResponseType { StatusCode = StatusCodes.Status500InternalServerError, Message = ex.Message };
+                var response = new e_signature_dotnet.Utils.ResponseType { StatusCode = StatusCodes.Status500InternalServerError, Message = ex.Message };
                 return StatusCode(response.StatusCode, new { message = response.Message });
             }
         }

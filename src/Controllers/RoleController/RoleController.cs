@@ -122,7 +122,7 @@ namespace e_signature_dotnet.src.Controllers.RoleController
             catch (Exception ex)
             {
                 // General error response
-                var response = new Utils.ResponseType { StatusCode = StatusCodes.Status500InternalServerError, Message = ex.Message };
+                var response = new e_signature_dotnet.Utils.ResponseType { StatusCode = StatusCodes.Status500InternalServerError, Message = ex.Message };
                 return StatusCode(response.StatusCode, new { message = response.Message });
             }
         }

@@ -34,7 +34,7 @@ namespace e_signature_dotnet.src.Controllers.Workspaces
         /// <param name="id"></param>
         /// <returns></returns>    
         [HttpGet("workspaces/{id}")]
-        public async Task<ActionResult<Models.Workspace>> GetById(int id)
+        public async Task<ActionResult<e_signature_dotnet.Models.Workspace>> GetById(int id)
         {
             return await _workspaces.GetWorkSpaceByIdAsync(id);
         }
@@ -100,7 +100,7 @@ namespace e_signature_dotnet.src.Controllers.Workspaces
         /// </summary>
         /// <returns></returns>
         [HttpGet("workspaces")]
-        public async Task<ActionResult<IEnumerable<Models.Workspace>>> GetAllWorkSpaces()
+        public async Task<ActionResult<IEnumerable<e_signature_dotnet.Models.Workspace>>> GetAllWorkSpaces()
         {
             return await _workspaces.GetWorkSpaceAsync();
         }
@@ -117,11 +117,11 @@ namespace e_signature_dotnet.src.Controllers.Workspaces
             var IdClaim = claimsPrincipal.FindFirst("Uid");
             int Id = int.Parse(IdClaim.Value);
 
-            if (workSpaceDto.Email != "" &&  workSpaceDto.Otp == "" ) {
+            if (!string.IsNullOrEmpty(workSpaceDto.Email) && string.IsNullOrEmpty(workSpaceDto.Otp)) {
                 return BadRequest(new { Message = "Verify email before creating workspace." });
             }
 
-            if (workSpaceDto.Otp != "")
+            if (!string.IsNullOrEmpty(workSpaceDto.Otp))
             {
                 bool isOtpVerified = _workspaces.OtpVerification(Id, workSpaceDto.Otp);
                 if (!isOtpVerified)
@@ -149,9 +149,9 @@ namespace e_signature_dotnet.src.Controllers.Workspaces
 
 
 
-            Models.Workspace workspace = await _context.Workspaces.FindAsync(WorkspaceId);
+            e_signature_dotnet.Models.Workspace workspace = await _context.Workspaces.FindAsync(WorkspaceId);
 
-            Models.Organization org = await _context.Organizations.Where(query => query.Id == workspace.OrganizationId).FirstOrDefaultAsync();
+            e_signature_dotnet.Models.Organization org = await _context.Organizations.Where(query => query.Id == workspace.OrganizationId).FirstOrDefaultAsync();
 
 
             ResponseType response = await _workspaces.SendOTPEmail(UserId, workspace.Title, org.Name);
@@ -195,13 +195,13 @@ namespace e_signature_dotnet.src.Controllers.Workspaces
                 }
             }
 
-            Models.Workspace workspace = await _context.Workspaces.FirstOrDefaultAsync(w => w.Id == workspacesIDs.First() && w.IsDeleted == false);
+            e_signature_dotnet.Models.Workspace workspace = await _context.Workspaces.FirstOrDefaultAsync(w => w.Id == workspacesIDs.First() && w.IsDeleted == false);
 
             var claimsPrincipal = this.HttpContext.User;
             var IdClaim = claimsPrincipal.FindFirst("Uid");
             int UserId = int.Parse(IdClaim.Value);
 
-            Models.Organization org = await _context.Organizations.Where(query => query.Id == workspace.OrganizationId).FirstOrDefaultAsync();
+            e_signature_dotnet.Models.Organization org = await _context.Organizations.Where(query => query.Id == workspace.OrganizationId).FirstOrDefaultAsync();
 
             ResponseType response = await _workspaces.SendOTPWorkspaceEmail(workspace.Email, UserId, workspace.Title, org.Name);
 
@@ -238,7 +238,7 @@ namespace e_signature_dotnet.src.Controllers.Workspaces
         /// <param name="workspace"></param>
         /// <returns></returns>
         [HttpPut("workspaces")]
-        public async Task<ActionResult<Models.Workspace>> Update(DTO.WorkSpaces.UpdateWorkspaces workspace)
+        public async Task<ActionResult<e_signature_dotnet.Models.Workspace>> Update(DTO.WorkSpaces.UpdateWorkspaces workspace)
         {
             var claimsPrincipal = this.HttpContext.User;
             var IdClaim = claimsPrincipal.FindFirst("Uid");
@@ -253,11 +253,11 @@ namespace e_signature_dotnet.src.Controllers.Workspaces
                 return BadRequest(new { Message = "You cannot update the workspace, Please proved a valid workspace id." });
             }
 
-            if (workspace.Email != "" &&  workspace.Otp == "" &&  workspace.Email != workspaceDetails.Email) {
+            if (!string.IsNullOrEmpty(workspace.Email) && string.IsNullOrEmpty(workspace.Otp) && workspace.Email != workspaceDetails.Email) {
                 return BadRequest(new { Message = "Verify email before updating workspace." });
             }
             
-            if (workspace.Otp != "")
+            if (!string.IsNullOrEmpty(workspace.Otp))
             {
                 bool isOtpVerified = _workspaces.OtpVerification(userId, workspace.Otp);
                 if (!isOtpVerified)

@@ -739,10 +739,12 @@ namespace e_signature_dotnet.Repositories.TeamRepos
                 await _context.SaveChangesAsync();
                 foreach (var workspaceId in updateTeamDto.WorkspacesIDs)
                 {
+                    // The first workspace becomes the member's selected one, as on invitation.
                     var newUw = new UserWorkspace
                     {
                         UserId = user.Id,
-                        WorkspaceId = workspaceId
+                        WorkspaceId = workspaceId,
+                        IsSelected = workspaceId == updateTeamDto.WorkspacesIDs.First()
                     };
                     _context.UserWorkspaces.Add(newUw);
                 }
@@ -775,6 +777,7 @@ namespace e_signature_dotnet.Repositories.TeamRepos
             try
             {
                 var userId = _jwtToken.ExtractUserId();
+                int parentId = await _extractParent.GetParentIdAsync(userId);
 
                 List<User> usersToRemove = new();
 
@@ -782,7 +785,7 @@ namespace e_signature_dotnet.Repositories.TeamRepos
                 {
                     User? obj = await _context.Users
                     .Include(u => u.Role)
-                    .FirstOrDefaultAsync(u => u.Id == id && u.ParentId == userId);
+                    .FirstOrDefaultAsync(u => u.Id == id && u.ParentId == parentId);
 
                     if (obj != null)
                     {

@@ -22,13 +22,8 @@ using e_signature_dotnet.Services.DashboardServices;
 
 namespace e_signature_dotnet.src.Services.DashboardServices
 {
-    public class DashboardServices : IDashboardServices
+    public partial class DashboardServices : IDashboardServices
     {
-        private readonly DatabaseContext _context;
-
-        private readonly Utils.TokenClaims.IJwtToken _jwtToken;
-
-        private readonly ITimezoneHelper _timezoneHelper;
         public async Task<ResponseType> GetActivities()
         {
             var userId = _jwtToken.ExtractUserId();
@@ -124,7 +119,7 @@ namespace e_signature_dotnet.src.Services.DashboardServices
                             eachActivity.Activity = document.Title + " " + templateOrDocument;
                         }
 
-                        var activityDate = activity.CreatedAt.Date;
+                        var activityDate = localCreatedAt.Date;
 
                         if (!ActivityDictionary.ContainsKey(activityDate))
                         {
@@ -136,16 +131,14 @@ namespace e_signature_dotnet.src.Services.DashboardServices
                 }
             }
 
-            var userTimezone = _timezoneHelper.GetTimezone() ?? "America/Los_Angeles";
             var userDateFormat = _timezoneHelper.GetDateFormat() ?? "MMM DD, YYYY";
 
+            // Keys are already local dates.
             var recentActivities = ActivityDictionary.Select(kv =>
             {
-                var formattedDate = _timezoneHelper.ConvertToLocalTime(kv.Key, userTimezone);
-
                 return new ViewAllRecentActivitiesByDate
                 {
-                    Date = formattedDate.ToString(_timezoneHelper.ConvertToDotNetDateFormat(userDateFormat)),
+                    Date = kv.Key.ToString(_timezoneHelper.ConvertToDotNetDateFormat(userDateFormat)),
                     Data = kv.Value
                 };
             }).ToList();
@@ -214,7 +207,7 @@ namespace e_signature_dotnet.src.Services.DashboardServices
             }
         }
 
-        public async Task<ResponseType> GetRecentChats(int activeWorkspaceId)
+        public async Task<ResponseType> GetDashBoardChats(int activeWorkspaceId)
         {
             try
             {

@@ -8,7 +8,7 @@ namespace e_signature_dotnet.src.Services.DashboardServices
     public partial class DashboardServices : e_signature_dotnet.Services.DashboardServices.IDashboardServices
     {
 
-        public async Task<ResponseType> GetRenewalRequest()
+        public async Task<ResponseType> GetRenewalsAsync()
         {
             // Any failure, including database or token errors, becomes a 500 whose message is the
             // exception text.

@@ -46,12 +46,12 @@ namespace e_signature_dotnet.src.Services.DashboardServices
 
             int draftsCount =  0;
             DateTime today = DateTime.UtcNow.Date;
-            // Week bounds treat Monday as day one. On a Sunday DayOfWeek is 0, so startOfWeek
-            // lands on the next day, Monday; for Wednesday 2024-05-15 it gives Monday 2024-05-13.
-            DateTime startOfWeek = today.AddDays(-(int)today.DayOfWeek + 1);
+            // Week bounds treat Monday as day one; Sunday (DayOfWeek 0) belongs to the week that
+            // began six days before. For Wednesday 2024-05-15 it gives Monday 2024-05-13.
+            DateTime startOfWeek = today.AddDays(-(((int)today.DayOfWeek + 6) % 7));
             // Monday of the previous week: for Wednesday 2024-05-15 this is 2024-05-06, with
             // endOfLastWeek Sunday 2024-05-12.
-            DateTime startOfLastWeek = today.AddDays(-(int)today.DayOfWeek - 6);
+            DateTime startOfLastWeek = startOfWeek.AddDays(-7);
             DateTime endOfLastWeek = startOfLastWeek.AddDays(6);
             DateTime startOfMonth = new DateTime(today.Year, today.Month, 1);
             DateTime startOfLastMonth = new DateTime(DateTime.UtcNow.Year, DateTime.UtcNow.Month, 1).AddMonths(-1);
@@ -92,17 +92,15 @@ namespace e_signature_dotnet.src.Services.DashboardServices
                     draftsCount = workspace.Documents.Where(d => d.Status == DocumentStatus.Draft && (d.CreatedAt.Date >= startOfLastMonth && d.CreatedAt.Date <= endOfLastMonth)).Count();
                     break;
                 case "lastmonth":
-                    // The period before last month is found by moving both bounds back 30 days,
-                    // not a calendar month, so its bounds can differ from true month edges.
-                    draftsCount = workspace.Documents.Where(d => d.Status == DocumentStatus.Draft && (d.CreatedAt.Date >= startOfLastMonth.AddDays(-30) && d.CreatedAt.Date <= endOfLastMonth.AddDays(-30))).Count();
+                    // The period before last month is the calendar month before it.
+                    draftsCount = workspace.Documents.Where(d => d.Status == DocumentStatus.Draft && (d.CreatedAt.Date >= startOfLastMonth.AddMonths(-1) && d.CreatedAt.Date <= startOfLastMonth.AddDays(-1))).Count();
                     break;
                 case "thisquarter":
                     draftsCount = workspace.Documents.Where(d => d.Status == DocumentStatus.Draft && (d.CreatedAt.Date >= startOfLastQuarter && d.CreatedAt.Date <= endOfLastQuarter)).Count();
                     break;
                 case "lastquarter":
-                    // Moving both bounds back three months gives the quarter before the previous
-                    // one.
-                    draftsCount = workspace.Documents.Where(d => d.Status == DocumentStatus.Draft && (d.CreatedAt.Date >= startOfLastQuarter.AddMonths(-3) && d.CreatedAt.Date <= endOfLastQuarter.AddMonths(-3))).Count();
+                    // The quarter before the previous one, ending the day before it starts.
+                    draftsCount = workspace.Documents.Where(d => d.Status == DocumentStatus.Draft && (d.CreatedAt.Date >= startOfLastQuarter.AddMonths(-3) && d.CreatedAt.Date <= startOfLastQuarter.AddDays(-1))).Count();
                     break;
                 case "thisyear":
                     draftsCount = workspace.Documents.Where(d => d.Status == DocumentStatus.Draft && (d.CreatedAt.Date >= startOfLastYear && d.CreatedAt.Date <= endOfLastYear)).Count();
@@ -142,8 +140,8 @@ namespace e_signature_dotnet.src.Services.DashboardServices
 
             int sentCount = 0;
             DateTime today = DateTime.UtcNow.Date;
-            DateTime startOfWeek = today.AddDays(-(int)today.DayOfWeek + 1);
-            DateTime startOfLastWeek = today.AddDays(-(int)today.DayOfWeek - 6);
+            DateTime startOfWeek = today.AddDays(-(((int)today.DayOfWeek + 6) % 7));
+            DateTime startOfLastWeek = startOfWeek.AddDays(-7);
             DateTime endOfLastWeek = startOfLastWeek.AddDays(6);
             DateTime startOfMonth = new DateTime(today.Year, today.Month, 1);
             DateTime startOfLastMonth = new DateTime(DateTime.UtcNow.Year, DateTime.UtcNow.Month, 1).AddMonths(-1);

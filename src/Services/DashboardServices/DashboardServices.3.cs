@@ -33,9 +33,9 @@ namespace e_signature_dotnet.src.Services.DashboardServices
 
             var today = DateTime.UtcNow.Date;
             // DayOfWeek counts Sunday as 0. On a Wednesday (3), this is today minus 2.
-            var startOfWeek = today.AddDays(-(int)today.DayOfWeek + 1); // Monday
+            var startOfWeek = today.AddDays(-(((int)today.DayOfWeek + 6) % 7)); // Monday
             // On a Wednesday (3), this is today minus 9, the Monday of the week before.
-            var startOfLastWeek = today.AddDays(-(int)today.DayOfWeek - 6); // Last Monday
+            var startOfLastWeek = startOfWeek.AddDays(-7); // Last Monday
             var endOfLastWeek = startOfLastWeek.AddDays(6); // Last Sunday
             var startOfMonth = new DateTime(today.Year, today.Month, 1);
             var startOfLastMonth = new DateTime(DateTime.UtcNow.Year, DateTime.UtcNow.Month, 1).AddMonths(-1);
@@ -97,7 +97,7 @@ namespace e_signature_dotnet.src.Services.DashboardServices
                     count = workspace.Documents.Where(d =>
                         d.Status == DocumentStatus.Sent &&
                         d.CreatedAt.Date >= startOfLastMonth.AddMonths(-1) &&
-                        d.CreatedAt.Date <= endOfLastMonth.AddMonths(-1)
+                        d.CreatedAt.Date <= startOfLastMonth.AddDays(-1)
                     ).Count();
                     break;
                 case "thisquarter":
@@ -111,7 +111,7 @@ namespace e_signature_dotnet.src.Services.DashboardServices
                     count = workspace.Documents.Where(d =>
                         d.Status == DocumentStatus.Sent &&
                         d.CreatedAt.Date >= startOfLastQuarter.AddMonths(-3) &&
-                        d.CreatedAt.Date <= endOfLastQuarter.AddMonths(-3)
+                        d.CreatedAt.Date <= startOfLastQuarter.AddDays(-1)
                     ).Count();
                     break;
 
@@ -168,8 +168,8 @@ namespace e_signature_dotnet.src.Services.DashboardServices
             int count = 0;
 
             var today = DateTime.UtcNow.Date;
-            var startOfWeek = today.AddDays(-(int)today.DayOfWeek + 1); // Monday
-            var startOfLastWeek = today.AddDays(-(int)today.DayOfWeek - 6); // Last Monday
+            var startOfWeek = today.AddDays(-(((int)today.DayOfWeek + 6) % 7)); // Monday
+            var startOfLastWeek = startOfWeek.AddDays(-7); // Last Monday
             var endOfLastWeek = startOfLastWeek.AddDays(6); // Last Sunday
             var startOfMonth = new DateTime(today.Year, today.Month, 1);
             var startOfLastMonth = new DateTime(DateTime.UtcNow.Year, DateTime.UtcNow.Month, 1).AddMonths(-1);

@@ -87,13 +87,13 @@ namespace e_signature_dotnet.src.Services.DashboardServices
                     countViewed = workspace.Documents.Count(d => d.Status == DocumentStatus.Viewed && (d.CreatedAt.Date >= startOfLastMonth && d.CreatedAt.Date <= endOfLastMonth));
                     break;
                 case "lastmonth":
-                    countViewed = workspace.Documents.Count(d => d.Status == DocumentStatus.Viewed && (d.CreatedAt.Date >= startOfLastMonth.AddDays(-30) && d.CreatedAt.Date <= endOfLastMonth.AddDays(-30)));
+                    countViewed = workspace.Documents.Count(d => d.Status == DocumentStatus.Viewed && (d.CreatedAt.Date >= startOfLastMonth.AddMonths(-1) && d.CreatedAt.Date <= startOfLastMonth.AddDays(-1)));
                     break;
                 case "thisquarter":
                     countViewed = workspace.Documents.Count(d => d.Status == DocumentStatus.Viewed && (d.CreatedAt.Date >= startOfLastQuarter && d.CreatedAt.Date <= endOfLastQuarter));
                     break;
                 case "lastquarter":
-                    countViewed = workspace.Documents.Count(d => d.Status == DocumentStatus.Viewed && (d.CreatedAt.Date >= startOfLastQuarter.AddMonths(-3) && d.CreatedAt.Date <= endOfLastQuarter.AddMonths(-3)));
+                    countViewed = workspace.Documents.Count(d => d.Status == DocumentStatus.Viewed && (d.CreatedAt.Date >= startOfLastQuarter.AddMonths(-3) && d.CreatedAt.Date <= startOfLastQuarter.AddDays(-1)));
                     break;
                 case "thisyear":
                     countViewed = workspace.Documents.Count(d => d.Status == DocumentStatus.Viewed && (d.CreatedAt.Date >= startOfLastYear && d.CreatedAt.Date <= endOfLastYear));

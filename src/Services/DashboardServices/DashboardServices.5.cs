@@ -47,10 +47,10 @@ namespace e_signature_dotnet.src.Services.DashboardServices
 
             // DayOfWeek counts from Sunday as 0. On a Wednesday (3) this is today minus 2 days,
             // the Monday of this week.
-            var startOfWeek = today.AddDays(-(int)today.DayOfWeek + 1);
+            var startOfWeek = today.AddDays(-(((int)today.DayOfWeek + 6) % 7));
             // On a Wednesday this is today minus 9 days, the Monday of the previous week.
             // endOfLastWeek adds 6 days, giving that week's Sunday.
-            var startOfLastWeek = today.AddDays(-(int)today.DayOfWeek - 6);
+            var startOfLastWeek = startOfWeek.AddDays(-7);
             var endOfLastWeek = startOfLastWeek.AddDays(6);
 
             var startOfMonth = new DateTime(today.Year, today.Month, 1);
@@ -116,12 +116,11 @@ namespace e_signature_dotnet.src.Services.DashboardServices
                             .Count();
                     break;
 
-                // Both bounds of last month move back a fixed 30 days here, not one calendar
-                // month.
+                // The calendar month before last month.
                 case "lastmonth":
 
                     count = workspace.Documents
-                            .Where(d => d.Status == DocumentStatus.RevisionRequest && d.CreatedAt.Date >= startOfLastMonth.AddDays(-30) && d.CreatedAt.Date <= endOfLastMonth.AddDays(-30))
+                            .Where(d => d.Status == DocumentStatus.RevisionRequest && d.CreatedAt.Date >= startOfLastMonth.AddMonths(-1) && d.CreatedAt.Date <= startOfLastMonth.AddDays(-1))
                             .Count();
                     break;
 
@@ -132,11 +131,11 @@ namespace e_signature_dotnet.src.Services.DashboardServices
                             .Count();
                     break;
 
-                // Both bounds of last quarter move back 3 calendar months.
+                // The quarter before last quarter.
                 case "lastquarter":
 
                     count = workspace.Documents
-                            .Where(d => d.Status == DocumentStatus.RevisionRequest && d.CreatedAt.Date >= startOfLastQuarter.AddMonths(-3) && d.CreatedAt.Date <= endOfLastQuarter.AddMonths(-3))
+                            .Where(d => d.Status == DocumentStatus.RevisionRequest && d.CreatedAt.Date >= startOfLastQuarter.AddMonths(-3) && d.CreatedAt.Date <= startOfLastQuarter.AddDays(-1))
                             .Count();
                     break;
 
@@ -199,8 +198,8 @@ namespace e_signature_dotnet.src.Services.DashboardServices
 
             var today = DateTime.UtcNow.Date;
 
-            var startOfWeek = today.AddDays(-(int)today.DayOfWeek + 1);
-            var startOfLastWeek = today.AddDays(-(int)today.DayOfWeek - 6);
+            var startOfWeek = today.AddDays(-(((int)today.DayOfWeek + 6) % 7));
+            var startOfLastWeek = startOfWeek.AddDays(-7);
             var endOfLastWeek = startOfLastWeek.AddDays(6);
 
             var startOfMonth = new DateTime(today.Year, today.Month, 1);

@@ -41,7 +41,7 @@ namespace e_signature_dotnet.src.Services.DashboardServices
 
             // For a Wednesday (DayOfWeek 3) this steps back 3 + 6 = 9 days to the Monday of the
             // previous week. The end is that Monday plus 6 days, which is the Sunday.
-            DateTime startOfLastWeek = today.AddDays(-(int)today.DayOfWeek - (6));
+            DateTime startOfLastWeek = today.AddDays(-(((int)today.DayOfWeek + 6) % 7) - 7);
             DateTime endOfLastWeek = startOfLastWeek.AddDays(6);
 
             DateTime startOfLastMonth = new DateTime(DateTime.UtcNow.Year, DateTime.UtcNow.Month, 1).AddMonths(-1);
@@ -83,13 +83,13 @@ namespace e_signature_dotnet.src.Services.DashboardServices
                     documents = workspaces.Documents.Count(d => d.Status == DocumentStatus.Completed && d.CreatedAt.Date >= startOfLastMonth && d.CreatedAt.Date <= endOfLastMonth);
                     break;
                 case "lastmonth":
-                    documents = workspaces.Documents.Count(d => d.Status == DocumentStatus.Completed && d.CreatedAt.Date >= startOfLastMonth.AddDays(-30) && d.CreatedAt.Date <= endOfLastMonth.AddDays(-30));
+                    documents = workspaces.Documents.Count(d => d.Status == DocumentStatus.Completed && d.CreatedAt.Date >= startOfLastMonth.AddMonths(-1) && d.CreatedAt.Date <= startOfLastMonth.AddDays(-1));
                     break;
                 case "thisquarter":
                     documents = workspaces.Documents.Count(d => d.Status == DocumentStatus.Completed && d.CreatedAt.Date >= startOfLastQuarter && d.CreatedAt.Date <= endOfLastQuarter);
                     break;
                 case "lastquarter":
-                    documents = workspaces.Documents.Count(d => d.Status == DocumentStatus.Completed && d.CreatedAt.Date >= startOfLastQuarter.AddMonths(-3) && d.CreatedAt.Date <= endOfLastQuarter.AddMonths(-3));
+                    documents = workspaces.Documents.Count(d => d.Status == DocumentStatus.Completed && d.CreatedAt.Date >= startOfLastQuarter.AddMonths(-3) && d.CreatedAt.Date <= startOfLastQuarter.AddDays(-1));
                     break;
                 case "thisyear":
                     documents = workspaces.Documents.Count(d => d.Status == DocumentStatus.Completed && d.CreatedAt.Date >= startOfLastYear && d.CreatedAt.Date <= endOfLastYear);
@@ -130,10 +130,10 @@ namespace e_signature_dotnet.src.Services.DashboardServices
 
             int declined = 0;
             DateTime today = DateTime.UtcNow.Date;
-            // Subtracting the day number and adding one reaches Monday. For a Wednesday (3) that
-            // is today minus 2 days.
-            DateTime startOfWeek = today.AddDays(-(int)today.DayOfWeek + 1);
-            DateTime startOfLastWeek = today.AddDays(-(int)today.DayOfWeek - (6));
+            // Days back to Monday, Sunday counting as the week's last day. For a Wednesday (3)
+            // that is today minus 2 days.
+            DateTime startOfWeek = today.AddDays(-(((int)today.DayOfWeek + 6) % 7));
+            DateTime startOfLastWeek = startOfWeek.AddDays(-7);
             DateTime endOfLastWeek = startOfLastWeek.AddDays(6);
 
             // The current month's start comes from the date-only value, so it has no time part to

@@ -32,7 +32,7 @@ namespace e_signature_dotnet.src.Services.DashboardServices
             var today = DateTime.UtcNow.Date;
             // Monday of the previous week: on Wednesday the 15th (DayOfWeek 3) this is the 15th
             // minus 9, Monday the 6th, and it ends Sunday the 12th.
-            var startOfLastWeek = today.AddDays(-(int)today.DayOfWeek - 6);
+            var startOfLastWeek = today.AddDays(-(((int)today.DayOfWeek + 6) % 7) - 7);
             var endOfLastWeek = startOfLastWeek.AddDays(6);
 
             var startOfLastMonth = new DateTime(DateTime.UtcNow.Year, DateTime.UtcNow.Month, 1).AddMonths(-1);
@@ -80,8 +80,8 @@ namespace e_signature_dotnet.src.Services.DashboardServices
                     break;
                 case "lastmonth":
                     documentCount = workspace.Documents.Count(d => d.Status == DocumentStatus.Declined &&
-                                                 d.CreatedAt.Date >= startOfLastMonth.AddDays(-30) &&
-                                                 d.CreatedAt.Date <= endOfLastMonth.AddDays(-30));
+                                                 d.CreatedAt.Date >= startOfLastMonth.AddMonths(-1) &&
+                                                 d.CreatedAt.Date <= startOfLastMonth.AddDays(-1));
                     break;
                 case "thisquarter":
                     documentCount = workspace.Documents.Count(d => d.Status == DocumentStatus.Declined &&
@@ -91,7 +91,7 @@ namespace e_signature_dotnet.src.Services.DashboardServices
                 case "lastquarter":
                     documentCount = workspace.Documents.Count(d => d.Status == DocumentStatus.Declined &&
                                                  d.CreatedAt.Date >= startOfLastQuarter.AddMonths(-3) &&
-                                                 d.CreatedAt.Date <= endOfLastQuarter.AddMonths(-3));
+                                                 d.CreatedAt.Date <= startOfLastQuarter.AddDays(-1));
                     break;
                 case "thisyear":
                     documentCount = workspace.Documents.Count(d => d.Status == DocumentStatus.Declined &&
@@ -137,10 +137,10 @@ namespace e_signature_dotnet.src.Services.DashboardServices
             int documentCount = 0;
 
             var today = DateTime.UtcNow.Date;
-            // Monday of the current week: on Wednesday the 15th this is the 15th minus 3 plus 1,
+            // Monday of the current week: on Wednesday the 15th this is the 15th minus 2,
             // Monday the 13th.
-            var startOfWeek = today.AddDays(-(int)today.DayOfWeek + 1);
-            var startOfLastWeek = today.AddDays(-(int)today.DayOfWeek - 6);
+            var startOfWeek = today.AddDays(-(((int)today.DayOfWeek + 6) % 7));
+            var startOfLastWeek = startOfWeek.AddDays(-7);
             var endOfLastWeek = startOfLastWeek.AddDays(6);
 
             // The "this" periods run from their start up to and including today.

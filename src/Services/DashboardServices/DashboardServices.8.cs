@@ -65,10 +65,10 @@ namespace e_signature_dotnet.src.Services.DashboardServices
             var today = DateTime.UtcNow.Date;
             // DayOfWeek counts Sunday as 0, so this lands on a Monday: on a Wednesday (3) it is
             // today minus 2 days.
-            var startOfWeek = today.AddDays(-(int)today.DayOfWeek + 1);
+            var startOfWeek = today.AddDays(-(((int)today.DayOfWeek + 6) % 7));
             // On a Wednesday this is today minus 9 days, the Monday of the previous week; the end
             // bound adds 6 days to reach that week's Sunday.
-            var startOfLastWeek = today.AddDays(-(int)today.DayOfWeek - 6);
+            var startOfLastWeek = startOfWeek.AddDays(-7);
             var endOfLastWeek = startOfLastWeek.AddDays(6);
             var startOfMonth = new DateTime(today.Year, today.Month, 1);
             var startOfLastMonth = new DateTime(DateTime.UtcNow.Year, DateTime.UtcNow.Month, 1).AddMonths(-1);
@@ -109,8 +109,8 @@ namespace e_signature_dotnet.src.Services.DashboardServices
                     count = workspace.Documents.Where(d => d.Status == DocumentStatus.Cancelled && d.CreatedAt.Date >= startOfLastMonth && d.CreatedAt.Date <= endOfLastMonth).Count();
                     break;
                 case "lastmonth":
-                    // These bounds move back a fixed 30 days rather than a calendar month.
-                    count = workspace.Documents.Where(d => d.Status == DocumentStatus.Cancelled && d.CreatedAt.Date >= startOfLastMonth.AddDays(-30) && d.CreatedAt.Date <= endOfLastMonth.AddDays(-30)).Count();
+                    // The calendar month before last month.
+                    count = workspace.Documents.Where(d => d.Status == DocumentStatus.Cancelled && d.CreatedAt.Date >= startOfLastMonth.AddMonths(-1) && d.CreatedAt.Date <= startOfLastMonth.AddDays(-1)).Count();
 
                     break;
                 case "thisquarter":
@@ -118,8 +118,8 @@ namespace e_signature_dotnet.src.Services.DashboardServices
 
                     break;
                 case "lastquarter":
-                    // "lastquarter" moves last quarter's start and end back three months.
-                    count = workspace.Documents.Where(d => d.Status == DocumentStatus.Cancelled && d.CreatedAt.Date >= startOfLastQuarter.AddMonths(-3) && d.CreatedAt.Date <= endOfLastQuarter.AddMonths(-3)).Count();
+                    // "lastquarter" counts the quarter before last quarter.
+                    count = workspace.Documents.Where(d => d.Status == DocumentStatus.Cancelled && d.CreatedAt.Date >= startOfLastQuarter.AddMonths(-3) && d.CreatedAt.Date <= startOfLastQuarter.AddDays(-1)).Count();
 
                     break;
                 case "thisyear":
@@ -159,8 +159,8 @@ namespace e_signature_dotnet.src.Services.DashboardServices
             }
             int count = 0;
             var today = DateTime.UtcNow.Date;
-            var startOfWeek = today.AddDays(-(int)today.DayOfWeek + 1);
-            var startOfLastWeek = today.AddDays(-(int)today.DayOfWeek - 6);
+            var startOfWeek = today.AddDays(-(((int)today.DayOfWeek + 6) % 7));
+            var startOfLastWeek = startOfWeek.AddDays(-7);
             var endOfLastWeek = startOfLastWeek.AddDays(6);
             var startOfMonth = new DateTime(today.Year, today.Month, 1);
             var startOfLastMonth = new DateTime(DateTime.UtcNow.Year, DateTime.UtcNow.Month, 1).AddMonths(-1);

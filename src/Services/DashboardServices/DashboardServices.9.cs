@@ -42,7 +42,7 @@ public partial class DashboardServices : IDashboardServices
         // On a Wednesday (DayOfWeek 3) this gives today minus 9 days, the Monday of the prior
         // week. The end is that Monday plus 6 days, the Sunday. Bounds are whole dates, so both
         // ends are inclusive.
-        DateTime startOfLastWeek = today.AddDays(-(int)today.DayOfWeek - 6);
+        DateTime startOfLastWeek = today.AddDays(-(((int)today.DayOfWeek + 6) % 7) - 7);
         DateTime endOfLastWeek = startOfLastWeek.AddDays(6);
         DateTime startOfLastMonth = new DateTime(DateTime.UtcNow.Year, DateTime.UtcNow.Month, 1).AddMonths(-1);
         // The first of this month minus one day, so month length never has to be known.
@@ -82,7 +82,7 @@ public partial class DashboardServices : IDashboardServices
                 break;
             case "lastmonth":
                 count = baseQuery.Documents
-                    .Count(d => d.Status == DocumentStatus.Expired && d.CreatedAt.Date >= startOfLastMonth.AddDays(-30) && d.CreatedAt.Date <= endOfLastMonth.AddDays(-30));
+                    .Count(d => d.Status == DocumentStatus.Expired && d.CreatedAt.Date >= startOfLastMonth.AddMonths(-1) && d.CreatedAt.Date <= startOfLastMonth.AddDays(-1));
                 break;
             case "thisquarter":
                 count = baseQuery.Documents
@@ -90,7 +90,7 @@ public partial class DashboardServices : IDashboardServices
                 break;
             case "lastquarter":
                 count = baseQuery.Documents
-                    .Count(d => d.Status == DocumentStatus.Expired && d.CreatedAt.Date >= startOfLastQuarter.AddMonths(-3) && d.CreatedAt.Date <= endOfLastQuarter.AddMonths(-3));
+                    .Count(d => d.Status == DocumentStatus.Expired && d.CreatedAt.Date >= startOfLastQuarter.AddMonths(-3) && d.CreatedAt.Date <= startOfLastQuarter.AddDays(-1));
                 break;
             case "thisyear":
                 count = baseQuery.Documents
@@ -180,8 +180,7 @@ public partial class DashboardServices : IDashboardServices
                     }
                     else if (activity.Type == ActivityType.Assigned)
                     {
-                        var name = await _context.Users.Where(u => u.Id == activity.AssignTo).Select(u => u.FirstName).FirstOrDefaultAsync();
-                        item.type = "Assigned " + doc.Title + " to " + name;
+                        item.type = "Assigned " + doc.Title + " to " + assignee;
                     }
                     else if (activity.Type == ActivityType.Uploaded)
                     {

@@ -237,8 +237,8 @@ namespace e_signature_dotnet.src.Services.DashboardServices
 
             // Define analytics filters
             DateTime today = DateTime.UtcNow.Date;
-            DateTime startOfWeek = today.AddDays(-(int)today.DayOfWeek + 1);
-            DateTime startOfLastWeek = today.AddDays(-(int)today.DayOfWeek - 6);
+            DateTime startOfWeek = today.AddDays(-(((int)today.DayOfWeek + 6) % 7));
+            DateTime startOfLastWeek = startOfWeek.AddDays(-7);
             DateTime endOfLastWeek = startOfLastWeek.AddDays(6);
             DateTime startOfMonth = new DateTime(today.Year, today.Month, 1);
             DateTime startOfLastMonth = new DateTime(DateTime.UtcNow.Year, DateTime.UtcNow.Month, 1).AddMonths(-1);
@@ -254,62 +254,62 @@ namespace e_signature_dotnet.src.Services.DashboardServices
             {
                 case "today":
                     sentCount = workspace.Documents.Count(d =>
-                        d.Status == DocumentStatus.Drafted &&
+                        d.Status == DocumentStatus.Draft &&
                         d.CreatedAt.Date == DateTime.UtcNow.Date);
                     break;
                 case "yesterday":
                     sentCount = workspace.Documents.Count(d =>
-                        d.Status == DocumentStatus.Drafted &&
+                        d.Status == DocumentStatus.Draft &&
                         d.CreatedAt.Date == DateTime.UtcNow.AddDays(-1).Date);
                     break;
                 case "thisweek":
                     sentCount = workspace.Documents.Count(d =>
-                        d.Status == DocumentStatus.Drafted &&
+                        d.Status == DocumentStatus.Draft &&
                         d.CreatedAt.Date >= startOfWeek && d.CreatedAt.Date <= today);
                     break;
                 case "lastweek":
                     sentCount = workspace.Documents.Count(d =>
-                        d.Status == DocumentStatus.Drafted &&
+                        d.Status == DocumentStatus.Draft &&
                         d.CreatedAt.Date >= startOfLastWeek && d.CreatedAt.Date <= endOfLastWeek);
                     break;
                 case "thismonth":
                     sentCount = workspace.Documents.Count(d =>
-                        d.Status == DocumentStatus.Drafted &&
+                        d.Status == DocumentStatus.Draft &&
                         d.CreatedAt.Date >= startOfMonth && d.CreatedAt.Date <= today);
                     break;
                 case "lastmonth":
                     sentCount = workspace.Documents.Count(d =>
-                        d.Status == DocumentStatus.Drafted &&
+                        d.Status == DocumentStatus.Draft &&
                         d.CreatedAt.Date >= startOfLastMonth && d.CreatedAt.Date <= endOfLastMonth);
                     break;
                 case "thisquarter":
                     sentCount = workspace.Documents.Count(d =>
-                        d.Status == DocumentStatus.Drafted &&
+                        d.Status == DocumentStatus.Draft &&
                         d.CreatedAt.Date >= startOfQuarter && d.CreatedAt.Date <= today);
                     break;
                 case "lastquarter":
                     sentCount = workspace.Documents.Count(d =>
-                        d.Status == DocumentStatus.Drafted &&
+                        d.Status == DocumentStatus.Draft &&
                         d.CreatedAt.Date >= startOfLastQuarter && d.CreatedAt.Date <= endOfLastQuarter);
                     break;
                 case "thisyear":
                     sentCount = workspace.Documents.Count(d =>
-                        d.Status == DocumentStatus.Drafted &&
+                        d.Status == DocumentStatus.Draft &&
                         d.CreatedAt.Date >= startOfYear && d.CreatedAt.Date <= today);
                     break;
                 case "lastyear":
                     sentCount = workspace.Documents.Count(d =>
-                        d.Status == DocumentStatus.Drafted &&
+                        d.Status == DocumentStatus.Draft &&
                         d.CreatedAt.Date >= startOfLastYear && d.CreatedAt.Date <= endOfLastYear);
                     break;
                 case "custom":
                     sentCount = workspace.Documents.Count(d =>
-                        d.Status == DocumentStatus.Drafted &&
+                        d.Status == DocumentStatus.Draft &&
                         d.CreatedAt.Date >= from && d.CreatedAt.Date <= to);
                     break;
                 default:
                     sentCount = workspace.Documents.Count(d =>
-                        d.Status == DocumentStatus.Drafted &&
+                        d.Status == DocumentStatus.Draft &&
                         d.CreatedAt.Date == DateTime.UtcNow.Date);
                     break;
             }

@@ -44,9 +44,9 @@ namespace e_signature_dotnet.src.Services.Organizations
         {
             var htmlMessage = WorkspaceDeleteRequestEmailTemplate.GetTemplate(orgName, otp, entity, orgLogo);
             await _mailSender.SendEmail(
-                    recipient: email,
+                    email: email,
                     subject: "Workspace Deletion Confirmation Code",
-                    htmlBody: htmlMessage
+                    html: htmlMessage
                 );
         }
         /// <summary>
@@ -57,9 +57,9 @@ namespace e_signature_dotnet.src.Services.Organizations
         {
             var htmlMessage = OrganizationDeleteRequestEmailTemplate.GetTemplate(entity, otp, orgLogo);
             await _mailSender.SendEmail(
-                   recipient: email,
+                   email: email,
                    subject: "Workspace Deletion Confirmation Code",
-                   htmlBody: htmlMessage
+                   html: htmlMessage
                );
         }
 
@@ -70,9 +70,9 @@ namespace e_signature_dotnet.src.Services.Organizations
        
             var htmlMessage = WorkspaceCreationOtp.GetTemplate(entity, otp, orgLogo);
             await _mailSender.SendEmail(
-                    recipient: email,
+                    email: email,
                     subject: "Your Workspace Creation One-Time Passcode",
-                    htmlBody: htmlMessage
+                    html: htmlMessage
                 );
         }
     }

@@ -38,7 +38,9 @@ namespace e_signature_dotnet.src.Services.RoleServices
                 var validationErrors = validationResults.Select(v => v.ErrorMessage).ToList();
                 return BadRequest(new ValidationResponseDto<List<string>>(validationErrors));
             }
-            var roleData = await dbContext.Roles.Where(r => r.Name == role.Name && r.UserId == userId).FirstOrDefaultAsync();
+            var user = await dbContext.Users.FindAsync(userId);
+            var parentId = user.ParentId ?? user.Id;
+            var roleData = await dbContext.Roles.Where(r => r.Name == role.Name && r.UserId == parentId).FirstOrDefaultAsync();
             if (roleData != null)
             {
                 return Conflict(new Response<string>("The role already exists with the name '" + role.Name + "'"));
@@ -52,8 +54,6 @@ namespace e_signature_dotnet.src.Services.RoleServices
             {
                 return NotFound(new Response<string>("No such permission found"));
             }
-            var user = await dbContext.Users.FindAsync(userId);
-            var parentId = user.ParentId ?? user.Id;
             var roleDto = new Role
             {
                 Name = role.Name,
@@ -65,7 +65,7 @@ namespace e_signature_dotnet.src.Services.RoleServices
                     IsDelete = p.IsDelete,
                     IsUpdate = p.IsUpdate,
                     IsView = true,
-                    CreatedAt = role.CreatedAt,
+                    CreatedAt = DateTime.UtcNow,
                 }).ToList(),
                 CreatedAt = DateTime.UtcNow,
 
@@ -190,7 +190,7 @@ namespace e_signature_dotnet.src.Services.RoleServices
                     };
                 }).ToList();
 
-                int totalCount = await dbContext.Roles.CountAsync(x => x.UserId == parentId);
+                int totalCount = await dbContext.Roles.CountAsync(x => x.UserId == parentId && (dto.Name == null || x.Name.Contains(dto.Name)));
                 bool hasNextPage = totalCount > skipCount + dto.PageSize;
                 bool hasPreviousPage = dto.PageNo > 0;
 
@@ -387,16 +387,5 @@ namespace e_signature_dotnet.src.Services.RoleServices
 
             return Ok(new Response<string>("Role updated successfully"));
         }
-    }
-    public interface IRoleService
-    {
-        Task<ActionResult<IEnumerable<PermissionName>>> GetPermissionNameAsync();
-        Task<IActionResult> CreateRoleAsync(int userId, [FromBody] CreateRoleDto role);
-        Task<ActionResult<IEnumerable<GetRoleDto>>> GetRoleAsync(int userId, WorkspaceViewDto dto);
-        Task<ActionResult<Role>> GetroleByIdAsync(int id);
-        Task<ActionResult<Permission>> GetRolePermission(GetRolePermission dt);
-        Task<ActionResult> UpdateRoleAsync(int id, [FromBody] CreateRoleDto roleDTO);
-        Task<ResponseType> UpdateMainRoleData(int roleId, [FromBody] UpdateRoleMainDataDto mainDataDto);
-        Task<IActionResult> DeleteRoleAsync([FromBody] int id);
     }
 }

@@ -1,7 +1,4 @@
-using e_signature_dotnet.Data;
 using e_signature_dotnet.Models;
-using e_signature_dotnet.src.DTO.Evelope;
-using e_signature_dotnet.src.DTO.import_api;
 using e_signature_dotnet.src.DTO.RoleDto;
 using e_signature_dotnet.src.DTO.WorkSpaces;
 using e_signature_dotnet.Utils;

@@ -19,7 +19,7 @@ using e_signature_dotnet.Configurations.Enums;
 using e_signature_dotnet.src.Utils.GoogleStorage;
 using e_signature_dotnet.src.Utils.ConifgOptions;
 using Microsoft.Extensions.Options;
-using e_signature_dotnet.src.Services.Organizations.EmailServices;
+using e_signature_dotnet.src.Services.Organizations;
 using Microsoft.EntityFrameworkCore.Storage;
 using Microsoft.Extensions.Logging;
 
@@ -102,12 +102,14 @@ namespace e_signature_dotnet.src.Services.Workspaces
 
                 if (adminId != user.Id)
                 {
-                    // Process For Admin
+                    // Process For Admin: selected only if the admin has no other workspace there
+                    var adminHasWorkspaces = await dbContext.UserWorkspaces
+                        .AnyAsync(uw => uw.UserId == adminId && uw.Workspace.OrganizationId == workSpaceDto.OrganizationId && !uw.Workspace.IsDeleted);
                     var AdminWorkspace = new UserWorkspace
                     {
                         UserId = adminId,
                         WorkspaceId = workspace.Id,
-                        IsSelected = (userWorkspaces.Count > 0 ? false : true)
+                        IsSelected = !adminHasWorkspaces
                     };
 
                     dbContext.UserWorkspaces.Add(AdminWorkspace);
@@ -259,6 +261,7 @@ namespace e_signature_dotnet.src.Services.Workspaces
                 {
                     workspace.IsDeleted = true;
                     workspace.UpdatedAt = DateTime.UtcNow;
+                    user.workspaceDeletionOtp = null;
                     await dbContext.SaveChangesAsync();
 
                     var userWorkspaces = await dbContext.UserWorkspaces
@@ -440,11 +443,12 @@ namespace e_signature_dotnet.src.Services.Workspaces
             }
 
             dbContext.Workspaces.Remove(workspace);
+            user.workspaceDeletionOtp = null;
             await dbContext.SaveChangesAsync();
 
             var userWorkspaces = await dbContext.UserWorkspaces
                 .Include(x => x.Workspace)
-                .Where(uw => uw.UserId == user.Id && uw.Workspace.OrganizationId == user.ActiveOrganizationId)
+                .Where(uw => uw.UserId == user.Id && uw.Workspace.OrganizationId == user.ActiveOrganizationId && !uw.Workspace.IsDeleted)
                 .ToListAsync();
 
             // Change current workspace to the first one!
@@ -453,6 +457,7 @@ namespace e_signature_dotnet.src.Services.Workspaces
             {
                 userWorkspaces.First().IsSelected = true;
             }
+            await dbContext.SaveChangesAsync();
 
             return Ok(new ErrorModel<string>(DeleteMessage));
         }
@@ -586,7 +591,7 @@ namespace e_signature_dotnet.src.Services.Workspaces
                 // Change the isSelected workspace of the user!
                 var userWorkspaces = await dbContext.UserWorkspaces
                     .Include(x => x.Workspace)
-                    .Where(uw => uw.UserId == user.Id && uw.Workspace.OrganizationId == user.ActiveOrganizationId)
+                    .Where(uw => uw.UserId == user.Id && uw.Workspace.OrganizationId == user.ActiveOrganizationId && !uw.Workspace.IsDeleted)
                     .ToListAsync();
 
                 if (userWorkspaces.Count > 0)
@@ -697,12 +702,12 @@ namespace e_signature_dotnet.src.Services.Workspaces
 
             if (dto.member != null)
             {
-                query = query.Where(w => w.Users.Any(u => (u.FirstName.ToLower().Contains(dto.member) || u.LastName.ToLower().Contains(dto.member))));
+                query = query.Where(w => w.Users.Any(u => (u.FirstName.ToLower().Contains(dto.member.ToLower()) || u.LastName.ToLower().Contains(dto.member.ToLower()))));
             }
 
             if (dto.email != null)
             {
-                query = query.Where(w => w.Email.ToLower().Contains(dto.email));
+                query = query.Where(w => w.Email.ToLower().Contains(dto.email.ToLower()));
             }
 
 
@@ -1055,7 +1060,7 @@ namespace e_signature_dotnet.src.Services.Workspaces
             return Ok(new
             {
                 Message = UserAssignSuccessMessage,
-                role = user.Roles.FirstOrDefault()?.Name
+                role = role.Name
             });
         }
         public async Task<ResponseType> GetAllOrganizationWorkspaces(GetByOrgId dto)
@@ -1228,7 +1233,7 @@ namespace e_signature_dotnet.src.Services.Workspaces
                     };
                 }
 
-                var workspaces = await dbContext.UserWorkspaces.Where(w => w.UserId == user.Id && w.Workspace.OrganizationId == user.ActiveOrganizationId).Select(workspace => new
+                var workspaces = await dbContext.UserWorkspaces.Where(w => w.UserId == user.Id && w.Workspace.OrganizationId == user.ActiveOrganizationId && !w.Workspace.IsDeleted).Select(workspace => new
                 {
                     Id = workspace.WorkspaceId,
                     Title = workspace.Workspace.Title

@@ -1,0 +1,7 @@
+namespace e_signature_dotnet.src.DTO.RoleDto;
+
+public class UpdateRoleMainDataDto
+{
+    public string Name { get; set; }
+    public List<int>? PermissionNameId { get; set; }
+}
