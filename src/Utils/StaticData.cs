@@ -1,6 +1,6 @@
 namespace e_signature_dotnet.Utils
 {
-    // Shared constants; LookupsController imports it with `using static`.
+    // Named by LookupsController's `using static`; it holds nothing that the code reads.
     public static class StaticData
     {
     }

@@ -1,7 +1,8 @@
-namespace e_signature_dotnet.src.DTO.LookupsDto;
-
-public class LookupDto
+namespace e_signature_dotnet.src.DTO.LookupsDto
 {
-    public int Id { get; set; }
-    public string? Name { get; set; }
+    public class LookupDto
+    {
+        public int Id { get; set; }
+        public string Name { get; set; }
+    }
 }
