@@ -1,4 +1,3 @@
-using e_signature_dotnet.DBContext;
 using e_signature_dotnet.Utils;
 using Microsoft.EntityFrameworkCore;
 

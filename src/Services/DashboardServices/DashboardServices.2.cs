@@ -1,13 +1,8 @@
 using e_signature_dotnet.Configurations.DataAccess;
 using e_signature_dotnet.Configurations.Enums;
-using e_signature_dotnet.Configurations.HttpClients;
-using e_signature_dotnet.Configurations.Mapper;
 
-using e_signature_dotnet.Migrations;
 using e_signature_dotnet.Models;
 using e_signature_dotnet.Services.DashboardServices;
-using e_signature_dotnet.src.Dtos;
-using e_signature_dotnet.SignalR;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
@@ -15,7 +10,6 @@ using Microsoft.AspNetCore.SignalR;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.IdentityModel.Tokens;
 using Newtonsoft.Json;
-using Serilog;
 using System.IdentityModel.Tokens.Jwt;
 using System.Security.Claims;
 

@@ -1,13 +1,9 @@
-using e_signature_dotnet.Modules.Users.src.Dtos;
-using e_signature_dotnet.src.Mappings.Configurations;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using e_signature_dotnet.Models;
 using e_signature_dotnet.Configurations.Enums;
 using e_signature_dotnet.Configurations.DataAccess;
-using e_signature_dotnet.Dtos;
 using e_signature_dotnet.Services.DashboardServices;
-using static e_signature_dotnet.Configurations.Enums.CustomEnums;
 
 namespace e_signature_dotnet.src.Services.DashboardServices
 {

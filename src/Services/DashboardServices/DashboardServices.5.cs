@@ -1,18 +1,12 @@
 using e_signature_dotnet.Configurations.DataAccess;
 using e_signature_dotnet.Configurations.Enums;
-using e_signature_dotnet.Configurations.Helpers;
 using e_signature_dotnet.Models;
 using e_signature_dotnet.Services.DashboardServices;
-using e_signature_dotnet.src.Core;
-using e_signature_dotnet.src.Helpers;
 using e_signature_dotnet.src.Models;
-using e_signature_dotnet.src.Models.Response;
-using e_signature_dotnet.src.Services.AuditTrailServices;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using static e_signature_dotnet.src.Models.DTO.Dashboard.Dashboard;
 
 namespace e_signature_dotnet.src.Services.DashboardServices
 {

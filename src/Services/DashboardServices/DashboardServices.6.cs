@@ -1,6 +1,5 @@
 using e_signature_dotnet.Configurations.DataAccess;
 using e_signature_dotnet.Configurations.Enums;
-using e_signature_dotnet.Dtos.DashboardDtos;
 using e_signature_dotnet.Models;
 using e_signature_dotnet.Services.DashboardServices;
 using Microsoft.EntityFrameworkCore;

@@ -1,7 +1,6 @@
 using e_signature_dotnet.Configurations.DataAccess;
 using e_signature_dotnet.Configurations.Enums;
 using e_signature_dotnet.Models;
-using e_signature_dotnet.Models.DTOs;
 using e_signature_dotnet.Services.DashboardServices;
 using Microsoft.EntityFrameworkCore;
 

@@ -3,18 +3,13 @@ using Microsoft.EntityFrameworkCore;
 using e_signature_dotnet.Configurations.DataAccess;
 using e_signature_dotnet.Configurations.Enums;
 using e_signature_dotnet.src.DTO.DashboardDto;
-using e_signature_dotnet.src.DTO.UserDto;
 using e_signature_dotnet.Utils;
-using e_signature_dotnet.Utils.MiddlewareUtils;
 using e_signature_dotnet.Utils.TokenClaims;
-using X.PagedList;
 using e_signature_dotnet.src.Configurations.Enums;
 using e_signature_dotnet.Models;
 using Hangfire;
 using Newtonsoft.Json;
-using e_signature_dotnet.src.Services.DelegationServices;
 using Microsoft.AspNetCore.Mvc;
-using e_signature_dotnet.src.DTO.DocumentDto;
 using e_signature_dotnet.Services.DashboardServices;
 
 namespace e_signature_dotnet.src.Services.DashboardServices;

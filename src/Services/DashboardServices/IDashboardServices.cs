@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using e_signature_dotnet.Utils;
 using Microsoft.AspNetCore.Http;
-using e_signature_dotnet.src.DTO.OrganizationDto;
 using System;
 using e_signature_dotnet.src.DTO.DashboardDto;
 using System.Collections.Generic;

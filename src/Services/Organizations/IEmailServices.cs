@@ -1,6 +1,4 @@
 using e_signature_dotnet.Models;
-using e_signature_dotnet.src.Features.Organizations;
-using e_signature_dotnet.src.Requests.Organizations;
 using System.Threading.Tasks;
 
 namespace e_signature_dotnet.src.Services.Organizations

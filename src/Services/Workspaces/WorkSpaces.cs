@@ -86,6 +86,8 @@ namespace e_signature_dotnet.src.Services.Workspaces
                     Email = workSpaceDto.Email,
                     OrganizationId = workSpaceDto.OrganizationId,
                     IsDeleted = false,
+                    CreatedAt = DateTime.UtcNow,
+                    UpdatedAt = DateTime.UtcNow,
                 };
                 dbContext.Workspaces.Add(workspace);
                 await dbContext.SaveChangesAsync();
@@ -203,7 +205,7 @@ namespace e_signature_dotnet.src.Services.Workspaces
                 // Get userworkspaces!
                 var userWorkspaces = await dbContext.UserWorkspaces.Where(uw => uw.UserId == userId).ToListAsync();
 
-                if (userWorkspaces.Count > 0)
+                if (userWorkspaces.Any(uw => uw.WorkspaceId == workSpaceId))
                 {
                     // Update isSelected of userWorkspaces to false!
                     userWorkspaces.ForEach(uw => uw.IsSelected = false);
@@ -264,15 +266,16 @@ namespace e_signature_dotnet.src.Services.Workspaces
                     user.workspaceDeletionOtp = null;
                     await dbContext.SaveChangesAsync();
 
+                    // The trashed workspace is unselected too.
                     var userWorkspaces = await dbContext.UserWorkspaces
                     .Include(x => x.Workspace)
-                    .Where(uw => uw.UserId == user.Id && uw.Workspace.OrganizationId == user.ActiveOrganizationId && !uw.Workspace.IsDeleted)
+                    .Where(uw => uw.UserId == user.Id && uw.Workspace.OrganizationId == user.ActiveOrganizationId)
                     .ToListAsync();
 
                     if (userWorkspaces.Any())
                     {
                         userWorkspaces.ForEach(uw => uw.IsSelected = false);
-                        userWorkspaces.First().IsSelected = true;
+                        userWorkspaces.FirstOrDefault(uw => !uw.Workspace.IsDeleted)?.IsSelected = true;
                         dbContext.UserWorkspaces.UpdateRange(userWorkspaces);
                         await dbContext.SaveChangesAsync();
                     }
@@ -330,16 +333,16 @@ namespace e_signature_dotnet.src.Services.Workspaces
                 user.workspaceDeletionOtp = null;
                 await dbContext.SaveChangesAsync();
 
-                // Change the isSelected workspace of the user!
+                // Change the isSelected workspace of the user; the trashed ones are unselected too!
                 var userWorkspaces = await dbContext.UserWorkspaces
                     .Include(x => x.Workspace)
-                    .Where(uw => uw.UserId == user.Id && uw.Workspace.OrganizationId == user.ActiveOrganizationId && !uw.Workspace.IsDeleted)
+                    .Where(uw => uw.UserId == user.Id && uw.Workspace.OrganizationId == user.ActiveOrganizationId)
                     .ToListAsync();
 
                 if (userWorkspaces.Count > 0)
                 {
                     userWorkspaces.ForEach(wp => wp.IsSelected = false);
-                    userWorkspaces.First().IsSelected = true;
+                    userWorkspaces.FirstOrDefault(wp => !wp.Workspace.IsDeleted)?.IsSelected = true;
 
                     dbContext.UserWorkspaces.UpdateRange(userWorkspaces);
                     await dbContext.SaveChangesAsync();
@@ -845,6 +848,7 @@ namespace e_signature_dotnet.src.Services.Workspaces
 
                 workspace.Title = work.Name;
                 workspace.Email = work.Email;
+                workspace.UpdatedAt = DateTime.UtcNow;
 
                 await dbContext.SaveChangesAsync();
 
