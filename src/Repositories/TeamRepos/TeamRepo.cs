@@ -564,7 +564,8 @@ namespace e_signature_dotnet.Repositories.TeamRepos
                     ParentId = parentId,
                     RoleId = Convert.ToInt32(createTeamDto.RoleId),
                     UserRoleId = userRole.Id,
-                    ActiveOrganizationId = workspace.OrganizationId
+                    ActiveOrganizationId = workspace.OrganizationId,
+                    CreatedAt = DateTime.UtcNow
                 };
 
                 _context.Users.Add(user);

@@ -157,7 +157,8 @@ namespace e_signature_dotnet.src.Services.RequestTypeServices
                 var newRequestType = new RequestType
                 {
                     Name = requestType.Name,
-                    Type = requestType.Type
+                    Type = requestType.Type,
+                    CreatedAt = DateTime.UtcNow
                 };
 
                 _context.RequestTypes.Add(newRequestType);
