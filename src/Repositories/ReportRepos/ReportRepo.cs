@@ -1,6 +1,5 @@
 using System.IO.Compression;
 using CsvHelper;
-using CsvHelper.Configuration;
 using e_signature_dotnet.Configurations.DataAccess;
 using e_signature_dotnet.Configurations.Enums;
 using e_signature_dotnet.Models;
@@ -464,11 +463,11 @@ namespace e_signature_dotnet.src.Repositories.ReportRepos
                         .Where(x => x.Documents.Any(d => d.CreatedAt >= lastWeekStart && d.CreatedAt <= lastWeekEnd));
                     foreach (var organization in documentsWithCreatedAtInRange)
                     {
-                        sentCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Sent));
-                        completedCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Completed));
-                        declinedCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Declined));
-                        expiredCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Expired));
-                        revisedCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.RevisionRequest));
+                        sentCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Sent));
+                        completedCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Completed));
+                        declinedCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Declined));
+                        expiredCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Expired));
+                        revisedCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.RevisionRequest));
                         names.Add(organization.Workspace.Title);
                     }
                     break;
@@ -479,11 +478,11 @@ namespace e_signature_dotnet.src.Repositories.ReportRepos
                         .Where(x => x.Documents.Any(d => d.CreatedAt >= firstDayOfLastMonth && d.CreatedAt <= lastDayOfLastMonth));
                     foreach (var organization in documentsWithCreatedAtInLastMonth)
                     {
-                        sentCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Sent));
-                        completedCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Completed));
-                        declinedCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Declined));
-                        expiredCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Expired));
-                        revisedCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.RevisionRequest));
+                        sentCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Sent));
+                        completedCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Completed));
+                        declinedCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Declined));
+                        expiredCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Expired));
+                        revisedCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.RevisionRequest));
                         names.Add(organization.Workspace.Title);
                     }
                     break;
@@ -495,11 +494,11 @@ namespace e_signature_dotnet.src.Repositories.ReportRepos
                         .Where(x => x.Documents.Any(d => d.CreatedAt >= threeMonthsAgo && d.CreatedAt <= endOfToday));
                     foreach (var organization in documentsWithCreatedAtInLast3Months)
                     {
-                        sentCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Sent));
-                        completedCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Completed));
-                        declinedCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Declined));
-                        expiredCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Expired));
-                        revisedCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.RevisionRequest));
+                        sentCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Sent));
+                        completedCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Completed));
+                        declinedCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Declined));
+                        expiredCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Expired));
+                        revisedCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.RevisionRequest));
                         names.Add(organization.Workspace.Title);
                     }
                     break;
@@ -511,11 +510,11 @@ namespace e_signature_dotnet.src.Repositories.ReportRepos
                         .Where(x => x.Documents.Any(d => d.CreatedAt >= lastYearStart && d.CreatedAt <= lastDayOfLastYear));
                     foreach (var organization in documentsWithCreatedAtInRangeLastYear)
                     {
-                        sentCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Sent));
-                        completedCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Completed));
-                        declinedCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Declined));
-                        expiredCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Expired));
-                        revisedCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.RevisionRequest));
+                        sentCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Sent));
+                        completedCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Completed));
+                        declinedCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Declined));
+                        expiredCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Expired));
+                        revisedCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.RevisionRequest));
                         names.Add(organization.Workspace.Title);
                     }
                     break;
@@ -527,11 +526,11 @@ namespace e_signature_dotnet.src.Repositories.ReportRepos
                         .Where(x => x.Documents.Any(d => d.CreatedAt >= fromDate && d.CreatedAt <= toDate));
                     foreach (var organization in documentsWithCreatedAtInCustomRange)
                     {
-                        sentCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Sent));
-                        completedCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Completed));
-                        declinedCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Declined));
-                        expiredCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Expired));
-                        revisedCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.RevisionRequest));
+                        sentCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Sent));
+                        completedCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Completed));
+                        declinedCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Declined));
+                        expiredCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Expired));
+                        revisedCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.RevisionRequest));
                         names.Add(organization.Workspace.Title);
                     }
                     break;
@@ -542,11 +541,11 @@ namespace e_signature_dotnet.src.Repositories.ReportRepos
                         .Where(x => x.Documents.Any(d => d.CreatedAt >= dlastWeekStart && d.CreatedAt <= dlastWeekEnd));
                     foreach (var organization in ddocumentsWithCreatedAtInRange)
                     {
-                        sentCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Sent));
-                        completedCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Completed));
-                        declinedCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Declined));
-                        expiredCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.Expired));
-                        revisedCounts.Add(organization.Documents.Count(d => d.Status == Configurations.Enums.DocumentStatus.RevisionRequest));
+                        sentCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Sent));
+                        completedCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Completed));
+                        declinedCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Declined));
+                        expiredCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Expired));
+                        revisedCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.RevisionRequest));
                         names.Add(organization.Workspace.Title);
                     }
                     break;
@@ -566,15 +565,15 @@ namespace e_signature_dotnet.src.Repositories.ReportRepos
             // Labels and counts are initialized
 
             var documents = _context.Documents.Where(d => d.WorkspaceId == workspaceId && d.IsDeleted == false);
-            var draftdocuments = documents.Where(r => r.Status == Configurations.Enums.DocumentStatus.Draft);
-            var sentdocuments = documents.Where(r => r.Status == Configurations.Enums.DocumentStatus.Sent);
-            var viewdocuments = documents.Where(r => r.Status == Configurations.Enums.DocumentStatus.Viewed);
-            var revisedocuments = documents.Where(r => r.Status == Configurations.Enums.DocumentStatus.RevisionRequest);
+            var draftdocuments = documents.Where(r => r.Status == DocumentStatus.Draft);
+            var sentdocuments = documents.Where(r => r.Status == DocumentStatus.Sent);
+            var viewdocuments = documents.Where(r => r.Status == DocumentStatus.Viewed);
+            var revisedocuments = documents.Where(r => r.Status == DocumentStatus.RevisionRequest);
 
-            var completeddocuments = documents.Where(r => r.Status == Configurations.Enums.DocumentStatus.Completed);
-            var declineddocuments = documents.Where(r => r.Status == Configurations.Enums.DocumentStatus.Declined);
-            var cancelleddocuments = documents.Where(r => r.Status == Configurations.Enums.DocumentStatus.Cancelled);
-            var expireddocuments = documents.Where(r => r.Status == Configurations.Enums.DocumentStatus.Expired);
+            var completeddocuments = documents.Where(r => r.Status == DocumentStatus.Completed);
+            var declineddocuments = documents.Where(r => r.Status == DocumentStatus.Declined);
+            var cancelleddocuments = documents.Where(r => r.Status == DocumentStatus.Cancelled);
+            var expireddocuments = documents.Where(r => r.Status == DocumentStatus.Expired);
 
             List<int> draftCounts = new List<int>();
             List<int> sentCounts = new List<int>();
@@ -864,11 +863,12 @@ namespace e_signature_dotnet.src.Repositories.ReportRepos
                     var startDateTime = _timezoneHelper.ConvertToLocalTime(currentDate, timezone);
                     var formattedDate = startDateTime.ToString(_timezoneHelper.ConvertToDotNetDateFormat(dateformat));
 
-                    // Add the date and document count to the list of objects
-                    csvData.Add(new
+                    // Add the date and document count to the list of objects (keyed by column name,
+                    // the row shape CsvWriter takes without a [CsvRecord] type)
+                    csvData.Add(new Dictionary<string, object>
                     {
-                        Date = formattedDate,
-                        Total = count
+                        ["Date"] = formattedDate,
+                        ["Total"] = count
                     });
                 }
                 var csvfile = WriteCsv(csvData);
@@ -888,15 +888,13 @@ namespace e_signature_dotnet.src.Repositories.ReportRepos
 
         private string WriteCsv(IEnumerable<object> data)
         {
-            var config = new CsvConfiguration(CultureInfo.InvariantCulture)
-            {
-                Delimiter = ","
-            };
-
+            // Comma separated, invariant culture (CsvWriterOptions.Default); disposing the writer
+            // flushes it into stringWriter.
             using var stringWriter = new StringWriter();
-            using var csvWriter = new CsvWriter(stringWriter, config, false);
-
-            csvWriter.WriteRecords(data);
+            using (var csvWriter = CsvWriter.Create(stringWriter, CsvWriterOptions.Default, true))
+            {
+                csvWriter.WriteRecords(data);
+            }
 
             return stringWriter.ToString();
         }
@@ -910,7 +908,7 @@ namespace e_signature_dotnet.src.Repositories.ReportRepos
             foreach (var pair in dict)
             {
                 string filePath = Path.Combine(tempDir, $"{pair.Key}.csv");
-                File.WriteAllText(filePath, pair.Value);
+                System.IO.File.WriteAllText(filePath, pair.Value);
             }
 
             // Compress the directory containing the files
@@ -918,7 +916,7 @@ namespace e_signature_dotnet.src.Repositories.ReportRepos
             ZipFile.CreateFromDirectory(tempDir, zipFilePath);
             byte[] zipBytes = System.IO.File.ReadAllBytes(zipFilePath);
             Directory.Delete(tempDir, true);
-            File.Delete(zipFilePath);
+            System.IO.File.Delete(zipFilePath);
             return zipBytes;
         }
     }
