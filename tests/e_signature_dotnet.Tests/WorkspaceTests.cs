@@ -224,6 +224,49 @@ public class WorkspaceTests(AppFactory factory)
     }
 
     [Fact]
+    public async Task RolesAndPermissions()
+    {
+        var (owner, client, _) = await OwnerAsync();
+        var names = await Json(await client.GetAsync("/api/Acess-with-ids"));
+        var dashboard = (int)names.First(n => (string)n["name"]! == "Dashboard")["id"]!;
+        var documents = (int)names.First(n => (string)n["name"]! == "Documents")["id"]!;
+        var name = $"Signer {Guid.NewGuid():N}";
+
+        Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsJsonAsync("/api/roles", new { name, permissions = Array.Empty<object>() })).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await client.PostAsJsonAsync("/api/roles", new { name, permissions = new[] { new { permissionNameId = 999999 } } })).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await client.PostAsJsonAsync("/api/roles", new { name, permissions = new[] { new { permissionNameId = dashboard, isCreate = true } } })).StatusCode);
+        await client.PostAsJsonAsync("/api/roles", new { name = "Other", permissions = new[] { new { permissionNameId = dashboard } } });
+
+        // A staff member of the owner shares the owner's roles and their names.
+        var (staff, staffClient) = await TestUsers.CreateAsync(factory, "User Staff");
+        await Db(async db => { (await db.Users.FindAsync(staff.Id))!.ParentId = owner.Id; return await db.SaveChangesAsync(); });
+        Assert.Equal(HttpStatusCode.Conflict, (await staffClient.PostAsJsonAsync("/api/roles", new { name, permissions = new[] { new { permissionNameId = dashboard } } })).StatusCode);
+
+        var page = await Json(await staffClient.PostAsJsonAsync("/api/get-roles", new { pageNo = 0, pageSize = 10, name = "Signer" }));
+        Assert.Equal(1, (int)page["totalCount"]!);
+        var role = page["data"]!.Single();
+        var roleId = (int)role["roleId"]!;
+        Assert.True((bool)role["permissions"]!.Single()["isCreate"]!);
+        Assert.Equal(DateTime.UtcNow.Date, await Db(db => db.Permissions.Where(p => p.RoleId == roleId).Select(p => p.CreatedAt.Date).SingleAsync()));
+
+        Assert.Equal(name, (string)(await Json(await client.GetAsync($"/api/roles/{roleId}")))["name"]!);
+        Assert.Equal(HttpStatusCode.OK, (await client.GetAsync($"/api/roles-permission?RoleId={roleId}&AccessId={dashboard}")).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync($"/api/roles-permission?RoleId={roleId}&AccessId={documents}")).StatusCode);
+
+        Assert.Equal(HttpStatusCode.OK, (await client.PutAsJsonAsync($"/api/roles?id={roleId}", new { name, permissions = new[] { new { permissionNameId = documents, isView = true, isDelete = true } } })).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await client.PutAsJsonAsync($"/api/update-roles/{roleId}", new { name = name + " 2", permissionNameId = new[] { documents, dashboard } })).StatusCode);
+        var perms = await Db(db => db.Permissions.Where(p => p.RoleId == roleId).OrderBy(p => p.PermissionNameId).ToListAsync());
+        Assert.Equal(new[] { dashboard, documents }, perms.Select(p => p.PermissionNameId).Order());
+        Assert.True(perms.Single(p => p.PermissionNameId == documents).IsDelete);
+
+        await Db(async db => { (await db.Users.FindAsync(staff.Id))!.RoleId = roleId; return await db.SaveChangesAsync(); });
+        Assert.Equal(HttpStatusCode.BadRequest, (await client.SendAsync(new HttpRequestMessage(HttpMethod.Delete, "/api/roles") { Content = JsonContent.Create(new[] { roleId }) })).StatusCode);
+        await Db(async db => { (await db.Users.FindAsync(staff.Id))!.RoleId = null; return await db.SaveChangesAsync(); });
+        Assert.Equal(HttpStatusCode.OK, (await client.SendAsync(new HttpRequestMessage(HttpMethod.Delete, "/api/roles") { Content = JsonContent.Create(new[] { roleId }) })).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync($"/api/roles/{roleId}")).StatusCode);
+    }
+
+    [Fact]
     public async Task RequestTypes()
     {
         var (_, client, orgId) = await OwnerAsync();
