@@ -4,7 +4,6 @@ using e_signature_dotnet.DTO.TeamDtos;
 using e_signature_dotnet.EmailTemplates;
 using e_signature_dotnet.Models;
 using e_signature_dotnet.src.Configurations.Enums;
-using e_signature_dotnet.src.DTO.Documents;
 using e_signature_dotnet.src.Models;
 using e_signature_dotnet.src.Services.Common;
 using e_signature_dotnet.src.Utils.ConifgOptions;
@@ -565,7 +564,8 @@ namespace e_signature_dotnet.Repositories.TeamRepos
                     ParentId = parentId,
                     RoleId = Convert.ToInt32(createTeamDto.RoleId),
                     UserRoleId = userRole.Id,
-                    ActiveOrganizationId = workspace.OrganizationId
+                    ActiveOrganizationId = workspace.OrganizationId,
+                    CreatedAt = DateTime.UtcNow
                 };
 
                 _context.Users.Add(user);
@@ -739,10 +739,12 @@ namespace e_signature_dotnet.Repositories.TeamRepos
                 await _context.SaveChangesAsync();
                 foreach (var workspaceId in updateTeamDto.WorkspacesIDs)
                 {
+                    // The first workspace becomes the member's selected one, as on invitation.
                     var newUw = new UserWorkspace
                     {
                         UserId = user.Id,
-                        WorkspaceId = workspaceId
+                        WorkspaceId = workspaceId,
+                        IsSelected = workspaceId == updateTeamDto.WorkspacesIDs.First()
                     };
                     _context.UserWorkspaces.Add(newUw);
                 }
@@ -775,6 +777,7 @@ namespace e_signature_dotnet.Repositories.TeamRepos
             try
             {
                 var userId = _jwtToken.ExtractUserId();
+                int parentId = await _extractParent.GetParentIdAsync(userId);
 
                 List<User> usersToRemove = new();
 
@@ -782,7 +785,7 @@ namespace e_signature_dotnet.Repositories.TeamRepos
                 {
                     User? obj = await _context.Users
                     .Include(u => u.Role)
-                    .FirstOrDefaultAsync(u => u.Id == id && u.ParentId == userId);
+                    .FirstOrDefaultAsync(u => u.Id == id && u.ParentId == parentId);
 
                     if (obj != null)
                     {

@@ -1,4 +1,3 @@
-using e_signature_dotnet.DBContext;
 using e_signature_dotnet.Utils;
 using Microsoft.EntityFrameworkCore;
 
@@ -8,7 +7,7 @@ namespace e_signature_dotnet.src.Services.DashboardServices
     public partial class DashboardServices : e_signature_dotnet.Services.DashboardServices.IDashboardServices
     {
 
-        public async Task<ResponseType> GetRenewalRequest()
+        public async Task<ResponseType> GetRenewalsAsync()
         {
             // Any failure, including database or token errors, becomes a 500 whose message is the
             // exception text.

@@ -1,13 +1,9 @@
-using e_signature_dotnet.Modules.Users.src.Dtos;
-using e_signature_dotnet.src.Mappings.Configurations;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using e_signature_dotnet.Models;
 using e_signature_dotnet.Configurations.Enums;
 using e_signature_dotnet.Configurations.DataAccess;
-using e_signature_dotnet.Dtos;
 using e_signature_dotnet.Services.DashboardServices;
-using static e_signature_dotnet.Configurations.Enums.CustomEnums;
 
 namespace e_signature_dotnet.src.Services.DashboardServices
 {
@@ -87,13 +83,13 @@ namespace e_signature_dotnet.src.Services.DashboardServices
                     countViewed = workspace.Documents.Count(d => d.Status == DocumentStatus.Viewed && (d.CreatedAt.Date >= startOfLastMonth && d.CreatedAt.Date <= endOfLastMonth));
                     break;
                 case "lastmonth":
-                    countViewed = workspace.Documents.Count(d => d.Status == DocumentStatus.Viewed && (d.CreatedAt.Date >= startOfLastMonth.AddDays(-30) && d.CreatedAt.Date <= endOfLastMonth.AddDays(-30)));
+                    countViewed = workspace.Documents.Count(d => d.Status == DocumentStatus.Viewed && (d.CreatedAt.Date >= startOfLastMonth.AddMonths(-1) && d.CreatedAt.Date <= startOfLastMonth.AddDays(-1)));
                     break;
                 case "thisquarter":
                     countViewed = workspace.Documents.Count(d => d.Status == DocumentStatus.Viewed && (d.CreatedAt.Date >= startOfLastQuarter && d.CreatedAt.Date <= endOfLastQuarter));
                     break;
                 case "lastquarter":
-                    countViewed = workspace.Documents.Count(d => d.Status == DocumentStatus.Viewed && (d.CreatedAt.Date >= startOfLastQuarter.AddMonths(-3) && d.CreatedAt.Date <= endOfLastQuarter.AddMonths(-3)));
+                    countViewed = workspace.Documents.Count(d => d.Status == DocumentStatus.Viewed && (d.CreatedAt.Date >= startOfLastQuarter.AddMonths(-3) && d.CreatedAt.Date <= startOfLastQuarter.AddDays(-1)));
                     break;
                 case "thisyear":
                     countViewed = workspace.Documents.Count(d => d.Status == DocumentStatus.Viewed && (d.CreatedAt.Date >= startOfLastYear && d.CreatedAt.Date <= endOfLastYear));

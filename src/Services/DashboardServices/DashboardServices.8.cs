@@ -2,38 +2,19 @@ using AutoMapper.Internal;
 using AutoMapper.QueryableExtensions;
 using AutoMapper;
 using ClosedXML.Excel;
-using e_signature_dotnet.Common;
 using e_signature_dotnet.Configurations.DataAccess;
 using e_signature_dotnet.Configurations.Enums;
-using e_signature_dotnet.Controllers.Filters.DashboardFilters;
-using e_signature_dotnet.Controllers.Filters.DocumentFilters;
-using e_signature_dotnet.Controllers.Filters.UserFilters;
-using e_signature_dotnet.Controllers.Requests.ActivityRequest;
-using e_signature_dotnet.Controllers.Responses.ActivityResponse;
-using e_signature_dotnet.Controllers.Responses.DashboardResponse;
-using e_signature_dotnet.Helpers;
 using e_signature_dotnet.Models;
-using e_signature_dotnet.Models.Pagination;
 using e_signature_dotnet.Services.DashboardServices;
-using e_signature_dotnet.SignalRHubs;
-using e_signature_dotnet.src.Services.CloudServices;
-using e_signature_dotnet.src.Services.SubscriptionServices;
-using iText.Forms;
-using iText.Kernel.Pdf;
-using iText.Kernel.Utils;
 using iTextSharp.text.exceptions;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using MailKit.Net.Smtp;
 using Microsoft.AspNetCore.Mvc;
-using Microsoft.AspNetCore.Razor.Language;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.IdentityModel.Tokens;
-using PusherServer;
 using System.Linq.Expressions;
 using System.Text.Json;
-using static Azure.Core.HttpHeader;
-using static e_signature_dotnet.Common.CommonRecords;
 using static System.Runtime.InteropServices.JavaScript.JSType;
 using MimeKit;
 using System.Web;
@@ -65,10 +46,10 @@ namespace e_signature_dotnet.src.Services.DashboardServices
             var today = DateTime.UtcNow.Date;
             // DayOfWeek counts Sunday as 0, so this lands on a Monday: on a Wednesday (3) it is
             // today minus 2 days.
-            var startOfWeek = today.AddDays(-(int)today.DayOfWeek + 1);
+            var startOfWeek = today.AddDays(-(((int)today.DayOfWeek + 6) % 7));
             // On a Wednesday this is today minus 9 days, the Monday of the previous week; the end
             // bound adds 6 days to reach that week's Sunday.
-            var startOfLastWeek = today.AddDays(-(int)today.DayOfWeek - 6);
+            var startOfLastWeek = startOfWeek.AddDays(-7);
             var endOfLastWeek = startOfLastWeek.AddDays(6);
             var startOfMonth = new DateTime(today.Year, today.Month, 1);
             var startOfLastMonth = new DateTime(DateTime.UtcNow.Year, DateTime.UtcNow.Month, 1).AddMonths(-1);
@@ -109,8 +90,8 @@ namespace e_signature_dotnet.src.Services.DashboardServices
                     count = workspace.Documents.Where(d => d.Status == DocumentStatus.Cancelled && d.CreatedAt.Date >= startOfLastMonth && d.CreatedAt.Date <= endOfLastMonth).Count();
                     break;
                 case "lastmonth":
-                    // These bounds move back a fixed 30 days rather than a calendar month.
-                    count = workspace.Documents.Where(d => d.Status == DocumentStatus.Cancelled && d.CreatedAt.Date >= startOfLastMonth.AddDays(-30) && d.CreatedAt.Date <= endOfLastMonth.AddDays(-30)).Count();
+                    // The calendar month before last month.
+                    count = workspace.Documents.Where(d => d.Status == DocumentStatus.Cancelled && d.CreatedAt.Date >= startOfLastMonth.AddMonths(-1) && d.CreatedAt.Date <= startOfLastMonth.AddDays(-1)).Count();
 
                     break;
                 case "thisquarter":
@@ -118,8 +99,8 @@ namespace e_signature_dotnet.src.Services.DashboardServices
 
                     break;
                 case "lastquarter":
-                    // "lastquarter" moves last quarter's start and end back three months.
-                    count = workspace.Documents.Where(d => d.Status == DocumentStatus.Cancelled && d.CreatedAt.Date >= startOfLastQuarter.AddMonths(-3) && d.CreatedAt.Date <= endOfLastQuarter.AddMonths(-3)).Count();
+                    // "lastquarter" counts the quarter before last quarter.
+                    count = workspace.Documents.Where(d => d.Status == DocumentStatus.Cancelled && d.CreatedAt.Date >= startOfLastQuarter.AddMonths(-3) && d.CreatedAt.Date <= startOfLastQuarter.AddDays(-1)).Count();
 
                     break;
                 case "thisyear":
@@ -159,8 +140,8 @@ namespace e_signature_dotnet.src.Services.DashboardServices
             }
             int count = 0;
             var today = DateTime.UtcNow.Date;
-            var startOfWeek = today.AddDays(-(int)today.DayOfWeek + 1);
-            var startOfLastWeek = today.AddDays(-(int)today.DayOfWeek - 6);
+            var startOfWeek = today.AddDays(-(((int)today.DayOfWeek + 6) % 7));
+            var startOfLastWeek = startOfWeek.AddDays(-7);
             var endOfLastWeek = startOfLastWeek.AddDays(6);
             var startOfMonth = new DateTime(today.Year, today.Month, 1);
             var startOfLastMonth = new DateTime(DateTime.UtcNow.Year, DateTime.UtcNow.Month, 1).AddMonths(-1);
