@@ -16,5 +16,5 @@ public class Message
     public string? NudgeMessage { get; set; }
     public MessageTypeEnum MessageType { get; set; }
     public bool IsRead { get; set; }
-    public DateTime CreatedAt { get; set; }
+    public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
 }

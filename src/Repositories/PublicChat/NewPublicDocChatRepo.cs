@@ -365,11 +365,12 @@ namespace e_signature_dotnet.Repositories.PublicChat
                 int documentId = dto.DocumentId;
 
                 // Create notification for all participants in the chat
+                var scopeFactory = _serviceProvider.GetRequiredService<IServiceScopeFactory>();
                 _ = Task.Run(async () =>
                 {
                     try
                     {
-                        using var scope = _serviceProvider.CreateScope();
+                        using var scope = scopeFactory.CreateScope();
                         var notificationHelper = scope.ServiceProvider.GetService<NotificationHelper>();
                         if (notificationHelper != null && document != null && workspaceId > 0)
                         {

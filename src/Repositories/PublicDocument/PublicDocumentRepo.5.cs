@@ -29,6 +29,7 @@ namespace e_signature_dotnet.Repositories.PublicDocument
                                                     .ThenInclude(o => o.Signature)
                                             .Include(d => d.Assignees)
                                             .Include(d => d.Group)
+                                            .Include(d => d.Attachments)
                                             .Include(d => d.Files)
                                                 .ThenInclude(query => query.FileLinks)
                                             .Where(d => d.Id == documentId &&
@@ -324,7 +325,7 @@ namespace e_signature_dotnet.Repositories.PublicDocument
                                     link = signUrl + "?documentId=" + assignee.DocumentId + "&email=" + assignee.Email + "&dToken=" + customTokenResponse;
 
 
-                                    var customSubject = document.EmailSubject == "" ? 
+                                    var customSubject = string.IsNullOrEmpty(document.EmailSubject) ? 
                                                         ("Document Ready for Signature: “" + document.Title + "”") :
                                                         ($"{document.EmailSubject} - {document.Title}");
 

@@ -105,8 +105,7 @@ namespace e_signature_dotnet.Repositories.PublicDocument
 
                 var authUser = document?.User;
                 var authUserName = authUser?.FirstName + " " + authUser?.LastName;
-                var fromWorkspaceName = (await _dbContext.UserWorkspaces.Where(w => w.UserId == userId && w.IsSelected == true)
-                    .Include(query => query.Workspace).FirstOrDefaultAsync())?.Workspace?.Title ?? "";
+                var fromWorkspaceName = document?.Workspace?.Title ?? "";
                 var organizationName = document?.Workspace?.Organization?.Name;
 
                 #endregion
@@ -160,7 +159,7 @@ namespace e_signature_dotnet.Repositories.PublicDocument
                 string jobId = BackgroundJob.Enqueue<DocumentRepo>(repo => repo.ProcessDocument(fileids));
                 string signId = BackgroundJob.ContinueWith(jobId, () => WriteSlugOnFiles(fileids, document.Id, document.Slug));
 
-                var others_notify_jobId = ""; //for storing the job id for later chaining of jobs
+                var others_notify_jobId = signId; //for storing the job id for later chaining of jobs
 
                 if (document.whome == ToWhome.MeAndOthers || document.whome == ToWhome.OthersOnly)
                 {
@@ -210,7 +209,7 @@ namespace e_signature_dotnet.Repositories.PublicDocument
                         {
                             return RealTimeConnections.Instance.notifications.DocsFinalizedForCompletion[user_id ?? ""] = new ConcurrentDictionary<int, int?>();
 
-                        })[document.Id] = assignees?.Count;
+                        })[document.Id] = document.Assignees?.Count;
                     });
                 }
 

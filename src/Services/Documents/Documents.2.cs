@@ -381,9 +381,9 @@ namespace e_signature_dotnet.src.Services.Documents
                 group.Title,
                 users = group.Assignees.Select(assignee => new
                 {
-                    assignee.User.Id,
-                    assignee.User.FirstName,
-                    assignee.User.LastName,
+                    assignee.Id,
+                    assignee.FirstName,
+                    assignee.LastName,
                 }),
                 messages = group.Messages.Where(message => message.TextMessage != null || message.NudgeMessage != null).OrderByDescending(m => m.CreatedAt).Select(message => new
                 {
@@ -410,15 +410,15 @@ namespace e_signature_dotnet.src.Services.Documents
 
         public async Task<ResponseType> GetDocumentChats(int documentId)
         {
-            var docChats = await _dbContext.Groups.Where(g => g.Status == true).Select(group => new
+            var docChats = await _dbContext.Groups.Where(g => g.Status == true && g.DocumentId == documentId).Select(group => new
             {
                 group.Id,
                 group.Title,
                 users = group.Assignees.Select(assignee => new
                 {
-                    assignee.User.Id,
-                    assignee.User.FirstName,
-                    assignee.User.LastName,
+                    assignee.Id,
+                    assignee.FirstName,
+                    assignee.LastName,
                 }),
                 messages = group.Messages.Where(message => message.TextMessage != null || message.NudgeMessage != null).OrderByDescending(m => m.CreatedAt).Select(message => new
                 {
