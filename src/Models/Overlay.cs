@@ -6,7 +6,7 @@ public class Overlay
 {
     public int Id { get; set; }
     public int FileId { get; set; }
-    public File File { get; set; }
+    public File? File { get; set; }
     public int? AssigneeId { get; set; }
     public Assignee? Assignee { get; set; }
     public int? userId { get; set; }

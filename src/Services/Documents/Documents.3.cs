@@ -410,8 +410,8 @@ namespace e_signature_dotnet.src.Services.Documents
 
                 _dbContext.Activities.Add(activities);
 
-                await transaction.CommitAsync();
                 await _dbContext.SaveChangesAsync();
+                await transaction.CommitAsync();
 
                 return new ResponseType
                 {

@@ -82,7 +82,7 @@ namespace e_signature_dotnet.src.Services.Documents;
 
                 var documentHistory = new DocumentHistory
                 {
-                    DocumentId = attachment.Id,
+                    DocumentId = attachment.DocumentId,
                     Name = $"{authUser.FirstName} {authUser.LastName}",
                     status = DocumentHistoryStatus.Downloaded,
                     message = $"<b>{authUser.FirstName} {authUser.LastName}</b> has downloaded the <b>{attachment.Name}</b> attachment.",

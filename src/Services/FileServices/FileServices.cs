@@ -195,8 +195,6 @@ namespace e_signature_dotnet.src.Services.FileServices
                     dbContext.Files.Add(file);
                     await dbContext.SaveChangesAsync();
 
-                    await transaction.CommitAsync();
-
                     
 
 
@@ -208,6 +206,7 @@ namespace e_signature_dotnet.src.Services.FileServices
                     responseFiles.Add(filed);
 
                 }
+                await transaction.CommitAsync();
 
                 foreach (var fileCreated in responseFiles)
                 {

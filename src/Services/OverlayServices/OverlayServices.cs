@@ -110,7 +110,7 @@ namespace e_signature_dotnet.src.Services.OverlayServices
             }
             dbContext.Overlays.Remove(overlay);
             dbContext.SaveChanges();
-            return Ok(new { message = "Overlay added successfully" });
+            return Ok(new { message = "Overlay deleted successfully" });
         }
 
     }
