@@ -37,7 +37,7 @@ namespace e_signature_dotnet.Repositories.DocRepo
                 if (assignees.Count > 0)
                 {
                     var emailTemplate = "";
-                    var authUser = "";
+                    var authUser = authUserName;
                     var link = "";
                     var tokenService = new TokenService();
                     var dToken = tokenService.GenerateCustomToken();

@@ -197,6 +197,29 @@ namespace e_signature_dotnet.Repositories.ReplaceDocumentRepo
 
 
 
+                // *DUPLICATING DOCUMANT ASSIGNEES
+                var assignees = newDocument.Assignees.Select(a => new Assignee
+                {
+                    DocumentId = newDuplicatedDocument.Id,
+                    Title = a.Title,
+                    Label = a.Label,
+                    Salutation = a.Salutation,
+                    FirstName = a.FirstName,
+                    LastName = a.LastName,
+                    SenderOrReciver = a.SenderOrReciver,
+                    Email = a.Email,
+                    Color = a.Color,
+                    Status = a.Status,
+                    countryCode = a.countryCode,
+                    VerificationNumber = a.VerificationNumber,
+                    Authorization = a.Authorization,
+                    FilePassword = a.FilePassword,
+                    AttachmentText = a.AttachmentText,
+                    Indexing = a.Indexing
+                }).ToList();
+                _context.Assignees.AddRange(assignees);
+                await _context.SaveChangesAsync();
+
                 // *DUPLICATING FILES
                 string newFileBasePath = _configuration["FilePaths:DuplicatedFiles"];
                 foreach (var file in newDocument.Files)
@@ -224,7 +247,7 @@ namespace e_signature_dotnet.Repositories.ReplaceDocumentRepo
                             {
                                 PositionX = o.PositionX,
                                 PositionY = o.PositionY,
-                                AssigneeId = o.AssigneeId,
+                                AssigneeId = assignees.ElementAtOrDefault(newDocument.Assignees.ToList().FindIndex(a => a.Id == o.AssigneeId))?.Id,
                                 Height = o.Height,
                                 Width = o.Width,
                                 PageNo = o.PageNo,
@@ -247,28 +270,6 @@ namespace e_signature_dotnet.Repositories.ReplaceDocumentRepo
                 }
 
 
-                // *DUPLICATING DOCUMANT ASSIGNEES
-                var assignees = newDocument.Assignees.Select(a => new Assignee
-                {
-                    DocumentId = newDuplicatedDocument.Id,
-                    Title = a.Title,
-                    Label = a.Label,
-                    Salutation = a.Salutation,
-                    FirstName = a.FirstName,
-                    LastName = a.LastName,
-                    SenderOrReciver = a.SenderOrReciver,
-                    Email = a.Email,
-                    Color = a.Color,
-                    Status = a.Status,
-                    countryCode = a.countryCode,
-                    VerificationNumber = a.VerificationNumber,
-                    Authorization = a.Authorization,
-                    FilePassword = a.FilePassword,
-                    AttachmentText = a.AttachmentText,
-                    Indexing = a.Indexing
-                }).ToList();
-                _context.Assignees.AddRange(assignees);
-                await _context.SaveChangesAsync();
 
 
 

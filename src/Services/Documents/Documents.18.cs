@@ -33,7 +33,7 @@ namespace e_signature_dotnet.src.Services.Documents
                         var firstDoc = assignedList.FirstOrDefault();
                         DecryptedGuestId = Urldata + "?documentId=" + firstDoc.DocumentId + "&email=" + firstDoc.Email + "&dToken=" + dToken;
                         var username = $"{(firstDoc.Salutation == "" ? "Hi" : firstDoc.Salutation)}, {firstDoc?.Title} {firstDoc?.FirstName} {firstDoc?.LastName}";
-                        subject = document.EmailSubject == "" ? "Reminder Document for Signature: “" + document.Title + "”" : document.EmailSubject + " - " + document.Title;
+                        subject = string.IsNullOrEmpty(document.EmailSubject) ? "Reminder Document for Signature: “" + document.Title + "”" : document.EmailSubject + " - " + document.Title;
                         var msg = document.EmailMessage;
                         if (!string.IsNullOrWhiteSpace(msg))
                         {
@@ -62,7 +62,7 @@ namespace e_signature_dotnet.src.Services.Documents
                         {
                             DecryptedGuestId = Urldata + "?documentId=" + assignee.DocumentId + "&email=" + assignee.Email + "&dToken=" + dToken;
                             var usernameCustom = $"{(assignee.Salutation == "" ? "Hi" : assignee.Salutation)}, {assignee?.Title} {assignee?.FirstName} {assignee?.LastName}";
-                            var subjectCustom = document.EmailSubject == "" ? "Reminder Document for Signature:  “" + document.Title + "”" : document.EmailSubject + " - " + document.Title;
+                            var subjectCustom = string.IsNullOrEmpty(document.EmailSubject) ? "Reminder Document for Signature:  “" + document.Title + "”" : document.EmailSubject + " - " + document.Title;
                             var msgCustom = document.EmailMessage;
                             if (!string.IsNullOrWhiteSpace(msgCustom))
                             {
@@ -92,7 +92,7 @@ namespace e_signature_dotnet.src.Services.Documents
                         {
                             DecryptedGuestId = Urldata + "?documentId=" + assignee.DocumentId + "&email=" + assignee.Email + "&dToken=" + dToken;
                             var usernameCustom = $"{(assignee.Salutation == "" ? "Hi" : assignee.Salutation)}, {assignee?.Title} {assignee?.FirstName} {assignee?.LastName}";
-                            var subjectCustom = document.EmailSubject == "" ? "Reminder Document for Signature: “" + document.Title + "”" : document.EmailSubject + " - " + document.Title;
+                            var subjectCustom = string.IsNullOrEmpty(document.EmailSubject) ? "Reminder Document for Signature: “" + document.Title + "”" : document.EmailSubject + " - " + document.Title;
 
                             var msgCustom = document.EmailMessage;
                             if (!string.IsNullOrWhiteSpace(msgCustom))

@@ -453,7 +453,7 @@ namespace e_signature_dotnet.src.Services.Documents
 
                     foreach (var o in file.Overlays)
                     {
-                        var oldAssignee = assigneesList.Where(a => a.Label == o.Label).FirstOrDefault();
+                        var oldAssignee = assigneesList.Where(a => o.Label != null ? a.Label == o.Label : a.Email == o.Email).FirstOrDefault();
 
                         var overlayobj = new e_signature_dotnet.Models.Overlay();
                         if (oldAssignee != null)

@@ -66,11 +66,12 @@ namespace e_signature_dotnet.src.Services.Documents
                     whome = currentDocument.whome,
                     CreatorId = userId,
                     SendingOption = currentDocument.SendingOption,
-                    DocumentSetting = currentDocument.DocumentSetting == null ? null : currentDocument.DocumentSetting,
+                    DocumentSetting = currentDocument.DocumentSetting == null ? null : (DocumentSetting)_dbContext.Entry(currentDocument.DocumentSetting).CurrentValues.ToObject(),
                     WorkspaceId = currentDocument.WorkspaceId,
                     CreatedAt = DateTime.UtcNow,
                     UpdatedAd = DateTime.UtcNow
                 };
+                if (duplicatedDocument.DocumentSetting != null) { duplicatedDocument.DocumentSetting.Id = 0; duplicatedDocument.DocumentSetting.DocumentId = 0; }
 
                 _dbContext.Documents.Add(duplicatedDocument);
                 await _dbContext.SaveChangesAsync();
@@ -170,7 +171,7 @@ namespace e_signature_dotnet.src.Services.Documents
 
                             if (existingOverlay.Assignee != null)
                             {
-                                Assignee? matchingAssignee = await _dbContext.Assignees.Where(assignee => assignee.Label == $"Contact {overlayNumber + 1}" && assignee.DocumentId == duplicatedDocument.Id).FirstOrDefaultAsync();
+                                Assignee? matchingAssignee = await _dbContext.Assignees.Where(assignee => assignee.Label == $"Contact {currentDocument.Assignees.ToList().IndexOf(existingOverlay.Assignee) + 1}" && assignee.DocumentId == duplicatedDocument.Id).FirstOrDefaultAsync();
 
                                 Assignee? assigneeToUse = matchingAssignee;
 

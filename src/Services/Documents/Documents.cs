@@ -479,6 +479,30 @@ namespace e_signature_dotnet.src.Services.Documents
                     }
 
                 }
+                var duplicatedAssignees = currentdocument.Assignees
+                   .Select(a => new e_signature_dotnet.Models.Assignee
+                   {
+                       DocumentId = duplicatedDocument.Id,
+                       Title = a.Title,
+                       Label = a.Label,
+                       Salutation = a.Salutation,
+                       FirstName = a.FirstName,
+                       LastName = a.LastName,
+                       SenderOrReciver = a.SenderOrReciver,
+                       Email = a.Email,
+                       Color = a.Color,
+                       Status = a.Status,
+                       countryCode = a.countryCode,
+                       VerificationNumber = a.VerificationNumber,
+                       Authorization = a.Authorization,
+                       FilePassword = a.FilePassword,
+                       AttachmentText = a.AttachmentText,
+                       Indexing = a.Indexing
+
+                   }).ToList();
+
+                _dbContext.Assignees.AddRange(duplicatedAssignees);
+                await _dbContext.SaveChangesAsync();
                 foreach (var item in currentdocument.Files)
                 {
                     var fileobj = new File();
@@ -523,35 +547,12 @@ namespace e_signature_dotnet.src.Services.Documents
                         overlayObj.Email = overlay.Email;
                         overlayObj.Signature = null;
                         overlayObj.FileId = fileobj.Id;
+                        overlayObj.AssigneeId = duplicatedAssignees.ElementAtOrDefault(currentdocument.Assignees.ToList().FindIndex(a => a.Id == overlay.AssigneeId))?.Id;
                         _dbContext.Overlays.Add(overlayObj);
                     }
                     await _dbContext.SaveChangesAsync();
 
                 }
-                var duplicatedAssignees = currentdocument.Assignees
-                   .Select(a => new e_signature_dotnet.Models.Assignee
-                   {
-                       DocumentId = duplicatedDocument.Id,
-                       Title = a.Title,
-                       Label = a.Label,
-                       Salutation = a.Salutation,
-                       FirstName = a.FirstName,
-                       LastName = a.LastName,
-                       SenderOrReciver = a.SenderOrReciver,
-                       Email = a.Email,
-                       Color = a.Color,
-                       Status = a.Status,
-                       countryCode = a.countryCode,
-                       VerificationNumber = a.VerificationNumber,
-                       Authorization = a.Authorization,
-                       FilePassword = a.FilePassword,
-                       AttachmentText = a.AttachmentText,
-                       Indexing = a.Indexing
-
-                   }).ToList();
-
-                _dbContext.Assignees.AddRange(duplicatedAssignees);
-                await _dbContext.SaveChangesAsync();
 
                 foreach (var item in currentdocument.Attachments)
                 {

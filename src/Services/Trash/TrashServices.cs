@@ -106,7 +106,7 @@ namespace e_signature_dotnet.src.Services.Trash
                 {
                     "name" => isDescending ? documentsQuery.OrderByDescending(d => d.Title).ToList() : documentsQuery.OrderBy(d => d.Title).ToList(),
                     "documenttype" => isDescending ? documentsQuery.OrderByDescending(d => d.Type).ToList() : documentsQuery.OrderBy(d => d.Type).ToList(),
-                    "deletedby" => isDescending ? documentsQuery.OrderByDescending(d => d.DeletedBy.FirstName).ToList() : documentsQuery.OrderBy(d => d.DeletedBy.FirstName).ToList(),
+                    "deletedby" => isDescending ? documentsQuery.OrderByDescending(d => d.DeletedBy?.FirstName).ToList() : documentsQuery.OrderBy(d => d.DeletedBy?.FirstName).ToList(),
                     "deletiondatetime" => isDescending ? documentsQuery.OrderByDescending(d => d.DeletionDateTime).ToList() : documentsQuery.OrderBy(d => d.DeletionDateTime).ToList(),
                     _ => documentsQuery.OrderByDescending(d => d.CreatedAt).ToList()
                 };
@@ -245,6 +245,9 @@ namespace e_signature_dotnet.src.Services.Trash
                 .Include(x => x.documentHistories)
                 .Include(x => x.Attachments)
                 .Where(d => documentid.Contains(d.Id) && d.WorkspaceId == currentWorkspaceId && d.IsDeleted == true).ToListAsync();
+                // Loaded so that EF clears their references to the removed documents and assignees.
+                await dbContext.DocChatParticipants.Where(p => documentid.Contains(p.DocumentId ?? 0)).LoadAsync();
+                await dbContext.Notifications.Where(n => documentid.Contains(n.DocumentId ?? 0)).LoadAsync();
 
                 if (documents.Any())
                 {
