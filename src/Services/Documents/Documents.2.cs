@@ -379,7 +379,7 @@ namespace e_signature_dotnet.src.Services.Documents
             {
                 group.Id,
                 group.Title,
-                users = group.Assignees.Select(assignee => new
+                users = group.Assignees.Where(assignee => assignee.User != null).Select(assignee => new
                 {
                     assignee.User.Id,
                     assignee.User.FirstName,
@@ -410,11 +410,11 @@ namespace e_signature_dotnet.src.Services.Documents
 
         public async Task<ResponseType> GetDocumentChats(int documentId)
         {
-            var docChats = await _dbContext.Groups.Where(g => g.Status == true).Select(group => new
+            var docChats = await _dbContext.Groups.Where(g => g.Status == true && g.DocumentId == documentId).Select(group => new
             {
                 group.Id,
                 group.Title,
-                users = group.Assignees.Select(assignee => new
+                users = group.Assignees.Where(assignee => assignee.User != null).Select(assignee => new
                 {
                     assignee.User.Id,
                     assignee.User.FirstName,
