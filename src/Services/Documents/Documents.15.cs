@@ -1,12 +1,6 @@
-using Aspose.Words;
-using e_signature_dotnet.Interface;
 using e_signature_dotnet.Models;
-using e_signature_dotnet.Models.Service;
-using e_signature_dotnet.src.AdditionalDocument;
 using e_signature_dotnet.src.DTO.Documents;
 using e_signature_dotnet.src.DTO.ViewDtos;
-using e_signature_dotnet.src.Services.CognitoServices_V3.Manage.Interface;
-using e_signature_dotnet.src.Services.Logs;
 using e_signature_dotnet.Utils;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
