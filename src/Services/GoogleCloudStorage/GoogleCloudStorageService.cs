@@ -72,8 +72,7 @@ public class GoogleCloudStorageService : IGoogleCloudStorageService
 
     public async Task<ExpandoObject> CopyToPublicBucketAsync(string sourceBucketName, string sourceFileName, string? destinationFileName = null, string? contentType = null)
     {
-        dynamic result = new ExpandoObject();
-        try
+        return await ResultOf(async () =>
         {
             string destination = string.IsNullOrEmpty(destinationFileName) ? sourceFileName : destinationFileName;
             var copied = await _storageClient.CopyObjectAsync(sourceBucketName, sourceFileName, _publicBucketName, destination);
@@ -86,50 +85,22 @@ public class GoogleCloudStorageService : IGoogleCloudStorageService
                     ContentType = contentType
                 });
             }
-
-            result.Status = 200;
-            result.Url = PublicUrl(_publicBucketName, destination);
-            result.Message = "File copied to public bucket successfully.";
-        }
-        catch (GoogleApiException ex)
-        {
-            result.Status = (int)ex.HttpStatusCode;
-            result.Message = ex.Message;
-        }
-        catch (Exception ex)
-        {
-            result.Status = 500;
-            result.Message = ex.Message;
-        }
-        return result;
+            return (PublicUrl(_publicBucketName, destination), "File copied to public bucket successfully.");
+        });
     }
 
     public async Task<ExpandoObject> DeleteFileAsync(string fileNameToDelete)
     {
-        dynamic result = new ExpandoObject();
-        try
+        return await ResultOf(async () =>
         {
             await _storageClient.DeleteObjectAsync(_bucketName, fileNameToDelete);
-            result.Status = 200;
-            result.Message = "File deleted successfully.";
-        }
-        catch (GoogleApiException ex)
-        {
-            result.Status = (int)ex.HttpStatusCode;
-            result.Message = ex.Message;
-        }
-        catch (Exception ex)
-        {
-            result.Status = 500;
-            result.Message = ex.Message;
-        }
-        return result;
+            return (null, "File deleted successfully.");
+        });
     }
 
     public async Task<ExpandoObject> UploadBase64FileAsync(string base64String, string fileNameToSave)
     {
-        dynamic result = new ExpandoObject();
-        try
+        return await ResultOf(async () =>
         {
             // A data URL ("data:image/png;base64,....") gives its content type; plain base64 has none.
             string? contentType = null;
@@ -142,51 +113,22 @@ public class GoogleCloudStorageService : IGoogleCloudStorageService
             byte[] bytes = Convert.FromBase64String(base64String);
             using var stream = new MemoryStream(bytes);
             await _storageClient.UploadObjectAsync(_bucketName, fileNameToSave, string.IsNullOrEmpty(contentType) ? "application/octet-stream" : contentType, stream);
-
-            result.Status = 200;
-            result.Url = fileNameToSave;
-            result.Message = "File uploaded successfully.";
-        }
-        catch (GoogleApiException ex)
-        {
-            result.Status = (int)ex.HttpStatusCode;
-            result.Message = ex.Message;
-        }
-        catch (Exception ex)
-        {
-            result.Status = 500;
-            result.Message = ex.Message;
-        }
-        return result;
+            return (fileNameToSave, "File uploaded successfully.");
+        });
     }
 
     public async Task<ExpandoObject> DuplicateFileAsync(string sourceFileName, string destinationFileName)
     {
-        dynamic result = new ExpandoObject();
-        try
+        return await ResultOf(async () =>
         {
             await _storageClient.CopyObjectAsync(_bucketName, sourceFileName, _bucketName, destinationFileName);
-            result.Status = 200;
-            result.Url = destinationFileName;
-            result.Message = "File duplicated successfully.";
-        }
-        catch (GoogleApiException ex)
-        {
-            result.Status = (int)ex.HttpStatusCode;
-            result.Message = ex.Message;
-        }
-        catch (Exception ex)
-        {
-            result.Status = 500;
-            result.Message = ex.Message;
-        }
-        return result;
+            return (destinationFileName, "File duplicated successfully.");
+        });
     }
 
     private async Task<ExpandoObject> UploadAsync(bool isPublicBucket, IFormFile fileToUpload, string fileNameToSave, string? contentType)
     {
-        dynamic result = new ExpandoObject();
-        try
+        return await ResultOf(async () =>
         {
             // Only a real MIME type is taken from the caller; anything else falls back to the
             // file's own type.
@@ -195,10 +137,24 @@ public class GoogleCloudStorageService : IGoogleCloudStorageService
             string bucket = isPublicBucket ? _publicBucketName : _bucketName;
             using var stream = fileToUpload.OpenReadStream();
             await _storageClient.UploadObjectAsync(bucket, fileNameToSave, type, stream);
+            return (isPublicBucket ? PublicUrl(bucket, fileNameToSave) : fileNameToSave, "File uploaded successfully.");
+        });
+    }
 
+    // Runs one storage call: Status 200 with its Url (if any) and Message, else the error's HTTP
+    // status (500 when it has none) and message.
+    private static async Task<ExpandoObject> ResultOf(Func<Task<(string? Url, string Message)>> call)
+    {
+        dynamic result = new ExpandoObject();
+        try
+        {
+            var (url, message) = await call();
             result.Status = 200;
-            result.Url = isPublicBucket ? PublicUrl(bucket, fileNameToSave) : fileNameToSave;
-            result.Message = "File uploaded successfully.";
+            if (url != null)
+            {
+                result.Url = url;
+            }
+            result.Message = message;
         }
         catch (GoogleApiException ex)
         {
