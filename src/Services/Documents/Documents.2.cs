@@ -379,7 +379,7 @@ namespace e_signature_dotnet.src.Services.Documents
             {
                 group.Id,
                 group.Title,
-                users = group.Assignees.Select(assignee => new
+                users = group.Assignees.Where(assignee => assignee.User != null).Select(assignee => new
                 {
                     assignee.Id,
                     assignee.FirstName,
@@ -414,7 +414,7 @@ namespace e_signature_dotnet.src.Services.Documents
             {
                 group.Id,
                 group.Title,
-                users = group.Assignees.Select(assignee => new
+                users = group.Assignees.Where(assignee => assignee.User != null).Select(assignee => new
                 {
                     assignee.Id,
                     assignee.FirstName,
