@@ -91,6 +91,13 @@ public abstract class DocumentFlow(AppFactory factory)
     protected static async Task<MimeMessage> MailAsync(string email) =>
         MimeMessage.Load(new MemoryStream(Encoding.UTF8.GetBytes((await TestMail.WaitForAsync(email))!)));
 
+    // Reads or changes rows straight in the database.
+    protected async Task<T> Db<T>(Func<DatabaseContext, Task<T>> query)
+    {
+        using var scope = factory.Services.CreateScope();
+        return await query(scope.ServiceProvider.GetRequiredService<DatabaseContext>());
+    }
+
     protected static string PageText(byte[] pdf)
     {
         var reader = new PdfReader(pdf);

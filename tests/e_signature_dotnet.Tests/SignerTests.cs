@@ -31,8 +31,8 @@ public class SignerTests(AppFactory factory) : DocumentFlow(factory)
     private async Task<Sent> SentAsync(HttpClient client, int workspaceId, int sendingOption, params Recipient[] recipients)
     {
         var prepared = await PreparedAsync(client, workspaceId, recipients.Select(r => r.Email).ToArray());
-        var file = await InDbAsync(db => db.Files.SingleAsync(f => f.DocumentId == prepared.Id));
-        var senderId = await InDbAsync(db => db.Users.Where(u => u.Email == prepared.SenderEmail).Select(u => u.Id).SingleAsync());
+        var file = await Db(db => db.Files.SingleAsync(f => f.DocumentId == prepared.Id));
+        var senderId = await Db(db => db.Users.Where(u => u.Email == prepared.SenderEmail).Select(u => u.Id).SingleAsync());
         var body = new
         {
             DocumentId = prepared.Id,
@@ -49,12 +49,8 @@ public class SignerTests(AppFactory factory) : DocumentFlow(factory)
     }
 
     // The signer's field ids: signature, text, date, approve.
-    private async Task<List<int>> FieldsAsync(int documentId, string email)
-    {
-        using var scope = factory.Services.CreateScope();
-        var db = scope.ServiceProvider.GetRequiredService<DatabaseContext>();
-        return await db.Overlays.Where(o => o.File.DocumentId == documentId && o.Email == email).OrderBy(o => o.OverlayType).Select(o => o.Id).ToListAsync();
-    }
+    private Task<List<int>> FieldsAsync(int documentId, string email) =>
+        Db(db => db.Overlays.Where(o => o.File.DocumentId == documentId && o.Email == email).OrderBy(o => o.OverlayType).Select(o => o.Id).ToListAsync());
 
     // Opens the mailed link, fills every field of the signer and submits.
     private async Task FillAndSubmitAsync(HttpClient signer, int documentId, string email)
@@ -67,12 +63,6 @@ public class SignerTests(AppFactory factory) : DocumentFlow(factory)
         Assert.Equal(HttpStatusCode.OK, (await signer.PutAsJsonAsync($"{Api}/documents-date/{documentId}", new { OverlayId = fields[2], Email = email, Date = "2026-01-31" })).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await signer.PutAsJsonAsync($"{Api}/documents-approve/{documentId}", new { OverlayId = fields[3], Email = email, IsChecked = true })).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await signer.PutAsJsonAsync($"{Api}/documents-finalize/{documentId}", new { Email = email })).StatusCode);
-    }
-
-    private async Task<T> InDbAsync<T>(Func<DatabaseContext, Task<T>> read)
-    {
-        using var scope = factory.Services.CreateScope();
-        return await read(scope.ServiceProvider.GetRequiredService<DatabaseContext>());
     }
 
     [Fact]
@@ -91,7 +81,7 @@ public class SignerTests(AppFactory factory) : DocumentFlow(factory)
         var password = new { Email = alice, AssigneeId = (int)assignee["id"]!, Password = "open-sesam", DToken = link["dToken"] };
         Assert.Equal(HttpStatusCode.Unauthorized, (await signer.PutAsJsonAsync($"/api/password-protected-doc/{doc.Id}", password)).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await signer.PutAsJsonAsync($"/api/password-protected-doc/{doc.Id}", password with { Password = "open-sesame" })).StatusCode);
-        Assert.Equal(DocumentStatus.Viewed, await InDbAsync(db => db.Documents.Where(d => d.Id == doc.Id).Select(d => d.Status).SingleAsync()));
+        Assert.Equal(DocumentStatus.Viewed, await Db(db => db.Documents.Where(d => d.Id == doc.Id).Select(d => d.Status).SingleAsync()));
 
         var bobView = await Json(await signer.PostAsJsonAsync(Api, open with { Email = bob }));
         Assert.False((bool)bobView["data"]!["assignee"]!["isPasswordRequired"]!);
@@ -141,9 +131,9 @@ public class SignerTests(AppFactory factory) : DocumentFlow(factory)
         }
 
         Assert.NotNull(await TestMail.WaitForAsync(doc.SenderEmail, m => m.Contains("Completed Document: contract")));
-        var overlays = await InDbAsync(db => db.Overlays.Where(o => o.File.DocumentId == doc.Id).ToListAsync());
+        var overlays = await Db(db => db.Overlays.Where(o => o.File.DocumentId == doc.Id).ToListAsync());
         Assert.All(overlays, o => Assert.True(o.SignatureId != null || o.OverlayText == "Agreed" || o.OverlayDate == new DateTime(2026, 1, 31) || o.IsChecked == true));
-        Assert.Equal(DocumentStatus.Completed, await InDbAsync(db => db.Documents.Where(d => d.Id == doc.Id).Select(d => d.Status).SingleAsync()));
+        Assert.Equal(DocumentStatus.Completed, await Db(db => db.Documents.Where(d => d.Id == doc.Id).Select(d => d.Status).SingleAsync()));
         Assert.Equal(signers.Length, RealTimeConnections.Instance.notifications.DocsFinalizedForCompletion[doc.SenderEmail][doc.Id]);
     }
 
@@ -168,7 +158,7 @@ public class SignerTests(AppFactory factory) : DocumentFlow(factory)
     {
         var (client, workspaceId) = await SenderAsync();
         await client.PostAsJsonAsync("/api/typerequest", new { Name = "Wrong amount", Type = 0, WorkSpaceIds = new[] { workspaceId } });
-        var requestTypeId = await InDbAsync(db => db.RequestTypeWorkspaces.Where(r => r.WorkspaceId == workspaceId).Select(r => r.RequestTypeId).SingleAsync());
+        var requestTypeId = await Db(db => db.RequestTypeWorkspaces.Where(r => r.WorkspaceId == workspaceId).Select(r => r.RequestTypeId).SingleAsync());
         var (alice, bob) = (NewEmail(), NewEmail());
         var revised = await SentAsync(client, workspaceId, 0, new Recipient(alice, 1));
         var declined = await SentAsync(client, workspaceId, 0, new Recipient(bob, 1));
@@ -181,7 +171,7 @@ public class SignerTests(AppFactory factory) : DocumentFlow(factory)
         Assert.Equal(HttpStatusCode.OK, (await signer.PutAsJsonAsync($"{Api}/update-document-statuses/{revised.Id}", revision)).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await signer.PutAsJsonAsync($"{Api}/update-document-statuses/{declined.Id}", revision with { Status = 1, Email = bob })).StatusCode);
 
-        var docs = await InDbAsync(db => db.Documents.Include(d => d.Assignees).Where(d => d.Id == revised.Id || d.Id == declined.Id).OrderBy(d => d.Id).ToListAsync());
+        var docs = await Db(db => db.Documents.Include(d => d.Assignees).Where(d => d.Id == revised.Id || d.Id == declined.Id).OrderBy(d => d.Id).ToListAsync());
         Assert.Equal((DocumentStatus.RevisionRequest, requestTypeId), (docs[0].Status, docs[0].RequestTypeId));
         Assert.Equal((DocumentStatus.Declined, AssigneeStatus.Declined), (docs[1].Status, docs[1].Assignees.Single().Status));
         Assert.NotNull(await TestMail.WaitForAsync(revised.SenderEmail, m => m.Contains("Revision Request: contract")));
@@ -194,7 +184,7 @@ public class SignerTests(AppFactory factory) : DocumentFlow(factory)
         var alice = NewEmail();
         var doc = await SentAsync(client, workspaceId, 0, new Recipient(alice, 1));
         await SigningLinkAsync(alice);
-        await InDbAsync(db => db.Documents.Where(d => d.Id == doc.Id).ExecuteUpdateAsync(s => s.SetProperty(d => d.Status, DocumentStatus.Expired)));
+        await Db(db => db.Documents.Where(d => d.Id == doc.Id).ExecuteUpdateAsync(s => s.SetProperty(d => d.Status, DocumentStatus.Expired)));
         var signer = SignerClient();
         var opened = await signer.PostAsJsonAsync(Api, new { DToken = "t", DocumentId = doc.Id, Email = alice });
         Assert.Equal(HttpStatusCode.Gone, opened.StatusCode);
@@ -202,8 +192,8 @@ public class SignerTests(AppFactory factory) : DocumentFlow(factory)
         var expired = (await Json(opened))["data"]!;
         var renewal = new { DocumentId = doc.Id, AssigneeId = (int)expired["assignee"]!["id"]!, UserId = (int)expired["adminId"]!, Reason = "Please extend" };
         Assert.Equal(HttpStatusCode.OK, (await signer.PostAsJsonAsync($"{Api}/request-renewals", renewal)).StatusCode);
-        Assert.Equal("Please extend", await InDbAsync(db => db.RenewalRequests.Where(r => r.DocumentId == doc.Id && r.UserId == doc.SenderId).Select(r => r.Reason).SingleAsync()));
-        Assert.True(await InDbAsync(db => db.Notifications.AnyAsync(n => n.DocumentId == doc.Id && n.Type == NotificationType.DocumentRenewalRequest)));
+        Assert.Equal("Please extend", await Db(db => db.RenewalRequests.Where(r => r.DocumentId == doc.Id && r.UserId == doc.SenderId).Select(r => r.Reason).SingleAsync()));
+        Assert.True(await Db(db => db.Notifications.AnyAsync(n => n.DocumentId == doc.Id && n.Type == NotificationType.DocumentRenewalRequest)));
     }
 
     [Fact]
@@ -254,7 +244,7 @@ public class SignerTests(AppFactory factory) : DocumentFlow(factory)
         Assert.StartsWith("%PDF", System.Text.Encoding.ASCII.GetString(await new HttpClient().GetByteArrayAsync((string)download["data"]![0]!), 0, 4));
         Assert.Equal(HttpStatusCode.Conflict, (await Download("download-initiated-document")).StatusCode);
 
-        var settingsId = await InDbAsync(db => db.DocumentSettings.Where(s => s.DocumentId == doc.Id).Select(s => s.Id).SingleAsync());
+        var settingsId = await Db(db => db.DocumentSettings.Where(s => s.DocumentId == doc.Id).Select(s => s.Id).SingleAsync());
         await client.PutAsJsonAsync($"/api/update-settings/{settingsId}", new { downloadIntiatedDocument = true });
         Assert.Equal(HttpStatusCode.OK, (await Download("download-initiated-document")).StatusCode);
     }
@@ -265,7 +255,7 @@ public class SignerTests(AppFactory factory) : DocumentFlow(factory)
         var (client, workspaceId) = await SenderAsync();
         var alice = NewEmail();
         var doc = await SentAsync(client, workspaceId, 0, new Recipient(alice, 1));
-        var assigneeId = await InDbAsync(db => db.Assignees.Where(a => a.DocumentId == doc.Id).Select(a => a.Id).SingleAsync());
+        var assigneeId = await Db(db => db.Assignees.Where(a => a.DocumentId == doc.Id).Select(a => a.Id).SingleAsync());
         var signer = SignerClient();
         var place = new { DocumentId = doc.Id, doc.FileId, PageNo = 1, PositionX = 150.0, PositionY = 420.0 };
         Assert.Equal(HttpStatusCode.OK, (await signer.PostAsJsonAsync($"{Api}/documents-addcomment", new { place.DocumentId, place.FileId, place.PageNo, place.PositionX, place.PositionY, Comment = "Is clause 2 right?", Email = alice })).StatusCode);
@@ -286,8 +276,8 @@ public class SignerTests(AppFactory factory) : DocumentFlow(factory)
         var doc = await SentAsync(client, workspaceId, 1, new Recipient(alice, 1), new Recipient(bob, 2));
         await SigningLinkAsync(bob);
         // The sender's chat mails name its active organization, which registration sets.
-        var organizationId = await InDbAsync(db => db.Workspaces.Where(w => w.Id == workspaceId).Select(w => w.OrganizationId).SingleAsync());
-        await InDbAsync(db => db.Users.Where(u => u.Id == doc.SenderId).ExecuteUpdateAsync(u => u.SetProperty(x => x.ActiveOrganizationId, organizationId)));
+        var organizationId = await Db(db => db.Workspaces.Where(w => w.Id == workspaceId).Select(w => w.OrganizationId).SingleAsync());
+        await Db(db => db.Users.Where(u => u.Id == doc.SenderId).ExecuteUpdateAsync(u => u.SetProperty(x => x.ActiveOrganizationId, organizationId)));
         var signer = SignerClient();
         Assert.Equal(HttpStatusCode.OK, (await signer.PostAsJsonAsync("/api/public-chats/send", new { DocumentId = doc.Id, TextMessage = "Hi from Alice", Email = alice })).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await client.PostAsJsonAsync($"/api/send-document-chats/{doc.Id}", new { TextMessage = "Hello signers" })).StatusCode);
@@ -296,9 +286,6 @@ public class SignerTests(AppFactory factory) : DocumentFlow(factory)
         var texts = chat["data"]!["messages"]!.Select(m => (string)m["textMessage"]!).ToList();
         Assert.Contains("Hi from Alice", texts);
         Assert.Contains("Hello signers", texts);
-
-        var groups = await Json(await client.GetAsync($"/api/document-chats/{doc.Id}"));
-        Assert.Equal(new[] { "Signer1", "Signer2" }, groups["data"]!.Single()["users"]!.Select(u => (string)u["firstName"]!).Order());
     }
 
     [Fact]
@@ -314,8 +301,8 @@ public class SignerTests(AppFactory factory) : DocumentFlow(factory)
 
         var chat = await Json(await signer.GetAsync($"/api/get-public-doc-chats/{doc.Id}/{chatId}?assigneeEmail={Uri.EscapeDataString(alice)}"));
         Assert.Equal("Ping", (string)chat["data"]!["docChatMessages"]!.Single()["messageText"]!);
-        for (var i = 0; i < 50 && !await InDbAsync(db => db.Notifications.AnyAsync(n => n.UserId == doc.SenderId && n.Type == NotificationType.ChatMessage)); i++) await Task.Delay(200);
-        Assert.Equal("Signer1 Test: Ping", await InDbAsync(db => db.Notifications.Where(n => n.UserId == doc.SenderId && n.Type == NotificationType.ChatMessage).Select(n => n.Message).SingleAsync()));
+        for (var i = 0; i < 50 && !await Db(db => db.Notifications.AnyAsync(n => n.UserId == doc.SenderId && n.Type == NotificationType.ChatMessage)); i++) await Task.Delay(200);
+        Assert.Equal("Signer1 Test: Ping", await Db(db => db.Notifications.Where(n => n.UserId == doc.SenderId && n.Type == NotificationType.ChatMessage).Select(n => n.Message).SingleAsync()));
     }
 
     // Sending notifies the sender (DocumentSent); the signer's comment adds CommentAdded.

@@ -381,9 +381,9 @@ namespace e_signature_dotnet.src.Services.Documents
                 group.Title,
                 users = group.Assignees.Where(assignee => assignee.User != null).Select(assignee => new
                 {
-                    assignee.Id,
-                    assignee.FirstName,
-                    assignee.LastName,
+                    assignee.User.Id,
+                    assignee.User.FirstName,
+                    assignee.User.LastName,
                 }),
                 messages = group.Messages.Where(message => message.TextMessage != null || message.NudgeMessage != null).OrderByDescending(m => m.CreatedAt).Select(message => new
                 {
@@ -416,9 +416,9 @@ namespace e_signature_dotnet.src.Services.Documents
                 group.Title,
                 users = group.Assignees.Where(assignee => assignee.User != null).Select(assignee => new
                 {
-                    assignee.Id,
-                    assignee.FirstName,
-                    assignee.LastName,
+                    assignee.User.Id,
+                    assignee.User.FirstName,
+                    assignee.User.LastName,
                 }),
                 messages = group.Messages.Where(message => message.TextMessage != null || message.NudgeMessage != null).OrderByDescending(m => m.CreatedAt).Select(message => new
                 {
