@@ -17,12 +17,6 @@ namespace e_signature_dotnet.Tests;
 [Collection("app")]
 public class SenderTests(AppFactory factory) : DocumentFlow(factory)
 {
-    private async Task<T> Db<T>(Func<DatabaseContext, Task<T>> query)
-    {
-        using var scope = factory.Services.CreateScope();
-        return await query(scope.ServiceProvider.GetRequiredService<DatabaseContext>());
-    }
-
     private async Task<int> UploadAsync(HttpClient client, int workspaceId, string fileName, int type = 0)
     {
         var upload = Upload(workspaceId, fileName);
