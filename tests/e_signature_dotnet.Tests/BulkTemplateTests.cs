@@ -1,10 +1,8 @@
 using System.Net;
 using System.Net.Http.Json;
 using ClosedXML.Excel;
-using e_signature_dotnet.Configurations.DataAccess;
 using e_signature_dotnet.Configurations.Enums;
 using Microsoft.EntityFrameworkCore;
-using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 
 namespace e_signature_dotnet.Tests;
@@ -13,8 +11,6 @@ namespace e_signature_dotnet.Tests;
 [Collection("app")]
 public class BulkTemplateTests(AppFactory factory) : DocumentFlow(factory)
 {
-    private readonly AppFactory factory = factory;
-
     [Fact]
     public async Task SheetRowsBecomeDocumentsSentForSigning()
     {
@@ -58,9 +54,7 @@ public class BulkTemplateTests(AppFactory factory) : DocumentFlow(factory)
         {
             Assert.NotNull(await SigningLinkAsync(email));
         }
-        using var scope = factory.Services.CreateScope();
-        var db = scope.ServiceProvider.GetRequiredService<DatabaseContext>();
-        Assert.All(await db.Documents.Where(d => documentIds.Contains(d.Id)).ToListAsync(), d => Assert.Equal(("Sale contract", DocumentType.Document), (d.Title, d.Type)));
+        Assert.All(await Db(db => db.Documents.Where(d => documentIds.Contains(d.Id)).ToListAsync()), d => Assert.Equal(("Sale contract", DocumentType.Document), (d.Title, d.Type)));
     }
 
     [Fact]
@@ -86,9 +80,7 @@ public class BulkTemplateTests(AppFactory factory) : DocumentFlow(factory)
         var upload = Upload(workspaceId, "template.pdf");
         upload.Add(new StringContent("1"), "Type");
         Assert.Equal(HttpStatusCode.OK, (await client.PostAsync("/api/documents", upload)).StatusCode);
-        using var scope = factory.Services.CreateScope();
-        var db = scope.ServiceProvider.GetRequiredService<DatabaseContext>();
-        var template = await db.Documents.Include(d => d.Files).Where(d => d.WorkspaceId == workspaceId).OrderBy(d => d.Id).LastAsync();
+        var template = await Db(db => db.Documents.Include(d => d.Files).Where(d => d.WorkspaceId == workspaceId).OrderBy(d => d.Id).LastAsync());
         var file = template.Files.Single();
         var body = new
         {

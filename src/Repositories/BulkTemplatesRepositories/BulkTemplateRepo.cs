@@ -35,7 +35,7 @@ public class BulkTemplateRepo : IBulkTemplateRepo
         var roles = await RolesQuery(templateId).ToListAsync();
         if (roles.Count == 0)
         {
-            return new ResponseType { StatusCode = 404, Message = "No template with recipient roles found." };
+            return NoTemplateRoles();
         }
         return new ResponseType { Message = "Template roles fetched successfully.", Data = roles };
     }
@@ -45,7 +45,7 @@ public class BulkTemplateRepo : IBulkTemplateRepo
         var roles = await RolesQuery(templateId).ToListAsync();
         if (roles.Count == 0)
         {
-            return new ResponseType { StatusCode = 404, Message = "No template with recipient roles found." };
+            return NoTemplateRoles();
         }
         var workbook = new XLWorkbook();
         var sheet = workbook.Worksheets.Add("Recipients");
@@ -65,7 +65,7 @@ public class BulkTemplateRepo : IBulkTemplateRepo
         var roles = RolesQuery(processFileDto.TemplateId).ToList();
         if (roles.Count == 0)
         {
-            return new ResponseType { StatusCode = 404, Message = "No template with recipient roles found." };
+            return NoTemplateRoles();
         }
         var contacts = new List<List<MyContactDto>>();
         var errors = new List<string>();
@@ -111,10 +111,9 @@ public class BulkTemplateRepo : IBulkTemplateRepo
 
     public async Task<ResponseType> ProcessTemplates(ProcessTemplateDto processTemplateDto, string clientIp)
     {
-        var roles = await RolesQuery(processTemplateDto.TemplateId).ToListAsync();
-        if (roles.Count == 0)
+        if (!await RolesQuery(processTemplateDto.TemplateId).AnyAsync())
         {
-            return new ResponseType { StatusCode = 404, Message = "No template with recipient roles found." };
+            return NoTemplateRoles();
         }
         var documentIds = new List<int>();
         foreach (var row in processTemplateDto.Contacts)
@@ -152,6 +151,11 @@ public class BulkTemplateRepo : IBulkTemplateRepo
             documentIds.Add(documentId);
         }
         return new ResponseType { Message = $"{documentIds.Count} documents sent for signing.", Data = documentIds };
+    }
+
+    private static ResponseType NoTemplateRoles()
+    {
+        return new ResponseType { StatusCode = 404, Message = "No template with recipient roles found." };
     }
 
     private IQueryable<string> RolesQuery(int templateId)
