@@ -1,9 +1,11 @@
+using System.Security.Claims;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.SignalR;
 
 namespace e_signature_dotnet.SignalRChatHub
 {
-    // NotificationHelper sends to the group "user-{userId}"; each connection joins its user's group.
+    // NotificationHelper sends to the group "user-{userId}", RealTimeConnections to the group of the
+    // user's e-mail; each connection joins both.
     [Authorize]
     public class NotificationHub : Hub
     {
@@ -13,6 +15,11 @@ namespace e_signature_dotnet.SignalRChatHub
             if (!string.IsNullOrEmpty(userId))
             {
                 await Groups.AddToGroupAsync(Context.ConnectionId, $"user-{userId}");
+            }
+            var email = Context.User?.FindFirst(ClaimTypes.Email)?.Value;
+            if (!string.IsNullOrEmpty(email))
+            {
+                await Groups.AddToGroupAsync(Context.ConnectionId, email);
             }
             await base.OnConnectedAsync();
         }

@@ -1,4 +1,6 @@
 using System.Collections.Concurrent;
+using e_signature_dotnet.SignalRChatHub;
+using Microsoft.AspNetCore.SignalR;
 
 namespace e_signature_dotnet.src.SignalRChatHub
 {
@@ -22,13 +24,13 @@ namespace e_signature_dotnet.src.SignalRChatHub
             public ConcurrentDictionary<string, ConcurrentDictionary<int, int?>> DocsFinalizedForCompletion { get; } = new();
         }
 
-        /// <summary>
-        /// No client connection is kept under an e-mail key in this version, so nothing is pushed;
-        /// clients learn of completion through "DocStatusUpdated" on ChatHub.
-        /// </summary>
+        // Handed the hub's context at start; a user's NotificationHub connections join the group of
+        // their e-mail.
+        public IHubContext<NotificationHub>? HubContext { get; set; }
+
         public Task SendToClient(string key, string messageType, object? data, object? from, object? to, int count)
         {
-            return Task.CompletedTask;
+            return HubContext?.Clients.Group(key).SendAsync(messageType, new { data, from, to, count }) ?? Task.CompletedTask;
         }
     }
 }

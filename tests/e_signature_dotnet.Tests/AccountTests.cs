@@ -162,7 +162,15 @@ public class AccountTests(AppFactory factory)
         Assert.Equal(HttpStatusCode.OK, (await client.PutAsJsonAsync("/api/profile/update-cover-image", new { isCoverPhoto = false, color = "#123456" })).StatusCode);
         Assert.Equal("#123456", (string)(await Json(await client.GetAsync("/api/profile")))["coverColor"]!);
         Assert.Equal(HttpStatusCode.NotFound, (await client.PutAsJsonAsync("/api/profile/update-cover-image", new { isCoverPhoto = true, coverPhotoId = -1 })).StatusCode);
-        Assert.Equal(HttpStatusCode.OK, (await client.GetAsync("/api/profile/get-cover-images")).StatusCode);
+        var covers = (await Json(await client.GetAsync("/api/profile/get-cover-images")))["data"]!.ToDictionary(g => (string)g["type"]!, g => g["covers"]![0]!);
+        Assert.Equal(new[] { "Color", "Gradient", "Texture" }, covers.Keys.Order());
+        foreach (var (type, cover) in covers.Where(c => c.Key != "Texture"))
+        {
+            Assert.Equal(HttpStatusCode.OK, (await client.PutAsJsonAsync("/api/profile/update-cover-image", new { isCoverPhoto = true, coverPhotoId = (int)cover["id"]! })).StatusCode);
+            var profile = await Json(await client.GetAsync("/api/profile"));
+            Assert.Equal((type, (string)cover[type == "Color" ? "color" : "image"]!), ((string)profile["coverPhotoType"]!, (string)profile["coverPhoto"]!));
+        }
+        Assert.Equal(HttpStatusCode.OK, (await client.GetAsync((string)covers["Gradient"]["image"]!)).StatusCode);
     }
 
     [Fact]

@@ -218,6 +218,16 @@ public class SenderTests(AppFactory factory) : DocumentFlow(factory)
         Assert.NotNull(stored.AttachmentVideoExpirationDate);
         Assert.Equal("Take 1", stored.RecordingName);
 
+        // The sender's and the signer's views sign both videos for as long as URLs may last.
+        var signerEmail = NewEmail();
+        await PrepareAsync(client, doc, SendingOptions.OneByOne, [(signerEmail, FileAuthorizationType.Sign, 1)]);
+        Assert.Equal(HttpStatusCode.OK, (await client.PutAsync($"/api/finalize-document/{doc}", null)).StatusCode);
+        Assert.Equal(webm, await DownloadAsync((await Json(await client.GetAsync($"/api/documents/{doc}")))["data"]!["attachmentVideo"]!));
+        var link = await SigningLinkAsync(signerEmail);
+        var view = (await Json(await SignerClient().PostAsJsonAsync("/api/find-documents", new { DToken = link["dToken"], DocumentId = doc, Email = signerEmail })))["data"]!;
+        Assert.Equal(webm, await DownloadAsync(view["attachmentVideo"]!));
+        Assert.Equal(webm, await DownloadAsync(view["attachmentRecordedVideo"]!));
+
         Assert.Equal(HttpStatusCode.OK, (await client.DeleteAsync($"/api/remove-attachment-video/{doc}")).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await client.GetAsync($"/api/remove-recorded-video/{doc}")).StatusCode);
         stored = await Db(db => db.Documents.SingleAsync(d => d.Id == doc));

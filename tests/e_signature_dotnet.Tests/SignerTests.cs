@@ -52,6 +52,15 @@ public class SignerTests(AppFactory factory) : DocumentFlow(factory)
     private Task<List<int>> FieldsAsync(int documentId, string email) =>
         Db(db => db.Overlays.Where(o => o.File.DocumentId == documentId && o.Email == email).OrderBy(o => o.OverlayType).Select(o => o.Id).ToListAsync());
 
+    // A connection to the notification hub as the client's user.
+    private HubConnection Hub(HttpClient client) => new HubConnectionBuilder()
+        .WithUrl(new Uri(factory.Server.BaseAddress, $"/hubs/notification?access_token={client.DefaultRequestHeaders.Authorization!.Parameter}"), o =>
+        {
+            o.HttpMessageHandlerFactory = _ => factory.Server.CreateHandler();
+            o.Transports = HttpTransportType.LongPolling;
+        })
+        .Build();
+
     // Opens the mailed link, fills every field of the signer and submits.
     private async Task FillAndSubmitAsync(HttpClient signer, int documentId, string email)
     {
@@ -110,8 +119,8 @@ public class SignerTests(AppFactory factory) : DocumentFlow(factory)
     }
 
     // Each signer's mail names the document's workspace ("Main") and, with no subject set,
-    // the standard subject; once all have submitted the owner's completion count holds the
-    // document's recipients.
+    // the standard subject; once all have submitted, the owner's hub client (and no other user's)
+    // is pushed the completion count: the document's recipients.
     [Theory]
     [InlineData(0, new[] { 1, 2 })]
     [InlineData(1, new[] { 1, 2 })]
@@ -121,6 +130,12 @@ public class SignerTests(AppFactory factory) : DocumentFlow(factory)
         var (client, workspaceId) = await SenderAsync();
         var signers = order.Select(i => new Recipient(NewEmail(), i)).ToArray();
         var doc = await SentAsync(client, workspaceId, sendingOption, signers);
+        var (owner, other) = (Hub(client), Hub((await TestUsers.CreateAsync(factory)).Client));
+        var completed = new TaskCompletionSource<int>();
+        var others = 0;
+        owner.On<JsonElement>(MessageTypeConstants.REALTIME_TO_NOTIFY_COMPLETION_DOCUMENT, m => { if (m.GetProperty("count").GetInt32() > 0) completed.TrySetResult(m.GetProperty("count").GetInt32()); });
+        other.On<JsonElement>(MessageTypeConstants.REALTIME_TO_NOTIFY_COMPLETION_DOCUMENT, _ => others++);
+        await Task.WhenAll(owner.StartAsync(), other.StartAsync());
         var signer = SignerClient();
         foreach (var s in signers)
         {
@@ -134,7 +149,9 @@ public class SignerTests(AppFactory factory) : DocumentFlow(factory)
         var overlays = await Db(db => db.Overlays.Where(o => o.File.DocumentId == doc.Id).ToListAsync());
         Assert.All(overlays, o => Assert.True(o.SignatureId != null || o.OverlayText == "Agreed" || o.OverlayDate == new DateTime(2026, 1, 31) || o.IsChecked == true));
         Assert.Equal(DocumentStatus.Completed, await Db(db => db.Documents.Where(d => d.Id == doc.Id).Select(d => d.Status).SingleAsync()));
-        Assert.Equal(signers.Length, RealTimeConnections.Instance.notifications.DocsFinalizedForCompletion[doc.SenderEmail][doc.Id]);
+        Assert.Equal(signers.Length, await completed.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+        Assert.Equal(0, others);
+        await Task.WhenAll(owner.DisposeAsync().AsTask(), other.DisposeAsync().AsTask());
     }
 
     [Fact]
@@ -339,14 +356,7 @@ public class SignerTests(AppFactory factory) : DocumentFlow(factory)
         var (client, workspaceId) = await SenderAsync();
         var alice = NewEmail();
         var doc = await SentAsync(client, workspaceId, 0, new Recipient(alice, 1));
-        var token = client.DefaultRequestHeaders.Authorization!.Parameter;
-        var hub = new HubConnectionBuilder()
-            .WithUrl(new Uri(factory.Server.BaseAddress, $"/hubs/notification?access_token={token}"), o =>
-            {
-                o.HttpMessageHandlerFactory = _ => factory.Server.CreateHandler();
-                o.Transports = HttpTransportType.LongPolling;
-            })
-            .Build();
+        var hub = Hub(client);
         var pushed = new TaskCompletionSource<JsonElement>();
         var unread = new TaskCompletionSource<int>();
         hub.On<JsonElement>("ReceiveNotification", n => pushed.TrySetResult(n));

@@ -123,5 +123,12 @@ public class DatabaseContext : Microsoft.EntityFrameworkCore.DbContext
         modelBuilder.Entity<Plan>().HasData(
             new Plan { Id = 1, Name = "Monthly", Price = 10m, Type = PlanType.Monthly, CreatedAt = new DateTime(2025, 1, 1) },
             new Plan { Id = 2, Name = "Yearly", Price = 100m, Type = PlanType.Yearly, CreatedAt = new DateTime(2025, 1, 1) });
+
+        // The cover catalogue the profile offers; pictures are a blank placeholder under wwwroot/.
+        modelBuilder.Entity<CoverImage>().HasData(
+            new CoverImage { Id = 1, ImageType = CoverImageType.Gradient, Image = "/images/cover-placeholder.png" },
+            new CoverImage { Id = 2, ImageType = CoverImageType.Texture, Image = "/images/cover-placeholder.png" },
+            new CoverImage { Id = 3, ImageType = CoverImageType.Color, Color = "#1E88E5" },
+            new CoverImage { Id = 4, ImageType = CoverImageType.Color, Color = "#43A047" });
     }
 }

@@ -45,9 +45,9 @@ public class GoogleCloudStorageService : IGoogleCloudStorageService
         {
             string bucket = isPublicBucket ? _publicBucketName : _bucketName;
             // V4 signed GET on the configured scheme, host and port (port only when it is not the
-            // scheme's default).
+            // scheme's default). V4 URLs last at most seven days: a longer lifetime is cut to that.
             var template = UrlSigner.RequestTemplate.FromBucket(bucket).WithObjectName(fileNameToRead).WithHttpMethod(HttpMethod.Get);
-            var signOptions = UrlSigner.Options.FromDuration(TimeSpan.FromMinutes(timeOutInMinutes))
+            var signOptions = UrlSigner.Options.FromDuration(TimeSpan.FromMinutes(Math.Min(timeOutInMinutes, 7 * 24 * 60)))
                 .WithSigningVersion(SigningVersion.V4)
                 .WithScheme(_objectUrlBase.Scheme)
                 .WithHost(_objectUrlBase.Host)
