@@ -1,10 +1,10 @@
 using System.Net;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
+using System.Text.RegularExpressions;
 using e_signature_dotnet.Configurations.DataAccess;
 using e_signature_dotnet.Models;
 using e_signature_dotnet.src.Configurations.Enums;
-using e_signature_dotnet.Utils.TokenClaims;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
@@ -32,7 +32,7 @@ public class AccountTests(AppFactory factory)
         var user = await Db(db => db.Users.Include(u => u.UserWorkspaces).SingleAsync(u => u.Email == email));
         Assert.Equal(UserStatus.Pending, user.Status);
         Assert.Single(user.UserWorkspaces);
-        Assert.Equal(HttpStatusCode.OK, (await Client(user).PostAsync("/api/auth/verify-account", null)).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await (await LinkClient(email)).PostAsync("/api/auth/verify-account", null)).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await Login(client, email, "Secret#123")).StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await client.PostAsJsonAsync("/api/auth/resend-email", new { email = NewEmail() })).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await client.PostAsJsonAsync("/api/auth/resend-email", new { email })).StatusCode);
@@ -125,7 +125,7 @@ public class AccountTests(AppFactory factory)
         Assert.Equal(HttpStatusCode.OK, (await client.PostAsJsonAsync("/api/auth/forgot-password", new { email = user.Email })).StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await client.PostAsJsonAsync("/api/auth/forgot-password", new { email = NewEmail() })).StatusCode);
 
-        var linkClient = await ResetLinkClient(user);
+        var linkClient = await LinkClient(user.Email);
         Assert.Equal(HttpStatusCode.Conflict, (await linkClient.PostAsJsonAsync("/api/auth/reset-password", new { password = "New#Pass1", confirmPassword = "other" })).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await linkClient.PostAsJsonAsync("/api/auth/reset-password", new { password = "New#Pass1", confirmPassword = "New#Pass1" })).StatusCode);
         Assert.Equal(HttpStatusCode.Unauthorized, (await Login(client, user.Email, "Passw0rd!")).StatusCode);
@@ -182,19 +182,14 @@ public class AccountTests(AppFactory factory)
     [Fact]
     public async Task InvitedUserSetsTheFirstPasswordOnce()
     {
-        var (owner, _) = await TestUsers.CreateAsync(factory);
-        var invited = await Db(async db =>
-        {
-            var u = new User { Email = NewEmail(), ParentId = owner.Id, Status = UserStatus.Pending, InvitationStatus = InvitationStatusEnum.Pending, UserRoleId = 2, CreatedAt = DateTime.UtcNow };
-            db.Users.Add(u);
-            await db.SaveChangesAsync();
-            return u;
-        });
-        var client = Client(invited);
+        var (_, admin) = await TestUsers.CreateAsync(factory, "Admin");
+        var email = NewEmail();
+        Assert.Equal(HttpStatusCode.OK, (await admin.PostAsJsonAsync("/api/subscribers", new { firstName = "Ivy", lastName = "Invited", email })).StatusCode);
+        var client = await LinkClient(email);
         Assert.Equal(HttpStatusCode.OK, (await client.GetAsync("/api/profile/set-new-profile")).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await client.PutAsJsonAsync("/api/profile/set-new-profile", new { password = "First#1" })).StatusCode);
         Assert.Equal(HttpStatusCode.Conflict, (await client.PutAsJsonAsync("/api/profile/set-new-profile", new { password = "Again#1" })).StatusCode);
-        Assert.Equal(HttpStatusCode.OK, (await Login(factory.CreateClient(), invited.Email, "First#1")).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await Login(factory.CreateClient(), email, "First#1")).StatusCode);
     }
 
     [Fact]
@@ -323,16 +318,8 @@ public class AccountTests(AppFactory factory)
         return client;
     }
 
-    // A client carrying the token a mailed link (verification, invitation) gives this user.
-    private HttpClient Client(User user)
-    {
-        using var scope = factory.Services.CreateScope();
-        return Bearer(scope.ServiceProvider.GetRequiredService<IJwtToken>().GenerateToken(user));
-    }
-
-    private async Task<HttpClient> ResetLinkClient(User user)
-    {
-        using var scope = factory.Services.CreateScope();
-        return Bearer(scope.ServiceProvider.GetRequiredService<e_signature_dotnet.src.Services.Auth.IForgetPassword>().ForgetPasswordToken(user));
-    }
+    // A client carrying the token of the link in the newest mail to this address (verification,
+    // reset, invitation), as the user follows it.
+    private async Task<HttpClient> LinkClient(string email) =>
+        Bearer(Regex.Match((await TestMail.WaitForAsync(email))!, "token=([^\"&]+)").Groups[1].Value);
 }

@@ -15,19 +15,38 @@ public class AdminTests(AppFactory factory)
 {
     // ---- admin side ----
 
+    // The week's counts, countries, newest subscribers and revenue over rows this test makes: a
+    // user and a payment of ten days ago and an unpaid payment stay out. The expected revenue is
+    // random, so it is not read.
     [Fact]
-    public async Task DashboardStatsForEachPeriod()
+    public async Task DashboardCountsTheUsersAndRevenueOfThePeriod()
     {
         var (_, admin) = await TestUsers.CreateAsync(factory, "Admin");
-        foreach (var type in new[] { "daily", "weekly", "monthly", "quarterly", "yearly", "" })
+        async Task<JToken> Stats() => (await GetJson(admin, "/api/admin-dashboard?type=weekly"))["data"]!;
+        static int[] Counts(JToken data) => new[] { "activeUsers", "blockedUsers", "expiredUsers", "renewedUsers" }.Select(k => (int)data[k]!).ToArray();
+        static decimal Revenue(JToken data) => data["revenueStats"]!.Sum(r => (decimal)r["actualRevenue"]!);
+        var before = await Stats();
+
+        var (name, country, now) = (Guid.NewGuid().ToString("N"), Guid.NewGuid().ToString("N")[..8], DateTime.UtcNow);
+        User Row(UserStatus status, SubscriptionStatus? subscription, DateTime createdAt) =>
+            new() { FirstName = name, Email = $"{Guid.NewGuid():N}@example.com", UserRoleId = 1, Status = status, SubscriptionStatus = subscription, CountryCode = country, CreatedAt = createdAt };
+        await Db(async db =>
         {
-            var data = (await GetJson(admin, $"/api/admin-dashboard?type={type}"))["data"]!;
-            Assert.True((int)data["activeUsers"]! >= 1);
-            Assert.Equal(JTokenType.Array, data["revenueStats"]!.Type);
-            Assert.Equal(JTokenType.Array, data["subscriberStats"]!.Type);
-        }
-        var unknown = (await GetJson(admin, "/api/admin-dashboard?type=week"))["data"]!;
-        Assert.Equal(JTokenType.Null, unknown["countryStats"]!.Type);
+            var renewed = Row(UserStatus.Active, SubscriptionStatus.Renewed, now);
+            var workspace = new Workspace { Title = "WS", Organization = new Organization { Name = "Org", User = renewed } };
+            db.Documents.AddRange(new Document { Title = "Doc", Workspace = workspace }, new Document { Title = "Tpl", Workspace = workspace, Type = DocumentType.Template });
+            db.Users.AddRange(Row(UserStatus.Blocked, SubscriptionStatus.Expired, now), Row(UserStatus.Active, null, now.AddDays(-10)));
+            db.Payments.AddRange(new[] { (PaymentStatus.Paid, 12.5m, now), (PaymentStatus.Paid, 100m, now.AddDays(-10)), (PaymentStatus.Unpaid, 50m, now) }
+                .Select(p => new Payment { User = renewed, PlanId = 1, Status = p.Item1, Amount = p.Item2, CreatedAt = p.Item3 }));
+            await db.SaveChangesAsync();
+        });
+
+        var after = await Stats();
+        Assert.Equal(Counts(before).Select(c => c + 1), Counts(after));
+        Assert.Equal(2, (int)after["countryStats"]!.Single(c => (string)c["country"]! == country)["userCount"]!);
+        var subscriber = after["subscriberStats"]!.Single(s => (string)s["firstName"]! == name);
+        Assert.Equal([1, 1, 1, 1], new[] { "organizationsCount", "workspacesCount", "documentsCount", "templatesCount" }.Select(k => (int)subscriber[k]!));
+        Assert.Equal(Revenue(before) + 12.5m, Revenue(after));
     }
 
     [Fact]
