@@ -51,7 +51,6 @@ public class Document
     public DateTime? RevisionDateTime { get; set; }
     public int? RequestTypeId { get; set; }
     public RequestType? RequestType { get; set; }
-    public bool SendToSigners { get; set; }
     public DocumentSetting? DocumentSetting { get; set; }
     public Group? Group { get; set; }
     public ICollection<Assignee> Assignees { get; set; } = new List<Assignee>();

@@ -18,8 +18,6 @@ public class DocumentSetting
     public ReminderMedium ReminderMedium { get; set; }
     public ReminderDayInterval ReminderInterval { get; set; }
     public ExpiryDayInterval expireAfter { get; set; }
-    public string? VideoRecordingOption { get; set; }
-    public List<string>? VideoRecordingFor { get; set; }
     public DateTime CreatedAt { get; set; }
     public DateTime? UpdatedAd { get; set; }
 }
