@@ -4,6 +4,7 @@ using System.Text;
 using e_signature_dotnet.Configurations.DataAccess;
 using e_signature_dotnet.Models;
 using File = System.IO.File;
+using iTextSharp.text.pdf;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using MimeKit;
@@ -95,5 +96,11 @@ public abstract class DocumentFlow(AppFactory factory)
     {
         using var scope = factory.Services.CreateScope();
         return await query(scope.ServiceProvider.GetRequiredService<DatabaseContext>());
+    }
+
+    protected static string PageText(byte[] pdf)
+    {
+        var reader = new PdfReader(pdf);
+        return string.Concat(Enumerable.Range(1, reader.NumberOfPages).Select(p => Encoding.Latin1.GetString(reader.GetPageContent(p))));
     }
 }

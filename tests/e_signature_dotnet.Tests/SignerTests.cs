@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.Http.Json;
+using System.Text;
 using System.Text.Json;
 using e_signature_dotnet.Configurations.DataAccess;
 using e_signature_dotnet.Configurations.Enums;
@@ -9,6 +10,7 @@ using Microsoft.AspNetCore.Http.Connections;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
+using MimeKit;
 using Newtonsoft.Json.Linq;
 
 namespace e_signature_dotnet.Tests;
@@ -145,10 +147,18 @@ public class SignerTests(AppFactory factory) : DocumentFlow(factory)
             await FillAndSubmitAsync(signer, doc.Id, s.Email);
         }
 
-        Assert.NotNull(await TestMail.WaitForAsync(doc.SenderEmail, m => m.Contains("Completed Document: contract")));
+        var final = await TestMail.WaitForAsync(doc.SenderEmail, m => m.Contains("Completed Document: contract"));
+        Assert.NotNull(final);
         var overlays = await Db(db => db.Overlays.Where(o => o.File.DocumentId == doc.Id).ToListAsync());
         Assert.All(overlays, o => Assert.True(o.SignatureId != null || o.OverlayText == "Agreed" || o.OverlayDate == new DateTime(2026, 1, 31) || o.IsChecked == true));
         Assert.Equal(DocumentStatus.Completed, await Db(db => db.Documents.Where(d => d.Id == doc.Id).Select(d => d.Status).SingleAsync()));
+        // The mailed copy and the stored signed file carry the document's stamp.
+        var document = (await Json(await client.GetAsync($"/api/documents/{doc.Id}")))["data"]!;
+        var stamp = $"Doc ID: {document["slug"]}";
+        using var attached = new MemoryStream();
+        ((MimePart)MimeMessage.Load(new MemoryStream(Encoding.UTF8.GetBytes(final))).Attachments.Single()).Content.DecodeTo(attached);
+        Assert.Contains(stamp, PageText(attached.ToArray()));
+        Assert.Contains(stamp, PageText(await new HttpClient().GetByteArrayAsync((string)document["files"]![0]!["signedFileContent"]!)));
         Assert.Equal(signers.Length, await completed.Task.WaitAsync(TimeSpan.FromSeconds(10)));
         Assert.Equal(0, others);
         await Task.WhenAll(owner.DisposeAsync().AsTask(), other.DisposeAsync().AsTask());
