@@ -116,8 +116,8 @@ public class WorkspaceTests(AppFactory factory)
     public async Task DeleteOneWorkspaceWithTheMailedCodeSoftThenHard()
     {
         var (user, client, orgId) = await OwnerAsync();
-        var keep = await CreateWorkspaceAsync(client, orgId, "Keep");
         var trash = await CreateWorkspaceAsync(client, orgId, "Trash");
+        var keep = await CreateWorkspaceAsync(client, orgId, "Keep");
         var gone = await CreateWorkspaceAsync(client, orgId, "Gone");
 
         await client.PutAsync($"/api/activate-workspace/{trash}", null);
@@ -143,8 +143,8 @@ public class WorkspaceTests(AppFactory factory)
     public async Task DeleteSeveralWorkspacesSoftAndHard()
     {
         var (user, client, orgId) = await OwnerAsync();
-        var keep = await CreateWorkspaceAsync(client, orgId, "Keep");
         var a = await CreateWorkspaceAsync(client, orgId, "A");
+        var keep = await CreateWorkspaceAsync(client, orgId, "Keep");
         var b = await CreateWorkspaceAsync(client, orgId, "B");
         var c = await CreateWorkspaceAsync(client, orgId, "C");
         var doc = await Db(async db =>

@@ -848,7 +848,6 @@ namespace e_signature_dotnet.src.Services.Workspaces
 
                 workspace.Title = work.Name;
                 workspace.Email = work.Email;
-                workspace.UpdatedAt = DateTime.UtcNow;
 
                 await dbContext.SaveChangesAsync();
 
