@@ -175,7 +175,7 @@ namespace e_signature_dotnet.src.Services.Auth
                     var subject = "Enable Two Factor Authentication";
                     var body = EmailTemplates._2FAEnableTemplate.GetTemplate(otpCode, orgName, logo);
 
-                    await _forgetPassword.SendEmailAsync(user.Email, subject, body);
+                    _forgetPassword.SendEmailAsync(user.Email, subject, body);
 
                     return new ResponseType
                     {
@@ -258,7 +258,7 @@ namespace e_signature_dotnet.src.Services.Auth
                     await _context.SaveChangesAsync();
                     var subject = "Disable Two Factor Authentication";
                     var body = EmailTemplates._2FADisableTemplate.GetTemplate(otpCode, orgName, orgLogo);
-                    await _forgetPassword.SendEmailAsync(user.Email, subject, body);
+                    _forgetPassword.SendEmailAsync(user.Email, subject, body);
                     
                     return new ResponseType
                     {
