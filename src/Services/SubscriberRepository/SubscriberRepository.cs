@@ -131,7 +131,7 @@ public class SubscriberRepository : ISubscriberRepository
             ProfileImage= string.IsNullOrEmpty(user.ImageProfile) ? "https://ui-avatars.com/api/?name=" + user.FirstName + user.LastName : await _googleStorage.GetSignedUrlAsync(user.ImageProfile, 30),
             coverPhoto= user.CoverImage == null ? null : user.CoverImage.Image,
             coverPhotoType= user.CoverImage ==null ? null : user.CoverImage.ImageType.ToString(),
-            coverColor= string.IsNullOrEmpty(user.CustomCoverColor) ? "#000000" : user.CustomCoverColor,
+            coverColor= user.CustomCoverColor =="" ? "#000000" : user.CustomCoverColor,
             CountryCode=user.CountryCode,
             Organizations=new List<OrganizationDto>()
         };
