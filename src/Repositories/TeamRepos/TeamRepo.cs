@@ -4,6 +4,7 @@ using e_signature_dotnet.DTO.TeamDtos;
 using e_signature_dotnet.EmailTemplates;
 using e_signature_dotnet.Models;
 using e_signature_dotnet.src.Configurations.Enums;
+using e_signature_dotnet.src.DTO.Documents;
 using e_signature_dotnet.src.Models;
 using e_signature_dotnet.src.Services.Common;
 using e_signature_dotnet.src.Utils.ConifgOptions;
