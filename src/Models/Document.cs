@@ -12,7 +12,7 @@ public class Document
     public DocumentType Type { get; set; }
     public DocumentType Origin { get; set; }
     public DateTime Date { get; set; }
-    public DateTime CreatedAt { get; set; }
+    public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
     public DateTime? UpdatedAd { get; set; }
     public int WorkspaceId { get; set; }
     public Workspace Workspace { get; set; }
@@ -23,6 +23,7 @@ public class Document
     // The sender; User is mapped on SenderId.
     public int? SenderId { get; set; }
     public User? User { get; set; }
+    public int? UpdatedById { get; set; }
     public User? UpdatedBy { get; set; }
     public int? DeletedById { get; set; }
     public User? DeletedBy { get; set; }
@@ -46,7 +47,7 @@ public class Document
     public FileAuthorizationType? Authorization { get; set; }
     public SendingOptions SendingOption { get; set; }
     public ToWhome whome { get; set; }
-    public Guid? Slug { get; set; }
+    public Guid? Slug { get; set; } = Guid.NewGuid();
     public DateTime? DeclinedDateTime { get; set; }
     public DateTime? RevisionDateTime { get; set; }
     public int? RequestTypeId { get; set; }

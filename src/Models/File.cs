@@ -10,7 +10,7 @@ public class File
     public string? SignedFileContent { get; set; }
     public int Size { get; set; }
     public int Index { get; set; }
-    public DateTime CreatedAt { get; set; }
+    public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
     public DateTime UpdatedAd { get; set; }
     public Assignee? Assignee { get; set; }
     public ICollection<Overlay> Overlays { get; set; } = new List<Overlay>();

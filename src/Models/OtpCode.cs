@@ -11,7 +11,7 @@ public class OtpCode
     public OtpTargetType Target { get; set; }
     public DateTime ExpiresAt { get; set; }
     public bool IsUsed { get; set; }
-    public DateTime CreatedAt { get; set; }
+    public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
     public DateTime? UpdatedAt { get; set; }
 
     public bool IsExpired() => DateTime.UtcNow > ExpiresAt;

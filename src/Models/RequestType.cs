@@ -9,6 +9,6 @@ public class RequestType
     public RequestMode Type { get; set; }
     // Soft delete.
     public bool IsRemoved { get; set; }
-    public DateTime CreatedAt { get; set; }
+    public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
     public ICollection<RequestTypeWorkspace> RequestTypeWorkspaces { get; set; } = new List<RequestTypeWorkspace>();
 }

@@ -15,7 +15,8 @@ public class User
     public string? CountryCode { get; set; }
     public UserLoginTypeEnum AccountType { get; set; }
     public string? JobTitle { get; set; }
-    public UserStatus Status { get; set; }
+    // New users are Pending until they verify their e-mail or accept their invitation.
+    public UserStatus Status { get; set; } = UserStatus.Pending;
     public SubscriptionStatus? SubscriptionStatus { get; set; }
     public InvitationStatusEnum InvitationStatus { get; set; }
     // Account owner; null for the owner itself.
@@ -53,8 +54,8 @@ public class User
     public string? LogoutTimeoutMinute { get; set; }
     public string? WorkSpaceCreationCode { get; set; }
     public string? workspaceDeletionOtp { get; set; }
-    public DateTime CreatedAt { get; set; }
-    public DateTime? UpdatedAd { get; set; }
+    public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
+    public DateTime UpdatedAd { get; set; } = DateTime.UtcNow;
 
     public BillingInfo? Billing { get; set; }
     public ICollection<Organization> Organizations { get; set; } = new List<Organization>();

@@ -12,8 +12,8 @@ public class Workspace
     public string? workspaceDeletionOtp { get; set; }
     public int OrganizationId { get; set; }
     public Organization Organization { get; set; }
-    public DateTime CreatedAt { get; set; }
-    public DateTime UpdatedAt { get; set; }
+    public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
+    public DateTime UpdatedAt { get; set; } = DateTime.UtcNow;
     public ICollection<Document> Documents { get; set; } = new List<Document>();
     public ICollection<UserWorkspace> UserWorkspaces { get; set; } = new List<UserWorkspace>();
     // Members, through UserWorkspace rows.

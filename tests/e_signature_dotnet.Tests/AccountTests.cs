@@ -288,7 +288,7 @@ public class AccountTests(AppFactory factory)
         var (owner, _) = await TestUsers.CreateAsync(factory);
         var sub = await Db(async db =>
         {
-            var u = new User { Email = NewEmail(), ParentId = owner.Id, UserRoleId = 2, Password = BCrypt.Net.BCrypt.HashPassword("Sub#1"), CreatedAt = DateTime.UtcNow };
+            var u = new User { Email = NewEmail(), ParentId = owner.Id, UserRoleId = 2, Status = UserStatus.Active, Password = BCrypt.Net.BCrypt.HashPassword("Sub#1"), CreatedAt = DateTime.UtcNow };
             db.Users.Add(u);
             await db.SaveChangesAsync();
             return u;

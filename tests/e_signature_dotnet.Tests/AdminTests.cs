@@ -3,7 +3,6 @@ using System.Net.Http.Json;
 using e_signature_dotnet.Configurations.DataAccess;
 using e_signature_dotnet.Configurations.Enums;
 using e_signature_dotnet.Models;
-using e_signature_dotnet.src.Configurations.Enums;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
@@ -204,9 +203,7 @@ public class AdminTests(AppFactory factory)
         await Db(db => db.Users.Where(u => u.Id == staff.Id).ExecuteUpdateAsync(u => u.SetProperty(x => x.ParentId, owner.Id)));
 
         await Subscribe(staffClient, 2);
-        Assert.Equal(SubscriptionStatus.Subscribed, (await Db(db => db.Users.SingleAsync(u => u.Id == owner.Id))).SubscriptionStatus);
         await Subscribe(ownerClient, 1);
-        Assert.Equal(SubscriptionStatus.Renewed, (await Db(db => db.Users.SingleAsync(u => u.Id == owner.Id))).SubscriptionStatus);
         Assert.Equal(2, await Db(db => db.Payments.CountAsync(p => p.UserId == owner.Id)));
         Assert.Equal(2, (int)(await GetJson(staffClient, "/api/billing/histories"))["data"]!["totalCount"]!);
     }

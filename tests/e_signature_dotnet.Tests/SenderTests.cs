@@ -100,6 +100,7 @@ public class SenderTests(AppFactory factory) : DocumentFlow(factory)
 
         var templates = await Json(await client.PostAsJsonAsync("/api/get-templates", new { FilterBy = "name", Name = "OFF" }));
         Assert.Equal("offer", (string)templates["data"]!["documents"]!.Single()["documentTitle"]!);
+        Assert.Matches(@"^\w{3} \d{2}, \d{4}$", (string)templates["data"]!["documents"]!.Single()["creator_date_local_format"]!);
 
         var organizationId = await Db(db => db.Workspaces.Where(w => w.Id == workspaceId).Select(w => w.OrganizationId).SingleAsync());
         var found = await Json(await client.GetAsync($"/api/search-document?organizationId={organizationId}&query=LEA"));

@@ -1,6 +1,7 @@
 using System.Net.Http.Headers;
 using e_signature_dotnet.Configurations.DataAccess;
 using e_signature_dotnet.Models;
+using e_signature_dotnet.src.Configurations.Enums;
 using e_signature_dotnet.Utils.TokenClaims;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -22,6 +23,7 @@ public static class TestUsers
             Password = BCrypt.Net.BCrypt.HashPassword("Passw0rd!"),
             UserRole = db.UserRole.First(r => r.Name == role),
             IsActive = true,
+            Status = UserStatus.Active,
             CreatedAt = DateTime.UtcNow
         };
         db.Users.Add(user);

@@ -79,7 +79,7 @@ public class DatabaseContext : Microsoft.EntityFrameworkCore.DbContext
             document.HasOne(d => d.Creator).WithMany().HasForeignKey(d => d.CreatorId);
             document.HasOne(d => d.Initiator).WithMany().HasForeignKey(d => d.InitiatorId);
             document.HasOne(d => d.User).WithMany().HasForeignKey(d => d.SenderId);
-            document.HasOne(d => d.UpdatedBy).WithMany().HasForeignKey("UpdatedById");
+            document.HasOne(d => d.UpdatedBy).WithMany().HasForeignKey(d => d.UpdatedById);
             document.HasOne(d => d.DeletedBy).WithMany().HasForeignKey(d => d.DeletedById);
             document.HasOne(d => d.DocumentSetting).WithOne(s => s.Document).HasForeignKey<DocumentSetting>(s => s.DocumentId);
             document.HasOne(d => d.Group).WithOne(g => g.Document).HasForeignKey<Group>(g => g.DocumentId);
@@ -87,6 +87,10 @@ public class DatabaseContext : Microsoft.EntityFrameworkCore.DbContext
         });
 
         modelBuilder.Entity<Assignee>().HasOne(a => a.User).WithMany().HasForeignKey("UserId");
+        // Deleting a document (trash) or its assignees keeps these rows and clears their link.
+        modelBuilder.Entity<Notification>().HasOne(n => n.Document).WithMany().HasForeignKey(n => n.DocumentId).OnDelete(DeleteBehavior.SetNull);
+        modelBuilder.Entity<Message>().HasOne(m => m.Assignee).WithMany().HasForeignKey(m => m.AssigneeId).OnDelete(DeleteBehavior.SetNull);
+        modelBuilder.Entity<DocChatParticipant>().HasOne(p => p.Assignee).WithMany().HasForeignKey(p => p.AssigneeId).OnDelete(DeleteBehavior.SetNull);
         modelBuilder.Entity<File>().HasOne(f => f.Assignee).WithMany().HasForeignKey("AssigneeId");
         modelBuilder.Entity<DocumentHistory>().HasOne(h => h.Assignee).WithMany().HasForeignKey("AssigneeId");
 

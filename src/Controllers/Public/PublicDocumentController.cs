@@ -322,7 +322,7 @@ namespace e_signature_dotnet.src.Controllers.Public
 
         private string RemoveIPv6MappedPrefix(string ipAddress)
         {
-            if (ipAddress != null && ipAddress.StartsWith("::ffff:"))
+            if (ipAddress.StartsWith("::ffff:"))
             {
                 ipAddress = ipAddress.Substring("::ffff:".Length);
             }

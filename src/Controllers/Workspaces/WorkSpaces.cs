@@ -117,11 +117,11 @@ namespace e_signature_dotnet.src.Controllers.Workspaces
             var IdClaim = claimsPrincipal.FindFirst("Uid");
             int Id = int.Parse(IdClaim.Value);
 
-            if (!string.IsNullOrEmpty(workSpaceDto.Email) && string.IsNullOrEmpty(workSpaceDto.Otp)) {
+            if (workSpaceDto.Email != "" &&  workSpaceDto.Otp == "" ) {
                 return BadRequest(new { Message = "Verify email before creating workspace." });
             }
 
-            if (!string.IsNullOrEmpty(workSpaceDto.Otp))
+            if (workSpaceDto.Otp != "")
             {
                 bool isOtpVerified = _workspaces.OtpVerification(Id, workSpaceDto.Otp);
                 if (!isOtpVerified)
@@ -253,11 +253,11 @@ namespace e_signature_dotnet.src.Controllers.Workspaces
                 return BadRequest(new { Message = "You cannot update the workspace, Please proved a valid workspace id." });
             }
 
-            if (!string.IsNullOrEmpty(workspace.Email) && string.IsNullOrEmpty(workspace.Otp) && workspace.Email != workspaceDetails.Email) {
+            if (workspace.Email != "" &&  workspace.Otp == "" &&  workspace.Email != workspaceDetails.Email) {
                 return BadRequest(new { Message = "Verify email before updating workspace." });
             }
             
-            if (!string.IsNullOrEmpty(workspace.Otp))
+            if (workspace.Otp != "")
             {
                 bool isOtpVerified = _workspaces.OtpVerification(userId, workspace.Otp);
                 if (!isOtpVerified)

@@ -7,6 +7,7 @@ public class CreateRoleDto
     [Required]
     public string Name { get; set; }
     public List<CreateRolePermissionDto> Permissions { get; set; }
+    public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
 }
 
 public class CreateRolePermissionDto

@@ -22,7 +22,7 @@ namespace e_signature_dotnet.src.DTO.RoleDto
         public ActivePlanDto? ActivePlan { get; set; }
         public string? ThemeColour { get; set; }
         public bool IsPackageSubscribed { get; set; }
-        public DateTime? UpdatedAd { get; set; }
+        public DateTime UpdatedAd { get; set; }
         public string? SubscriptionStatus { get; set; }
         public string? AccountStatus { get; set; }
         public string? ActiveOrganizationLogo { get; set; }

@@ -4,6 +4,6 @@ public class UpdateWorkspaces
 {
     public int Id { get; set; }
     public string Name { get; set; }
-    public string? Email { get; set; }
-    public string? Otp { get; set; }
+    public string? Email { get; set; } = "";
+    public string? Otp { get; set; } = "";
 }

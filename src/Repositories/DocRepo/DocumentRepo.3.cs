@@ -204,8 +204,6 @@ namespace e_signature_dotnet.Repositories.DocRepo
                     document.Status = DocumentStatus.Completed;
                 }
                 document.SenderId = userId;
-                // the slug is the document id stamped on every page once all have signed
-                document.Slug ??= Guid.NewGuid();
                 _dbContext.Documents.Update(document);
                 await _dbContext.SaveChangesAsync();
 

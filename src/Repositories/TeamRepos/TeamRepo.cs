@@ -564,8 +564,7 @@ namespace e_signature_dotnet.Repositories.TeamRepos
                     ParentId = parentId,
                     RoleId = Convert.ToInt32(createTeamDto.RoleId),
                     UserRoleId = userRole.Id,
-                    ActiveOrganizationId = workspace.OrganizationId,
-                    CreatedAt = DateTime.UtcNow
+                    ActiveOrganizationId = workspace.OrganizationId
                 };
 
                 _context.Users.Add(user);

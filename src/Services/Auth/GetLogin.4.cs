@@ -180,9 +180,9 @@ namespace e_signature_dotnet.src.Services.Auth
                         })
                        .FirstOrDefaultAsync();
 
-                    // The trial runs from UpdatedAd (CreatedAt while it was never updated). For
-                    // example, an UpdatedAd of day 0 gives a trial end of day 14.
-                    var createdAt = userInfo.UpdatedAd ?? userInfo.CreatedAt;
+                    // The trial runs from UpdatedAd, not CreatedAt. For example, an UpdatedAd of
+                    // day 0 gives a trial end of day 14.
+                    var createdAt = userInfo.UpdatedAd;
                     var trialPeriod = TimeSpan.FromDays(14);
                     var trialEndDate = createdAt.Add(trialPeriod);
                     var remainingTimespan = trialEndDate - DateTime.UtcNow;

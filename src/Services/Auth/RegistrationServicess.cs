@@ -75,11 +75,8 @@ namespace e_signature_dotnet.src.Services.Auth
                         UserRoleId = _context.UserRole.Where(ur => ur.Name.ToLower() == "user").FirstOrDefault().Id,
                         Password = BCrypt.Net.BCrypt.HashPassword(request.Password),
                         IsActive = true,
-                        // Pending until the e-mail is verified (VerifyAccount); sign-in needs Active.
-                        Status = src.Configurations.Enums.UserStatus.Pending,
                         SubscriptionStatus = request.SubscriptionStatus,
-                        Is2FaEnabled = true,
-                        CreatedAt = DateTime.UtcNow
+                        Is2FaEnabled = true
                     };
 
                     

@@ -244,7 +244,7 @@ namespace e_signature_dotnet.src.Services.Documents
                 // back to a default when the helper returns null.
                 var userTimezone = _timezoneHelper.GetTimezone() ?? "America/Los_Angeles";
 
-                var userDateFormat = _timezoneHelper.GetDateFormat() ?? "MMM DD, YYYY";
+                var userDateFormat = _timezoneHelper.ConvertToDotNetDateFormat(_timezoneHelper.GetDateFormat() ?? "MMM DD, YYYY");
 
                 var userTimeFormat = _timezoneHelper.GetTimeFormat() ?? "h:mm tt";
 

@@ -94,7 +94,6 @@ namespace e_signature_dotnet.src.Services.Documents
                         Type = addDocument.Type,
                         WorkspaceId = addDocument.WorkSpaceId,
                         Date = DateTime.UtcNow,
-                        CreatedAt = DateTime.UtcNow,
                         Origin = DocumentType.Document
                     };
 
@@ -136,8 +135,7 @@ namespace e_signature_dotnet.src.Services.Documents
                         Title = Path.GetFileNameWithoutExtension(fileData.FileName) + ".pdf",
                         Size = Convert.ToInt32(fileData.Length),
                         FileContent = fileUpload.FilePath,
-                        DocumentId = doc.Id,
-                        CreatedAt = DateTime.UtcNow
+                        DocumentId = doc.Id
                     };
 
                     _dbContext.Files.Add(file);

@@ -394,7 +394,7 @@ namespace e_signature_dotnet.src.Services.Documents
                     doc.EmailSubject = updateDocument.EmailSubject;
                     doc.SendingOption = updateDocument.SendingOption;
                     doc.Type = updateDocument.Type;
-                    doc.UpdatedBy = user;
+                    doc.UpdatedById = user.Id;
                 
 
 

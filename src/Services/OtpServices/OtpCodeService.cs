@@ -35,8 +35,7 @@ public class OtpCodeService : IOtpCodeService
             Target = target,
             Type = type,
             ExpiresAt = DateTime.UtcNow.Add(expiresIn),
-            UserId = userId,
-            CreatedAt = DateTime.UtcNow
+            UserId = userId
         };
 
         _context.OtpCodes.Add(otp);

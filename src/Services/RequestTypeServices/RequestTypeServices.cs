@@ -34,15 +34,24 @@ namespace e_signature_dotnet.src.Services.RequestTypeServices
             int currentUserTokenId = _jwtToken.ExtractUserId();
             var existingUser = (await _context.Users.FindAsync(currentUserTokenId))!;
 
-            var activeWorkspaceId = await _context.UserWorkspaces.Where(uw => uw.IsSelected == true && uw.UserId == currentUserTokenId).FirstOrDefaultAsync();
-            // No selected workspace matches no request type.
-            int? selectedWorkspaceId = activeWorkspaceId?.WorkspaceId;
+            var activeWorkspaceId = await _context.UserWorkspaces.Where(uw => uw.IsSelected == true && uw.UserId == currentUserTokenId).FirstOrDefaultAsync()!;
 
             IQueryable<RequestType> query = _context.RequestTypes
                 .Include(rt => rt.RequestTypeWorkspaces)
                 .ThenInclude(rtw => rtw.Workspace);
 
-            query = query.Where(r => r.Type == dto.Type && r.RequestTypeWorkspaces.Any(x => x.WorkspaceId == selectedWorkspaceId));
+            if (dto.Type.ToString() == RequestMode.Revision.ToString())
+            {
+                query = query.Where(r => r.Type == RequestMode.Revision && r.RequestTypeWorkspaces.Any(x => x.WorkspaceId == activeWorkspaceId.WorkspaceId));
+            }
+            else if (dto.Type.ToString() == RequestMode.Decline.ToString())
+            {
+                query = query.Where(r => r.Type == RequestMode.Decline && r.RequestTypeWorkspaces.Any(x => x.WorkspaceId == activeWorkspaceId.WorkspaceId));
+            }
+            else if (dto.Type.ToString() == RequestMode.Cancel.ToString())
+            {
+                query = query.Where(r => r.Type == RequestMode.Cancel && r.RequestTypeWorkspaces.Any(x => x.WorkspaceId == activeWorkspaceId.WorkspaceId));
+            }
 
             if (!string.IsNullOrEmpty(dto.Name))
             {
@@ -124,15 +133,7 @@ namespace e_signature_dotnet.src.Services.RequestTypeServices
         // GetRequestType function is written to get a request type by id
         public async Task<ResponseType> GetRequestTypeByIdAsync(int id)
         {
-            var requestType = await _context.RequestTypes.FirstOrDefaultAsync(r => r.Id == id && !r.IsRemoved);
-            if (requestType == null)
-            {
-                return new ResponseType
-                {
-                    StatusCode = 404,
-                    Message = "RequestType not found"
-                };
-            }
+            var requestType = await _context.RequestTypes.FirstOrDefaultAsync(r => r.Id == id)!;
             return new ResponseType
             {
                 StatusCode = 200,
@@ -157,8 +158,7 @@ namespace e_signature_dotnet.src.Services.RequestTypeServices
                 var newRequestType = new RequestType
                 {
                     Name = requestType.Name,
-                    Type = requestType.Type,
-                    CreatedAt = DateTime.UtcNow
+                    Type = requestType.Type
                 };
 
                 _context.RequestTypes.Add(newRequestType);

@@ -65,7 +65,7 @@ namespace e_signature_dotnet.src.Services.RoleServices
                     IsDelete = p.IsDelete,
                     IsUpdate = p.IsUpdate,
                     IsView = true,
-                    CreatedAt = DateTime.UtcNow,
+                    CreatedAt = role.CreatedAt,
                 }).ToList(),
                 CreatedAt = DateTime.UtcNow,
 

@@ -70,8 +70,7 @@ public class StaffManagementService : ControllerBase, IStaffManagementService
                    ? _dbContext.UserRole.Where(x => x.Id == user.UserRoleId).FirstOrDefault().Name
                    : "",
 
-               InvitationStatus = user.InvitationStatus.ToString(),
-               RoleId = user.RoleId
+               InvitationStatus = user.InvitationStatus.ToString()
            };
 
             if (user.RoleId != null)

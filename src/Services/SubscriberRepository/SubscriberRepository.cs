@@ -176,8 +176,7 @@ public class SubscriberRepository : ISubscriberRepository
                 PhoneNumber = subscriber.PhoneNumber,
                 Email=subscriber.Email,
                 Status = UserStatus.Active,
-                UserRoleId = userRole.Id,
-                CreatedAt = DateTime.UtcNow
+                UserRoleId = userRole.Id
             };
             _context.Users.Add(user);
             // Saved first so the user has a database Id before the token is generated and the

@@ -245,10 +245,6 @@ namespace e_signature_dotnet.src.Services.Trash
                 .Include(x => x.documentHistories)
                 .Include(x => x.Attachments)
                 .Where(d => documentid.Contains(d.Id) && d.WorkspaceId == currentWorkspaceId && d.IsDeleted == true).ToListAsync();
-                // Loaded so that EF clears their references to the removed documents and assignees.
-                await dbContext.DocChatParticipants.Where(p => documentid.Contains(p.DocumentId ?? 0)).LoadAsync();
-                await dbContext.Notifications.Where(n => documentid.Contains(n.DocumentId ?? 0)).LoadAsync();
-                await dbContext.Messages.Where(m => m.Assignee != null && documentid.Contains(m.Assignee.DocumentId)).LoadAsync();
 
                 if (documents.Any())
                 {

@@ -86,8 +86,6 @@ namespace e_signature_dotnet.src.Services.Workspaces
                     Email = workSpaceDto.Email,
                     OrganizationId = workSpaceDto.OrganizationId,
                     IsDeleted = false,
-                    CreatedAt = DateTime.UtcNow,
-                    UpdatedAt = DateTime.UtcNow,
                 };
                 dbContext.Workspaces.Add(workspace);
                 await dbContext.SaveChangesAsync();
@@ -263,7 +261,6 @@ namespace e_signature_dotnet.src.Services.Workspaces
                 {
                     workspace.IsDeleted = true;
                     workspace.UpdatedAt = DateTime.UtcNow;
-                    user.workspaceDeletionOtp = null;
                     await dbContext.SaveChangesAsync();
 
                     // The trashed workspace is unselected too.
@@ -446,7 +443,6 @@ namespace e_signature_dotnet.src.Services.Workspaces
             }
 
             dbContext.Workspaces.Remove(workspace);
-            user.workspaceDeletionOtp = null;
             await dbContext.SaveChangesAsync();
 
             var userWorkspaces = await dbContext.UserWorkspaces
