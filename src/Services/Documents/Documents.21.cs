@@ -6,6 +6,7 @@ using e_signature_dotnet.src.Utils.CustomTokens;
 using e_signature_dotnet.Utils.Mails;
 using Google.Cloud.Storage.V1;
 using Hangfire;
+using iTextSharp.text.pdf;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using Org.BouncyCastle.Crypto.Generators;

@@ -25,7 +25,7 @@ namespace e_signature_dotnet.src.Services.Documents
     {
 
 
-        private async Task<string> WriteTextOnPdfForDownloadCertificate(Document doc, string refferenceNumber)
+        public async Task<string> WriteTextOnPdfForDownloadCertificate(Document doc, string refferenceNumber)
         {
             // Create a temporary file with a random name and .pdf extension
             string? tempPath = Path.GetTempPath();
