@@ -22,7 +22,7 @@ namespace e_signature_dotnet.Repositories.DocRepo
         // Sends an initiated document to other users
         public async Task<ResponseType> FinalizeDocument(
             int docId,
-            string ipAddress
+            string? ipAddress
             )
         {
             // begin a transaction
