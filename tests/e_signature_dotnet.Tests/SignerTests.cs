@@ -59,9 +59,9 @@ public class SignerTests(AppFactory factory) : DocumentFlow(factory)
         var fields = await FieldsAsync(documentId, email);
         Assert.Equal(HttpStatusCode.OK, (await signer.PostAsJsonAsync(Api, new { DToken = link["dToken"], DocumentId = documentId, Email = email })).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await signer.PutAsync($"{Api}/documents-sign/{documentId}", Signature(fields[0], email))).StatusCode);
-        Assert.Equal(HttpStatusCode.OK, (await signer.PutAsJsonAsync($"{Api}/documents-text/{documentId}", new { OverlayId = fields[1], Email = email, Text = "Agreed" })).StatusCode);
-        Assert.Equal(HttpStatusCode.OK, (await signer.PutAsJsonAsync($"{Api}/documents-date/{documentId}", new { OverlayId = fields[2], Email = email, Date = "2026-01-31" })).StatusCode);
-        Assert.Equal(HttpStatusCode.OK, (await signer.PutAsJsonAsync($"{Api}/documents-approve/{documentId}", new { OverlayId = fields[3], Email = email, IsChecked = true })).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await signer.PutAsJsonAsync($"{Api}/documents-text/{documentId}", new { OverlayId = fields[1], Text = "Agreed" })).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await signer.PutAsJsonAsync($"{Api}/documents-date/{documentId}", new { OverlayId = fields[2], Date = "2026-01-31" })).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await signer.PutAsJsonAsync($"{Api}/documents-approve/{documentId}", new { OverlayId = fields[3], IsChecked = true })).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await signer.PutAsJsonAsync($"{Api}/documents-finalize/{documentId}", new { Email = email })).StatusCode);
     }
 

@@ -7,8 +7,6 @@ namespace e_signature_dotnet.DTO.PublicDocumentDto
         [Required]
         public int OverlayId { get; set; }
         [Required]
-        public string Email { get; set; }
-        [Required]
         public string Text { get; set; }
     }
 }

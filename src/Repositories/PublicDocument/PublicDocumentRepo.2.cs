@@ -10,11 +10,16 @@ namespace e_signature_dotnet.Repositories.PublicDocument
 {
     public partial class PublicDocumentRepo : IPublicDocumentRepo
     {
-        public async Task<ResponseType> DocumentUpdateSign(int documentId, DocumentSignUpdateDto signUpdateDto, string ipAddress)
+        public async Task<ResponseType> DocumentUpdateSign(int documentId, DocumentSignUpdateDto signUpdateDto, string? ipAddress)
         {
             try
             {
-                var overlay = await FindAssigneeOverlayAsync(documentId, signUpdateDto.OverlayId, signUpdateDto.Email);
+                var overlay = await _dbContext.Overlays
+                    .Include(x => x.Assignee)
+                    .Where(o => o.Id == signUpdateDto.OverlayId
+                        && o.Assignee.DocumentId == (int?)documentId
+                        && o.Assignee.Email == signUpdateDto.Email)
+                    .FirstOrDefaultAsync();
 
                 if (overlay == null)
                 {

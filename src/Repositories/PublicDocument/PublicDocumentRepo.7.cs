@@ -24,16 +24,6 @@ namespace e_signature_dotnet.Repositories.PublicDocument
             return _dbContext.Assignees.FirstOrDefaultAsync(a => a.DocumentId == documentId && a.Email == email);
         }
 
-        private Task<Overlay?> FindAssigneeOverlayAsync(int documentId, int overlayId, string? email)
-        {
-            return _dbContext.Overlays
-                .Include(x => x.Assignee)
-                .Where(o => o.Id == overlayId
-                    && o.Assignee.DocumentId == documentId
-                    && o.Assignee.Email == email)
-                .FirstOrDefaultAsync();
-        }
-
         private static ResponseType NoAssignee()
         {
             return new ResponseType { StatusCode = 404, Message = "No assignee found with the provided email, please contact your admin for more details." };
@@ -451,9 +441,9 @@ namespace e_signature_dotnet.Repositories.PublicDocument
             return new ResponseType { StatusCode = 200, Message = "Document delegated successfully." };
         }
 
-        private async Task<ResponseType> UpdateAssigneeOverlay(int documentId, int overlayId, string email, string ipAddress, Action<Overlay> update, Activity activity)
+        private async Task<ResponseType> UpdateAssigneeOverlay(int documentId, int overlayId, string ipAddress, Action<Overlay> update, Activity activity)
         {
-            var overlay = await FindAssigneeOverlayAsync(documentId, overlayId, email);
+            var overlay = await _dbContext.Overlays.FirstOrDefaultAsync(o => o.Id == overlayId && o.Assignee.DocumentId == documentId);
             if (overlay == null)
             {
                 return new ResponseType { StatusCode = 404, Message = "No such overlay found with the provided id." };
@@ -478,21 +468,21 @@ namespace e_signature_dotnet.Repositories.PublicDocument
 
         public Task<ResponseType> DocumentUpdateDate(int documentId, DocumentDateUpdateDto dateUpdateDto, string ipAddress)
         {
-            return UpdateAssigneeOverlay(documentId, dateUpdateDto.OverlayId, dateUpdateDto.Email, ipAddress,
+            return UpdateAssigneeOverlay(documentId, dateUpdateDto.OverlayId, ipAddress,
                 o => o.OverlayDate = dateUpdateDto.Date,
                 new Activity { Type = ActivityType.Date, Date = dateUpdateDto.Date?.ToString("yyyy-MM-dd") });
         }
 
         public Task<ResponseType> DocumentUpdateText(int documentId, DocumentTextUpdateDto textUpdateDto, string ipAddress)
         {
-            return UpdateAssigneeOverlay(documentId, textUpdateDto.OverlayId, textUpdateDto.Email, ipAddress,
+            return UpdateAssigneeOverlay(documentId, textUpdateDto.OverlayId, ipAddress,
                 o => o.OverlayText = textUpdateDto.Text,
                 new Activity { Type = ActivityType.InputText, TextInput = textUpdateDto.Text });
         }
 
         public Task<ResponseType> DocumentUpdateApprove(int documentId, DocumentCheckboxUpdateDto checkboxUpdateDto, string ipAddress)
         {
-            return UpdateAssigneeOverlay(documentId, checkboxUpdateDto.OverlayId, checkboxUpdateDto.Email, ipAddress,
+            return UpdateAssigneeOverlay(documentId, checkboxUpdateDto.OverlayId, ipAddress,
                 o => o.IsChecked = checkboxUpdateDto.IsChecked,
                 new Activity { Type = ActivityType.CheckBox, CheckBox = checkboxUpdateDto.IsChecked });
         }
