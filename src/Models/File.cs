@@ -13,6 +13,7 @@ public class File
     public DateTime CreatedAt { get; set; }
     public DateTime UpdatedAd { get; set; }
     public Assignee? Assignee { get; set; }
+    public Document? Document { get; set; }
     public ICollection<Overlay> Overlays { get; set; } = new List<Overlay>();
     public ICollection<FileLink> FileLinks { get; set; } = new List<FileLink>();
 }

@@ -37,7 +37,8 @@ public partial class PublicDocumentRepo : IPublicDocumentRepo
 
         var new1 = await _dbContext.Overlays
              .Include(o => o.File)
-             .Where(o => o.File.DocumentId == docCommentDto.DocumentId
+             .ThenInclude(f => f.Document)
+             .Where(o => o.File.Document.Id == docCommentDto.DocumentId
                 && ((o.userId == docCommentDto.InitiatorId) && (assigneeIds.Contains((int)o.AssigneeId))
                  || (assigneeIds.Contains((int)o.userId)) && (o.AssigneeId == docCommentDto.InitiatorId)))
                 .GroupBy(o => new { o.FileId, o.PositionX, o.PositionY, o.PageNo })
