@@ -171,7 +171,7 @@ namespace e_signature_dotnet.src.Services.Documents
 
                             if (existingOverlay.Assignee != null)
                             {
-                                Assignee? matchingAssignee = await _dbContext.Assignees.Where(assignee => assignee.Label == $"Contact {currentDocument.Assignees.ToList().IndexOf(existingOverlay.Assignee) + 1}" && assignee.DocumentId == duplicatedDocument.Id).FirstOrDefaultAsync();
+                                Assignee? matchingAssignee = await _dbContext.Assignees.Where(assignee => assignee.Label == $"Contact {overlayNumber + 1}" && assignee.DocumentId == duplicatedDocument.Id).FirstOrDefaultAsync();
 
                                 Assignee? assigneeToUse = matchingAssignee;
 
