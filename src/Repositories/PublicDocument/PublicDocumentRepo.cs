@@ -159,7 +159,7 @@ namespace e_signature_dotnet.Repositories.PublicDocument
                 string jobId = BackgroundJob.Enqueue<DocumentRepo>(repo => repo.ProcessDocument(fileids));
                 string signId = BackgroundJob.ContinueWith(jobId, () => WriteSlugOnFiles(fileids, document.Id, document.Slug));
 
-                var others_notify_jobId = signId; //for storing the job id for later chaining of jobs
+                var others_notify_jobId = ""; //for storing the job id for later chaining of jobs
 
                 if (document.whome == ToWhome.MeAndOthers || document.whome == ToWhome.OthersOnly)
                 {
@@ -178,6 +178,13 @@ namespace e_signature_dotnet.Repositories.PublicDocument
                      ));
                 }
 
+                //sending in email to users depending on the sending options selected:
+                var final_notify_jobId = BackgroundJob.ContinueWith(others_notify_jobId, () => SendDocumentToAllRecipients(document.Id, authUser.Email,
+                finalizeDto.Email,
+                organizationName
+                ));
+
+
                 //check if all the assignee has completed:
                 var assignees = await _dbContext.Assignees.OrderBy(a => a.Indexing)
                     .Where(a => a.DocumentId == document.Id && a.Status != AssigneeStatus.Signed && a.Authorization != FileAuthorizationType.ReceiveInitiatedCopy)
@@ -185,13 +192,6 @@ namespace e_signature_dotnet.Repositories.PublicDocument
 
                 if (assignees.Count == 0)
                 {
-                    //sending the completed document to all recipients, after the last signer's slug stamp (an
-                    //earlier signer's jobs must not send a copy without it):
-                    var final_notify_jobId = BackgroundJob.ContinueWith(others_notify_jobId, () => SendDocumentToAllRecipients(document.Id, authUser.Email,
-                    finalizeDto.Email,
-                    organizationName
-                    ));
-
                     document.Status = DocumentStatus.Completed;
 
                     //Update doc status on realtime
