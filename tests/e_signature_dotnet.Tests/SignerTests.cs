@@ -48,6 +48,16 @@ public class SignerTests(AppFactory factory) : DocumentFlow(factory)
         return new Sent(prepared.Id, senderId, prepared.SenderEmail, file.Id);
     }
 
+    [Fact]
+    public async Task ASecondDocumentToTheSameSignerBindsItsFieldsToItsOwnRecipient()
+    {
+        var (client, workspaceId) = await SenderAsync();
+        var email = NewEmail();
+        await SentAsync(client, workspaceId, 1, new Recipient(email, 1));
+        var second = await SentAsync(client, workspaceId, 1, new Recipient(email, 1));
+        Assert.Equal(0, await Db(db => db.Overlays.CountAsync(o => o.File.DocumentId == second.Id && o.Assignee!.DocumentId != second.Id)));
+    }
+
     // The signer's field ids: signature, text, date, approve.
     private Task<List<int>> FieldsAsync(int documentId, string email) =>
         Db(db => db.Overlays.Where(o => o.File.DocumentId == documentId && o.Email == email).OrderBy(o => o.OverlayType).Select(o => o.Id).ToListAsync());
