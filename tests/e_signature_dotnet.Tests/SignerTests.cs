@@ -50,6 +50,16 @@ public class SignerTests(AppFactory factory) : DocumentFlow(factory)
         return new Sent(prepared.Id, senderId, prepared.SenderEmail, file.Id);
     }
 
+    [Fact]
+    public async Task ASecondDocumentToTheSameSignerBindsItsFieldsToItsOwnRecipient()
+    {
+        var (client, workspaceId) = await SenderAsync();
+        var email = NewEmail();
+        await SentAsync(client, workspaceId, 1, new Recipient(email, 1));
+        var second = await SentAsync(client, workspaceId, 1, new Recipient(email, 1));
+        Assert.Equal(0, await Db(db => db.Overlays.CountAsync(o => o.File.DocumentId == second.Id && o.Assignee!.DocumentId != second.Id)));
+    }
+
     // The signer's field ids: signature, text, date, approve.
     private Task<List<int>> FieldsAsync(int documentId, string email) =>
         Db(db => db.Overlays.Where(o => o.File.DocumentId == documentId && o.Email == email).OrderBy(o => o.OverlayType).Select(o => o.Id).ToListAsync());
@@ -70,9 +80,9 @@ public class SignerTests(AppFactory factory) : DocumentFlow(factory)
         var fields = await FieldsAsync(documentId, email);
         Assert.Equal(HttpStatusCode.OK, (await signer.PostAsJsonAsync(Api, new { DToken = link["dToken"], DocumentId = documentId, Email = email })).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await signer.PutAsync($"{Api}/documents-sign/{documentId}", Signature(fields[0], email))).StatusCode);
-        Assert.Equal(HttpStatusCode.OK, (await signer.PutAsJsonAsync($"{Api}/documents-text/{documentId}", new { OverlayId = fields[1], Email = email, Text = "Agreed" })).StatusCode);
-        Assert.Equal(HttpStatusCode.OK, (await signer.PutAsJsonAsync($"{Api}/documents-date/{documentId}", new { OverlayId = fields[2], Email = email, Date = "2026-01-31" })).StatusCode);
-        Assert.Equal(HttpStatusCode.OK, (await signer.PutAsJsonAsync($"{Api}/documents-approve/{documentId}", new { OverlayId = fields[3], Email = email, IsChecked = true })).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await signer.PutAsJsonAsync($"{Api}/documents-text/{documentId}", new { OverlayId = fields[1], Text = "Agreed" })).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await signer.PutAsJsonAsync($"{Api}/documents-date/{documentId}", new { OverlayId = fields[2], Date = "2026-01-31" })).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await signer.PutAsJsonAsync($"{Api}/documents-approve/{documentId}", new { OverlayId = fields[3], IsChecked = true })).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await signer.PutAsJsonAsync($"{Api}/documents-finalize/{documentId}", new { Email = email })).StatusCode);
     }
 
