@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Http.Json;
 using e_signature_dotnet.Configurations.DataAccess;
 using e_signature_dotnet.Configurations.Enums;
+using e_signature_dotnet.src.Configurations.Enums;
 using e_signature_dotnet.Models;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
