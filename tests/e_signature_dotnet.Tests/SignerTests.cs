@@ -73,9 +73,12 @@ public class SignerTests(AppFactory factory) : DocumentFlow(factory)
         })
         .Build();
 
-    // Opens the mailed link, fills every field of the signer and submits.
+    // Opens the mailed link, fills every field of the signer and submits, once the background jobs
+    // of the earlier steps have run (up to 20 s), as a person's pace between two signers allows.
     private async Task FillAndSubmitAsync(HttpClient signer, int documentId, string email)
     {
+        for (var i = 0; i < 100 && await Db(db => db.Database.SqlQueryRaw<int>("select count(*)::int as \"Value\" from hangfire.job where statename in ('Enqueued', 'Processing', 'Awaiting')").SingleAsync()) > 0; i++)
+            await Task.Delay(200);
         var link = await SigningLinkAsync(email);
         var fields = await FieldsAsync(documentId, email);
         Assert.Equal(HttpStatusCode.OK, (await signer.PostAsJsonAsync(Api, new { DToken = link["dToken"], DocumentId = documentId, Email = email })).StatusCode);

@@ -202,7 +202,7 @@ namespace e_signature_dotnet.Repositories.PublicDocument
                         StringStatus = document.Status.ToString()
                     });
 
-                    _ = Task.Run(async () =>
+                    await Task.Run(async () =>
                     {
                         string? user_id = document.User?.Email;
                         RealTimeConnections.Instance.notifications.DocsFinalizedForCompletion.GetOrAdd(user_id ?? "", (string key) =>
