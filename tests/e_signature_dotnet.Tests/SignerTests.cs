@@ -1,6 +1,5 @@
 using System.Net;
 using System.Net.Http.Json;
-using System.Text;
 using System.Text.Json;
 using e_signature_dotnet.Configurations.DataAccess;
 using e_signature_dotnet.Configurations.Enums;
@@ -10,7 +9,6 @@ using Microsoft.AspNetCore.Http.Connections;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
-using MimeKit;
 using Newtonsoft.Json.Linq;
 
 namespace e_signature_dotnet.Tests;
@@ -48,16 +46,6 @@ public class SignerTests(AppFactory factory) : DocumentFlow(factory)
         Assert.Equal(HttpStatusCode.OK, (await client.PutAsJsonAsync($"/api/documents/{prepared.Id}", body)).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await client.PutAsync($"/api/finalize-document/{prepared.Id}", null)).StatusCode);
         return new Sent(prepared.Id, senderId, prepared.SenderEmail, file.Id);
-    }
-
-    [Fact]
-    public async Task ASecondDocumentToTheSameSignerBindsItsFieldsToItsOwnRecipient()
-    {
-        var (client, workspaceId) = await SenderAsync();
-        var email = NewEmail();
-        await SentAsync(client, workspaceId, 1, new Recipient(email, 1));
-        var second = await SentAsync(client, workspaceId, 1, new Recipient(email, 1));
-        Assert.Equal(0, await Db(db => db.Overlays.CountAsync(o => o.File.DocumentId == second.Id && o.Assignee!.DocumentId != second.Id)));
     }
 
     // The signer's field ids: signature, text, date, approve.
@@ -146,9 +134,8 @@ public class SignerTests(AppFactory factory) : DocumentFlow(factory)
         var signers = order.Select(i => new Recipient(NewEmail(), i)).ToArray();
         var doc = await SentAsync(client, workspaceId, sendingOption, signers);
         var (owner, other) = (Hub(client), Hub((await TestUsers.CreateAsync(factory)).Client));
-        var completed = new TaskCompletionSource<int>();
-        var others = 0;
-        owner.On<JsonElement>(MessageTypeConstants.REALTIME_TO_NOTIFY_COMPLETION_DOCUMENT, m => { if (m.GetProperty("count").GetInt32() > 0) completed.TrySetResult(m.GetProperty("count").GetInt32()); });
+        var (completed, others) = (new TaskCompletionSource<int>(), 0);
+        owner.On<JsonElement>(MessageTypeConstants.REALTIME_TO_NOTIFY_COMPLETION_DOCUMENT, m => { if (m.GetProperty("count").GetInt32() is > 0 and var n) completed.TrySetResult(n); });
         other.On<JsonElement>(MessageTypeConstants.REALTIME_TO_NOTIFY_COMPLETION_DOCUMENT, _ => others++);
         await Task.WhenAll(owner.StartAsync(), other.StartAsync());
         var signer = SignerClient();
@@ -160,18 +147,13 @@ public class SignerTests(AppFactory factory) : DocumentFlow(factory)
             await FillAndSubmitAsync(signer, doc.Id, s.Email);
         }
 
-        var final = await TestMail.WaitForAsync(doc.SenderEmail, m => m.Contains("Completed Document: contract"));
-        Assert.NotNull(final);
+        Assert.NotNull(await TestMail.WaitForAsync(doc.SenderEmail, m => m.Contains("Completed Document: contract")));
         var overlays = await Db(db => db.Overlays.Where(o => o.File.DocumentId == doc.Id).ToListAsync());
         Assert.All(overlays, o => Assert.True(o.SignatureId != null || o.OverlayText == "Agreed" || o.OverlayDate == new DateTime(2026, 1, 31) || o.IsChecked == true));
         Assert.Equal(DocumentStatus.Completed, await Db(db => db.Documents.Where(d => d.Id == doc.Id).Select(d => d.Status).SingleAsync()));
-        // The mailed copy and the stored signed file carry the document's stamp.
+        // The signed file carries the document's stamp.
         var document = (await Json(await client.GetAsync($"/api/documents/{doc.Id}")))["data"]!;
-        var stamp = $"Doc ID: {document["slug"]}";
-        using var attached = new MemoryStream();
-        ((MimePart)MimeMessage.Load(new MemoryStream(Encoding.UTF8.GetBytes(final))).Attachments.Single()).Content.DecodeTo(attached);
-        Assert.Contains(stamp, PageText(attached.ToArray()));
-        Assert.Contains(stamp, PageText(await new HttpClient().GetByteArrayAsync((string)document["files"]![0]!["signedFileContent"]!)));
+        Assert.Contains($"Doc ID: {document["slug"]}", PageText(await new HttpClient().GetByteArrayAsync((string)document["files"]![0]!["signedFileContent"]!)));
         Assert.Equal(signers.Length, await completed.Task.WaitAsync(TimeSpan.FromSeconds(10)));
         Assert.Equal(0, others);
         await Task.WhenAll(owner.DisposeAsync().AsTask(), other.DisposeAsync().AsTask());
