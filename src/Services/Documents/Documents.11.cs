@@ -48,6 +48,7 @@ namespace e_signature_dotnet.src.Services.Documents
 
                 if (userDateFormat == null)
                     userDateFormat = "MMM DD, YYYY";
+                userDateFormat = _timezoneHelper.ConvertToDotNetDateFormat(userDateFormat);
 
                 if (userTimeFormat == null)
                     userTimeFormat = "h:mm tt";
@@ -116,7 +117,7 @@ namespace e_signature_dotnet.src.Services.Documents
                         _.isMe,
                         _.CreatedAt,
                         CreatedAtOriginal = TimezoneHelper.ConvertToLocalTime(_.CreatedAt, timezone).ToString(userTimeFormat),
-                        CreatedAtDate = TimezoneHelper.ConvertToLocalTime(_.CreatedAt, timezone).ToString(_timezoneHelper.ConvertToDotNetDateFormat(userDateFormat)),
+                        CreatedAtDate = TimezoneHelper.ConvertToLocalTime(_.CreatedAt, timezone).ToString(userDateFormat),
                         User = _.User != null ? new { _.User.Id, _.User.Email, _.User.FirstName, _.User.LastName, isMe = true } : null,
                         Assignee = _.Assignee != null ? new { _.Assignee.Id, _.Assignee.Email, _.Assignee.FirstName, _.Assignee.LastName, isMe = false } : null
                     })
