@@ -223,7 +223,9 @@ public class AdminTests(AppFactory factory)
         await Db(db => db.Users.Where(u => u.Id == staff.Id).ExecuteUpdateAsync(u => u.SetProperty(x => x.ParentId, owner.Id)));
 
         await Subscribe(staffClient, 2);
+        Assert.Equal(SubscriptionStatus.Subscribed, await Db(db => db.Users.Where(u => u.Id == owner.Id).Select(u => u.SubscriptionStatus).SingleAsync()));
         await Subscribe(ownerClient, 1);
+        Assert.Equal(SubscriptionStatus.Renewed, await Db(db => db.Users.Where(u => u.Id == owner.Id).Select(u => u.SubscriptionStatus).SingleAsync()));
         Assert.Equal(2, await Db(db => db.Payments.CountAsync(p => p.UserId == owner.Id)));
         Assert.Equal(2, (int)(await GetJson(staffClient, "/api/billing/histories"))["data"]!["totalCount"]!);
     }

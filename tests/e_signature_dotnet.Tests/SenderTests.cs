@@ -25,16 +25,20 @@ public class SenderTests(AppFactory factory) : DocumentFlow(factory)
         return await Db(db => db.Documents.Where(d => d.WorkspaceId == workspaceId).MaxAsync(d => d.Id));
     }
 
-    // Recipients as (e-mail, authorization, signing order); each signer gets one signature field.
+    private async Task AddFileAsync(HttpClient client, int documentId, string fileName) =>
+        Assert.Equal(HttpStatusCode.OK, (await client.PostAsync("/api/file", new MultipartFormDataContent { { new ByteArrayContent(Pdf), "FileContents", fileName }, { new StringContent($"{documentId}"), "DocumentId" } })).StatusCode);
+
+    // Recipients as (e-mail, authorization, signing order); each signer gets one signature field
+    // on the first file, and the n-th file holds the fields of the signers from the n-th on.
     private async Task PrepareAsync(HttpClient client, int documentId, SendingOptions option, (string Email, FileAuthorizationType Auth, int Index)[] recipients, string? message = null)
     {
-        var file = await Db(db => db.Files.SingleAsync(f => f.DocumentId == documentId));
+        var files = await Db(db => db.Files.Where(f => f.DocumentId == documentId).OrderBy(f => f.Index).ToListAsync());
         var body = new
         {
             DocumentId = documentId,
             Assignees = recipients.Select(r => new { FirstName = "Signer", LastName = "Test", r.Email, Indexing = r.Index, SenderOrReciver = 1, Authorization = r.Auth })
                 .Prepend(new { FirstName = "Me", LastName = "Sender", Email = "me@example.com", Indexing = 0, SenderOrReciver = 0, Authorization = FileAuthorizationType.Sign }),
-            Files = new[] { new { file.Id, file.Title, file.Size, Overlays = recipients.Where(r => r.Auth == FileAuthorizationType.Sign).Select((r, i) => new { PageNo = 1, r.Email, OverlayType = 0, PositionX = 100, PositionY = 200 + 60 * i, Width = 120, Height = 40 }) } },
+            Files = files.Select((file, n) => new { file.Id, file.Title, file.Size, Overlays = recipients.Where(r => r.Auth == FileAuthorizationType.Sign).Skip(n).Select((r, i) => new { PageNo = 1, r.Email, OverlayType = 0, PositionX = 100, PositionY = 200 + 60 * i, Width = 120, Height = 40 }) }),
             whome = 2,
             SendingOption = option,
             EmailMessage = message
@@ -334,6 +338,7 @@ public class SenderTests(AppFactory factory) : DocumentFlow(factory)
 
         Assert.Equal(HttpStatusCode.OK, (await client.DeleteAsync($"/api/document?id={single}")).StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await client.DeleteAsync($"/api/document?id={single}")).StatusCode);
+        Assert.True(await Db(db => db.Documents.IgnoreQueryFilters().AnyAsync(d => d.Id == single && d.DeletedById == d.CreatorId && d.DeletionDateTime > DateTime.UtcNow.AddMinutes(-5))));
         var many = new HttpRequestMessage(HttpMethod.Delete, "/api/documents?reason=Old") { Content = JsonContent.Create(new[] { sent.Id, draft }) };
         Assert.Equal(HttpStatusCode.OK, (await client.SendAsync(many)).StatusCode);
 
@@ -352,14 +357,16 @@ public class SenderTests(AppFactory factory) : DocumentFlow(factory)
     {
         var (client, workspaceId) = await SenderAsync();
         var doc = await UploadAsync(client, workspaceId, "deal.pdf");
-        await PrepareAsync(client, doc, SendingOptions.Simultaneous, [(NewEmail(), FileAuthorizationType.ReceiveInitiatedCopy, 1), (NewEmail(), FileAuthorizationType.Sign, 2)]);
+        await AddFileAsync(client, doc, "terms.pdf");
+        await PrepareAsync(client, doc, SendingOptions.Simultaneous, [(NewEmail(), FileAuthorizationType.Sign, 1), (NewEmail(), FileAuthorizationType.Sign, 2)]);
 
         var saved = await Json(await client.PostAsync($"/api/save-as-template?id={doc}", null));
         Assert.Equal(HttpStatusCode.NotFound, (await client.PostAsync("/api/save-as-template?id=0", null)).StatusCode);
         var template = (int)saved["data"]!;
         Assert.Equal(2, await Db(db => db.DocumentSettings.CountAsync(s => s.DocumentId == doc || s.DocumentId == template)));
-        var field = await Db(db => db.Overlays.Include(o => o.Assignee).SingleAsync(o => o.File!.DocumentId == template));
-        Assert.Equal((field.Label, 2), (field.Assignee!.Label, field.Assignee.Indexing));
+        var fields = await Db(db => db.Overlays.Include(o => o.Assignee).Include(o => o.File).Where(o => o.File!.DocumentId == template).ToListAsync());
+        Assert.All(fields, f => Assert.Equal(f.Label, f.Assignee!.Label));
+        Assert.Equal(("Contact 2", 2), fields.Where(f => f.File!.Title == "terms.pdf").Select(f => (f.Assignee!.Label, f.Assignee.Indexing)).Single());
     }
 
     [Fact]
@@ -368,8 +375,15 @@ public class SenderTests(AppFactory factory) : DocumentFlow(factory)
         var (client, workspaceId) = await SenderAsync();
         var doc = await UploadAsync(client, workspaceId, "deal.pdf");
         var signer = NewEmail();
+        await AddFileAsync(client, doc, "terms.pdf");
         await PrepareAsync(client, doc, SendingOptions.Simultaneous, [(NewEmail(), FileAuthorizationType.ReceiveInitiatedCopy, 1), (signer, FileAuthorizationType.Sign, 2)]);
+        // Recipients with a status, as a signed document's have (and a template saved before copies dropped them).
+        Task<int> SignedAsync(int id) => Db(db => db.Assignees.Where(a => a.DocumentId == id).ExecuteUpdateAsync(a => a.SetProperty(x => x.Status, AssigneeStatus.Signed)));
+        Task<List<AssigneeStatus?>> Statuses(int id) => Db(db => db.Assignees.Where(a => a.DocumentId == id).Select(a => a.Status).ToListAsync());
+        await SignedAsync(doc);
         var template = (int)(await Json(await client.PostAsync($"/api/save-as-template?id={doc}", null)))["data"]!;
+        Assert.All(await Statuses(template), Assert.Null);
+        await SignedAsync(template);
 
         Assert.Equal(HttpStatusCode.Conflict, (await client.PostAsync($"/api/duplicate?Id={doc}", null)).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await client.PostAsync($"/api/duplicate?Id={template}", null)).StatusCode);
@@ -377,10 +391,13 @@ public class SenderTests(AppFactory factory) : DocumentFlow(factory)
         var fromDocument = (int)(await Json(await client.PostAsJsonAsync("/api/duplicate-document", new { Id = doc, From = "document" })))["data"]!;
         var fromTemplate = (int)(await Json(await client.PostAsJsonAsync("/api/duplicate-document", new { Id = copy, From = "template" })))["data"]!;
 
+        Task<List<int>> Order(int id) => Db(db => db.Files.Where(f => f.DocumentId == id).OrderBy(f => f.Title).Select(f => f.Index).ToListAsync());
         foreach (var id in new[] { copy, fromDocument, fromTemplate })
         {
             var field = await Db(db => db.Overlays.Include(o => o.Assignee).SingleAsync(o => o.File!.DocumentId == id));
             Assert.Equal((id, FileAuthorizationType.Sign), (field.Assignee!.DocumentId, field.Assignee.Authorization));
+            Assert.Equal(await Order(doc), await Order(id));
+            Assert.All(await Statuses(id), Assert.Null);
         }
         Assert.Equal(signer, await Db(db => db.Overlays.Where(o => o.File!.DocumentId == fromDocument).Select(o => o.Assignee!.Email).SingleAsync()));
     }
@@ -398,6 +415,7 @@ public class SenderTests(AppFactory factory) : DocumentFlow(factory)
         var replaced = await Json(await client.PostAsJsonAsync("/api/replace-document", new { CurrentDocumentId = current, NewDocumentId = template, DocType = "documents" }));
         var id = (int)replaced["data"]!["id"]!;
         Assert.Equal("old", (string)replaced["data"]!["title"]!);
+        Assert.Single(await Db(db => db.Documents.Where(d => d.Id == id || d.Id == source).Select(d => d.CreatorId).Distinct().ToListAsync()));
         Assert.False(await Db(db => db.Documents.AnyAsync(d => d.Id == current)));
         Assert.Equal(id, await Db(db => db.Overlays.Where(o => o.File!.DocumentId == id).Select(o => o.Assignee!.DocumentId).SingleAsync()));
     }

@@ -61,12 +61,18 @@ public class SignerTests(AppFactory factory) : DocumentFlow(factory)
         })
         .Build();
 
-    // Opens the mailed link, fills every field of the signer and submits, once the background jobs
-    // of the earlier steps have run (up to 20 s), as a person's pace between two signers allows.
-    private async Task FillAndSubmitAsync(HttpClient signer, int documentId, string email)
+    // Waits until the background jobs of the earlier steps have run (up to 20 s).
+    private async Task JobsRunAsync()
     {
         for (var i = 0; i < 100 && await Db(db => db.Database.SqlQueryRaw<int>("select count(*)::int as \"Value\" from hangfire.job where statename in ('Enqueued', 'Processing', 'Awaiting')").SingleAsync()) > 0; i++)
             await Task.Delay(200);
+    }
+
+    // Opens the mailed link, fills every field of the signer and submits, by default once the
+    // background jobs of the earlier steps have run, as a person's pace between two signers allows.
+    private async Task FillAndSubmitAsync(HttpClient signer, int documentId, string email, bool afterJobs = true)
+    {
+        if (afterJobs) await JobsRunAsync();
         var link = await SigningLinkAsync(email);
         var fields = await FieldsAsync(documentId, email);
         Assert.Equal(HttpStatusCode.OK, (await signer.PostAsJsonAsync(Api, new { DToken = link["dToken"], DocumentId = documentId, Email = email })).StatusCode);
@@ -123,7 +129,8 @@ public class SignerTests(AppFactory factory) : DocumentFlow(factory)
 
     // Each signer's mail names the document's workspace ("Main") and, with no subject set,
     // the standard subject; once all have submitted, the owner's hub client (and no other user's)
-    // is pushed the completion count: the document's recipients.
+    // is pushed the completion count: the document's recipients. Sent all at once, the signers
+    // submit back to back; each party still gets one completed copy.
     [Theory]
     [InlineData(0, new[] { 1, 2 })]
     [InlineData(1, new[] { 1, 2 })]
@@ -144,10 +151,12 @@ public class SignerTests(AppFactory factory) : DocumentFlow(factory)
             var mail = await MailAsync(s.Email);
             Assert.Equal("Document Ready for Signature: “contract”", mail.Subject);
             Assert.Contains(">Main | ", mail.HtmlBody);
-            await FillAndSubmitAsync(signer, doc.Id, s.Email);
+            await FillAndSubmitAsync(signer, doc.Id, s.Email, sendingOption != 1 || s == signers[0]);
         }
 
         Assert.NotNull(await TestMail.WaitForAsync(doc.SenderEmail, m => m.Contains("Completed Document: contract")));
+        await JobsRunAsync();
+        Assert.All(signers.Select(s => s.Email).Append(doc.SenderEmail), e => Assert.Single(Directory.GetFiles(TestMail.Folder, $"*_{e}.eml"), f => System.IO.File.ReadAllText(f).Contains("Completed Document: contract")));
         var overlays = await Db(db => db.Overlays.Where(o => o.File.DocumentId == doc.Id).ToListAsync());
         Assert.All(overlays, o => Assert.True(o.SignatureId != null || o.OverlayText == "Agreed" || o.OverlayDate == new DateTime(2026, 1, 31) || o.IsChecked == true));
         Assert.Equal(DocumentStatus.Completed, await Db(db => db.Documents.Where(d => d.Id == doc.Id).Select(d => d.Status).SingleAsync()));

@@ -8,6 +8,7 @@ using e_signature_dotnet.src.Models;
 using e_signature_dotnet.src.SignalRChatHub.Payload;
 using e_signature_dotnet.src.Utils.CustomTokens;
 using e_signature_dotnet.Utils;
+using Hangfire;
 using Microsoft.AspNetCore.SignalR;
 using Microsoft.EntityFrameworkCore;
 
@@ -575,15 +576,18 @@ namespace e_signature_dotnet.Repositories.PublicDocument
 
         /// <summary>
         /// Runs after each signer's submit. Once the document is Completed, mails the stamped copy
-        /// (with the attachments) to every recipient and to the sender; before that it does nothing.
+        /// (with the attachments) to every recipient and to the sender, once: before that, or when
+        /// its Completed history entry is already written, it does nothing.
         /// </summary>
+        [DisableConcurrentExecution(600)]
         public async Task SendDocumentToAllRecipients(int documentId, string senderEmail, string signerEmail, string organizationName)
         {
             var document = await _dbContext.Documents
                 .Include(d => d.Assignees)
                 .Include(d => d.Attachments)
                 .FirstOrDefaultAsync(d => d.Id == documentId);
-            if (document == null || document.Status != DocumentStatus.Completed) return;
+            if (document == null || document.Status != DocumentStatus.Completed
+                || await _dbContext.DocumentHistories.AnyAsync(h => h.DocumentId == documentId && h.status == DocumentHistoryStatus.Completed)) return;
 
             var (path, pdfBytes) = await _documents.CreateAndGetInitiatedDocument(document);
             document.MergerdFiles = path;

@@ -145,6 +145,10 @@ public class BillingService : IBillingService
                         StripeTransactionId = subscribePlanDto.StripePaymentId
                     };
 
+                    // The account owner pays; a first payment subscribes, a later one renews.
+                    var owner = parentId == user.Id ? user : await _repository.GetUsersAsync(parentId.Value);
+                    owner.SubscriptionStatus = await _repository.GetLatestPaymentAsync(owner.Id) == null ? SubscriptionStatus.Subscribed : SubscriptionStatus.Renewed;
+
                     //Add Billing
                     await _repository.AddPaymentAsync(payment);
 

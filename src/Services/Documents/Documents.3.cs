@@ -361,6 +361,8 @@ namespace e_signature_dotnet.src.Services.Documents
                 return NotFound(new { message = "No such document found"});
             }
             document.IsDeleted = true;
+            document.DeletedById = CurrentUser;
+            document.DeletionDateTime = DateTime.UtcNow;
             var activities = new Activity
             {
                 IpAddress = Ip,

@@ -410,7 +410,7 @@ namespace e_signature_dotnet.src.Services.Documents
                     SenderOrReciver = a.SenderOrReciver,
                     Email = a.Email,
                     Color = a.Color,
-                    Status = a.Status,
+                    Status = null,
                     countryCode = a.countryCode,
                     VerificationNumber = a.VerificationNumber,
                     Authorization = a.Authorization,
@@ -431,6 +431,7 @@ namespace e_signature_dotnet.src.Services.Documents
                         Title = file.Title,
                         Size = file.Size,
                         FileContent = file.FileContent,
+                        Index = file.Index,
                     };
                     _dbContext.Files.Add(fileobj);
                     await _dbContext.SaveChangesAsync();

@@ -116,7 +116,7 @@ namespace e_signature_dotnet.src.Services.Documents
                         Email = string.Empty,
                         Label = $"Contact {contactNumber + 1}",
                         Color = existingContact.Color,
-                        Status = existingContact.Status,
+                        Status = null,
                         IsNotification = existingContact.IsNotification,
                         Authorization = existingContact.Authorization,
                         Indexing = existingContact.Indexing,
@@ -138,6 +138,7 @@ namespace e_signature_dotnet.src.Services.Documents
                         Title = existingFile.Title,
                         Size = existingFile.Size,
                         FileContent = existingFile.FileContent,
+                        Index = existingFile.Index,
                         DocumentId = duplicatedDocument.Id
                     };
 
@@ -171,7 +172,7 @@ namespace e_signature_dotnet.src.Services.Documents
 
                             if (existingOverlay.Assignee != null)
                             {
-                                Assignee? matchingAssignee = await _dbContext.Assignees.Where(assignee => assignee.Label == $"Contact {overlayNumber + 1}" && assignee.DocumentId == duplicatedDocument.Id).FirstOrDefaultAsync();
+                                Assignee? matchingAssignee = await _dbContext.Assignees.Where(assignee => assignee.Label == $"Contact {currentDocument.Assignees.ToList().IndexOf(existingOverlay.Assignee) + 1}" && assignee.DocumentId == duplicatedDocument.Id).FirstOrDefaultAsync();
 
                                 Assignee? assigneeToUse = matchingAssignee;
 

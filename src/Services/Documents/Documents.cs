@@ -491,7 +491,7 @@ namespace e_signature_dotnet.src.Services.Documents
                        SenderOrReciver = a.SenderOrReciver,
                        Email = a.Email,
                        Color = a.Color,
-                       Status = a.Status,
+                       Status = null,
                        countryCode = a.countryCode,
                        VerificationNumber = a.VerificationNumber,
                        Authorization = a.Authorization,
@@ -510,6 +510,7 @@ namespace e_signature_dotnet.src.Services.Documents
                     fileobj.Title = item.Title;
                     fileobj.Size = item.Size;
                     fileobj.FileContent = item.FileContent;
+                    fileobj.Index = item.Index;
                     _dbContext.Files.Add(fileobj);
                     await _dbContext.SaveChangesAsync();
                     foreach (var query in item.FileLinks)
