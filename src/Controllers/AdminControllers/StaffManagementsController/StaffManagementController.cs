@@ -55,6 +55,7 @@ namespace e_signature_dotnet.src.Controllers.AdminControllers.StaffManagementsCo
         public async Task<object> UpdateRole(int id, UpdateStaffManagmentDto user)
         {
             User? existingUser = _context.Users.Where(x => x.Id == id).FirstOrDefault();
+            if (existingUser == null) return NotFound();
             existingUser.FirstName = user.FirstName;
             existingUser.LastName = user.LastName;
             existingUser.RoleId = user.RoleId;
