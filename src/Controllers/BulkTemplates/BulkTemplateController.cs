@@ -97,11 +97,10 @@ namespace e_signature_dotnet.src.Controllers.BulkTemplates
 
         private string? GetClientIpAddress()
         {
-            // Check multiple possible headers or sources for the client's IP address
-            string? ipAddress = HttpContext.Request.Headers["X-Forwarded-For"].FirstOrDefault()
-                            ?? HttpContext.Request.Headers["X-Real-IP"].FirstOrDefault();
+            // Take the client's IP address from the connection rather than request headers
+            string? ipAddress = null;
 
-            // If IP is not found in headers, fallback to connection's remote IP
+            // Use the connection's remote IP
             if (string.IsNullOrEmpty(ipAddress))
             {
                 var remoteIp = HttpContext.Connection.RemoteIpAddress;
