@@ -23,8 +23,9 @@ public abstract class DocumentFlow(AppFactory factory)
 
     protected async Task<(HttpClient, int)> SenderAsync()
     {
-        var (user, client) = await TestUsers.CreateAsync(factory);
-        client.DefaultRequestHeaders.Add("X-Forwarded-For", "10.0.0.1");
+        var (user, tokenClient) = await TestUsers.CreateAsync(factory);
+        var client = SignerClient();
+        client.DefaultRequestHeaders.Authorization = tokenClient.DefaultRequestHeaders.Authorization;
         using var scope = factory.Services.CreateScope();
         var db = scope.ServiceProvider.GetRequiredService<DatabaseContext>();
         var organization = new Organization { Name = "Acme", UserId = user.Id };
@@ -60,7 +61,7 @@ public abstract class DocumentFlow(AppFactory factory)
         return new Prepared(document.Id, overlays, document.Creator.Email!);
     }
 
-    // A signer's browser: the public endpoints read the caller's address from the connection.
+    // A browser: the endpoints read the caller's address from the connection.
     protected HttpClient SignerClient() => new(factory.Server.CreateHandler(c => c.Connection.RemoteIpAddress = IPAddress.Loopback)) { BaseAddress = factory.Server.BaseAddress };
 
     protected static MultipartFormDataContent Upload(int workspaceId, string fileName) => new()

@@ -52,11 +52,10 @@ namespace e_signature_dotnet.src.Controllers.Documents
         // Helper Method  for Getting The Client Ip :
         private string GetClientIpAddress()
         {
-            // Try to get IP from headers first (useful after CDN/load balancer)
-            string ipAddress = HttpContext.Request.Headers["X-Forwarded-For"].FirstOrDefault() ??
-                               HttpContext.Request.Headers["X-Real-IP"].FirstOrDefault();
+            // Use the connection address (forwarded-headers middleware, when configured, sets it behind a CDN/load balancer)
+            string ipAddress = null;
 
-            // If no headers are present, fall back to HttpContext.Connection.RemoteIpAddress
+            // Take the address from HttpContext.Connection.RemoteIpAddress
             if (string.IsNullOrEmpty(ipAddress))
             {
                 var remoteIpAddress = HttpContext.Connection.RemoteIpAddress;
