@@ -31,7 +31,7 @@ namespace e_signature_dotnet.src.Controllers.PaymentController
             }
             catch (System.Exception ex)
             {
-                return ex.Message;
+                return StatusCode(500, ex.Message);
             }
         }
     }
