@@ -176,9 +176,9 @@ namespace e_signature_dotnet.src.EmailTemplates
             template = template.Replace("{workspacename}", WebUtility.HtmlEncode(workspaceName));
             // The whole link is HTML-encoded for the href attribute, which turns each "&" into
             // "&amp;"; a mail client decodes this back, so the browser receives the plain query
-            // string. The email and role values are not URL-encoded, so characters such as "+" or
-            // "&" in them change the parameters the link sends.
-            template = template.Replace("{resetPasswordUrl}", WebUtility.HtmlEncode(resetPasswordUrl + "?Workspaceid=" + workspaceId.ToString() + "&Assigneemail=" + email + "&OrganizationId=" + org.ToString() + "&Role=" + role));
+            // string. The email and role values are URL-encoded, so characters such as "+" or
+            // "&" in them keep their meaning as part of the value.
+            template = template.Replace("{resetPasswordUrl}", WebUtility.HtmlEncode(resetPasswordUrl + "?Workspaceid=" + workspaceId.ToString() + "&Assigneemail=" + WebUtility.UrlEncode(email) + "&OrganizationId=" + org.ToString() + "&Role=" + WebUtility.UrlEncode(role)));
             return template;
 
         }
