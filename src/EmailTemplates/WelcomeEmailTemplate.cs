@@ -157,7 +157,7 @@ public static class WelcomeEmailTemplate
         <img
           src=""https://assets.example/Mail/welcome.gif""
         />
-        <h2 class=""heading"">Hi, Alex Sample</h2>
+        <h2 class=""heading"">Hi, " + System.Net.WebUtility.HtmlEncode(fullName) + @"</h2>
         <p class=""description"">
           Thank you for visiting <strong>eSignature;</strong> we hope we can
           make <br />
