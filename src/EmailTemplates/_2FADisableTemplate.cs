@@ -68,8 +68,8 @@ public static class _2FADisableTemplate {
 			emailTemplate = emailTemplate.Replace($"{{{{OTP_{i + 1}}}}}", OTPCODE[i].ToString());
 
 		}
-		// Organisation values go in last and are inserted as given, with no HTML encoding.
-		emailTemplate = emailTemplate.Replace("{{orgName}}", orgName);
+		// Organisation values go in last; the name is HTML-encoded and the logo is inserted as given.
+		emailTemplate = emailTemplate.Replace("{{orgName}}", System.Net.WebUtility.HtmlEncode(orgName));
 		emailTemplate = emailTemplate.Replace("{{orgLogo}}", orgLogo);
 		return emailTemplate;
 	}
