@@ -207,8 +207,8 @@ public partial class DocumentRepo : IDocumentRepo
     public async Task NotifyAssignees(List<Assignee> assigneeToBeNotified, string documentName, string authUserName,
         string organizationName, int documentId, string currentUserName, string currentWorkspaceName, string orgLogo)
     {
-        // Every exception is swallowed, so a failed save or mail stops the remaining assignees
-        // without any signal to the caller.
+        // Any exception is logged and rethrown, so a failed save or mail stops the remaining
+        // assignees and reaches the caller.
         try
         {
             using var scope = _serviceProvider.CreateScope();
@@ -256,11 +256,17 @@ public partial class DocumentRepo : IDocumentRepo
                 }
             }
         }
-        catch (DbUpdateException)
+        catch (DbUpdateException e)
         {
+            _logger.LogError("Error while saving assignee in NotifyAssignees.");
+            _logger.LogError(e.Message);
+            throw;
         }
-        catch (Exception)
+        catch (Exception e)
         {
+            _logger.LogError("Error while executing NotifyAssignees.");
+            _logger.LogError(e.Message);
+            throw;
         }
     }
 }
