@@ -24,6 +24,7 @@ namespace e_signature_dotnet.Repositories.DocRepo
         {
             // Start a transaction
             using var transaction = await _contentContext.Database.BeginTransactionAsync();
+            bool isCommitted = false;
 
             try
             {
@@ -34,7 +35,7 @@ namespace e_signature_dotnet.Repositories.DocRepo
                 var filePath = mannuaFinalizeDto.file.Name;
                 string fileExtension = Path.GetExtension(filePath);
                 Log.Information("context data is {@a1}", workspaceData);
-                string fileName = $"{foundUser.FirstName}_temp{fileExtension}";
+                string fileName = $"{foundUser.FirstName}_temp_{Guid.NewGuid():N}{fileExtension}";
                 var fileStoragePath = workspaceData.Workspace.Path + @"\temp\" + fileName;
                 var newDocument = new Document
                 {
@@ -56,7 +57,6 @@ namespace e_signature_dotnet.Repositories.DocRepo
                 Log.Information("docId is {a1}", docId);
                 if (fileUploadResponse.AdditionalData is int convertedDocumentLength)
                 {
-                    await transaction.CommitAsync(); // Commit the transaction
                     var assigneeList = new List<Assignee>
                     {
                     new Assignee
@@ -102,6 +102,8 @@ namespace e_signature_dotnet.Repositories.DocRepo
                     }
                     await _contentContext.Assignees.AddRangeAsync(assigneeList);
                     await _contentContext.SaveChangesAsync();
+                    await transaction.CommitAsync(); // Commit the transaction
+                    isCommitted = true;
                     var assignee1 = assigneeList.FirstOrDefault(x => x.OrderId == 1);
                     var assignee1Email = assignee1.Email;
                     var assignee1Type = assignee1.AssigneeType;
@@ -124,11 +126,15 @@ namespace e_signature_dotnet.Repositories.DocRepo
                     await _notificationRepo.CreateMannualFinalizeNotification(assigneeList, fileUploadResponse.Document);
                     await _notificationRepo.AddNotificationsAsync(foundUser.UserName, UtilityConstants.FinalizedSuccessfully, createDocumentSignature.Document.fileName);
                 }
+                else
+                {
+                    throw new InvalidOperationException("File upload did not return the document length.");
+                }
+                await _contentContext.Database.ExecuteSqlRawAsync("REFRESH MATERIALIZED VIEW CONCURRENTLY recipient_view");
+                await _contentContext.Database.ExecuteSqlRawAsync("REFRESH MATERIALIZED VIEW CONCURRENTLY document_details_view");
                 var document = await _contentContext.documentDetails
                                              .FromSqlRaw("SELECT * FROM document_details_view WHERE document_id = {0}", docId)
                                              .FirstOrDefaultAsync();
-                await _contentContext.Database.ExecuteSqlRawAsync("REFRESH MATERIALIZED VIEW CONCURRENTLY recipient_view");
-                await _contentContext.Database.ExecuteSqlRawAsync("REFRESH MATERIALIZED VIEW CONCURRENTLY document_details_view");
                 return new ResponseType
                 {
                     StatusCode = SuccessConstants.DocumentUploadedSuccessCode,
@@ -138,7 +144,8 @@ namespace e_signature_dotnet.Repositories.DocRepo
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync(); // Roll back the transaction
+                if (!isCommitted)
+                    await transaction.RollbackAsync(); // Roll back the transaction
                 var errorRes = new ExceptionResponseType(ErrorConstants.documentErrorCode, ex.InnerException != null ? ex.InnerException.ToString() : ex.ToString());
                 ex.Data.Add(ResponseConstants.ErrorResponse, errorRes);
                 throw;
