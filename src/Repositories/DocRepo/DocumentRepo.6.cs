@@ -61,6 +61,14 @@ namespace e_signature_dotnet.Repositories.DocRepo
                     _dbContext.Update(document);
                     await _dbContext.SaveChangesAsync();
                 }
+                else
+                {
+                    return new ResponseType
+                    {
+                        StatusCode = uploadResponse.StatusCode,
+                        Message = "File upload failed."
+                    };
+                }
 
                 var orgName = document?.Workspace?.Organization?.Name;
                 var copyAssignees = await _dbContext.Assignees
