@@ -21,6 +21,7 @@ namespace e_signature_dotnet.Repositories.DocRepo
                 var document = await _dbContext.Documents
                     .Where(d => d.Id == docId)
                     .Include(d => d.Attachments)
+                    .Include(d => d.Group)
                     .Include(d => d.Workspace).ThenInclude(w => w.Organization)
                     .Include(d => d.Files).ThenInclude(f => f.Overlays).ThenInclude(o => o.Signature)
                     .FirstOrDefaultAsync();
