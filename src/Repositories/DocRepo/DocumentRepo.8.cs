@@ -41,7 +41,7 @@ namespace e_signature_dotnet.Repositories.DocRepo
                     .Where(query => query.DocumentId == doc.Id)
                     .ToListAsync();
             
-                var assigneesToDelete = deleted.Where(a => !docDto.Assignees.Skip(1).Any(update => update.Email.ToLower() == a.Email.ToLower())).ToList();
+                var assigneesToDelete = deleted.Where(a => docDto.Assignees != null && !docDto.Assignees.Skip(1).Any(update => update.Email.ToLower() == a.Email.ToLower())).ToList();
 
                 var assigneeIdsToRemove = assigneesToDelete.Select(a => a.Id).ToList();
 
@@ -89,7 +89,8 @@ namespace e_signature_dotnet.Repositories.DocRepo
                                 Color = assigneeDto.Color,
                                 DocumentId = docDto.DocumentId
                             };
-                            newAssignees.Add(newAssignee);
+                            await _dbContext.Assignees.AddAsync(newAssignee);
+                            await _dbContext.SaveChangesAsync();
                             activityLog.Add(new Activity
                             {
                                 IpAddress = Ip,
@@ -185,6 +186,8 @@ namespace e_signature_dotnet.Repositories.DocRepo
                                     TextDescription = p.TextDescription,
                                     Width = p.Width,
                                     Height = p.Height,
+                                    OverlayDate = p.OverlayDate,
+                                    AssigneeId = _dbContext.Assignees.FirstOrDefault(u => u.Email == p.Email && u.DocumentId == doc.Id)?.Id,
                                 }).ToList();
                             }
                             _dbContext.Files.Add(newFile);
@@ -228,7 +231,7 @@ namespace e_signature_dotnet.Repositories.DocRepo
                                         existingOverlay.OverlayType = fileOverlay.OverlayType;
                                         existingOverlay.PositionX = fileOverlay.PositionX;
                                         existingOverlay.PositionY = fileOverlay.PositionY;
-                                        existingOverlay.AssigneeId = existingOverlay.AssigneeId;
+                                        existingOverlay.AssigneeId = (await _dbContext.Assignees.FirstOrDefaultAsync(u => u.Email == fileOverlay.Email && u.DocumentId == doc.Id))?.Id;
                                         existingOverlay.IsRequired = fileOverlay.IsRequired;
                                         existingOverlay.IsMultilines = fileOverlay.IsMultilines;
                                     }
