@@ -568,7 +568,6 @@ namespace e_signature_dotnet.Repositories.DocRepo
                             var textFont = new iTextSharp.text.Font(font1, fontSize, Font.NORMAL, BaseColor.Blue);
                             Chunk chunk = new Chunk(fileLink.Link, textFont);
                             columnText.AddText(new iTextSharp.text.Phrase(chunk));
-                            columnText.AddText(new iTextSharp.text.Phrase(fileLink.Link, textFont));
                             columnText.Go();
                         }
                         stamper.Close();
