@@ -296,7 +296,7 @@ namespace e_signature_dotnet.Repositories.PublicChat
                     response.Message = "No assignee found for the requested chat.";
                     return response;
                 }
-                var chat = await _context.DocChats.Where(dc => dc.DocumentId == dto.DocumentId && dc.Id == dto.GroupId).FirstOrDefaultAsync();
+                var chat = await _context.DocChats.Where(dc => dc.DocumentId == dto.DocumentId && dc.Id == dto.GroupId && dc.DocChatParticipants.Any(participant => participant.AssigneeId == currentAssignee.Id)).FirstOrDefaultAsync();
                 if (chat == null)
                 {
                     response.StatusCode = 404;
