@@ -159,7 +159,7 @@ namespace e_signature_dotnet.Repositories.PublicDocument
                 string jobId = BackgroundJob.Enqueue<DocumentRepo>(repo => repo.ProcessDocument(fileids));
                 string signId = BackgroundJob.ContinueWith(jobId, () => WriteSlugOnFiles(fileids, document.Id, document.Slug));
 
-                var others_notify_jobId = ""; //for storing the job id for later chaining of jobs
+                var others_notify_jobId = signId; //for storing the job id for later chaining of jobs
 
                 if (document.whome == ToWhome.MeAndOthers || document.whome == ToWhome.OthersOnly)
                 {
