@@ -122,7 +122,7 @@ namespace e_signature_dotnet.src.Repositories.ReportRepos
                     TimeSpan difference = toDate - fromDate;
                     int numberOfDays = difference.Days + 1;
 
-                    for (int i = 1; i < numberOfDays; i++)
+                    for (int i = 0; i < numberOfDays; i++)
                     {
                         RevisionRequestDto responseDto = new RevisionRequestDto();
                         var currentDate = fromDate.AddDays(i);
@@ -152,10 +152,10 @@ namespace e_signature_dotnet.src.Repositories.ReportRepos
                     documents = documents.Where(r => r.DeclinedDateTime >= threeMonthsAgo && r.DeclinedDateTime <= endOfToday);
                     for (int i = 0; i < 3; i++)
                     {
-                        var startOfMonth = DateTime.UtcNow.Date.AddMonths(-i).Date;
+                        var startOfMonth = new DateTime(DateTime.UtcNow.Year, DateTime.UtcNow.Month, 1).AddMonths(-i);
                         var endOfMonth = startOfMonth.AddMonths(1).AddTicks(-1);
                         var revisions = documents
-                            .Where(x => x.CreatedAt.Date >= startOfMonth.Date && x.CreatedAt.Date <= endOfMonth.Date)
+                            .Where(x => x.DeclinedDateTime.Value.Date >= startOfMonth.Date && x.DeclinedDateTime.Value.Date <= endOfMonth.Date)
                             .ToList();
                         RevisionRequestDto responseDto = new RevisionRequestDto();
 
@@ -184,11 +184,11 @@ namespace e_signature_dotnet.src.Repositories.ReportRepos
 
                     for (int i = 0; i < 12; i++)
                     {
-                        var startOfMonth = DateTime.UtcNow.Date.AddMonths(-i).Date;
+                        var startOfMonth = new DateTime(DateTime.UtcNow.Year, DateTime.UtcNow.Month, 1).AddMonths(-i);
                         var endOfMonth = startOfMonth.AddMonths(1).AddDays(-1);
                         RevisionRequestDto responseDto = new RevisionRequestDto();
                         var revisions = documents
-                            .Where(x => x.CreatedAt.Date >= startOfMonth.Date && x.CreatedAt.Date <= endOfMonth.Date)
+                            .Where(x => x.DeclinedDateTime.Value.Date >= startOfMonth.Date && x.DeclinedDateTime.Value.Date <= endOfMonth.Date)
                             .ToList();
                         responseDto.day = startOfMonth.ToString("MMM");
                         responseDto.TotalCount = revisions.Count();
@@ -319,7 +319,7 @@ namespace e_signature_dotnet.src.Repositories.ReportRepos
                     TimeSpan difference = toDate - fromDate;
                     int numberOfDays = difference.Days + 1;
 
-                    for (int i = 1; i < numberOfDays; i++)
+                    for (int i = 0; i < numberOfDays; i++)
                     {
                         RevisionRequestDto responseDto = new RevisionRequestDto();
                         var currentDate = fromDate.AddDays(i);
@@ -349,10 +349,10 @@ namespace e_signature_dotnet.src.Repositories.ReportRepos
                     documents = documents.Where(r => r.RevisionDateTime >= threeMonthsAgo && r.RevisionDateTime <= endOfToday);
                     for (int i = 0; i < 3; i++)
                     {
-                        var startOfMonth = DateTime.UtcNow.Date.AddMonths(-i).Date;
+                        var startOfMonth = new DateTime(DateTime.UtcNow.Year, DateTime.UtcNow.Month, 1).AddMonths(-i);
                         var endOfMonth = startOfMonth.AddMonths(1).AddTicks(-1);
                         var revisions = documents
-                            .Where(x => x.CreatedAt.Date >= startOfMonth.Date && x.CreatedAt.Date <= endOfMonth.Date)
+                            .Where(x => x.RevisionDateTime.Value.Date >= startOfMonth.Date && x.RevisionDateTime.Value.Date <= endOfMonth.Date)
                             .ToList();
                         RevisionRequestDto responseDto = new RevisionRequestDto();
 
@@ -381,11 +381,11 @@ namespace e_signature_dotnet.src.Repositories.ReportRepos
 
                     for (int i = 0; i < 12; i++)
                     {
-                        var startOfMonth = DateTime.UtcNow.Date.AddMonths(-i).Date;
+                        var startOfMonth = new DateTime(DateTime.UtcNow.Year, DateTime.UtcNow.Month, 1).AddMonths(-i);
                         var endOfMonth = startOfMonth.AddMonths(1).AddDays(-1);
                         RevisionRequestDto responseDto = new RevisionRequestDto();
                         var revisions = documents
-                            .Where(x => x.CreatedAt.Date >= startOfMonth.Date && x.CreatedAt.Date <= endOfMonth.Date)
+                            .Where(x => x.RevisionDateTime.Value.Date >= startOfMonth.Date && x.RevisionDateTime.Value.Date <= endOfMonth.Date)
                             .ToList();
                         responseDto.day = startOfMonth.ToString("MMM");
                         responseDto.TotalCount = revisions.Count();
@@ -460,7 +460,8 @@ namespace e_signature_dotnet.src.Repositories.ReportRepos
                     var lastWeekStart = DateTime.UtcNow.Date.AddDays(-7);
                     var lastWeekEnd = DateTime.UtcNow.Date.AddDays(1).AddTicks(-1);
                     var documentsWithCreatedAtInRange = organizations
-                        .Where(x => x.Documents.Any(d => d.CreatedAt >= lastWeekStart && d.CreatedAt <= lastWeekEnd));
+                        .Where(x => x.Documents.Any(d => d.CreatedAt >= lastWeekStart && d.CreatedAt <= lastWeekEnd))
+                        .Select(x => new { x.Workspace, Documents = x.Documents.Where(d => d.CreatedAt >= lastWeekStart && d.CreatedAt <= lastWeekEnd).ToList() });
                     foreach (var organization in documentsWithCreatedAtInRange)
                     {
                         sentCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Sent));
@@ -475,7 +476,8 @@ namespace e_signature_dotnet.src.Repositories.ReportRepos
                     var firstDayOfLastMonth = DateTime.UtcNow.AddMonths(-1).Date;
                     var lastDayOfLastMonth = DateTime.UtcNow.Date.AddDays(1).AddTicks(-1);
                     var documentsWithCreatedAtInLastMonth = organizations
-                        .Where(x => x.Documents.Any(d => d.CreatedAt >= firstDayOfLastMonth && d.CreatedAt <= lastDayOfLastMonth));
+                        .Where(x => x.Documents.Any(d => d.CreatedAt >= firstDayOfLastMonth && d.CreatedAt <= lastDayOfLastMonth))
+                        .Select(x => new { x.Workspace, Documents = x.Documents.Where(d => d.CreatedAt >= firstDayOfLastMonth && d.CreatedAt <= lastDayOfLastMonth).ToList() });
                     foreach (var organization in documentsWithCreatedAtInLastMonth)
                     {
                         sentCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Sent));
@@ -491,7 +493,8 @@ namespace e_signature_dotnet.src.Repositories.ReportRepos
                     var endOfToday = DateTime.UtcNow.Date.AddDays(1).AddTicks(-1);
 
                      var documentsWithCreatedAtInLast3Months = organizations
-                        .Where(x => x.Documents.Any(d => d.CreatedAt >= threeMonthsAgo && d.CreatedAt <= endOfToday));
+                        .Where(x => x.Documents.Any(d => d.CreatedAt >= threeMonthsAgo && d.CreatedAt <= endOfToday))
+                        .Select(x => new { x.Workspace, Documents = x.Documents.Where(d => d.CreatedAt >= threeMonthsAgo && d.CreatedAt <= endOfToday).ToList() });
                     foreach (var organization in documentsWithCreatedAtInLast3Months)
                     {
                         sentCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Sent));
@@ -507,7 +510,8 @@ namespace e_signature_dotnet.src.Repositories.ReportRepos
                     var lastDayOfLastYear = DateTime.UtcNow.Date.AddDays(1).AddTicks(-1);
 
                     var documentsWithCreatedAtInRangeLastYear = organizations
-                        .Where(x => x.Documents.Any(d => d.CreatedAt >= lastYearStart && d.CreatedAt <= lastDayOfLastYear));
+                        .Where(x => x.Documents.Any(d => d.CreatedAt >= lastYearStart && d.CreatedAt <= lastDayOfLastYear))
+                        .Select(x => new { x.Workspace, Documents = x.Documents.Where(d => d.CreatedAt >= lastYearStart && d.CreatedAt <= lastDayOfLastYear).ToList() });
                     foreach (var organization in documentsWithCreatedAtInRangeLastYear)
                     {
                         sentCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Sent));
@@ -523,7 +527,8 @@ namespace e_signature_dotnet.src.Repositories.ReportRepos
                     DateTime toDate = DateTime.Parse(to);
 
                     var documentsWithCreatedAtInCustomRange = organizations
-                        .Where(x => x.Documents.Any(d => d.CreatedAt >= fromDate && d.CreatedAt <= toDate));
+                        .Where(x => x.Documents.Any(d => d.CreatedAt >= fromDate && d.CreatedAt <= toDate))
+                        .Select(x => new { x.Workspace, Documents = x.Documents.Where(d => d.CreatedAt >= fromDate && d.CreatedAt <= toDate).ToList() });
                     foreach (var organization in documentsWithCreatedAtInCustomRange)
                     {
                         sentCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Sent));
@@ -538,7 +543,8 @@ namespace e_signature_dotnet.src.Repositories.ReportRepos
                     var dlastWeekStart = DateTime.UtcNow.Date.AddDays(-7);
                     var dlastWeekEnd = DateTime.UtcNow.Date.AddDays(1).AddTicks(-1);
                     var ddocumentsWithCreatedAtInRange = organizations
-                        .Where(x => x.Documents.Any(d => d.CreatedAt >= dlastWeekStart && d.CreatedAt <= dlastWeekEnd));
+                        .Where(x => x.Documents.Any(d => d.CreatedAt >= dlastWeekStart && d.CreatedAt <= dlastWeekEnd))
+                        .Select(x => new { x.Workspace, Documents = x.Documents.Where(d => d.CreatedAt >= dlastWeekStart && d.CreatedAt <= dlastWeekEnd).ToList() });
                     foreach (var organization in ddocumentsWithCreatedAtInRange)
                     {
                         sentCounts.Add(organization.Documents.Count(d => d.Status == DocumentStatus.Sent));
@@ -678,7 +684,7 @@ namespace e_signature_dotnet.src.Repositories.ReportRepos
                     TimeSpan difference = toDate - fromDate;
                     int numberOfDays = difference.Days + 1;
 
-                    for (int i = 1; i < numberOfDays; i++)
+                    for (int i = 0; i < numberOfDays; i++)
                     {
                         var currentDate = fromDate.AddDays(i);
                         var draftCount = draftdocuments.Count(r => r.CreatedAt.Date == currentDate.Date);
@@ -717,7 +723,7 @@ namespace e_signature_dotnet.src.Repositories.ReportRepos
                     documents=documents.Where(r => r.CreatedAt >= threeMonthsAgo && r.CreatedAt <= endOfToday);
                     for (int i = 0; i < 3; i++)
                     {
-                        var startOfMonth = DateTime.UtcNow.Date.AddMonths(-i).Date;
+                        var startOfMonth = new DateTime(DateTime.UtcNow.Year, DateTime.UtcNow.Month, 1).AddMonths(-i);
 
 
                         var endOfMonth = startOfMonth.AddMonths(1).AddTicks(-1);
@@ -759,7 +765,7 @@ namespace e_signature_dotnet.src.Repositories.ReportRepos
 
                     for (int i = 0; i < 12; i++)
                     {
-                        var startOfMonth = DateTime.UtcNow.Date.AddMonths(-i).Date;
+                        var startOfMonth = new DateTime(DateTime.UtcNow.Year, DateTime.UtcNow.Month, 1).AddMonths(-i);
                         var endOfMonth = startOfMonth.AddMonths(1).AddDays(-1);
 
                         var draftCount = draftdocuments.Count(r => r.CreatedAt.Date >= startOfMonth.Date && r.CreatedAt.Date <= endOfMonth.Date);
@@ -836,6 +842,8 @@ namespace e_signature_dotnet.src.Repositories.ReportRepos
             int userId = _jwtToken.ExtractUserId();
             User user = await _context.Users.FindAsync(userId);
             UserWorkspace activeWorkspaceId = await _context.UserWorkspaces.Include(x=>x.Workspace).Where(uw => uw.IsSelected == true && uw.UserId == userId).FirstOrDefaultAsync();
+            if (activeWorkspaceId == null)
+                return Array.Empty<byte>();
             int organizationId = activeWorkspaceId.Workspace.OrganizationId;
             var documents = _context.Documents.Where(d => d.Workspace.OrganizationId == organizationId);
             DateTime fromDate = DateTime.Parse(from);
@@ -853,7 +861,7 @@ namespace e_signature_dotnet.src.Repositories.ReportRepos
             {
                 var csvData = new List<object>();
 
-                for (int i = 1; i < numberOfDays; i++)
+                for (int i = 0; i < numberOfDays; i++)
                 {
                     var currentDate = fromDate.AddDays(i);
                     var docs = documents.Where(d => d.Status == type);
@@ -912,7 +920,7 @@ namespace e_signature_dotnet.src.Repositories.ReportRepos
             }
 
             // Compress the directory containing the files
-            string zipFilePath = Path.Combine(Path.GetTempPath(), $"MultipleFiles{dict.Count()}.zip");
+            string zipFilePath = Path.Combine(Path.GetTempPath(), $"MultipleFiles{Guid.NewGuid()}.zip");
             ZipFile.CreateFromDirectory(tempDir, zipFilePath);
             byte[] zipBytes = System.IO.File.ReadAllBytes(zipFilePath);
             Directory.Delete(tempDir, true);
