@@ -553,6 +553,16 @@ namespace e_signature_dotnet.Repositories.TeamRepos
                     .FindAsync(userId);
                 int parentId = userObj.ParentId ?? userObj.Id;
 
+                if (!await AreWorkspacesAccessible(createTeamDto.WorkspacesIDs, userId, parentId))
+                {
+                    await transaction.RollbackAsync();
+                    return new ResponseType
+                    {
+                        StatusCode = 404,
+                        Message = "No such workspace found with the provided id.",
+                    };
+                }
+
                 var workspace = await _context.Workspaces
                  .FirstOrDefaultAsync(w => w.Id == createTeamDto.WorkspacesIDs.FirstOrDefault());
 
@@ -709,6 +719,16 @@ namespace e_signature_dotnet.Repositories.TeamRepos
                 var userObj = await _context.Users
                     .FindAsync(userId);
                 int parentId = userObj.ParentId ?? userObj.Id;
+
+                if (!await AreWorkspacesAccessible(updateTeamDto.WorkspacesIDs, userId, parentId))
+                {
+                    await transaction.RollbackAsync();
+                    return new ResponseType
+                    {
+                        StatusCode = 404,
+                        Message = "No such workspace found with the provided id.",
+                    };
+                }
 
                 var user =  await _context.Users
                 .Where(u => u.Id == id && u.ParentId == parentId)
@@ -955,6 +975,13 @@ namespace e_signature_dotnet.Repositories.TeamRepos
                     Message = ex.InnerException?.Message ?? ex.Message,
                 };
             }
+        }
+        private async Task<bool> AreWorkspacesAccessible(IEnumerable<int> workspaceIds, int userId, int parentId)
+        {
+            var requested = workspaceIds.Distinct().ToList();
+            int accessible = await _context.Workspaces
+                .CountAsync(w => requested.Contains(w.Id) && w.UserWorkspaces.Any(uw => uw.UserId == parentId || uw.UserId == userId));
+            return accessible == requested.Count;
         }
         private string GetEmailTemplate(string orgName, string sender, List<string> department, string role, string url, string orgLogo)
         {
