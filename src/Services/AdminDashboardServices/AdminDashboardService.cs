@@ -61,7 +61,7 @@ namespace e_signature_dotnet.src.Services.AdminDashboardServices
             // naming all run in .NET rather than in the database. Rows are grouped by the calendar
             // month of CreatedAt, not by the window. A 30-day window ending on 10 March gives two
             // rows, one for February and one for March. Month holds the month name in the current
-            // culture, and ThenBy sorts those name strings, not month numbers. If no payment
+            // culture, and ThenBy sorts by the month number read back from that name. If no payment
             // matches, the list is empty rather than null.
             List<ViewAdminRevenueStats> revenueStats = type switch
             {
@@ -77,7 +77,7 @@ namespace e_signature_dotnet.src.Services.AdminDashboardServices
                                         ExpectedRevenue = CalculateExpectedRevenue(g.Key.Year, g.Key.Month)
                                     })
                                     .OrderBy(r => r.Year)
-                                    .ThenBy(r => r.Month)
+                                    .ThenBy(r => DateTime.ParseExact(r.Month, "MMMM", CultureInfo.CurrentCulture).Month)
                                     .ToList(),
 
               "daily" => query
@@ -92,7 +92,7 @@ namespace e_signature_dotnet.src.Services.AdminDashboardServices
                                         ExpectedRevenue = CalculateExpectedRevenue(g.Key.Year, g.Key.Month)
                                     })
                                     .OrderBy(r => r.Year)
-                                    .ThenBy(r => r.Month)
+                                    .ThenBy(r => DateTime.ParseExact(r.Month, "MMMM", CultureInfo.CurrentCulture).Month)
                                     .ToList(),
 
                 "weekly" => query
@@ -107,7 +107,7 @@ namespace e_signature_dotnet.src.Services.AdminDashboardServices
                                         ExpectedRevenue = CalculateExpectedRevenue(g.Key.Year, g.Key.Month)
                                     })
                                     .OrderBy(r => r.Year)
-                                    .ThenBy(r => r.Month)
+                                    .ThenBy(r => DateTime.ParseExact(r.Month, "MMMM", CultureInfo.CurrentCulture).Month)
                                     .ToList(),
 
                 "monthly" => query
@@ -122,7 +122,7 @@ namespace e_signature_dotnet.src.Services.AdminDashboardServices
                                         ExpectedRevenue = CalculateExpectedRevenue(g.Key.Year, g.Key.Month)
                                     })
                                     .OrderBy(r => r.Year)
-                                    .ThenBy(r => r.Month)
+                                    .ThenBy(r => DateTime.ParseExact(r.Month, "MMMM", CultureInfo.CurrentCulture).Month)
                                     .ToList(),
 
                 "quarterly" => query
@@ -137,7 +137,7 @@ namespace e_signature_dotnet.src.Services.AdminDashboardServices
                                         ExpectedRevenue = CalculateExpectedRevenue(g.Key.Year, g.Key.Month)
                                     })
                                     .OrderBy(r => r.Year)
-                                    .ThenBy(r => r.Month)
+                                    .ThenBy(r => DateTime.ParseExact(r.Month, "MMMM", CultureInfo.CurrentCulture).Month)
                                     .ToList(),
 
                 "yearly" => query
@@ -152,7 +152,7 @@ namespace e_signature_dotnet.src.Services.AdminDashboardServices
                                         ExpectedRevenue = CalculateExpectedRevenue(g.Key.Year, g.Key.Month)
                                     })
                                     .OrderBy(r => r.Year)
-                                    .ThenBy(r => r.Month)
+                                    .ThenBy(r => DateTime.ParseExact(r.Month, "MMMM", CultureInfo.CurrentCulture).Month)
                                     .ToList(),
 
                 _ => null
