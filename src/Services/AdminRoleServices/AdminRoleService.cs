@@ -149,6 +149,10 @@ namespace e_signature_dotnet.src.Services.AdminRoleServices
         {
             // Retrieve role data from the database
             var role = await _dbContext.Roles.Where(x => x.Id == roleId).FirstOrDefaultAsync();
+            if (role == null)
+            {
+                return null;
+            }
 
             // Map role data to GetAdminRoleDto
             var roleDTO = new GetAdminRoleDto
@@ -160,7 +164,7 @@ namespace e_signature_dotnet.src.Services.AdminRoleServices
                    .Where(p => p.RoleId == role.Id)
                    .Select(y => new GetPermissionsDto
                    {
-                       PermissionNameId = y.Id,
+                       PermissionNameId = (int)y.PermissionNameId,
                        PermissionName = y.PermissionName.Name,
                        IsCreate = y.IsCreate,
                        IsUpdate = y.IsUpdate,
@@ -266,14 +270,14 @@ public async Task<IActionResult> DeleteAdminRoleAsync([FromBody] int id)
         return Ok(new { Message = "Assigned roles cannot be deleted." });
     }
 
-    _dbContext.Roles.Remove(roleObj);
-    await _dbContext.SaveChangesAsync();
-
     var permission = await _dbContext.Permissions.Where(x => x.RoleId == id).ToListAsync();
     if (permission.Count > 0)
     {
         _dbContext.Permissions.RemoveRange(permission);
     }
+
+    _dbContext.Roles.Remove(roleObj);
+    await _dbContext.SaveChangesAsync();
 
     return Ok(new { Message = "Admin Role deleted successfully" });
 }
