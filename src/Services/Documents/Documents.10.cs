@@ -39,11 +39,11 @@ public partial class Documents : ControllerBase, IDocuments
                                                     {
                                                         Id = o.Id,
                                                         Title = o.Name,
-                                                        Workspaces = o.Workspaces.Where(o => o.Documents.Any(d => d.Group.Messages.Count() > 0)).Select(w => new
+                                                        Workspaces = o.Workspaces.Where(o => o.Documents.Any(d => d.Type == DocumentType.Document && d.Group.Messages.Count() > 0)).Select(w => new
                                                         {
                                                             Id = w.Id,
                                                             Title = w.Title,
-                                                            Documents = w.Documents.Where(d => d.Group.Messages.Count() > 0).Select(d => new
+                                                            Documents = w.Documents.Where(d => d.Type == DocumentType.Document && d.Group.Messages.Count() > 0).Select(d => new
                                                             {
                                                                 Id = d.Id,
                                                                 Title = d.Title,
