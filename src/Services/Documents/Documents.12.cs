@@ -83,10 +83,10 @@ namespace e_signature_dotnet.src.Services.Documents
                     };
                 }
 
-                // The wildcard is only in front, so LIKE matches file names, restricted notes or
-                // workflow emails that end with the search text. A null search still yields "%",
+                // The wildcard is on both sides, so LIKE matches file names, restricted notes or
+                // workflow emails that contain the search text. A null search still yields "%%",
                 // but the IsNullOrEmpty check below bypasses the pattern in that case.
-                string searchPattern = $"%{dto.Search}"; // Create the search pattern
+                string searchPattern = $"%{dto.Search}%"; // Create the search pattern
                 // This counts every matching document in the workspace before paging and before
                 // the in-memory creator/signer filter in ResponseDict. Count can therefore exceed
                 // the number of rows returned across all pages.
@@ -178,16 +178,18 @@ namespace e_signature_dotnet.src.Services.Documents
                 {
                     var userPlaceHolderSignerList = new List<GetPlaceHolderSignersDto>();
 
-                    // For these ListBy values the signer list is filled from every signer on every
-                    // document of the page, not only this user's signers. Any document with at
-                    // least one placeholder signer is then kept.
-                    var listForUser = new List<string> { "signed", "waiting", "declined", "created" };
+                    // For these ListBy values the signer list is filled from this user's signers on
+                    // the documents of the page, matched by user id or email. Any document where
+                    // the user is a placeholder signer is then kept.
+                    var listForUser = new List<string> { "signed", "waiting", "declined", "created", "received" };
 
                     if (listForUser.Contains(dto.ListBy))
                     {
                         userPlaceHolderSignerList = contacts.SelectMany(contact =>
                             contact.PlaceHolders.SelectMany(placeholder =>
-                                placeholder.Signers.Select(signer => new GetPlaceHolderSignersDto
+                                placeholder.Signers.Where(signer =>
+                                        signer.UserId == userWorkspace.UserId || signer.Email == dbUser.Email
+                                    ).Select(signer => new GetPlaceHolderSignersDto
                                 {
                                     Id = placeholder.PlaceHolderId,
                                     FixedName = placeholder.FixedName,
