@@ -109,6 +109,9 @@ public class SenderTests(AppFactory factory) : DocumentFlow(factory)
         var organizationId = await Db(db => db.Workspaces.Where(w => w.Id == workspaceId).Select(w => w.OrganizationId).SingleAsync());
         var found = await Json(await client.GetAsync($"/api/search-document?organizationId={organizationId}&query=LEA"));
         Assert.Equal("lease", (string)found["data"]!.Single().Single()["title"]!);
+        // The documents of one workspace come as one group.
+        var both = await Json(await client.GetAsync($"/api/search-document?organizationId={organizationId}&query=a"));
+        Assert.Equal(["lease", "nda"], both["data"]!.Single().Select(d => (string)d["title"]!).Order());
     }
 
     [Fact]

@@ -42,7 +42,7 @@ namespace e_signature_dotnet.src.Services.Documents
                 .Include(x => x.Creator)
                 .AsNoTracking()
                 .Include(x => x.Initiator)
-                .AsNoTracking()
+                .AsNoTrackingWithIdentityResolution()
                 .Where(x => assignedWorkspacesIds.Contains(x.WorkspaceId) && (x.Title.ToLower().Contains(query.ToLower()) || x.Assignees.Any(x => x.Email.ToLower().Contains(query.ToLower()))))
                 .ToListAsync();
 
