@@ -93,9 +93,9 @@ namespace e_signature_dotnet.src.Services.Documents
                                 // and posts no second join message.
                                 if (!singleAssignee.IsNotification)
                                 {
-                                    // Organization.Name is read without a null check, so this step
-                                    // assumes the caller has an active organisation.
-                                    emailTemplate = ChatNotificationTemplate.GetTemplate(user.FirstName, username, document.Title, documentUrl, Organization.Name, orgImage);
+                                    // An empty name is used when the caller has no active
+                                    // organisation.
+                                    emailTemplate = ChatNotificationTemplate.GetTemplate(user.FirstName, username, document.Title, documentUrl, Organization?.Name ?? "", orgImage);
 
 
                                     if (!string.IsNullOrEmpty(singleAssignee.FilePassword))
@@ -172,7 +172,7 @@ namespace e_signature_dotnet.src.Services.Documents
                                         // Custom and Simultaneous use the conversation template,
                                         // which takes no sender or greeting, and a different
                                         // subject from OneByOne.
-                                        emailTemplate = ChatCoversationTemplate.GetTemplate(document.Title, documentUrl, Organization.Name, orgImage);
+                                        emailTemplate = ChatCoversationTemplate.GetTemplate(document.Title, documentUrl, Organization?.Name ?? "", orgImage);
 
                                         // Set FilePassword
                                         if (!string.IsNullOrEmpty(assignee.FilePassword))
@@ -226,7 +226,7 @@ namespace e_signature_dotnet.src.Services.Documents
                                     var customsubject = "A Chat Conversation Has Been Initiated for One of Your Documents";
                                     if (!assignee.IsNotification)
                                     {
-                                        emailTemplate = ChatCoversationTemplate.GetTemplate(document.Title, documentUrl, Organization.Name, orgImage);
+                                        emailTemplate = ChatCoversationTemplate.GetTemplate(document.Title, documentUrl, Organization?.Name ?? "", orgImage);
 
                                         // Set FilePassword
                                         if (!string.IsNullOrEmpty(assignee.FilePassword))
