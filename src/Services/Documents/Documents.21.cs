@@ -75,6 +75,7 @@ namespace e_signature_dotnet.src.Services.Documents
                                 emailTemplate = emailTemplate.Replace("{{isPassword}}", "");
                             }
 
+                            dbContext.Entry(singleAssignee).State = EntityState.Unchanged;
                             singleAssignee.Status = AssigneeStatus.Sent;
 
                             await dbContext.SaveChangesAsync();
@@ -93,23 +94,24 @@ namespace e_signature_dotnet.src.Services.Documents
                                 var customsubject = document.EmailSubject == "" ? "Document Ready for Signature: “" + document.Title + "”" : document.EmailSubject + " - " + document.Title;
                                 var customMessage = document.EmailMessage;
 
-                                emailTemplate = emailTemplate.Replace("{{authUserName}}", authUserName);
-                                emailTemplate = emailTemplate.Replace("{{organizationName}}", organizationName);
+                                var customTemplate = emailTemplate.Replace("{{authUserName}}", authUserName);
+                                customTemplate = customTemplate.Replace("{{organizationName}}", organizationName);
 
                                 if (!string.IsNullOrEmpty(assignee.FilePassword))
                                 {
                                     var isPassword = "Your password for this document is \"" + assignee.FilePassword + "\"";
-                                    emailTemplate = emailTemplate.Replace("{{isPassword}}", isPassword);
+                                    customTemplate = customTemplate.Replace("{{isPassword}}", isPassword);
                                 }
                                 else
                                 {
-                                    emailTemplate = emailTemplate.Replace("{{isPassword}}", "");
+                                    customTemplate = customTemplate.Replace("{{isPassword}}", "");
                                 }
 
+                                dbContext.Entry(assignee).State = EntityState.Unchanged;
                                 assignee.Status = AssigneeStatus.Sent;
                                 await dbContext.SaveChangesAsync();
 
-                                emailjobId = BackgroundJob.Enqueue(() => _mailSender.SendEmail(assignee.Email, customsubject, emailTemplate));
+                                emailjobId = BackgroundJob.Enqueue(() => _mailSender.SendEmail(assignee.Email, customsubject, customTemplate));
                             }
 
                             break;
@@ -124,23 +126,24 @@ namespace e_signature_dotnet.src.Services.Documents
                                     : document.EmailSubject + " - " + document.Title;
                                 var simultaneousMessage = document.EmailMessage;
 
-                                emailTemplate = emailTemplate.Replace("{{authUserName}}", authUserName);
-                                emailTemplate = emailTemplate.Replace("{{organizationName}}", organizationName);
+                                var simultaneousTemplate = emailTemplate.Replace("{{authUserName}}", authUserName);
+                                simultaneousTemplate = simultaneousTemplate.Replace("{{organizationName}}", organizationName);
 
                                 if (!string.IsNullOrEmpty(assignee.FilePassword))
                                 {
                                     var isPassword = "Your password for this document is \"" + assignee.FilePassword + "\"";
-                                    emailTemplate = emailTemplate.Replace("{{isPassword}}", isPassword);
+                                    simultaneousTemplate = simultaneousTemplate.Replace("{{isPassword}}", isPassword);
                                 }
                                 else
                                 {
-                                    emailTemplate = emailTemplate.Replace("{{isPassword}}", "");
+                                    simultaneousTemplate = simultaneousTemplate.Replace("{{isPassword}}", "");
                                 }
 
+                                dbContext.Entry(assignee).State = EntityState.Unchanged;
                                 assignee.Status = AssigneeStatus.Sent;
                                 await dbContext.SaveChangesAsync();
 
-                                joId = BackgroundJob.Enqueue(() => _mailSender.SendEmail(assignee.Email, simultaneousSubject, emailTemplate));
+                                joId = BackgroundJob.Enqueue(() => _mailSender.SendEmail(assignee.Email, simultaneousSubject, simultaneousTemplate));
                             }
                             break;
 
