@@ -97,7 +97,7 @@ public partial class Documents : ControllerBase, IDocuments
                     else
                     {
                         var assignee = await _dbContext.Assignees.FindAsync(item.id);
-                        if (assignee != null)
+                        if (assignee != null && assignee.DocumentId == doc.Id)
                         {
                             assignee.Authorization = item.Authorization;
                             assignee.Salutation = item.Salutation;
@@ -158,6 +158,8 @@ public partial class Documents : ControllerBase, IDocuments
                                     TextDescription = item2.TextDescription,
                                     Width = item2.Width,
                                     Height = item2.Height,
+                                    OverlayDate = item2.OverlayDate,
+                                    AssigneeId = (await _dbContext.Assignees.FirstOrDefaultAsync(u => u.Email == item2.Email && u.DocumentId == doc.Id))?.Id,
                                 };
                                 fileDoc.Overlays.Add(overlay);
                             }
@@ -182,7 +184,7 @@ public partial class Documents : ControllerBase, IDocuments
                         fil.Title = item.Title;
                         fil.Size = item.Size;
                         fil.Overlays = new List<e_signature_dotnet.Models.Overlay>();
-                        if ((item.Overlays.Count) > 0)
+                        if ((item.Overlays?.Count ?? 0) > 0)
                         {
                             var oldOverlays = await _dbContext.Overlays
                                                     .Where(o => o.FileId == fil.Id)
@@ -202,7 +204,7 @@ public partial class Documents : ControllerBase, IDocuments
                                     cfg.OverlayType = i.OverlayType;
                                     cfg.PositionX = i.PositionX;
                                     cfg.PositionY = i.PositionY;
-                                    cfg.AssigneeId = cfg.AssigneeId;
+                                    cfg.AssigneeId = (await _dbContext.Assignees.FirstOrDefaultAsync(u => u.Email == i.Email && u.DocumentId == doc.Id))?.Id;
                                     cfg.IsRequired = i.IsRequired;
                                     cfg.IsMultilines = i.IsMultilines;
                                 }
@@ -220,7 +222,7 @@ public partial class Documents : ControllerBase, IDocuments
                                         };
                                     }
                                     var assignee = await _dbContext.Assignees
-                                        .FirstOrDefaultAsync(u => u.Email == i.Email);
+                                        .FirstOrDefaultAsync(u => u.Email == i.Email && u.DocumentId == doc.Id);
                                     var myAssignee = assignee;
                                     var obj = new Overlay
                                     {
