@@ -49,6 +49,34 @@ public class DocumentTests(AppFactory factory) : DocumentFlow(factory)
     }
 
     [Fact]
+    public async Task RenamedTemplateRolesKeepTheirFields()
+    {
+        var (client, workspaceId) = await SenderAsync();
+        var upload = Upload(workspaceId, "template.pdf");
+        upload.Add(new StringContent("1"), "Type");
+        Assert.Equal(HttpStatusCode.OK, (await client.PostAsync("/api/documents", upload)).StatusCode);
+        var template = await Db(db => db.Documents.Include(d => d.Files).SingleAsync(d => d.WorkspaceId == workspaceId));
+        var file = template.Files.Single();
+        object Body(int? assigneeId, int? overlayId, string label) => new
+        {
+            DocumentId = template.Id,
+            Title = "Template",
+            Assignees = new object[] { new { Label = "Me", Indexing = 0, SenderOrReciver = 0 }, new { id = assigneeId, Label = label, Indexing = 1, SenderOrReciver = 1 } },
+            Files = new[] { new { file.Id, file.Title, file.Size, Overlays = new[] { new { id = overlayId, PageNo = 1, Label = label, OverlayType = 0, PositionX = 100, PositionY = 200, Width = 120, Height = 40 } } } },
+            whome = 2,
+            SendingOption = 1,
+            Type = 1
+        };
+        Assert.Equal(HttpStatusCode.OK, (await client.PutAsJsonAsync($"/api/template/{template.Id}", Body(null, null, "Client"))).StatusCode);
+        var assigneeId = await Db(db => db.Assignees.Where(a => a.DocumentId == template.Id).Select(a => a.Id).SingleAsync());
+        var overlayId = await Db(db => db.Overlays.Where(o => o.FileId == file.Id).Select(o => o.Id).SingleAsync());
+
+        Assert.Equal(HttpStatusCode.OK, (await client.PutAsJsonAsync($"/api/template/{template.Id}", Body(assigneeId, overlayId, "Customer"))).StatusCode);
+        var overlay = await Db(db => db.Overlays.SingleAsync(o => o.FileId == file.Id));
+        Assert.Equal((overlayId, "Customer", assigneeId), (overlay.Id, overlay.Label, overlay.AssigneeId));
+    }
+
+    [Fact]
     public async Task TemplatesCannotBeSent()
     {
         var (client, workspaceId) = await SenderAsync();

@@ -105,6 +105,7 @@ namespace e_signature_dotnet.src.Services.Documents
                         };
 
                         _dbContext.Assignees.Add(insertAssignee);
+                        await _dbContext.SaveChangesAsync();
 
 
                         // Add an activity for the new Assignee
@@ -204,7 +205,9 @@ namespace e_signature_dotnet.src.Services.Documents
                                     PositionY = overlay.PositionY,
                                     TextDescription = overlay.TextDescription,
                                     Width = overlay.Width,
-                                    Height = overlay.Height
+                                    Height = overlay.Height,
+                                    OverlayDate = overlay.OverlayDate,
+                                    AssigneeId = (await _dbContext.Assignees.FirstOrDefaultAsync(u => u.Label == overlay.Label && u.DocumentId == doc.Id))?.Id
                                 };
 
                                 newFile.Overlays.Add(addoverlay);
@@ -233,7 +236,7 @@ namespace e_signature_dotnet.src.Services.Documents
                         Fil.Overlays = new List<Overlay>();
 
 
-                        if (item.Overlays.Count > 0)
+                        if (item.Overlays != null && item.Overlays.Count > 0)
                         {
 
                             var oldOverlays = await _dbContext.Overlays.Where(o => o.FileId == Fil.Id).ToListAsync();
@@ -245,7 +248,7 @@ namespace e_signature_dotnet.src.Services.Documents
 
                                 if (i.id.HasValue)
                                 {
-                                    oldOverlays.RemoveAll(o => o.Label == i.Label);
+                                    oldOverlays.RemoveAll(o => o.Id == i.id);
 
                                     Overlay overlay = await _dbContext.Overlays.FirstOrDefaultAsync(o => o.Id == i.id && o.FileId == Fil.Id);
 
@@ -261,7 +264,7 @@ namespace e_signature_dotnet.src.Services.Documents
                                     overlay!.IsChecked = i.IsChecked;
                                     overlay!.PositionX = i.PositionX;
                                     overlay!.PositionY = i.PositionY;
-                                    overlay!.AssigneeId = overlay.AssigneeId;
+                                    overlay!.AssigneeId = (await _dbContext.Assignees.FirstOrDefaultAsync(u => u.Label == i.Label && u.DocumentId == doc.Id))?.Id;
                                     overlay!.IsRequired = i.IsRequired;
                                     overlay!.IsMultilines = i.IsMultilines;
                                     overlay!.Label = i.Label;
@@ -405,7 +408,7 @@ namespace e_signature_dotnet.src.Services.Documents
                     DocumentId = doc.Id,
                     Name = $"{user.FirstName} {user.LastName}",
                     status = src.Configurations.Enums.DocumentHistoryStatus.Edited,
-                    message = $"<b>{user.FirstName} {user.LastName}</b> has modified the template <b>{doc.Title}</b>",
+                    message = $"<b>{System.Net.WebUtility.HtmlEncode(user.FirstName)} {System.Net.WebUtility.HtmlEncode(user.LastName)}</b> has modified the template <b>{System.Net.WebUtility.HtmlEncode(doc.Title)}</b>",
                     CreatedAt = DateTime.UtcNow
                 };
 
