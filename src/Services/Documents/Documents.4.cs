@@ -495,7 +495,10 @@ namespace e_signature_dotnet.src.Services.Documents
                             _logger.LogError("Resend Document::::: Processing File with ID -> " + _file.Id.ToString());
 
                             var finalizedFileName = await SaveFinalizedCaseToServer(tempFilePath, finalizedPath);
-                            _file.SignedFileContent = finalizedFileName;
+                            if (finalizedFileName != "false")
+                            {
+                                _file.SignedFileContent = finalizedFileName;
+                            }
                         }
                     }
 
