@@ -442,6 +442,11 @@ namespace e_signature_dotnet.src.Services.Documents
                 catch (Exception ex)
                 {
                     Console.WriteLine("Error merging PDFs: " + ex.Message);
+                    return new ResponseType
+                    {
+                        StatusCode = 500,
+                        Message = ex.Message
+                    };
                 }
 
                 return new ResponseType
