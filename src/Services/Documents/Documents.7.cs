@@ -105,6 +105,7 @@ namespace e_signature_dotnet.src.Services.Documents
                 {
                     // Handle exceptions appropriately
                     Console.WriteLine("Error merging PDFs: " + ex.Message);
+                    throw;
                 }
 
                 ResponseType responses = new()
@@ -262,6 +263,15 @@ namespace e_signature_dotnet.src.Services.Documents
 
                 var (path, fileBytes) = await CreateAndGetInitiatedDocument(document);
 
+                if (path == null)
+                {
+                    return new ResponseType
+                    {
+                        StatusCode = 500,
+                        Message = "Error while generating the pdf, Please Try again."
+                    };
+                }
+
                 document.InitiatedCopy = path;
                 await _dbContext.SaveChangesAsync();
 
@@ -344,7 +354,7 @@ namespace e_signature_dotnet.src.Services.Documents
 
                 var finalPath = await SaveFinalizedCaseToServer(pdfPath, finalizedPath);
 
-                if (finalizedPath == "false")
+                if (finalPath == "false")
                 {
                     return new ResponseType
                     {
@@ -447,7 +457,7 @@ namespace e_signature_dotnet.src.Services.Documents
 
                     var finalPath = await SaveFinalizedCaseToServer(pdfPath, CertificatefinalizedPath);
 
-                    if (finalizedPath == "false")
+                    if (finalPath == "false")
                     {
                         return new ResponseType
                         {
@@ -532,6 +542,7 @@ namespace e_signature_dotnet.src.Services.Documents
                 {
                     // Handle exceptions appropriately
                     Console.WriteLine("Error merging PDFs: " + ex.Message);
+                    throw;
                 }
 
                 MergedFilePath = await _googleStorage.GenerateSignedUrl(document.MergerdFiles, 30);
