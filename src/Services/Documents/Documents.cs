@@ -392,6 +392,15 @@ namespace e_signature_dotnet.src.Services.Documents
                     };
                 }
 
+                if (currentdocument.CreatorId != userId && !await _dbContext.UserWorkspaces.AnyAsync(uw => uw.UserId == userId && uw.WorkspaceId == currentdocument.WorkspaceId))
+                {
+                    return new ResponseType()
+                    {
+                        StatusCode = 403,
+                        Message = "Access denied."
+                    };
+                }
+
                 if (currentdocument.Type == DocumentType.Document)
                 {
                     return new ResponseType()
