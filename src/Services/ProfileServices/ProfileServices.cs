@@ -245,7 +245,7 @@ public class ProfileServices : IProfileServices
         }
         catch (Exception e)
         {
-            return new ViewProfileDataDto();
+            throw;
         }
     }
 
@@ -807,7 +807,7 @@ public class ProfileServices : IProfileServices
         {
             return new ResponseType
             {
-                StatusCode = 200,
+                StatusCode = 500,
                 Message = ex.Message
             };
         }
