@@ -115,7 +115,8 @@ public class StaffManagementService : ControllerBase, IStaffManagementService
 
     public async Task<ActionResult<GetStaffManagementDto>> GetStaffManagementByIdAsync(int Id)
     {
-        var staffObj = await _dbContext.Users.Where(x => x.Id == Id).FirstOrDefaultAsync();
+        var parentId = await _extractParentService.GetParentIdAsync(_jwtToken.ExtractUserId());
+        var staffObj = await _dbContext.Users.Where(x => x.Id == Id && x.ParentId == parentId).FirstOrDefaultAsync();
 
         if (staffObj != null)
         {
@@ -234,6 +235,14 @@ public class StaffManagementService : ControllerBase, IStaffManagementService
 
     public async Task<IActionResult> UpdateStaffManagementAsync([FromBody] User user)
     {
+        var parentId = await _extractParentService.GetParentIdAsync(_jwtToken.ExtractUserId());
+        var ownsStaff = await _dbContext.Users.AnyAsync(x => x.Id == user.Id && x.ParentId == parentId);
+        if (!ownsStaff)
+        {
+            return NotFound(new { message = "No such Staff  found" });
+        }
+
+        user.ParentId = parentId;
         _dbContext.Users.Update(user);
         await _dbContext.SaveChangesAsync();
 
@@ -242,7 +251,10 @@ public class StaffManagementService : ControllerBase, IStaffManagementService
 
    public async Task<IActionResult> DeleteStaffManagementAsync([FromBody] int id)
     {
-        var user = await _dbContext.Users.FindAsync(id);
+        var parentId = await _extractParentService.GetParentIdAsync(_jwtToken.ExtractUserId());
+        var user = await _dbContext.Users
+            .Where(u => u.Id == id && u.ParentId == parentId)
+            .FirstOrDefaultAsync();
         if (user == null)
         {
             return NotFound(new { message = "No such Staff  found" });
