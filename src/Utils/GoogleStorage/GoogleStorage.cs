@@ -144,8 +144,15 @@ namespace e_signature_dotnet.src.Utils.GoogleStorage
             {
                 // With no name, nothing is deleted, and the upload below still runs under that
                 // name.
+                string backupName = null;
                 if (!string.IsNullOrEmpty(fileName))
                 {
+                    backupName = fileName + "." + Guid.NewGuid().ToString("N");
+                    dynamic backup = await _cloudStorageService.DuplicateFileAsync(fileName, backupName);
+                    if (backup.Status != 200)
+                    {
+                        backupName = null;
+                    }
                     await _cloudStorageService.DeleteFileAsync(fileName);
                 }
                 result.FileName = fileName;
@@ -155,12 +162,21 @@ namespace e_signature_dotnet.src.Utils.GoogleStorage
                 dynamic uploadFile = await _cloudStorageService.UploadFileAsync(file, fileName, null);
                 if (uploadFile.Status != 200)
                 {
+                    if (backupName != null)
+                    {
+                        await _cloudStorageService.DuplicateFileAsync(backupName, fileName);
+                        await _cloudStorageService.DeleteFileAsync(backupName);
+                    }
                     result.Status = 400;
                     result.Message = uploadFile.Message;
 
                     return result;
                 }
 
+                if (backupName != null)
+                {
+                    await _cloudStorageService.DeleteFileAsync(backupName);
+                }
                 result.Url = uploadFile.Url;
                 result.Status = 200;
             }
