@@ -116,8 +116,8 @@ namespace e_signature_dotnet.Utils
         /// <exception cref="FormatException"></exception>
         public DateTime ConvertStringToUtcNow(string timeString, string? userTimezone = "America/Los_Angeles")
         {
-            // The date part comes from today's UTC date, not the user's local date.
-            DateTime currentLocalTime = DateTime.UtcNow;
+            // The date part comes from the user's local date in userTimezone.
+            DateTime currentLocalTime = ConvertToLocalTime(DateTime.UtcNow, userTimezone);
 
             string currentDateStr = currentLocalTime.Date.ToString("yyyy-MM-dd");
             string fullDateTimeStr = $"{currentDateStr} {timeString}";
