@@ -17,11 +17,10 @@ namespace e_signature_dotnet.src.Controllers.ReplaceDocumentController
         }
         private string GetClientIpAddress()
         {
-                // Check if the request is forwarded through a proxy or load balancer
-                var ipAddress = HttpContext.Request.Headers["X-Forwarded-For"].FirstOrDefault()
-                                ?? HttpContext.Request.Headers["X-Real-IP"].FirstOrDefault();
+                // Take the client's IP address from the connection rather than request headers
+                string? ipAddress = null;
 
-                // If not forwarded, get the remote IP address
+                // Use the connection's remote IP address
                 if (string.IsNullOrEmpty(ipAddress))
                 {
                     var remoteIpAddress = HttpContext.Connection.RemoteIpAddress;
