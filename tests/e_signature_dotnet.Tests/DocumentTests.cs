@@ -46,6 +46,26 @@ public class DocumentTests(AppFactory factory) : DocumentFlow(factory)
             var assignee = await db.Assignees.SingleAsync(a => a.DocumentId == doc.Id);
             Assert.Equal(assignee.Id, (await db.Overlays.SingleAsync(o => o.File.DocumentId == doc.Id)).AssigneeId);
         }
+
+        // A field given to another recipient is bound to that recipient.
+        var other = NewEmail();
+        var file = await Db(db => db.Files.SingleAsync(f => f.DocumentId == first.Id));
+        var signerId = await Db(db => db.Assignees.Where(a => a.DocumentId == first.Id).Select(a => a.Id).SingleAsync());
+        var moved = new
+        {
+            DocumentId = first.Id,
+            Assignees = new object[]
+            {
+                new { FirstName = "Me", LastName = "Sender", Email = first.SenderEmail, Indexing = 0, SenderOrReciver = 0 },
+                new { id = signerId, FirstName = "Signer0", LastName = "Test", Email = signer, Indexing = 1, SenderOrReciver = 1 },
+                new { FirstName = "Signer1", LastName = "Test", Email = other, Indexing = 2, SenderOrReciver = 1 }
+            },
+            Files = new[] { new { file.Id, file.Title, file.Size, Overlays = new[] { new { id = first.OverlayIds[0], PageNo = 1, Email = other, OverlayType = 0, PositionX = 100, PositionY = 200, Width = 120, Height = 40 } } } },
+            whome = 2,
+            SendingOption = 0
+        };
+        Assert.Equal(HttpStatusCode.OK, (await client.PutAsJsonAsync($"/api/documents/{first.Id}", moved)).StatusCode);
+        Assert.Equal(await Db(db => db.Assignees.Where(a => a.Email == other).Select(a => (int?)a.Id).SingleAsync()), await Db(db => db.Overlays.Where(o => o.Id == first.OverlayIds[0]).Select(o => o.AssigneeId).SingleAsync()));
     }
 
     [Fact]

@@ -95,7 +95,7 @@ namespace e_signature_dotnet.Repositories.DocRepo
                         continue;
                     }
                     var foundAssignee = await _dbContext.Assignees.FindAsync(assignee.id);
-                    if (foundAssignee != null)
+                    if (foundAssignee != null && foundAssignee.DocumentId == doc.Id)
                     {
                         foundAssignee.Authorization = assignee.Authorization;
                         foundAssignee.Salutation = assignee.Salutation;
@@ -154,8 +154,9 @@ namespace e_signature_dotnet.Repositories.DocRepo
                                     PositionY = dtoOverlay.PositionY,
                                     TextDescription = dtoOverlay.TextDescription,
                                     Width = dtoOverlay.Width,
-                                    Height = dtoOverlay.Height
-
+                                    Height = dtoOverlay.Height,
+                                    OverlayDate = dtoOverlay.OverlayDate,
+                                    AssigneeId = (await _dbContext.Assignees.FirstOrDefaultAsync(u => u.Email == dtoOverlay.Email && u.DocumentId == doc.Id))?.Id
                                 };
                                 newFile.Overlays.Add(overlay);
 
@@ -181,7 +182,7 @@ namespace e_signature_dotnet.Repositories.DocRepo
                     currentFile.Title = file.Title;
                     currentFile.Size = file.Size;
                     currentFile.Overlays = new List<Models.Overlay>();
-                    if (file.Overlays.Count > 0)
+                    if (file.Overlays != null && file.Overlays.Count > 0)
                     {
                         var ids = await _dbContext.Overlays.Where(o => o.FileId == currentFile.Id).ToListAsync();
                         foreach (var dtoOverlay in file.Overlays)
@@ -199,7 +200,7 @@ namespace e_signature_dotnet.Repositories.DocRepo
                                 overlay.OverlayType = dtoOverlay.OverlayType;
                                 overlay.PositionX = dtoOverlay.PositionX;
                                 overlay.PositionY = dtoOverlay.PositionY;
-                                overlay.AssigneeId = overlay.AssigneeId;
+                                overlay.AssigneeId = (await _dbContext.Assignees.FirstOrDefaultAsync(u => u.Email == dtoOverlay.Email && u.DocumentId == doc.Id))?.Id;
                                 overlay.IsRequired = dtoOverlay.IsRequired;
                                 overlay.IsMultilines = dtoOverlay.IsMultilines;
                             }
