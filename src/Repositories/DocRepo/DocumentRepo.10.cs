@@ -39,7 +39,7 @@ namespace e_signature_dotnet.Repositories.DocRepo
                 DocumentId = document.Id,
                 Name = $"{user.FirstName} {user.LastName}",
                 status = DocumentHistoryStatus.ReActivated,
-                message = $"<b>{user.FirstName} {user.LastName}</b> has re-activated <b>{document.Title}</b>.",
+                message = $"<b>{System.Net.WebUtility.HtmlEncode(user.FirstName)} {System.Net.WebUtility.HtmlEncode(user.LastName)}</b> has re-activated <b>{System.Net.WebUtility.HtmlEncode(document.Title)}</b>.",
                 reason = dto.Reason,
                 CreatedAt = DateTime.UtcNow
             });
@@ -128,7 +128,7 @@ namespace e_signature_dotnet.Repositories.DocRepo
                 DocumentId = documentId,
                 Name = $"{assignee.FirstName} {assignee.LastName}",
                 status = DocumentHistoryStatus.CopyReceived,
-                message = $"<b>{assignee.FirstName} {assignee.LastName}</b> has received the completed copy of <b>{docTitle}</b> from <b>{currentUser.FirstName} {currentUser.LastName}</b> via email",
+                message = $"<b>{System.Net.WebUtility.HtmlEncode(assignee.FirstName)} {System.Net.WebUtility.HtmlEncode(assignee.LastName)}</b> has received the completed copy of <b>{System.Net.WebUtility.HtmlEncode(docTitle)}</b> from <b>{System.Net.WebUtility.HtmlEncode(currentUser.FirstName)} {System.Net.WebUtility.HtmlEncode(currentUser.LastName)}</b> via email",
                 CreatedAt = DateTime.UtcNow
             });
             await _dbContext.SaveChangesAsync();

@@ -176,7 +176,7 @@ namespace e_signature_dotnet.Repositories.DocRepo
                         DocumentId = document.Id,
                         Name = $"{authUser.FirstName} {authUser.LastName}",
                         status = DocumentHistoryStatus.Completed,
-                        message = $"<b>{authUser.FirstName} {authUser.LastName}</b> has Completed <b>{document.Title}</b>.",
+                        message = $"<b>{System.Net.WebUtility.HtmlEncode(authUser.FirstName)} {System.Net.WebUtility.HtmlEncode(authUser.LastName)}</b> has Completed <b>{System.Net.WebUtility.HtmlEncode(document.Title)}</b>.",
                         CreatedAt = DateTime.UtcNow
                     };
                     _dbContext.DocumentHistories.Add(documentHistory);
@@ -234,7 +234,7 @@ namespace e_signature_dotnet.Repositories.DocRepo
                     DocumentId = document.Id,
                     Name = $"{authUser.FirstName} {authUser.LastName}",
                     status = DocumentHistoryStatus.Sent,
-                    message = $"<b>{authUser.FirstName} {authUser.LastName}</b> has sent <b>{document.Title}</b> via email",
+                    message = $"<b>{System.Net.WebUtility.HtmlEncode(authUser.FirstName)} {System.Net.WebUtility.HtmlEncode(authUser.LastName)}</b> has sent <b>{System.Net.WebUtility.HtmlEncode(document.Title)}</b> via email",
                     CreatedAt = DateTime.UtcNow
                 };
                 _dbContext.DocumentHistories.Add(documentHistory2);

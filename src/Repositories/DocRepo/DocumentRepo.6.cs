@@ -119,7 +119,7 @@ namespace e_signature_dotnet.Repositories.DocRepo
                     status = DocumentHistoryStatus.ManualCompleted,
                     reason = mannuaFinalizeDto.Reason,
                     FilePath = uploadResponse.FilePath,
-                    message = $"<b>{user.FirstName} {user.LastName}</b> has Mannually Completed this document <b>{document.Title}</b>.",
+                    message = $"<b>{System.Net.WebUtility.HtmlEncode(user.FirstName)} {System.Net.WebUtility.HtmlEncode(user.LastName)}</b> has Mannually Completed this document <b>{System.Net.WebUtility.HtmlEncode(document.Title)}</b>.",
                     CreatedAt = DateTime.UtcNow
                 };
                 _dbContext.DocumentHistories.Add(documentHistory);

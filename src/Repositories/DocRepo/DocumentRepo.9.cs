@@ -325,7 +325,7 @@ namespace e_signature_dotnet.Repositories.DocRepo
                         DocumentId = doc.Id,
                         Name = $"{user.FirstName} {user.LastName}",
                         status = DocumentHistoryStatus.Edited,
-                        message = $"<b>{user.FirstName} {user.LastName}</b> has changed the status to <i>`Draft`</i> on {prettyDate} at {prettyTime}",
+                        message = $"<b>{System.Net.WebUtility.HtmlEncode(user.FirstName)} {System.Net.WebUtility.HtmlEncode(user.LastName)}</b> has changed the status to <i>`Draft`</i> on {prettyDate} at {prettyTime}",
                         CreatedAt = DateTime.UtcNow
                     };
                     _dbContext.DocumentHistories.Add(history);
@@ -335,7 +335,7 @@ namespace e_signature_dotnet.Repositories.DocRepo
                         DocumentId = doc.Id,
                         Name = $"{user.FirstName} {user.LastName}",
                         status = DocumentHistoryStatus.Edited,
-                        message = $"<b>{user.FirstName} {user.LastName}</b> has updated the document on {prettyDate} at {prettyTime}",
+                        message = $"<b>{System.Net.WebUtility.HtmlEncode(user.FirstName)} {System.Net.WebUtility.HtmlEncode(user.LastName)}</b> has updated the document on {prettyDate} at {prettyTime}",
                         CreatedAt = DateTime.UtcNow
                     };
                     _dbContext.DocumentHistories.Add(history);

@@ -124,7 +124,7 @@ namespace e_signature_dotnet.Repositories.DocRepo
                                  DocumentId = document.Id,
                                  Name = assignee.FirstName + " " + assignee.LastName,
                                  status = DocumentHistoryStatus.CopyReceived,
-                                 message = $"<b>{assignee.FirstName} {assignee.LastName}</b> has received an mannual finalized copy via email",
+                                 message = $"<b>{System.Net.WebUtility.HtmlEncode(assignee.FirstName)} {System.Net.WebUtility.HtmlEncode(assignee.LastName)}</b> has received an mannual finalized copy via email",
                                  CreatedAt = DateTime.UtcNow
                              }))
                     {

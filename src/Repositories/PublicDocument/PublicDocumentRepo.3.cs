@@ -141,7 +141,7 @@ namespace e_signature_dotnet.Repositories.PublicDocument
                         DocumentId = newDoc.Id,
                         Name = $"{assignee.FirstName} {assignee.LastName}",
                         status = src.Configurations.Enums.DocumentHistoryStatus.Viewed,
-                        message = $"This document has been viewed by <b>{assignee.FirstName} {assignee.LastName}</b>",
+                        message = $"This document has been viewed by <b>{System.Net.WebUtility.HtmlEncode(assignee.FirstName)} {System.Net.WebUtility.HtmlEncode(assignee.LastName)}</b>",
                         CreatedAt = DateTime.UtcNow
                     };
                     _dbContext.DocumentHistories.Add(history);

@@ -153,7 +153,7 @@ namespace e_signature_dotnet.Repositories.PublicDocument
                                         DocumentId = document.Id,
                                         Name = item.FirstName + " " + item.LastName,
                                         status = DocumentHistoryStatus.InProgress,
-                                        message = $"<b>{item.FirstName} {item.LastName}</b> has received In progress copy of <b>{document.Title}</b> via email",
+                                        message = $"<b>{WebUtility.HtmlEncode(item.FirstName)} {WebUtility.HtmlEncode(item.LastName)}</b> has received In progress copy of <b>{WebUtility.HtmlEncode(document.Title)}</b> via email",
                                         CreatedAt = DateTime.UtcNow
                                     };
                                     _dbContext.DocumentHistories.Add(docHistory);
@@ -216,7 +216,7 @@ namespace e_signature_dotnet.Repositories.PublicDocument
                                 DocumentId = document.Id,
                                 Name = singleAssignee.FirstName + " " + singleAssignee.LastName,
                                 status = DocumentHistoryStatus.Sent,
-                                message = $"<b>{document.Title}</b> sent to <b>{singleAssignee.FirstName} {singleAssignee.LastName}</b> via email",
+                                message = $"<b>{WebUtility.HtmlEncode(document.Title)}</b> sent to <b>{WebUtility.HtmlEncode(singleAssignee.FirstName)} {WebUtility.HtmlEncode(singleAssignee.LastName)}</b> via email",
                                 CreatedAt = DateTime.UtcNow
                             };
                             _dbContext.DocumentHistories.Add(docHistory1);
@@ -314,7 +314,7 @@ namespace e_signature_dotnet.Repositories.PublicDocument
                                         DocumentId = document.Id,
                                         Name = assignee.FirstName + " " + assignee.LastName,
                                         status = DocumentHistoryStatus.InProgress,
-                                        message = $"<b>{assignee.FirstName} {assignee.LastName}</b> has received In progress copy of <b>{document.Title}</b> via email",
+                                        message = $"<b>{WebUtility.HtmlEncode(assignee.FirstName)} {WebUtility.HtmlEncode(assignee.LastName)}</b> has received In progress copy of <b>{WebUtility.HtmlEncode(document.Title)}</b> via email",
                                         CreatedAt = DateTime.UtcNow
                                     };
                                     _dbContext.DocumentHistories.Add(docHistory);
@@ -369,7 +369,7 @@ namespace e_signature_dotnet.Repositories.PublicDocument
                                         DocumentId = document.Id,
                                         Name = assignee.FirstName + " " + assignee.LastName,
                                         status = DocumentHistoryStatus.Sent,
-                                        message = $"<b>{document.Title}</b> sent to <b>{assignee.FirstName} {assignee.LastName}</b> via email",
+                                        message = $"<b>{WebUtility.HtmlEncode(document.Title)}</b> sent to <b>{WebUtility.HtmlEncode(assignee.FirstName)} {WebUtility.HtmlEncode(assignee.LastName)}</b> via email",
                                         CreatedAt = DateTime.UtcNow
                                     };
                                     _dbContext.DocumentHistories.Add(docHistory);
@@ -440,7 +440,7 @@ namespace e_signature_dotnet.Repositories.PublicDocument
                                         DocumentId = document.Id,
                                         Name = assignee.FirstName + " " + assignee.LastName,
                                         status = DocumentHistoryStatus.InProgress,
-                                        message = $"<b>{assignee.FirstName} {assignee.LastName}</b> has received In progress copy of <b>{document.Title}</b> via email",
+                                        message = $"<b>{WebUtility.HtmlEncode(assignee.FirstName)} {WebUtility.HtmlEncode(assignee.LastName)}</b> has received In progress copy of <b>{WebUtility.HtmlEncode(document.Title)}</b> via email",
                                         CreatedAt = DateTime.UtcNow
                                     };
                                     _dbContext.DocumentHistories.Add(docHistory);
@@ -490,7 +490,7 @@ namespace e_signature_dotnet.Repositories.PublicDocument
                                         DocumentId = document.Id,
                                         Name = assignee.FirstName + " " + assignee.LastName,
                                         status = DocumentHistoryStatus.Sent,
-                                        message = $"<b>{document.Title}</b> sent to <b>{assignee.FirstName} {assignee.LastName}</b> via email",
+                                        message = $"<b>{WebUtility.HtmlEncode(document.Title)}</b> sent to <b>{WebUtility.HtmlEncode(assignee.FirstName)} {WebUtility.HtmlEncode(assignee.LastName)}</b> via email",
                                         CreatedAt = DateTime.UtcNow
                                     };
                                     _dbContext.DocumentHistories.Add(docHistory);

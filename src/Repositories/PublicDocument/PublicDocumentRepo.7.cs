@@ -220,7 +220,7 @@ namespace e_signature_dotnet.Repositories.PublicDocument
                 DocumentId = documentId,
                 Name = $"{assignee.FirstName} {assignee.LastName}",
                 status = DocumentHistoryStatus.AttachmentAdded,
-                message = $"<b>{assignee.FirstName} {assignee.LastName}</b> has added an attachment.",
+                message = $"<b>{System.Net.WebUtility.HtmlEncode(assignee.FirstName)} {System.Net.WebUtility.HtmlEncode(assignee.LastName)}</b> has added an attachment.",
                 CreatedAt = DateTime.UtcNow
             });
             await _dbContext.SaveChangesAsync();
@@ -273,7 +273,7 @@ namespace e_signature_dotnet.Repositories.PublicDocument
                 DocumentId = document.Id,
                 Name = $"{assignee.FirstName} {assignee.LastName}",
                 status = DocumentHistoryStatus.Shared,
-                message = $"<b>{assignee.FirstName} {assignee.LastName}</b> has shared <b>{document.Title}</b> with {string.Join(", ", shareDto.ShareWith)}.",
+                message = $"<b>{System.Net.WebUtility.HtmlEncode(assignee.FirstName)} {System.Net.WebUtility.HtmlEncode(assignee.LastName)}</b> has shared <b>{System.Net.WebUtility.HtmlEncode(document.Title)}</b> with {System.Net.WebUtility.HtmlEncode(string.Join(", ", shareDto.ShareWith))}.",
                 CreatedAt = DateTime.UtcNow
             });
             await _dbContext.SaveChangesAsync();
@@ -380,7 +380,7 @@ namespace e_signature_dotnet.Repositories.PublicDocument
                 DocumentId = document.Id,
                 Name = $"{assignee.FirstName} {assignee.LastName}",
                 status = DocumentHistoryStatus.Downloaded,
-                message = $"<b>{assignee.FirstName} {assignee.LastName}</b> has downloaded {what}.",
+                message = $"<b>{System.Net.WebUtility.HtmlEncode(assignee.FirstName)} {System.Net.WebUtility.HtmlEncode(assignee.LastName)}</b> has downloaded {what}.",
                 CreatedAt = DateTime.UtcNow
             });
             await _dbContext.SaveChangesAsync();
@@ -428,7 +428,7 @@ namespace e_signature_dotnet.Repositories.PublicDocument
                 DocumentId = documentId,
                 Name = fromName,
                 status = DocumentHistoryStatus.Delegated,
-                message = $"<b>{fromName}</b> has delegated <b>{document.Title}</b> to <b>{delegationDocument.FirstName} {delegationDocument.LastName}</b>.",
+                message = $"<b>{System.Net.WebUtility.HtmlEncode(fromName)}</b> has delegated <b>{System.Net.WebUtility.HtmlEncode(document.Title)}</b> to <b>{System.Net.WebUtility.HtmlEncode(delegationDocument.FirstName)} {System.Net.WebUtility.HtmlEncode(delegationDocument.LastName)}</b>.",
                 reason = delegationDocument.Reason,
                 CreatedAt = DateTime.UtcNow
             });
@@ -541,7 +541,7 @@ namespace e_signature_dotnet.Repositories.PublicDocument
                 DocumentId = document.Id,
                 Name = author,
                 status = DocumentHistoryStatus.Comment,
-                message = $"<b>{author}</b> has commented on <b>{document.Title}</b>.",
+                message = $"<b>{System.Net.WebUtility.HtmlEncode(author)}</b> has commented on <b>{System.Net.WebUtility.HtmlEncode(document.Title)}</b>.",
                 CreatedAt = DateTime.UtcNow
             });
             await _dbContext.SaveChangesAsync();
@@ -609,7 +609,7 @@ namespace e_signature_dotnet.Repositories.PublicDocument
                 DocumentId = document.Id,
                 Name = signerEmail,
                 status = DocumentHistoryStatus.Completed,
-                message = $"<b>{document.Title}</b> has been completed and sent to all recipients.",
+                message = $"<b>{System.Net.WebUtility.HtmlEncode(document.Title)}</b> has been completed and sent to all recipients.",
                 CreatedAt = DateTime.UtcNow
             });
             await _dbContext.SaveChangesAsync();

@@ -150,7 +150,7 @@ namespace e_signature_dotnet.Repositories.PublicDocument
                     DocumentId = document.Id,
                     Name = assignee.FirstName + " " + assignee.LastName,
                     status = DocumentHistoryStatus.Finalized,
-                    message = $"<b>{assignee.FirstName} {assignee.LastName}</b> has finalized <b>{document.Title}</b> document.",
+                    message = $"<b>{System.Net.WebUtility.HtmlEncode(assignee.FirstName)} {System.Net.WebUtility.HtmlEncode(assignee.LastName)}</b> has finalized <b>{System.Net.WebUtility.HtmlEncode(document.Title)}</b> document.",
                     CreatedAt = DateTime.UtcNow
                 };
                 _dbContext.DocumentHistories.Add(history);

@@ -162,7 +162,7 @@ namespace e_signature_dotnet.src.Services.Documents
                         DocumentId = doc.Id,
                         Name = user != null ? (user.FirstName + " " + user.LastName) : "",
                         status = DocumentHistoryStatus.Uploaded,
-                        message = $"<b>{user.FirstName} {user.LastName}</b> has Uploaded <b>{doc.Title}</b>.",
+                        message = $"<b>{System.Net.WebUtility.HtmlEncode(user.FirstName)} {System.Net.WebUtility.HtmlEncode(user.LastName)}</b> has Uploaded <b>{System.Net.WebUtility.HtmlEncode(doc.Title)}</b>.",
                         CreatedAt = DateTime.UtcNow
                     };
                     #endregion
@@ -341,7 +341,7 @@ namespace e_signature_dotnet.src.Services.Documents
                         DocumentId = document.Id,
                         Name = authUser.FirstName ?? "",
                         status = DocumentHistoryStatus.SettingsUpdate,
-                        message = $"<b>{authUser.FirstName}</b> updated this document setting.",
+                        message = $"<b>{System.Net.WebUtility.HtmlEncode(authUser.FirstName)}</b> updated this document setting.",
                         CreatedAt = DateTime.UtcNow
                     };
                     _dbContext.DocumentHistories.Add(history);
@@ -639,7 +639,7 @@ namespace e_signature_dotnet.src.Services.Documents
                         DocumentId = doc.Id,
                         Name = authUser.FirstName + " " + authUser.LastName,
                         status = DocumentHistoryStatus.Deleted,
-                        message = $"<b>{authUser.FirstName} {authUser.LastName}</b> has moved the document to the trash.",
+                        message = $"<b>{System.Net.WebUtility.HtmlEncode(authUser.FirstName)} {System.Net.WebUtility.HtmlEncode(authUser.LastName)}</b> has moved the document to the trash.",
                         CreatedAt = DateTime.UtcNow
                     };
 

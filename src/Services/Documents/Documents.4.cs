@@ -244,7 +244,7 @@ namespace e_signature_dotnet.src.Services.Documents
                     DocumentId = dto.DocumentId,
                     Name = $"{authUser.FirstName} {authUser.LastName}",
                     status = src.Configurations.Enums.DocumentHistoryStatus.AttachmentAdded,
-                    message = $"<b>{authUser.FirstName} {authUser.LastName}</b> has added an attachment.",
+                    message = $"<b>{System.Net.WebUtility.HtmlEncode(authUser.FirstName)} {System.Net.WebUtility.HtmlEncode(authUser.LastName)}</b> has added an attachment.",
                     CreatedAt= DateTime.UtcNow
                 };
 
@@ -474,7 +474,7 @@ namespace e_signature_dotnet.src.Services.Documents
                         DocumentId = document.Id,
                         Name = $"{user.FirstName} {user.LastName}",
                         status = src.Configurations.Enums.DocumentHistoryStatus.Sent,
-                        message = $"<b>{user.FirstName} {user.LastName}</b> has resent <b>{document.Title}</b> document via email",
+                        message = $"<b>{System.Net.WebUtility.HtmlEncode(user.FirstName)} {System.Net.WebUtility.HtmlEncode(user.LastName)}</b> has resent <b>{System.Net.WebUtility.HtmlEncode(document.Title)}</b> document via email",
                         CreatedAt = DateTime.UtcNow
                     };
 

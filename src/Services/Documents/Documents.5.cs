@@ -114,7 +114,7 @@ namespace e_signature_dotnet.src.Services.Documents
                     DocumentId = document.Id,
                     Name = authUserName,
                     status = DocumentHistoryStatus.Cancelled,
-                    message = $"<b>{authUserName}</b> has cancelled this document.",
+                    message = $"<b>{WebUtility.HtmlEncode(authUserName)}</b> has cancelled this document.",
                     reason = dto.Message ?? "",
                     CreatedAt = DateTime.UtcNow,
                     FilePath = mergedFile
@@ -501,7 +501,7 @@ namespace e_signature_dotnet.src.Services.Documents
                     DocumentId = duplicatedDocument.Id,
                     Name = $"{user.FirstName} {user.LastName}",
                     status = DocumentHistoryStatus.TemplateUsed,
-                    message = $"This document has been copied by <b>{user.FirstName} {user.LastName}</b> from the {dto.From} named <b>`{currentdocument.Title}`</b>.",
+                    message = $"This document has been copied by <b>{WebUtility.HtmlEncode(user.FirstName)} {WebUtility.HtmlEncode(user.LastName)}</b> from the {WebUtility.HtmlEncode(dto.From)} named <b>`{WebUtility.HtmlEncode(currentdocument.Title)}`</b>.",
                     CreatedAt = DateTime.UtcNow
                 };
 
@@ -512,7 +512,7 @@ namespace e_signature_dotnet.src.Services.Documents
                     DocumentId = currentdocument.Id,
                     Name = $"{user.FirstName} {user.LastName}",
                     status = DocumentHistoryStatus.TemplateUsed,
-                    message = $"<b>{user.FirstName} {user.LastName}</b> has used this {dto.From}: <b>{currentdocument.Title}</b> as a document.",
+                    message = $"<b>{WebUtility.HtmlEncode(user.FirstName)} {WebUtility.HtmlEncode(user.LastName)}</b> has used this {WebUtility.HtmlEncode(dto.From)}: <b>{WebUtility.HtmlEncode(currentdocument.Title)}</b> as a document.",
                     CreatedAt = DateTime.UtcNow
                 };
 

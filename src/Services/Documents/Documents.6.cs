@@ -98,7 +98,7 @@ namespace e_signature_dotnet.src.Services.Documents
                     DocumentId = duplicatedDocument.Id,
                     Name = user != null ? user.FirstName + " " + user.LastName: "",
                     status = DocumentHistoryStatus.Uploaded,
-                    message = $"<b>{user.FirstName} {user.LastName}</b> has saved document as template with title <b>{duplicatedDocument.Title}</b>.",
+                    message = $"<b>{System.Net.WebUtility.HtmlEncode(user.FirstName)} {System.Net.WebUtility.HtmlEncode(user.LastName)}</b> has saved document as template with title <b>{System.Net.WebUtility.HtmlEncode(duplicatedDocument.Title)}</b>.",
                     CreatedAt = DateTime.UtcNow,
                 } ;
 
@@ -342,7 +342,7 @@ namespace e_signature_dotnet.src.Services.Documents
                         DocumentId = document.Id,
                         Name = type == "download" ? user.FirstName + " " + user.LastName : "",
                         status = type == "download" ? DocumentHistoryStatus.Downloaded : DocumentHistoryStatus.Forword,
-                        message = $"<b>{user.FirstName} {user.LastName}</b> has downloaded Document copy.",
+                        message = $"<b>{System.Net.WebUtility.HtmlEncode(user.FirstName)} {System.Net.WebUtility.HtmlEncode(user.LastName)}</b> has downloaded Document copy.",
                         CreatedAt = DateTime.UtcNow,
                     };
 

@@ -48,7 +48,7 @@ namespace e_signature_dotnet.src.Services.Documents
                     DocumentId = document.Id,
                     Name = authUser.FirstName + " " + authUser.LastName,
                     status = DocumentHistoryStatus.Downloaded,
-                    message = $"<b>{authUser.FirstName} {authUser.LastName}</b> has downloaded the document.",
+                    message = $"<b>{System.Net.WebUtility.HtmlEncode(authUser.FirstName)} {System.Net.WebUtility.HtmlEncode(authUser.LastName)}</b> has downloaded the document.",
                     CreatedAt = DateTime.UtcNow
                 };
                 _dbContext.DocumentHistories.Add(downloadHistory);
@@ -256,7 +256,7 @@ namespace e_signature_dotnet.src.Services.Documents
                     DocumentId = document.Id,
                     Name = authUser.FirstName + " " + authUser.LastName,
                     status = DocumentHistoryStatus.Downloaded,
-                    message = $"<b>{authUser.FirstName} {authUser.LastName}</b> has downloaded the In-Progress copy.",
+                    message = $"<b>{System.Net.WebUtility.HtmlEncode(authUser.FirstName)} {System.Net.WebUtility.HtmlEncode(authUser.LastName)}</b> has downloaded the In-Progress copy.",
                     CreatedAt = DateTime.UtcNow
                 };
                 _dbContext.DocumentHistories.Add(downloadHistory);

@@ -85,7 +85,7 @@ namespace e_signature_dotnet.src.Services.Documents;
                     DocumentId = attachment.DocumentId,
                     Name = $"{authUser.FirstName} {authUser.LastName}",
                     status = DocumentHistoryStatus.Downloaded,
-                    message = $"<b>{authUser.FirstName} {authUser.LastName}</b> has downloaded the <b>{attachment.Name}</b> attachment.",
+                    message = $"<b>{System.Net.WebUtility.HtmlEncode(authUser.FirstName)} {System.Net.WebUtility.HtmlEncode(authUser.LastName)}</b> has downloaded the <b>{System.Net.WebUtility.HtmlEncode(attachment.Name)}</b> attachment.",
                     CreatedAt = DateTime.UtcNow
                 };
 

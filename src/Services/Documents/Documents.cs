@@ -579,7 +579,7 @@ namespace e_signature_dotnet.src.Services.Documents
                     DocumentId = duplicatedDocument.Id,
                     Name = user != null ? user.FirstName + " " + user.LastName : "",
                     status = DocumentHistoryStatus.Duplicated,
-                    message = $"{user.FirstName} {user.LastName}</b> has created duplicate of template <b>`{currentdocument.Title}`</b>.",
+                    message = $"{System.Net.WebUtility.HtmlEncode(user.FirstName)} {System.Net.WebUtility.HtmlEncode(user.LastName)}</b> has created duplicate of template <b>`{System.Net.WebUtility.HtmlEncode(currentdocument.Title)}`</b>.",
                     CreatedAt = DateTime.UtcNow
                 };
                 _dbContext.DocumentHistories.Add(documentHistory);
@@ -589,7 +589,7 @@ namespace e_signature_dotnet.src.Services.Documents
                     DocumentId = currentdocument.Id,
                     Name = user != null ? user.FirstName + " " + user.LastName : "",
                     status = DocumentHistoryStatus.Duplicated,
-                    message = $"{user.FirstName} {user.LastName}</b> has created duplicate of template <b>`{currentdocument.Title}`</b>.",
+                    message = $"{System.Net.WebUtility.HtmlEncode(user.FirstName)} {System.Net.WebUtility.HtmlEncode(user.LastName)}</b> has created duplicate of template <b>`{System.Net.WebUtility.HtmlEncode(currentdocument.Title)}`</b>.",
                     CreatedAt = DateTime.UtcNow
                 };
                 _dbContext.DocumentHistories.Add(parentDocumentHistory);

@@ -215,7 +215,7 @@ namespace e_signature_dotnet.src.Services.Trash
                         DocumentId = doc.Id,
                         Name = user.FirstName + " " + user.LastName,
                         status = DocumentHistoryStatus.Recovered,
-                        message = $"<b>{user.FirstName} {user.LastName}</b> has recovered the document from the trash.",
+                        message = $"<b>{System.Net.WebUtility.HtmlEncode(user.FirstName)} {System.Net.WebUtility.HtmlEncode(user.LastName)}</b> has recovered the document from the trash.",
                         CreatedAt=DateTime.UtcNow
                     };
 
