@@ -81,12 +81,12 @@ public abstract class DocumentFlow(AppFactory factory)
 
     protected static async Task<JObject> Json(HttpResponseMessage response) => JObject.Parse(await response.Content.ReadAsStringAsync());
 
-    // The query of the signing link in the mail to this address.
+    // The query of the signing link in the mail to this address, decoded as the signing page does.
     protected static async Task<Dictionary<string, string>> SigningLinkAsync(string email)
     {
         var html = (await MailAsync(email)).HtmlBody;
         var link = WebUtility.HtmlDecode(System.Text.RegularExpressions.Regex.Match(html, "href=\"([^\"]*documentId=[^\"]*)\"").Groups[1].Value);
-        return link.Split('?')[1].Split('&').Select(p => p.Split('=')).ToDictionary(p => p[0], p => p[1]);
+        return link.Split('?')[1].Split('&').Select(p => p.Split('=')).ToDictionary(p => p[0], p => WebUtility.UrlDecode(p[1]));
     }
 
     protected static async Task<MimeMessage> MailAsync(string email) =>

@@ -87,7 +87,7 @@ public class SignerTests(AppFactory factory) : DocumentFlow(factory)
     public async Task SigningLinkOpensTheDocumentAndTheFilePasswordIsChecked()
     {
         var (client, workspaceId) = await SenderAsync();
-        var (alice, bob) = (NewEmail(), NewEmail());
+        var (alice, bob) = (NewEmail(), "bob+" + NewEmail());
         var doc = await SentAsync(client, workspaceId, 1, new Recipient(alice, 1, Password: "open-sesame"), new Recipient(bob, 2));
         var signer = SignerClient();
         var link = await SigningLinkAsync(alice);
@@ -101,7 +101,8 @@ public class SignerTests(AppFactory factory) : DocumentFlow(factory)
         Assert.Equal(HttpStatusCode.OK, (await signer.PutAsJsonAsync($"/api/password-protected-doc/{doc.Id}", password with { Password = "open-sesame" })).StatusCode);
         Assert.Equal(DocumentStatus.Viewed, await Db(db => db.Documents.Where(d => d.Id == doc.Id).Select(d => d.Status).SingleAsync()));
 
-        var bobView = await Json(await signer.PostAsJsonAsync(Api, open with { Email = bob }));
+        // An address with a plus sign comes back from its link as it was sent.
+        var bobView = await Json(await signer.PostAsJsonAsync(Api, open with { Email = (await SigningLinkAsync(bob))["email"] }));
         Assert.False((bool)bobView["data"]!["assignee"]!["isPasswordRequired"]!);
     }
 

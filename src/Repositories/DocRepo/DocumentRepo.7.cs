@@ -137,7 +137,7 @@ namespace e_signature_dotnet.Repositories.DocRepo
                                     emailMessage = emailMessage.Replace("{{name}}", singleAssignee.FirstName);
                                 }
 
-                                link = $"{signUrl}?documentId={singleAssignee.DocumentId}&email={singleAssignee.Email}&dToken={dToken}";
+                                link = $"{signUrl}?documentId={singleAssignee.DocumentId}&email={Uri.EscapeDataString(singleAssignee.Email)}&dToken={dToken}";
                                 subject = string.IsNullOrEmpty(document.EmailSubject) ? $"Document Ready for Signature: “{document.Title}”" : $"{document.EmailSubject} - {document.Title}";
                                 emailTemplate = SignRequestTemplate.GetTemplate(document.Title, orgName, link, emailMessage, logo, authUserName, fromWorkspaceName, workspaceEmail);
                                 if (!string.IsNullOrEmpty(singleAssignee.FilePassword))
@@ -213,7 +213,7 @@ namespace e_signature_dotnet.Repositories.DocRepo
                                 }
                                 else
                                 {
-                                    link = $"{signUrl}?documentId={assignee.DocumentId}&email={assignee.Email}&dToken={dToken}";
+                                    link = $"{signUrl}?documentId={assignee.DocumentId}&email={Uri.EscapeDataString(assignee.Email)}&dToken={dToken}";
                                     var customSubject = string.IsNullOrEmpty(document.EmailSubject) ? $"Document Ready for Signature: “{document.Title}”" : $"{document.EmailSubject} - {document.Title}";
                                     emailTemplate = SignRequestTemplate.GetTemplate(document.Title, orgName, link, personalMessage, logo, authUserName, fromWorkspaceName, workspaceEmail);
                                     if (!string.IsNullOrEmpty(assignee.FilePassword))
@@ -289,7 +289,7 @@ namespace e_signature_dotnet.Repositories.DocRepo
                                 }
                                 else
                                 {
-                                    link = $"{signUrl}?documentId={assignee.DocumentId}&email={assignee.Email}&dToken={dToken}";
+                                    link = $"{signUrl}?documentId={assignee.DocumentId}&email={Uri.EscapeDataString(assignee.Email)}&dToken={dToken}";
                                     var simultaneousSubject = string.IsNullOrEmpty(document.EmailSubject) ? $"Document Ready for Signature: “{document.Title}”" : $"{document.EmailSubject} - {document.Title}";
                                     emailTemplate = SignRequestTemplate.GetTemplate(document.Title, orgName, link, personalMessage, logo, authUserName, fromWorkspaceName, workspaceEmail);
                                     if (!string.IsNullOrEmpty(assignee.FilePassword))

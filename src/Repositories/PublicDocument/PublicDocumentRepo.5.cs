@@ -179,7 +179,7 @@ namespace e_signature_dotnet.Repositories.PublicDocument
                             if (singleAssignee == null)
                                 break;
 
-                            link = signUrl + "?documentId=" + singleAssignee.DocumentId + "&email=" + singleAssignee.Email + "&dToken=" + customTokenResponse;
+                            link = signUrl + "?documentId=" + singleAssignee.DocumentId + "&email=" + Uri.EscapeDataString(singleAssignee.Email) + "&dToken=" + customTokenResponse;
 
 
                             subject = string.IsNullOrEmpty(document.EmailSubject) ?
@@ -322,7 +322,7 @@ namespace e_signature_dotnet.Repositories.PublicDocument
                                 }
                                 else
                                 {
-                                    link = signUrl + "?documentId=" + assignee.DocumentId + "&email=" + assignee.Email + "&dToken=" + customTokenResponse;
+                                    link = signUrl + "?documentId=" + assignee.DocumentId + "&email=" + Uri.EscapeDataString(assignee.Email) + "&dToken=" + customTokenResponse;
 
 
                                     var customSubject = string.IsNullOrEmpty(document.EmailSubject) ? 
@@ -448,7 +448,7 @@ namespace e_signature_dotnet.Repositories.PublicDocument
                                 }
                                 else
                                 {
-                                    link = signUrl + "?documentId=" + assignee.DocumentId + "&email=" + assignee.Email + "&dToken=" + customTokenResponse;
+                                    link = signUrl + "?documentId=" + assignee.DocumentId + "&email=" + Uri.EscapeDataString(assignee.Email) + "&dToken=" + customTokenResponse;
                                     var simultaniiousSubject = document.EmailSubject ??
                                                     "Document Ready for Signature: “" + document.Title + "”";
 

@@ -31,7 +31,7 @@ namespace e_signature_dotnet.src.Services.Documents
                 {
                     case SendingOptions.OneByOne:
                         var firstDoc = assignedList.FirstOrDefault();
-                        DecryptedGuestId = Urldata + "?documentId=" + firstDoc.DocumentId + "&email=" + firstDoc.Email + "&dToken=" + dToken;
+                        DecryptedGuestId = Urldata + "?documentId=" + firstDoc.DocumentId + "&email=" + Uri.EscapeDataString(firstDoc.Email) + "&dToken=" + dToken;
                         var username = $"{(firstDoc.Salutation == "" ? "Hi" : firstDoc.Salutation)}, {firstDoc?.Title} {firstDoc?.FirstName} {firstDoc?.LastName}";
                         subject = string.IsNullOrEmpty(document.EmailSubject) ? "Reminder Document for Signature: “" + document.Title + "”" : document.EmailSubject + " - " + document.Title;
                         var msg = document.EmailMessage;
@@ -60,7 +60,7 @@ namespace e_signature_dotnet.src.Services.Documents
                     case SendingOptions.Custom:
                         foreach (var assignee in assignedList.Where(e => e.Indexing >= 0))
                         {
-                            DecryptedGuestId = Urldata + "?documentId=" + assignee.DocumentId + "&email=" + assignee.Email + "&dToken=" + dToken;
+                            DecryptedGuestId = Urldata + "?documentId=" + assignee.DocumentId + "&email=" + Uri.EscapeDataString(assignee.Email) + "&dToken=" + dToken;
                             var usernameCustom = $"{(assignee.Salutation == "" ? "Hi" : assignee.Salutation)}, {assignee?.Title} {assignee?.FirstName} {assignee?.LastName}";
                             var subjectCustom = string.IsNullOrEmpty(document.EmailSubject) ? "Reminder Document for Signature:  “" + document.Title + "”" : document.EmailSubject + " - " + document.Title;
                             var msgCustom = document.EmailMessage;
@@ -90,7 +90,7 @@ namespace e_signature_dotnet.src.Services.Documents
                     case SendingOptions.Simultaneous:
                         foreach (var assignee in assignedList)
                         {
-                            DecryptedGuestId = Urldata + "?documentId=" + assignee.DocumentId + "&email=" + assignee.Email + "&dToken=" + dToken;
+                            DecryptedGuestId = Urldata + "?documentId=" + assignee.DocumentId + "&email=" + Uri.EscapeDataString(assignee.Email) + "&dToken=" + dToken;
                             var usernameCustom = $"{(assignee.Salutation == "" ? "Hi" : assignee.Salutation)}, {assignee?.Title} {assignee?.FirstName} {assignee?.LastName}";
                             var subjectCustom = string.IsNullOrEmpty(document.EmailSubject) ? "Reminder Document for Signature: “" + document.Title + "”" : document.EmailSubject + " - " + document.Title;
 

@@ -58,7 +58,7 @@ namespace e_signature_dotnet.src.Services.Documents
                             var jobId = "";
                             var singleAssignee = assignedList.FirstOrDefault();
 
-                            signingLink = SignUrl + "?documentId=" + singleAssignee.DocumentId + "&email=" + singleAssignee.Email + "&dToken=" + dToken;
+                            signingLink = SignUrl + "?documentId=" + singleAssignee.DocumentId + "&email=" + Uri.EscapeDataString(singleAssignee.Email) + "&dToken=" + dToken;
                             var subject = document.EmailSubject == "" ? "Document Ready for Signature: “" + document.Title + "”" : document.EmailSubject + " - " + document.Title;
                             var emailMessage = document.EmailMessage;
 
@@ -89,7 +89,7 @@ namespace e_signature_dotnet.src.Services.Documents
 
                             foreach (var assignee in assignedList.Where(a => a.Indexing == 1))
                             {
-                                signingLink = SignUrl + "?documentId=" + assignee.DocumentId + "&email=" + assignee.Email + "&dToken=" + dToken;
+                                signingLink = SignUrl + "?documentId=" + assignee.DocumentId + "&email=" + Uri.EscapeDataString(assignee.Email) + "&dToken=" + dToken;
 
                                 var customsubject = document.EmailSubject == "" ? "Document Ready for Signature: “" + document.Title + "”" : document.EmailSubject + " - " + document.Title;
                                 var customMessage = document.EmailMessage;
@@ -119,7 +119,7 @@ namespace e_signature_dotnet.src.Services.Documents
                             var joId = "";
                             foreach (var assignee in assignedList)
                             {
-                                signingLink = SignUrl + "?documentId=" + assignee.DocumentId + "&email=" + assignee.Email + "&dToken=" + dToken;
+                                signingLink = SignUrl + "?documentId=" + assignee.DocumentId + "&email=" + Uri.EscapeDataString(assignee.Email) + "&dToken=" + dToken;
 
                                 var simultaneousSubject = document.EmailSubject == ""
                                     ? "Document Ready for Signature: “" + document.Title + "”"
