@@ -42,6 +42,6 @@ public enum DocumentHistoryStatus
     TemplateUsed,
     InProgress,
     Comment,
-    // Spelled as Documents.6 (DownloadDocument) writes it.
+    // Spelled as DownloadDocument (Documents.SaveAsTemplateAuditAndDownload.cs) writes it.
     Forword
 }
