@@ -7,7 +7,7 @@ using e_signature_dotnet.src.DTO.Overlay;
 using e_signature_dotnet.src.Services.OverlayServices;
 
 
-namespace e_signature_dotnet.src.Controllers.NewFolder
+namespace e_signature_dotnet.src.Controllers.Overlays
 {
 
     [Route("api")]
