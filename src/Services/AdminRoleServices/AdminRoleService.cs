@@ -102,7 +102,7 @@ namespace e_signature_dotnet.src.Services.AdminRoleServices
             .Select(p => new GetPermissionsDto
             {
                 PermissionId = p.Id,
-                PermissionNameId = (int)p.PermissionNameId,
+                PermissionNameId = p.PermissionNameId,
                 PermissionName = p.PermissionName.Name,
                 IsCreate = (bool)p.IsCreate,
                 IsUpdate = (bool)p.IsUpdate,
@@ -164,7 +164,7 @@ namespace e_signature_dotnet.src.Services.AdminRoleServices
                    .Where(p => p.RoleId == role.Id)
                    .Select(y => new GetPermissionsDto
                    {
-                       PermissionNameId = (int)y.PermissionNameId,
+                       PermissionNameId = y.PermissionNameId,
                        PermissionName = y.PermissionName.Name,
                        IsCreate = y.IsCreate,
                        IsUpdate = y.IsUpdate,

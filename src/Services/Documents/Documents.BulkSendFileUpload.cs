@@ -127,10 +127,9 @@ namespace e_signature_dotnet.src.Services.Documents
                                     DatabaseContext.Assignees.Update(singleAssignee);
                                     await DatabaseContext.SaveChangesAsync();
 
-                                    // The lookup compares the raw enum value 1, while the message
-                                    // below is created as MessageTypeEnum.Notification, so this
-                                    // duplicate check only matches if Notification is stored as 1.
-                                    var messageExist0 = await DatabaseContext.Messages.FirstOrDefaultAsync(m => m.GroupId == groupId && m.AssigneeId == singleAssignee.Id && (int)m.MessageType == 1);
+                                    // The lookup looks for the Notification message that is
+                                    // created below.
+                                    var messageExist0 = await DatabaseContext.Messages.FirstOrDefaultAsync(m => m.GroupId == groupId && m.AssigneeId == singleAssignee.Id && m.MessageType == e_signature_dotnet.Configurations.Enums.MessageTypeEnum.Notification);
                                     // Save join notification message
                                     if (messageExist0 == null)
                                     {
@@ -194,7 +193,7 @@ namespace e_signature_dotnet.src.Services.Documents
                                         // Skips the join notice if this signer already has one in
                                         // the group, so a group never shows the same signer
                                         // joining twice.
-                                        var messageExist0 = await DatabaseContext.Messages.FirstOrDefaultAsync(m => m.GroupId == groupId && m.AssigneeId == assignee.Id && (int)m.MessageType == 1);
+                                        var messageExist0 = await DatabaseContext.Messages.FirstOrDefaultAsync(m => m.GroupId == groupId && m.AssigneeId == assignee.Id && m.MessageType == e_signature_dotnet.Configurations.Enums.MessageTypeEnum.Notification);
                                         // Save join notification message
                                         if (messageExist0 == null)
                                         {
@@ -246,7 +245,7 @@ namespace e_signature_dotnet.src.Services.Documents
                                         DatabaseContext.Assignees.Update(assignee);
                                         await DatabaseContext.SaveChangesAsync();
 
-                                        var messageExist0 = await DatabaseContext.Messages.FirstOrDefaultAsync(m => m.GroupId == groupId && m.AssigneeId == assignee.Id && (int)m.MessageType == 1);
+                                        var messageExist0 = await DatabaseContext.Messages.FirstOrDefaultAsync(m => m.GroupId == groupId && m.AssigneeId == assignee.Id && m.MessageType == e_signature_dotnet.Configurations.Enums.MessageTypeEnum.Notification);
                                         // Save join notification message
                                         if (messageExist0 == null)
                                         {

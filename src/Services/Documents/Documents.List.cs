@@ -61,7 +61,7 @@ namespace e_signature_dotnet.src.Services.Documents
                     .Include(d => d.Workspace)
                     .ThenInclude(w => w.Organization)
                     .ThenInclude(o => o.User)
-                    .Where(d => d.WorkspaceId == selectedWorkspaceId && (int)d.Type == 0 && d.IsDeleted == false);
+                    .Where(d => d.WorkspaceId == selectedWorkspaceId && d.Type == DocumentType.Document && d.IsDeleted == false);
 
                 var proj = query.Select(d => new
                 {

@@ -73,7 +73,7 @@ namespace e_signature_dotnet.src.Services.Documents
                     .ThenInclude(o => o.User)
                     .Where(d =>
                         d.WorkspaceId == workspaceId &&
-                        (int)d.Type == 1 &&
+                        d.Type == e_signature_dotnet.Configurations.Enums.DocumentType.Template &&
                         !d.IsDeleted
                     );
 
