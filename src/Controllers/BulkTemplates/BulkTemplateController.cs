@@ -98,22 +98,19 @@ namespace e_signature_dotnet.src.Controllers.BulkTemplates
         private string? GetClientIpAddress()
         {
             // Take the client's IP address from the connection rather than request headers
-            string? ipAddress = null;
+            string? ipAddress;
 
             // Use the connection's remote IP
-            if (string.IsNullOrEmpty(ipAddress))
+            var remoteIp = HttpContext.Connection.RemoteIpAddress;
+            if (remoteIp != null && remoteIp.IsIPv4MappedToIPv6)
             {
-                var remoteIp = HttpContext.Connection.RemoteIpAddress;
-                if (remoteIp != null && remoteIp.IsIPv4MappedToIPv6)
-                {
-                    // Convert IPv6-mapped IPv4 address to IPv4 address
-                    ipAddress = remoteIp.MapToIPv4().ToString();
-                }
-                else
-                {
-                    // Use RemoteIpAddress directly if not IPv4-mapped IPv6 address
-                    ipAddress = remoteIp?.ToString();
-                }
+                // Convert IPv6-mapped IPv4 address to IPv4 address
+                ipAddress = remoteIp.MapToIPv4().ToString();
+            }
+            else
+            {
+                // Use RemoteIpAddress directly if not IPv4-mapped IPv6 address
+                ipAddress = remoteIp?.ToString();
             }
 
             // Remove IPv6-mapped prefix from the IP address if present

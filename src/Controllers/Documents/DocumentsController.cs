@@ -52,17 +52,12 @@ namespace e_signature_dotnet.src.Controllers.Documents
         // Helper Method  for Getting The Client Ip :
         private string GetClientIpAddress()
         {
-            // Use the connection address (forwarded-headers middleware, when configured, sets it behind a CDN/load balancer)
-            string ipAddress = null;
-
-            // Take the address from HttpContext.Connection.RemoteIpAddress
-            if (string.IsNullOrEmpty(ipAddress))
-            {
-                var remoteIpAddress = HttpContext.Connection.RemoteIpAddress;
-                ipAddress = remoteIpAddress?.IsIPv4MappedToIPv6 == true
-                    ? remoteIpAddress.MapToIPv4().ToString() // Convert to IPv4 if mapped
-                    : remoteIpAddress?.ToString();
-            }
+            // Take the address from HttpContext.Connection.RemoteIpAddress (forwarded-headers
+            // middleware, when configured, sets it behind a CDN/load balancer)
+            var remoteIpAddress = HttpContext.Connection.RemoteIpAddress;
+            string ipAddress = remoteIpAddress?.IsIPv4MappedToIPv6 == true
+                ? remoteIpAddress.MapToIPv4().ToString() // Convert to IPv4 if mapped
+                : remoteIpAddress?.ToString();
 
             // Post-processing: Ensure ::ffff: prefix is removed
             ipAddress = RemoveIPv6MappedPrefix(ipAddress);

@@ -18,20 +18,17 @@ namespace e_signature_dotnet.src.Controllers.ReplaceDocumentController
         private string GetClientIpAddress()
         {
                 // Take the client's IP address from the connection rather than request headers
-                string? ipAddress = null;
+                string? ipAddress;
 
                 // Use the connection's remote IP address
-                if (string.IsNullOrEmpty(ipAddress))
+                var remoteIpAddress = HttpContext.Connection.RemoteIpAddress;
+                if (remoteIpAddress != null && remoteIpAddress.IsIPv4MappedToIPv6)
                 {
-                    var remoteIpAddress = HttpContext.Connection.RemoteIpAddress;
-                    if (remoteIpAddress != null && remoteIpAddress.IsIPv4MappedToIPv6)
-                    {
-                        ipAddress = remoteIpAddress.MapToIPv4().ToString();
-                    }
-                    else
-                    {
-                        ipAddress = remoteIpAddress?.ToString();
-                    }
+                    ipAddress = remoteIpAddress.MapToIPv4().ToString();
+                }
+                else
+                {
+                    ipAddress = remoteIpAddress?.ToString();
                 }
 
                 // Remove the IPv6 prefix if present
