@@ -37,8 +37,7 @@ namespace e_signature_dotnet.src.Controllers.file {
         [RequestSizeLimit(524288000)]
         [HttpPost("files/replace-file")]
         public async Task<object> ReplaceFile([FromForm] ReplaceFileDto dto) {
-            var getRes = await _FileServices.ReplaceFile(dto);
-            var response = getRes;
+            var response = await _FileServices.ReplaceFile(dto);
             // The HTTP status is copied from the service result, so the service decides success or
             // failure and the body repeats it.
             return StatusCode(response.StatusCode, response);
@@ -54,8 +53,7 @@ namespace e_signature_dotnet.src.Controllers.file {
         /// </summary>
         [HttpPost("update-file-indexing")]
         public async Task<object> UpdateFileIndexing(List<UpdateFileIndexingDto> updateFileIndexDto) {
-            var getRes = await _FileServices.UpdateFileIndexing(updateFileIndexDto);
-            var response = getRes;
+            var response = await _FileServices.UpdateFileIndexing(updateFileIndexDto);
             return StatusCode(response.StatusCode, response);
         }
 

@@ -241,8 +241,6 @@ namespace e_signature_dotnet.Repositories.DocRepo
                                     var assignee = await _dbContext.Assignees
                                         .FirstOrDefaultAsync(u => u.Email == fileOverlay.Email && u.DocumentId == doc.Id);
 
-                                    var User = assignee;
-
                                     oFile.Overlays.Add(new Overlay
                                     {
                                         TextDescription = fileOverlay.TextDescription,
@@ -253,7 +251,7 @@ namespace e_signature_dotnet.Repositories.DocRepo
                                         Height = fileOverlay.Height,
                                         FileId = oFile.Id,
                                         OverlayType = fileOverlay.OverlayType,
-                                        AssigneeId = User?.Id,
+                                        AssigneeId = assignee?.Id,
                                         IsChecked = fileOverlay.IsChecked,
                                         IsMultilines = fileOverlay.IsMultilines,
                                         IsRequired = fileOverlay.IsRequired,

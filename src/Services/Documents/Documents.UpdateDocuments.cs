@@ -79,7 +79,6 @@ public partial class Documents : ControllerBase, IDocuments
 
                         var guestRole = await _dbContext.UserRole
                     .FirstOrDefaultAsync(ur => ur.Name == "GuestUser");
-                        var currentRole = guestRole;
 
                         var documentActivity = new Activity()
                         {
@@ -223,7 +222,6 @@ public partial class Documents : ControllerBase, IDocuments
                                     }
                                     var assignee = await _dbContext.Assignees
                                         .FirstOrDefaultAsync(u => u.Email == i.Email && u.DocumentId == doc.Id);
-                                    var myAssignee = assignee;
                                     var obj = new Overlay
                                     {
                                         TextDescription = i.TextDescription,
@@ -234,7 +232,7 @@ public partial class Documents : ControllerBase, IDocuments
                                         Height = i.Height,
                                         FileId = fil.Id,
                                         OverlayType = i.OverlayType,
-                                        AssigneeId = myAssignee?.Id, // Safely retrieves the Id if assignee is not null, otherwise null
+                                        AssigneeId = assignee?.Id, // Safely retrieves the Id if assignee is not null, otherwise null
                                         IsChecked = i.IsChecked,
                                         IsMultilines = i.IsMultilines,
                                         IsRequired = i.IsRequired,

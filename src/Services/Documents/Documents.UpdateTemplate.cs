@@ -123,10 +123,9 @@ namespace e_signature_dotnet.src.Services.Documents
                     }
                     else
                     {
-                        var assigneeId = await _dbContext.Assignees.FirstOrDefaultAsync(a => a.Id == item.id && a.DocumentId == doc.Id);
+                        var existingAssignee = await _dbContext.Assignees.FirstOrDefaultAsync(a => a.Id == item.id && a.DocumentId == doc.Id);
 
                         // Assignee exists, update the authorization
-                        var existingAssignee = assigneeId;
                         if (existingAssignee != null)
                         {
 
@@ -285,9 +284,7 @@ namespace e_signature_dotnet.src.Services.Documents
                                         };
                                     }
 
-                                    Assignee assignee = new Assignee();
-
-                                    assignee = await _dbContext.Assignees.FirstOrDefaultAsync(u => u.Label == i.Label && u.DocumentId == doc.Id);
+                                    Assignee assignee = await _dbContext.Assignees.FirstOrDefaultAsync(u => u.Label == i.Label && u.DocumentId == doc.Id);
 
                                     var overlayadd = new Overlay
                                     {
