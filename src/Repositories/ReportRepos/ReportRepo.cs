@@ -28,15 +28,15 @@ namespace e_signature_dotnet.src.Repositories.ReportRepos
         {
             int userId = _jwtToken.ExtractUserId();
             User user = await _context.Users.FindAsync(userId);
-            UserWorkspace activeWorkspaceId = await _context.UserWorkspaces.Where(uw => uw.IsSelected == true && uw.UserId == userId).FirstOrDefaultAsync();
+            UserWorkspace activeWorkspace = await _context.UserWorkspaces.Where(uw => uw.IsSelected == true && uw.UserId == userId).FirstOrDefaultAsync();
 
-            if (activeWorkspaceId == null)
+            if (activeWorkspace == null)
                 return new { message = "Active workspace not found" };
 
-            var reportings = await Documents(type,from,to, activeWorkspaceId.WorkspaceId);
+            var reportings = await Documents(type,from,to, activeWorkspace.WorkspaceId);
             var workProgress = await WorkProgress(type,from,to,user.ActiveOrganizationId ?? 0);
-            var revisionsRequests = await RevisionRequests(type,from,to, activeWorkspaceId.WorkspaceId);
-            var declinedRequests = await DeclinedRequests(type,from,to, activeWorkspaceId.WorkspaceId);
+            var revisionsRequests = await RevisionRequests(type,from,to, activeWorkspace.WorkspaceId);
+            var declinedRequests = await DeclinedRequests(type,from,to, activeWorkspace.WorkspaceId);
             return new
             {
                 Reportings = reportings,
@@ -841,10 +841,10 @@ namespace e_signature_dotnet.src.Repositories.ReportRepos
         {
             int userId = _jwtToken.ExtractUserId();
             User user = await _context.Users.FindAsync(userId);
-            UserWorkspace activeWorkspaceId = await _context.UserWorkspaces.Include(x=>x.Workspace).Where(uw => uw.IsSelected == true && uw.UserId == userId).FirstOrDefaultAsync();
-            if (activeWorkspaceId == null)
+            UserWorkspace activeWorkspace = await _context.UserWorkspaces.Include(x=>x.Workspace).Where(uw => uw.IsSelected == true && uw.UserId == userId).FirstOrDefaultAsync();
+            if (activeWorkspace == null)
                 return Array.Empty<byte>();
-            int organizationId = activeWorkspaceId.Workspace.OrganizationId;
+            int organizationId = activeWorkspace.Workspace.OrganizationId;
             var documents = _context.Documents.Where(d => d.Workspace.OrganizationId == organizationId);
             DateTime fromDate = DateTime.Parse(from);
             DateTime toDate = DateTime.Parse(to);

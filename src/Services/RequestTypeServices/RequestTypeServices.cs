@@ -34,7 +34,7 @@ namespace e_signature_dotnet.src.Services.RequestTypeServices
             int currentUserTokenId = _jwtToken.ExtractUserId();
             var existingUser = (await _context.Users.FindAsync(currentUserTokenId))!;
 
-            var activeWorkspaceId = await _context.UserWorkspaces.Where(uw => uw.IsSelected == true && uw.UserId == currentUserTokenId).FirstOrDefaultAsync()!;
+            var activeWorkspace = await _context.UserWorkspaces.Where(uw => uw.IsSelected == true && uw.UserId == currentUserTokenId).FirstOrDefaultAsync()!;
 
             IQueryable<RequestType> query = _context.RequestTypes
                 .Include(rt => rt.RequestTypeWorkspaces)
@@ -42,15 +42,15 @@ namespace e_signature_dotnet.src.Services.RequestTypeServices
 
             if (dto.Type.ToString() == RequestMode.Revision.ToString())
             {
-                query = query.Where(r => r.Type == RequestMode.Revision && r.RequestTypeWorkspaces.Any(x => x.WorkspaceId == activeWorkspaceId.WorkspaceId));
+                query = query.Where(r => r.Type == RequestMode.Revision && r.RequestTypeWorkspaces.Any(x => x.WorkspaceId == activeWorkspace.WorkspaceId));
             }
             else if (dto.Type.ToString() == RequestMode.Decline.ToString())
             {
-                query = query.Where(r => r.Type == RequestMode.Decline && r.RequestTypeWorkspaces.Any(x => x.WorkspaceId == activeWorkspaceId.WorkspaceId));
+                query = query.Where(r => r.Type == RequestMode.Decline && r.RequestTypeWorkspaces.Any(x => x.WorkspaceId == activeWorkspace.WorkspaceId));
             }
             else if (dto.Type.ToString() == RequestMode.Cancel.ToString())
             {
-                query = query.Where(r => r.Type == RequestMode.Cancel && r.RequestTypeWorkspaces.Any(x => x.WorkspaceId == activeWorkspaceId.WorkspaceId));
+                query = query.Where(r => r.Type == RequestMode.Cancel && r.RequestTypeWorkspaces.Any(x => x.WorkspaceId == activeWorkspace.WorkspaceId));
             }
 
             if (!string.IsNullOrEmpty(dto.Name))
