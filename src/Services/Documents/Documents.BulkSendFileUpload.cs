@@ -129,9 +129,9 @@ namespace e_signature_dotnet.src.Services.Documents
 
                                     // The lookup looks for the Notification message that is
                                     // created below.
-                                    var messageExist0 = await DatabaseContext.Messages.FirstOrDefaultAsync(m => m.GroupId == groupId && m.AssigneeId == singleAssignee.Id && m.MessageType == e_signature_dotnet.Configurations.Enums.MessageTypeEnum.Notification);
+                                    var existingJoinMessage = await DatabaseContext.Messages.FirstOrDefaultAsync(m => m.GroupId == groupId && m.AssigneeId == singleAssignee.Id && m.MessageType == e_signature_dotnet.Configurations.Enums.MessageTypeEnum.Notification);
                                     // Save join notification message
-                                    if (messageExist0 == null)
+                                    if (existingJoinMessage == null)
                                     {
                                         var message = new Message
                                         {
@@ -193,9 +193,9 @@ namespace e_signature_dotnet.src.Services.Documents
                                         // Skips the join notice if this signer already has one in
                                         // the group, so a group never shows the same signer
                                         // joining twice.
-                                        var messageExist0 = await DatabaseContext.Messages.FirstOrDefaultAsync(m => m.GroupId == groupId && m.AssigneeId == assignee.Id && m.MessageType == e_signature_dotnet.Configurations.Enums.MessageTypeEnum.Notification);
+                                        var existingJoinMessage = await DatabaseContext.Messages.FirstOrDefaultAsync(m => m.GroupId == groupId && m.AssigneeId == assignee.Id && m.MessageType == e_signature_dotnet.Configurations.Enums.MessageTypeEnum.Notification);
                                         // Save join notification message
-                                        if (messageExist0 == null)
+                                        if (existingJoinMessage == null)
                                         {
                                             var message = new Message
                                             {
@@ -245,9 +245,9 @@ namespace e_signature_dotnet.src.Services.Documents
                                         DatabaseContext.Assignees.Update(assignee);
                                         await DatabaseContext.SaveChangesAsync();
 
-                                        var messageExist0 = await DatabaseContext.Messages.FirstOrDefaultAsync(m => m.GroupId == groupId && m.AssigneeId == assignee.Id && m.MessageType == e_signature_dotnet.Configurations.Enums.MessageTypeEnum.Notification);
+                                        var existingJoinMessage = await DatabaseContext.Messages.FirstOrDefaultAsync(m => m.GroupId == groupId && m.AssigneeId == assignee.Id && m.MessageType == e_signature_dotnet.Configurations.Enums.MessageTypeEnum.Notification);
                                         // Save join notification message
-                                        if (messageExist0 == null)
+                                        if (existingJoinMessage == null)
                                         {
                                             var message = new Message
                                             {
