@@ -60,8 +60,8 @@ namespace e_signature_dotnet.src.Services.AdminDashboardServices
             // AsEnumerable pulls the matching payments into memory, so grouping, summing and month
             // naming all run in .NET rather than in the database. Rows are grouped by the calendar
             // month of CreatedAt, not by the window. A 30-day window ending on 10 March gives two
-            // rows, one for February and one for March. Month holds the month name in the current
-            // culture, and ThenBy sorts by the month number read back from that name. If no payment
+            // rows, one for February and one for March. The groups are sorted by year and month
+            // number before Month is given the month name in the current culture. If no payment
             // matches, the list is empty rather than null.
             List<ViewAdminRevenueStats> revenueStats = type switch
             {
@@ -69,6 +69,8 @@ namespace e_signature_dotnet.src.Services.AdminDashboardServices
                                     .Where(p => p.Status == PaymentStatus.Paid)
                                     .AsEnumerable()
                                     .GroupBy(p => new { p.CreatedAt.Year, p.CreatedAt.Month })
+                                    .OrderBy(g => g.Key.Year)
+                                    .ThenBy(g => g.Key.Month)
                                     .Select(g => new ViewAdminRevenueStats
                                     {
                                         Year = g.Key.Year,
@@ -76,14 +78,14 @@ namespace e_signature_dotnet.src.Services.AdminDashboardServices
                                         ActualRevenue = g.Sum(p => p.Amount),
                                         ExpectedRevenue = CalculateExpectedRevenue(g.Key.Year, g.Key.Month)
                                     })
-                                    .OrderBy(r => r.Year)
-                                    .ThenBy(r => DateTime.ParseExact(r.Month, "MMMM", CultureInfo.CurrentCulture).Month)
                                     .ToList(),
 
               "daily" => query
                                     .Where(p => p.Status == PaymentStatus.Paid && p.CreatedAt >= DateTime.UtcNow.AddDays(-1) && p.CreatedAt <= DateTime.UtcNow)
                                     .AsEnumerable()
                                     .GroupBy(p => new { p.CreatedAt.Year, p.CreatedAt.Month })
+                                    .OrderBy(g => g.Key.Year)
+                                    .ThenBy(g => g.Key.Month)
                                     .Select(g => new ViewAdminRevenueStats
                                     {
                                         Year = g.Key.Year,
@@ -91,14 +93,14 @@ namespace e_signature_dotnet.src.Services.AdminDashboardServices
                                         ActualRevenue = g.Sum(p => p.Amount),
                                         ExpectedRevenue = CalculateExpectedRevenue(g.Key.Year, g.Key.Month)
                                     })
-                                    .OrderBy(r => r.Year)
-                                    .ThenBy(r => DateTime.ParseExact(r.Month, "MMMM", CultureInfo.CurrentCulture).Month)
                                     .ToList(),
 
                 "weekly" => query
                                     .Where(p => p.Status == PaymentStatus.Paid && p.CreatedAt >= DateTime.UtcNow.AddDays(-7) && p.CreatedAt <= DateTime.UtcNow)
                                     .AsEnumerable()
                                     .GroupBy(p => new { p.CreatedAt.Year, p.CreatedAt.Month })
+                                    .OrderBy(g => g.Key.Year)
+                                    .ThenBy(g => g.Key.Month)
                                     .Select(g => new ViewAdminRevenueStats
                                     {
                                         Year = g.Key.Year,
@@ -106,14 +108,14 @@ namespace e_signature_dotnet.src.Services.AdminDashboardServices
                                         ActualRevenue = g.Sum(p => p.Amount),
                                         ExpectedRevenue = CalculateExpectedRevenue(g.Key.Year, g.Key.Month)
                                     })
-                                    .OrderBy(r => r.Year)
-                                    .ThenBy(r => DateTime.ParseExact(r.Month, "MMMM", CultureInfo.CurrentCulture).Month)
                                     .ToList(),
 
                 "monthly" => query
                                     .Where(p => p.Status == PaymentStatus.Paid && p.CreatedAt >= DateTime.UtcNow.AddDays(-30) && p.CreatedAt <= DateTime.UtcNow)
                                     .AsEnumerable()
                                     .GroupBy(p => new { p.CreatedAt.Year, p.CreatedAt.Month })
+                                    .OrderBy(g => g.Key.Year)
+                                    .ThenBy(g => g.Key.Month)
                                     .Select(g => new ViewAdminRevenueStats
                                     {
                                         Year = g.Key.Year,
@@ -121,14 +123,14 @@ namespace e_signature_dotnet.src.Services.AdminDashboardServices
                                         ActualRevenue = g.Sum(p => p.Amount),
                                         ExpectedRevenue = CalculateExpectedRevenue(g.Key.Year, g.Key.Month)
                                     })
-                                    .OrderBy(r => r.Year)
-                                    .ThenBy(r => DateTime.ParseExact(r.Month, "MMMM", CultureInfo.CurrentCulture).Month)
                                     .ToList(),
 
                 "quarterly" => query
                                     .Where(p => p.Status == PaymentStatus.Paid && p.CreatedAt >= DateTime.UtcNow.AddDays(-90) && p.CreatedAt <= DateTime.UtcNow)
                                     .AsEnumerable()
                                     .GroupBy(p => new { p.CreatedAt.Year, p.CreatedAt.Month })
+                                    .OrderBy(g => g.Key.Year)
+                                    .ThenBy(g => g.Key.Month)
                                     .Select(g => new ViewAdminRevenueStats
                                     {
                                         Year = g.Key.Year,
@@ -136,14 +138,14 @@ namespace e_signature_dotnet.src.Services.AdminDashboardServices
                                         ActualRevenue = g.Sum(p => p.Amount),
                                         ExpectedRevenue = CalculateExpectedRevenue(g.Key.Year, g.Key.Month)
                                     })
-                                    .OrderBy(r => r.Year)
-                                    .ThenBy(r => DateTime.ParseExact(r.Month, "MMMM", CultureInfo.CurrentCulture).Month)
                                     .ToList(),
 
                 "yearly" => query
                                     .Where(p => p.Status == PaymentStatus.Paid && p.CreatedAt >= DateTime.UtcNow.AddDays(-365) && p.CreatedAt <= DateTime.UtcNow)
                                     .AsEnumerable()
                                     .GroupBy(p => new { p.CreatedAt.Year, p.CreatedAt.Month })
+                                    .OrderBy(g => g.Key.Year)
+                                    .ThenBy(g => g.Key.Month)
                                     .Select(g => new ViewAdminRevenueStats
                                     {
                                         Year = g.Key.Year,
@@ -151,8 +153,6 @@ namespace e_signature_dotnet.src.Services.AdminDashboardServices
                                         ActualRevenue = g.Sum(p => p.Amount),
                                         ExpectedRevenue = CalculateExpectedRevenue(g.Key.Year, g.Key.Month)
                                     })
-                                    .OrderBy(r => r.Year)
-                                    .ThenBy(r => DateTime.ParseExact(r.Month, "MMMM", CultureInfo.CurrentCulture).Month)
                                     .ToList(),
 
                 _ => null
