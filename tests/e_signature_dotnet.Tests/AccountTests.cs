@@ -180,10 +180,14 @@ public class AccountTests(AppFactory factory)
         var newEmail = NewEmail();
         Assert.Equal(HttpStatusCode.BadRequest, (await client.GetAsync("/api/profile/prf-verify-pass?password=wrong")).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await client.GetAsync("/api/profile/prf-verify-pass?password=Passw0rd%21")).StatusCode);
-        Assert.Equal(HttpStatusCode.OK, (await client.GetAsync($"/api/profile/prf-otp-code?otp={await OtpCodeOf(user.Id)}")).StatusCode);
+        var passwordCode = await OtpCodeOf(user.Id);
+        Assert.Equal(HttpStatusCode.OK, (await client.GetAsync($"/api/profile/prf-otp-code?otp={passwordCode}")).StatusCode);
+        // The code of the password step sets no address that was not itself sent a code.
+        Assert.Equal(HttpStatusCode.BadRequest, (await client.GetAsync($"/api/profile/prf-verify-new-otp?otp={passwordCode}&email={NewEmail()}")).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await client.GetAsync($"/api/profile/prf-email?email={newEmail}")).StatusCode);
         Assert.Equal(HttpStatusCode.BadRequest, (await client.GetAsync($"/api/profile/prf-verify-new-otp?otp=x&email={newEmail}")).StatusCode);
-        Assert.Equal(HttpStatusCode.OK, (await client.GetAsync($"/api/profile/prf-verify-new-otp?otp={await OtpCodeOf(user.Id)}&email={newEmail}")).StatusCode);
+        var mailedCode = Regex.Match((await TestMail.WaitForAsync(newEmail))!, @"\b\d{6}\b").Value;
+        Assert.Equal(HttpStatusCode.OK, (await client.GetAsync($"/api/profile/prf-verify-new-otp?otp={mailedCode}&email={newEmail}")).StatusCode);
         Assert.Equal(newEmail, (await Db(db => db.Users.SingleAsync(u => u.Id == user.Id))).Email);
     }
 

@@ -1,6 +1,8 @@
 using System.Net;
 using System.Net.Http.Json;
 using e_signature_dotnet.Configurations.DataAccess;
+using e_signature_dotnet.Configurations.Enums;
+using e_signature_dotnet.Models;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -66,6 +68,12 @@ public class DocumentTests(AppFactory factory) : DocumentFlow(factory)
         };
         Assert.Equal(HttpStatusCode.OK, (await client.PutAsJsonAsync($"/api/documents/{first.Id}", moved)).StatusCode);
         Assert.Equal(await Db(db => db.Assignees.Where(a => a.Email == other).Select(a => (int?)a.Id).SingleAsync()), await Db(db => db.Overlays.Where(o => o.Id == first.OverlayIds[0]).Select(o => o.AssigneeId).SingleAsync()));
+
+        // New files of an update are all added beside the ones kept.
+        var otherId = await Db(db => db.Assignees.Where(a => a.Email == other).Select(a => a.Id).SingleAsync());
+        var added = moved with { Assignees = [moved.Assignees[0], moved.Assignees[1], new { id = otherId, FirstName = "Signer1", LastName = "Test", Email = other, Indexing = 2, SenderOrReciver = 1 }], Files = [moved.Files[0], new { Id = 0, Title = "annex.pdf", Size = 1, Overlays = moved.Files[0].Overlays[..0] }, new { Id = 0, Title = "terms.pdf", Size = 1, Overlays = moved.Files[0].Overlays[..0] }] };
+        Assert.Equal(HttpStatusCode.OK, (await client.PutAsJsonAsync($"/api/documents/{first.Id}", added)).StatusCode);
+        Assert.Equal(["annex.pdf", "contract.pdf", "terms.pdf"], await Db(db => db.Files.Where(f => f.DocumentId == first.Id).Select(f => f.Title!).OrderBy(t => t).ToListAsync()));
     }
 
     [Fact]
@@ -101,7 +109,10 @@ public class DocumentTests(AppFactory factory) : DocumentFlow(factory)
     {
         var (client, workspaceId) = await SenderAsync();
         var template = await PreparedAsync(client, workspaceId, [NewEmail()], type: 1);
+        var notified = NewEmail();
+        await Db(db => { db.Assignees.Add(new Assignee { DocumentId = template.Id, Email = notified, FirstName = "Nora", Authorization = FileAuthorizationType.GetNotified, Indexing = 2 }); return db.SaveChangesAsync(); });
         Assert.Equal(HttpStatusCode.Conflict, (await client.PutAsync($"/api/finalize-document/{template.Id}", null)).StatusCode);
+        Assert.Null(await TestMail.WaitForAsync(notified));
     }
 
     [Fact]

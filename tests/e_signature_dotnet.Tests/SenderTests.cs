@@ -105,6 +105,13 @@ public class SenderTests(AppFactory factory) : DocumentFlow(factory)
         var templates = await Json(await client.PostAsJsonAsync("/api/get-templates", new { FilterBy = "name", Name = "OFF" }));
         Assert.Equal("offer", (string)templates["data"]!["documents"]!.Single()["documentTitle"]!);
         Assert.Matches(@"^\w{3} \d{2}, \d{4}$", (string)templates["data"]!["documents"]!.Single()["creator_date_local_format"]!);
+        // Created and modified show their own dates, and modified by names the last updater.
+        var (editor, _) = await TestUsers.CreateAsync(factory);
+        var offer = (int)templates["data"]!["documents"]!.Single()["documentId"]!;
+        await Db(db => db.Documents.Where(d => d.Id == offer).ExecuteUpdateAsync(s => s.SetProperty(d => d.UpdatedById, editor.Id).SetProperty(d => d.UpdatedAd, new DateTime(2020, 1, 2, 12, 0, 0, DateTimeKind.Utc))));
+        var edited = (await Json(await client.PostAsJsonAsync("/api/get-templates", new { FilterBy = "name", Name = "OFF" })))["data"]!["documents"]!.Single();
+        Assert.Equal((editor.Email, "Jan 02, 2020"), ((string)edited["modifiedByEmail"]!, (string)edited["modified_date_local_format"]!));
+        Assert.Equal((string)edited["creator_date_local_format"]!, (string)edited["created_date_local_format"]!);
 
         var organizationId = await Db(db => db.Workspaces.Where(w => w.Id == workspaceId).Select(w => w.OrganizationId).SingleAsync());
         var found = await Json(await client.GetAsync($"/api/search-document?organizationId={organizationId}&query=LEA"));
@@ -165,6 +172,8 @@ public class SenderTests(AppFactory factory) : DocumentFlow(factory)
         {
             { new StringContent($"{ids[0]}"), "OverlayId" }, { new StringContent($"{doc}"), "DocumentId" }, { new ByteArrayContent(Png), "Signature", "sign.png" }
         };
+        var (stranger, _) = await SenderAsync();
+        Assert.Equal(HttpStatusCode.Forbidden, (await stranger.PutAsJsonAsync("/api/overlay-text", new { id = ids[1], text = "Not mine", DocumentId = doc })).StatusCode);
         var image = (await Json(await client.PutAsync("/api/overlay-signature", signature)))["data"]!["image"]!;
         Assert.Equal(Png, await DownloadAsync(image));
         Assert.Equal(HttpStatusCode.OK, (await client.PutAsJsonAsync("/api/overlay-text", new { id = ids[1], text = "Test User", DocumentId = doc })).StatusCode);

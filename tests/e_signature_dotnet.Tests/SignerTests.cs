@@ -180,9 +180,14 @@ public class SignerTests(AppFactory factory) : DocumentFlow(factory)
         Assert.Equal(HttpStatusCode.OK, (await signer.PutAsync($"{Api}/document-attachments/{doc.Id}", attachment)).StatusCode);
         Assert.Equal("ID card", (string)(await Json(await signer.GetAsync($"{Api}/document-attachments/{doc.Id}")))["data"]![0]!["name"]!);
 
+        await JobsRunAsync();
+        var sentCopy = await Db(db => db.Documents.Where(d => d.Id == doc.Id).Select(d => d.InitiatedCopy).SingleAsync());
         await FillAndSubmitAsync(signer, doc.Id, quinn);
         var copy = await MailAsync(rita);
         Assert.Equal(new[] { "contract.pdf", "ID card.png" }, copy.Attachments.Select(a => a.ContentDisposition.FileName));
+        // The in-progress copy made after the signer's submit is stored as the document's.
+        await JobsRunAsync();
+        Assert.NotEqual(sentCopy, await Db(db => db.Documents.Where(d => d.Id == doc.Id).Select(d => d.InitiatedCopy).SingleAsync()));
     }
 
     [Fact]

@@ -100,6 +100,11 @@ public class WorkspaceTests(AppFactory factory)
 
         var list = await Json(await client.GetAsync("/api/get-active-organization-workspaces-list"));
         Assert.Equal(new[] { legal, sales }, list["data"]!.Select(x => (int)x["id"]!));
+
+        // The workspace list holds the caller's own, and their members without secrets.
+        var mine = await Json(await client.GetAsync("/api/workspaces"));
+        Assert.Equal(new[] { legal, sales }, mine["data"]!.Select(x => (int)x["id"]!));
+        Assert.Null(mine["data"]![0]!["users"]![0]!["password"]);
     }
 
     [Fact]
@@ -123,6 +128,9 @@ public class WorkspaceTests(AppFactory factory)
         await client.PutAsync($"/api/activate-workspace/{trash}", null);
         Assert.Equal(HttpStatusCode.OK, (await client.DeleteAsync($"/api/workspaces?WorkspaceId={trash}")).StatusCode);
         var code = await DeletionOtpAsync(user.Id);
+        var (_, other, otherOrgId) = await OwnerAsync();
+        var foreign = await CreateWorkspaceAsync(other, otherOrgId, "Foreign");
+        Assert.Equal(HttpStatusCode.NotFound, (await client.DeleteAsync($"/api/softdelete-workspaces?Confirmcode={code}&WorkspaceId={foreign}")).StatusCode);
         Assert.Equal(HttpStatusCode.BadRequest, (await client.DeleteAsync($"/api/softdelete-workspaces?Confirmcode=x{code}&WorkspaceId={trash}")).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await client.DeleteAsync($"/api/softdelete-workspaces?Confirmcode={code}&WorkspaceId={trash}")).StatusCode);
         Assert.True(await Db(db => db.Workspaces.Where(w => w.Id == trash).Select(w => w.IsDeleted).SingleAsync()));
@@ -234,6 +242,7 @@ public class WorkspaceTests(AppFactory factory)
 
         Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsJsonAsync("/api/roles", new { name, permissions = Array.Empty<object>() })).StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await client.PostAsJsonAsync("/api/roles", new { name, permissions = new[] { new { permissionNameId = 999999 } } })).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await client.PostAsJsonAsync("/api/roles", new { name, permissions = new[] { new { permissionNameId = dashboard }, new { permissionNameId = 999999 } } })).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await client.PostAsJsonAsync("/api/roles", new { name, permissions = new[] { new { permissionNameId = dashboard, isCreate = true } } })).StatusCode);
         await client.PostAsJsonAsync("/api/roles", new { name = "Other", permissions = new[] { new { permissionNameId = dashboard } } });
 

@@ -62,6 +62,14 @@ namespace e_signature_dotnet.Repositories.DocRepo
                     Message = "No such document found with the provided id."
                 };
 
+                // only standard documents can be updated
+                if (document.Type != DocumentType.Document)
+                    return new ResponseType
+                    {
+                        StatusCode = StatusCodes.Status409Conflict,
+                        Message = "Cannot update template type documents"
+                    };
+
                 string? organizationName = document?.Workspace?.Organization?.Name;
 
 
@@ -126,29 +134,7 @@ namespace e_signature_dotnet.Repositories.DocRepo
                         _dbContext.DocumentHistories.Add(reciever);
                     }
                     await _dbContext.SaveChangesAsync();
-
-                    // enque the background job
-                    var jobId = BackgroundJob.Enqueue(
-                        () => NotifyAssignees(
-                                assigneesToBeNotified,
-                                document.Title,
-                                authUserName,
-                                organizationName,
-                                docId,
-                                authUserName,
-                                currentWorkspaceName,
-                                orgLogo
-                                )
-                            );
                 }
-
-                // only standard documents can be updated
-                if (document.Type != DocumentType.Document)
-                    return new ResponseType
-                    {
-                        StatusCode = StatusCodes.Status409Conflict,
-                        Message = "Cannot update template type documents"
-                    };
 
                 // find the user's workspace
                 var fromUserWorkspace = await _dbContext.UserWorkspaces
@@ -252,6 +238,65 @@ namespace e_signature_dotnet.Repositories.DocRepo
                 await _dbContext.SaveChangesAsync();
 
 
+                // --- Start Group chat
+                var assigneesForChat = await _dbContext.Assignees
+                    .Where(query => query.DocumentId == document.Id)
+                    .ToListAsync();
+
+                // collect ids
+                var assigneesIdsFor = await _dbContext.Assignees
+                    .Where(query => query.DocumentId == document.Id)
+                    .Select(query => query.Id)
+                    .ToListAsync();
+
+                foreach (var assignee in assigneesForChat)
+                {
+
+                    string title = $"{assignee?.FirstName} {assignee?.LastName} - {authUser.FirstName} {authUser.LastName}";
+
+                    DocChat docChat = new DocChat
+                    {
+                        DocumentId = docId,
+                        ChatType = ChatTypeEnum.Individual,
+                        Title = title,
+                        CreatedAt = DateTime.UtcNow,
+                        UpdatedAt = DateTime.UtcNow
+                    };
+                    _dbContext.DocChats.Add(docChat);
+                    await _dbContext.SaveChangesAsync();
+
+                    DocChatParticipant docChatParticipant = new DocChatParticipant
+                    {
+                        DocChatId = docChat.Id,
+                        DocumentId = docId,
+                        AssigneeId = assignee?.Id
+                    };
+                    _dbContext.DocChatParticipants.Add(docChatParticipant);
+                    await _dbContext.SaveChangesAsync();
+                }
+
+                // --- Stop Group chat
+
+                // the background jobs start once the send is committed
+                await transaction.CommitAsync();
+
+                if (assigneesToBeNotified.Count > 0)
+                {
+                    // enque the background job
+                    var jobId = BackgroundJob.Enqueue(
+                        () => NotifyAssignees(
+                                assigneesToBeNotified,
+                                document.Title,
+                                authUserName,
+                                organizationName,
+                                docId,
+                                authUserName,
+                                currentWorkspaceName,
+                                orgLogo
+                                )
+                            );
+                }
+
                 // create taks do the following
                 // 1. loop through Files section of the document
                 // 2. assign slugs to all the files
@@ -341,48 +386,6 @@ namespace e_signature_dotnet.Repositories.DocRepo
                                             );
                         break;
                 }
-
-                // --- Start Group chat
-                var assigneesForChat = await _dbContext.Assignees
-                    .Where(query => query.DocumentId == document.Id)
-                    .ToListAsync();
-
-                // collect ids
-                var assigneesIdsFor = await _dbContext.Assignees
-                    .Where(query => query.DocumentId == document.Id)
-                    .Select(query => query.Id)
-                    .ToListAsync();
-
-                foreach (var assignee in assigneesForChat)
-                {
-
-                    string title = $"{assignee?.FirstName} {assignee?.LastName} - {authUser.FirstName} {authUser.LastName}";
-
-                    DocChat docChat = new DocChat
-                    {
-                        DocumentId = docId,
-                        ChatType = ChatTypeEnum.Individual,
-                        Title = title,
-                        CreatedAt = DateTime.UtcNow,
-                        UpdatedAt = DateTime.UtcNow
-                    };
-                    _dbContext.DocChats.Add(docChat);
-                    await _dbContext.SaveChangesAsync();
-
-                    DocChatParticipant docChatParticipant = new DocChatParticipant
-                    {
-                        DocChatId = docChat.Id,
-                        DocumentId = docId,
-                        AssigneeId = assignee?.Id
-                    };
-                    _dbContext.DocChatParticipants.Add(docChatParticipant);
-                    await _dbContext.SaveChangesAsync();
-                }
-
-                // --- Stop Group chat
-
-
-                await transaction.CommitAsync();
 
                 return new ResponseType
                 {

@@ -173,7 +173,7 @@ namespace e_signature_dotnet.Repositories.DocRepo
                             CreatedAt = DateTime.UtcNow
                         };
                         _dbContext.Activities.Add(doc1);
-                        doc.Files = new List<Models.File>();
+                        doc.Files ??= new List<Models.File>();
                         doc.Files.Add(newFile);
                         continue;
                     }

@@ -36,6 +36,9 @@ namespace e_signature_dotnet.Repositories.PublicDocument
                                                     d.Files.Any(f => f.Overlays.Any(o => o.Email == email)))
                                             .FirstOrDefaultAsync();
 
+            if (document == null)
+                return;
+
             using (var scope = _serviceProvider.CreateScope())
 
             {
@@ -81,6 +84,7 @@ namespace e_signature_dotnet.Repositories.PublicDocument
                     var initiatedDocumentLink = await _googleStorage.GenerateSignedUrl(fileName);
 
                     document.InitiatedCopy = fileName;
+                    await this._dbContext.SaveChangesAsync();
 
                     if (attachmentsList != null && attachmentsList.Any())
                     {

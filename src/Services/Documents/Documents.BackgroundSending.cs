@@ -1,4 +1,5 @@
 using AutoMapper;
+using e_signature_dotnet.EmailTemplates;
 using e_signature_dotnet.Configurations.DataAccess;
 using e_signature_dotnet.Models;
 using e_signature_dotnet.src.Configurations.Enums;
@@ -61,6 +62,7 @@ namespace e_signature_dotnet.src.Services.Documents
                             signingLink = SignUrl + "?documentId=" + singleAssignee.DocumentId + "&email=" + Uri.EscapeDataString(singleAssignee.Email) + "&dToken=" + dToken;
                             var subject = document.EmailSubject == "" ? "Document Ready for Signature: “" + document.Title + "”" : document.EmailSubject + " - " + document.Title;
                             var emailMessage = document.EmailMessage;
+                            emailTemplate = SignRequestTemplate.GetTemplate(document.Title, senderOrgName, signingLink, emailMessage ?? "", "", authUserName, document.Workspace?.Title ?? "", document.Workspace?.Email ?? "");
 
                             emailTemplate = emailTemplate.Replace("{{authUserName}}", authUserName);
                             emailTemplate = emailTemplate.Replace("{{organizationName}}", organizationName);
@@ -93,6 +95,7 @@ namespace e_signature_dotnet.src.Services.Documents
 
                                 var customsubject = document.EmailSubject == "" ? "Document Ready for Signature: “" + document.Title + "”" : document.EmailSubject + " - " + document.Title;
                                 var customMessage = document.EmailMessage;
+                                emailTemplate = SignRequestTemplate.GetTemplate(document.Title, senderOrgName, signingLink, customMessage ?? "", "", authUserName, document.Workspace?.Title ?? "", document.Workspace?.Email ?? "");
 
                                 var customTemplate = emailTemplate.Replace("{{authUserName}}", authUserName);
                                 customTemplate = customTemplate.Replace("{{organizationName}}", organizationName);
@@ -125,6 +128,7 @@ namespace e_signature_dotnet.src.Services.Documents
                                     ? "Document Ready for Signature: “" + document.Title + "”"
                                     : document.EmailSubject + " - " + document.Title;
                                 var simultaneousMessage = document.EmailMessage;
+                                emailTemplate = SignRequestTemplate.GetTemplate(document.Title, senderOrgName, signingLink, simultaneousMessage ?? "", "", authUserName, document.Workspace?.Title ?? "", document.Workspace?.Email ?? "");
 
                                 var simultaneousTemplate = emailTemplate.Replace("{{authUserName}}", authUserName);
                                 simultaneousTemplate = simultaneousTemplate.Replace("{{organizationName}}", organizationName);

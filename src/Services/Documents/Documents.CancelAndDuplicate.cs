@@ -123,7 +123,15 @@ namespace e_signature_dotnet.src.Services.Documents
                 _dbContext.DocumentHistories.Add(documentHistory);
                 await _dbContext.SaveChangesAsync();
 
-                await ResetAssigneesAndOverlays(document);
+                if (!await ResetAssigneesAndOverlays(document))
+                {
+                    await transaction.RollbackAsync();
+                    return new ResponseType
+                    {
+                        StatusCode = 500,
+                        Message = "The document could not be cancelled, please try again."
+                    };
+                }
 
                 await transaction.CommitAsync();
 

@@ -30,6 +30,11 @@ namespace e_signature_dotnet.src.Services.Documents
                     return new ResponseType { StatusCode = 404, Message = "No document found with the provided id." };
                 }
 
+                if (document.CreatorId != userId && !await _dbContext.UserWorkspaces.AnyAsync(uw => uw.UserId == userId && uw.WorkspaceId == document.WorkspaceId))
+                {
+                    return new ResponseType { StatusCode = 403, Message = "Access denied." };
+                }
+
 
                 var user = await _dbContext.Users
                 .Where(user => user.Id == userId)

@@ -102,6 +102,10 @@ namespace e_signature_dotnet.src.Services.Documents
                         Message = "Overlay not found."
                     };
                 }
+                if (!await _dbContext.Files.AnyAsync(f => f.Id == getOverlay.FileId && (f.Document.CreatorId == userId || _dbContext.UserWorkspaces.Any(uw => uw.UserId == userId && uw.WorkspaceId == f.Document.WorkspaceId))))
+                {
+                    return new ResponseType { StatusCode = 403, Message = "Access denied." };
+                }
                 getOverlay.IsChecked = isChecked;
                 getOverlay.IpAddress = ipAddress;
 
@@ -155,6 +159,10 @@ namespace e_signature_dotnet.src.Services.Documents
                         StatusCode = 404,
                         Message = "Overlay not found."
                     };
+                }
+                if (!await _dbContext.Files.AnyAsync(f => f.Id == getOverlay.FileId && (f.Document.CreatorId == userId || _dbContext.UserWorkspaces.Any(uw => uw.UserId == userId && uw.WorkspaceId == f.Document.WorkspaceId))))
+                {
+                    return new ResponseType { StatusCode = 403, Message = "Access denied." };
                 }
 
                 getOverlay.OverlayDate = Convert.ToDateTime(date).Date;

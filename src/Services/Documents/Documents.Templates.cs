@@ -152,6 +152,7 @@ namespace e_signature_dotnet.src.Services.Documents
                         .Select(a => a.Label)
                         .ToList(),
                     UpdatedByName = d.UpdatedBy.FirstName + " " + d.UpdatedBy.LastName,
+                    UpdatedByEmail = d.UpdatedBy.Email,
                     UpdatedAt = d.UpdatedAd,
                     UpdatedDate = d.UpdatedAd.HasValue
                         ? TimezoneHelper.ConvertToLocalTime(d.UpdatedAd ?? DateTime.UtcNow, Timezone)
@@ -266,14 +267,14 @@ namespace e_signature_dotnet.src.Services.Documents
                     doc.UpdatedAt,
                     doc.UpdatedDate,
                     createdBy = doc.workspace.createdBy,
-                    modifiedBy = doc.InitiatorName,
-                    modifiedByEmail = doc.InitiatorEmail,
+                    modifiedBy = doc.UpdatedByName,
+                    modifiedByEmail = doc.UpdatedByEmail,
                     creator_date_local_format = TimezoneHelper.ConvertToLocalTime(doc.CreatedAt, userTimezone).ToString(userDateFormat),
                     creator_time_local_format = TimezoneHelper.ConvertToLocalTime(doc.CreatedAt, userTimezone).ToString(userTimeFormat),
-                    modified_date_local_format = TimezoneHelper.ConvertToLocalTime(doc.CreatedAt, userTimezone).ToString(userDateFormat),
-                    modified_time_local_format = TimezoneHelper.ConvertToLocalTime(doc.CreatedAt, userTimezone).ToString(userTimeFormat),
-                    created_date_local_format = doc.UpdatedAt.HasValue ? TimezoneHelper.ConvertToLocalTime(doc.UpdatedAt.Value, userTimezone).ToString(userDateFormat) : null,
-                    created_time_local_format = doc.UpdatedAt.HasValue ? TimezoneHelper.ConvertToLocalTime(doc.UpdatedAt.Value, userTimezone).ToString(userTimeFormat) : null,
+                    modified_date_local_format = doc.UpdatedAt.HasValue ? TimezoneHelper.ConvertToLocalTime(doc.UpdatedAt.Value, userTimezone).ToString(userDateFormat) : null,
+                    modified_time_local_format = doc.UpdatedAt.HasValue ? TimezoneHelper.ConvertToLocalTime(doc.UpdatedAt.Value, userTimezone).ToString(userTimeFormat) : null,
+                    created_date_local_format = TimezoneHelper.ConvertToLocalTime(doc.CreatedAt, userTimezone).ToString(userDateFormat),
+                    created_time_local_format = TimezoneHelper.ConvertToLocalTime(doc.CreatedAt, userTimezone).ToString(userTimeFormat),
                 }).ToList();
 
                 return new ResponseType

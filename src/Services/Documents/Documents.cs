@@ -257,6 +257,10 @@ namespace e_signature_dotnet.src.Services.Documents
                         Message = "Overlay not found."
                     };
                 }
+                if (!await _dbContext.Files.AnyAsync(f => f.Id == getOverlay.FileId && (f.Document.CreatorId == userId || _dbContext.UserWorkspaces.Any(uw => uw.UserId == userId && uw.WorkspaceId == f.Document.WorkspaceId))))
+                {
+                    return new ResponseType { StatusCode = 403, Message = "Access denied." };
+                }
                 if (dto.SignatureId != null)
                 {
                     getOverlay.SignatureId = dto.SignatureId;

@@ -273,7 +273,8 @@ public class ProfileServices : IProfileServices
 
             await _mailSender.SendEmail(email, "OTP Code to reset your email address", template);
 
-            user.OtpCode = otpCode;
+            // The code is kept with the address it was sent to, so only that address can be set with it.
+            user.OtpCode = $"{otpCode}:{email}";
 
             _context.Users.Update(user);
             await _context.SaveChangesAsync();
@@ -367,7 +368,7 @@ public class ProfileServices : IProfileServices
                 };
             }
 
-            if (user.OtpCode != otp)
+            if (user.OtpCode != $"{otp}:{newEmail}")
             {
                 return new ResponseType
                 {

@@ -49,8 +49,7 @@ namespace e_signature_dotnet.src.Services.RoleServices
             {
                 PermissionNameId = p.PermissionNameId
             }).ToList();
-            var permissionId = permission[0].PermissionNameId;
-            if (dbContext.PermissionNames.Find(permissionId) == null)
+            if (permission.Any(p => dbContext.PermissionNames.Find(p.PermissionNameId) == null))
             {
                 return NotFound(new Response<string>("No such permission found"));
             }

@@ -243,7 +243,7 @@ namespace e_signature_dotnet.src.Services.Workspaces
         {
             var userId = _jwtToken.ExtractUserId();
 
-            var workspace = await dbContext.Workspaces.Where(x => x.Id == id && x.IsDeleted == false).FirstOrDefaultAsync();
+            var workspace = await dbContext.Workspaces.Where(x => x.Id == id && x.IsDeleted == false && x.UserWorkspaces.Any(uw => uw.UserId == userId)).FirstOrDefaultAsync();
 
             var user = await dbContext.Users.FindAsync(userId);
 
@@ -296,7 +296,7 @@ namespace e_signature_dotnet.src.Services.Workspaces
                 // Delete provided workspaces!
                 foreach (var workspaceId in workspaceIds)
                 {
-                    var workspace = await dbContext.Workspaces.FirstOrDefaultAsync(w => w.Id == workspaceId && !w.IsDeleted);
+                    var workspace = await dbContext.Workspaces.FirstOrDefaultAsync(w => w.Id == workspaceId && !w.IsDeleted && w.UserWorkspaces.Any(uw => uw.UserId == userId));
 
                     if (workspace == null)
                     {
@@ -384,7 +384,7 @@ namespace e_signature_dotnet.src.Services.Workspaces
         {
             var userId = _jwtToken.ExtractUserId();
 
-            var workspace = await dbContext.Workspaces.Where(x => x.Id == id && x.IsDeleted == false).FirstOrDefaultAsync();
+            var workspace = await dbContext.Workspaces.Where(x => x.Id == id && x.IsDeleted == false && x.UserWorkspaces.Any(uw => uw.UserId == userId)).FirstOrDefaultAsync();
 
             var user = await dbContext.Users.FindAsync(userId);
 
@@ -473,7 +473,7 @@ namespace e_signature_dotnet.src.Services.Workspaces
 
                 foreach (var id in workspacesIDs)
                 {
-                    var workspace = await dbContext.Workspaces.FindAsync(id);
+                    var workspace = await dbContext.Workspaces.FirstOrDefaultAsync(w => w.Id == id && w.UserWorkspaces.Any(uw => uw.UserId == userId));
 
                     if (workspace == null)
                     {
@@ -638,7 +638,8 @@ namespace e_signature_dotnet.src.Services.Workspaces
 
         public async Task<ActionResult<IEnumerable<Workspace>>> GetWorkSpaceAsync()
         {
-            var Wspace = await dbContext.Workspaces.Include(w => w.Users).OrderBy(x => x.Title.ToLower()).ToListAsync();
+            var userId = _jwtToken.ExtractUserId();
+            var Wspace = await dbContext.Workspaces.Include(w => w.Users).Where(w => !w.IsDeleted && w.UserWorkspaces.Any(uw => uw.UserId == userId)).OrderBy(x => x.Title.ToLower()).ToListAsync();
 
             if (Wspace.Count == 0)
             {
@@ -664,7 +665,7 @@ namespace e_signature_dotnet.src.Services.Workspaces
                     w.IsDeleted,
                     w.Status,
                     w.workspaceDeletionOtp,
-                    w.Users,
+                    Users = w.Users.Select(u => new { u.Id, u.FirstName, u.LastName, u.Email }),
                     // Original UTC timestamps
                     w.CreatedAt,
                     w.UpdatedAt,
