@@ -185,8 +185,8 @@ public class SignerTests(AppFactory factory) : DocumentFlow(factory)
         await FillAndSubmitAsync(signer, doc.Id, quinn);
         var copy = await MailAsync(rita);
         Assert.Equal(new[] { "contract.pdf", "ID card.png" }, copy.Attachments.Select(a => a.ContentDisposition.FileName));
-        // The in-progress copy made after the signer's submit is stored as the document's.
-        await JobsRunAsync();
+        // The in-progress copy made after the signer's submit, before the next signer is mailed, is stored as the document's.
+        await MailAsync(sid);
         Assert.NotEqual(sentCopy, await Db(db => db.Documents.Where(d => d.Id == doc.Id).Select(d => d.InitiatedCopy).SingleAsync()));
     }
 
