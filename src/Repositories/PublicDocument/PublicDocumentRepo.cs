@@ -156,35 +156,6 @@ namespace e_signature_dotnet.Repositories.PublicDocument
                 _dbContext.DocumentHistories.Add(history);
                 await _dbContext.SaveChangesAsync();
 
-                string jobId = BackgroundJob.Enqueue<DocumentRepo>(repo => repo.ProcessDocument(fileids));
-                string signId = BackgroundJob.ContinueWith(jobId, () => WriteSlugOnFiles(fileids, document.Id, document.Slug));
-
-                var others_notify_jobId = signId; //for storing the job id for later chaining of jobs
-
-                if (document.whome == ToWhome.MeAndOthers || document.whome == ToWhome.OthersOnly)
-                {
-                    var groupId = document.Group?.Id;
-                    var docUserId = document?.User?.Id ?? 0;
-
-                    others_notify_jobId = BackgroundJob.ContinueWith(signId, () => SendEmailToOthers(
-                    document.SendingOption,
-                    documentId,
-                    finalizeDto.Email,
-                    docUserId,
-                    organizationName,
-                    groupId,
-                    authUserName,
-                    fromWorkspaceName
-                     ));
-                }
-
-                //sending in email to users depending on the sending options selected:
-                var final_notify_jobId = BackgroundJob.ContinueWith(others_notify_jobId, () => SendDocumentToAllRecipients(document.Id, authUser.Email,
-                finalizeDto.Email,
-                organizationName
-                ));
-
-
                 //check if all the assignee has completed:
                 var assignees = await _dbContext.Assignees.OrderBy(a => a.Indexing)
                     .Where(a => a.DocumentId == document.Id && a.Status != AssigneeStatus.Signed && a.Authorization != FileAuthorizationType.ReceiveInitiatedCopy)
@@ -215,6 +186,35 @@ namespace e_signature_dotnet.Repositories.PublicDocument
 
                 _dbContext.Documents.Update(document);
                 await _dbContext.SaveChangesAsync();
+
+                // the jobs start once this document's own changes are saved
+                string jobId = BackgroundJob.Enqueue<DocumentRepo>(repo => repo.ProcessDocument(fileids));
+                string signId = BackgroundJob.ContinueWith(jobId, () => WriteSlugOnFiles(fileids, document.Id, document.Slug));
+
+                var others_notify_jobId = signId; //for storing the job id for later chaining of jobs
+
+                if (document.whome == ToWhome.MeAndOthers || document.whome == ToWhome.OthersOnly)
+                {
+                    var groupId = document.Group?.Id;
+                    var docUserId = document?.User?.Id ?? 0;
+
+                    others_notify_jobId = BackgroundJob.ContinueWith(signId, () => SendEmailToOthers(
+                    document.SendingOption,
+                    documentId,
+                    finalizeDto.Email,
+                    docUserId,
+                    organizationName,
+                    groupId,
+                    authUserName,
+                    fromWorkspaceName
+                     ));
+                }
+
+                //sending in email to users depending on the sending options selected:
+                var final_notify_jobId = BackgroundJob.ContinueWith(others_notify_jobId, () => SendDocumentToAllRecipients(document.Id, authUser.Email,
+                finalizeDto.Email,
+                organizationName
+                ));
 
                 //Fetch notification count:
                 _ = Task.Run(async () =>
