@@ -395,7 +395,7 @@ namespace e_signature_dotnet.src.Services.Documents
                         Message = "Overlay not found."
                     };
                 }
-                if (!await _dbContext.Files.AnyAsync(f => f.Id == getOverlay.FileId && (f.Document.CreatorId == UserId || _dbContext.UserWorkspaces.Any(uw => uw.UserId == UserId && uw.WorkspaceId == f.Document.WorkspaceId))))
+                if (!await HasFileAccessAsync(getOverlay.FileId, UserId))
                 {
                     return new ResponseType { StatusCode = 403, Message = "Access denied." };
                 }

@@ -102,7 +102,7 @@ namespace e_signature_dotnet.src.Services.Documents
                         Message = "Overlay not found."
                     };
                 }
-                if (!await _dbContext.Files.AnyAsync(f => f.Id == getOverlay.FileId && (f.Document.CreatorId == userId || _dbContext.UserWorkspaces.Any(uw => uw.UserId == userId && uw.WorkspaceId == f.Document.WorkspaceId))))
+                if (!await HasFileAccessAsync(getOverlay.FileId, userId))
                 {
                     return new ResponseType { StatusCode = 403, Message = "Access denied." };
                 }
@@ -160,7 +160,7 @@ namespace e_signature_dotnet.src.Services.Documents
                         Message = "Overlay not found."
                     };
                 }
-                if (!await _dbContext.Files.AnyAsync(f => f.Id == getOverlay.FileId && (f.Document.CreatorId == userId || _dbContext.UserWorkspaces.Any(uw => uw.UserId == userId && uw.WorkspaceId == f.Document.WorkspaceId))))
+                if (!await HasFileAccessAsync(getOverlay.FileId, userId))
                 {
                     return new ResponseType { StatusCode = 403, Message = "Access denied." };
                 }

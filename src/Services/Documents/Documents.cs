@@ -243,6 +243,10 @@ namespace e_signature_dotnet.src.Services.Documents
                 }
             }
         }
+        // A field is filled only on a document the caller created or that is in one of the caller's workspaces.
+        private Task<bool> HasFileAccessAsync(int fileId, int userId) =>
+            _dbContext.Files.AnyAsync(f => f.Id == fileId && (f.Document.CreatorId == userId || _dbContext.UserWorkspaces.Any(uw => uw.UserId == userId && uw.WorkspaceId == f.Document.WorkspaceId)));
+
         public async Task<ResponseType> UpsertOverlaySignature(UpsertOverlaySignature dto, string ipAddress)
         {
             try
@@ -257,7 +261,7 @@ namespace e_signature_dotnet.src.Services.Documents
                         Message = "Overlay not found."
                     };
                 }
-                if (!await _dbContext.Files.AnyAsync(f => f.Id == getOverlay.FileId && (f.Document.CreatorId == userId || _dbContext.UserWorkspaces.Any(uw => uw.UserId == userId && uw.WorkspaceId == f.Document.WorkspaceId))))
+                if (!await HasFileAccessAsync(getOverlay.FileId, userId))
                 {
                     return new ResponseType { StatusCode = 403, Message = "Access denied." };
                 }
