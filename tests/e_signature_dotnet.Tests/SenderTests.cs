@@ -462,6 +462,19 @@ public class SenderTests(AppFactory factory) : DocumentFlow(factory)
     }
 
     [Fact]
+    public async Task TheCertificateOfNineSignersGoesOnToASecondPage()
+    {
+        var (client, workspaceId) = await SenderAsync();
+        var signers = Enumerable.Range(0, 9).Select(_ => NewEmail()).ToArray();
+        var doc = await PreparedAsync(client, workspaceId, signers);
+        await Db(db => db.Documents.Where(d => d.Id == doc.Id).ExecuteUpdateAsync(s => s.SetProperty(d => d.Status, DocumentStatus.Completed)));
+
+        var certificate = await DownloadAsync((await Json(await client.PostAsync($"/api/DownloadCertificate/{doc.Id}", null)))["data"]!);
+        Assert.Equal(2, Pages(certificate));
+        Assert.Single(signers, s => System.Text.Encoding.Latin1.GetString(new PdfReader(certificate).GetPageContent(2)).Contains(s));
+    }
+
+    [Fact]
     public async Task DocumentChatsAreSentAndReadPerDocument()
     {
         var (client, workspaceId) = await SenderAsync();

@@ -54,6 +54,7 @@ namespace e_signature_dotnet.src.Services.Documents
                     PdfContentByte overContent = pdfStamper.GetOverContent(1);
                     float x = 95;
                     float y = 680;
+                    int page = 1;
                     float yPosition = PageSize.A4.Height;
 
                     string textReminder = refferenceNumber;
@@ -91,12 +92,22 @@ namespace e_signature_dotnet.src.Services.Documents
                             // Add the email to the processed list
                             processedEmails.Add(result.Email);
 
+                            // A row reaches 60 points below y; one that would run off the bottom
+                            // goes to the top of a new page.
+                            if (y - 60 < 0)
+                            {
+                                page++;
+                                pdfStamper.InsertPage(page, PageSize.A4);
+                                overContent = pdfStamper.GetOverContent(page);
+                                y = 680;
+                            }
+
                             var fileImageInstance = iTextSharp.text.Image.GetInstance(fileImage);
                             fileImageInstance.ScaleAbsolute(45, 45); // Adjust width and height
                             // The icon is drawn 60 points left of the text column and 36 below the
                             // row baseline. For the first row that puts its corner at (35, 644).
                             fileImageInstance.SetAbsolutePosition(x - 60, y - 36);
-                            PdfContentByte overContent2 = pdfStamper.GetOverContent(1);
+                            PdfContentByte overContent2 = pdfStamper.GetOverContent(page);
                             overContent2.AddImage(fileImageInstance);
 
                             // Create a Paragraph with specific lines
@@ -135,7 +146,7 @@ namespace e_signature_dotnet.src.Services.Documents
                                         // row. A4 width minus 180 matches the right edge of the
                                         // name and email column.
                                         pdfImage.SetAbsolutePosition(PageSize.A4.Width - 180, y - 25);  // Adjust position as needed
-                                        PdfContentByte overContent4 = pdfStamper.GetOverContent(1);
+                                        PdfContentByte overContent4 = pdfStamper.GetOverContent(page);
                                         overContent4.AddImage(pdfImage);
                                     }
                                     catch (Exception)
@@ -156,14 +167,14 @@ namespace e_signature_dotnet.src.Services.Documents
                                     byte[] imageBytes = System.IO.File.ReadAllBytes(filePath);
                                     iTextSharp.text.Image pdfImage = iTextSharp.text.Image.GetInstance(imageBytes);
                                     pdfImage.ScaleAbsolute(100, 40);
-                                    PdfContentByte overContent3 = pdfStamper.GetOverContent(1);
+                                    PdfContentByte overContent3 = pdfStamper.GetOverContent(page);
                                     pdfImage.SetAbsolutePosition(PageSize.A4.Width - 180, y - 18);
                                     overContent3.AddImage(pdfImage);
                                 }
                             }
                             else if (result.OverlayType == OverlayTypes.IsText)
                             {
-                                ColumnText literalColumn = new ColumnText(pdfStamper.GetOverContent(1));
+                                ColumnText literalColumn = new ColumnText(pdfStamper.GetOverContent(page));
                                 Phrase textPhrase;
                                 if (result.OverlayText.Length >= 50)
                                 {
@@ -183,7 +194,7 @@ namespace e_signature_dotnet.src.Services.Documents
                             }
                             else
                             {
-                                ColumnText literalColumn = new ColumnText(pdfStamper.GetOverContent(1));
+                                ColumnText literalColumn = new ColumnText(pdfStamper.GetOverContent(page));
                                 Phrase textPhrase = new Phrase(result.OverlayDate?.ToString("dd, MMM yyyy"), new Font(Font.HELVETICA, 12));
                                 literalColumn.SetSimpleColumn(textPhrase, x + 300, y + 20, PageSize.A4.Width + 140, y - 20, 12, Element.ALIGN_RIGHT);
                                 literalColumn.AddElement(textPhrase);
@@ -213,9 +224,8 @@ namespace e_signature_dotnet.src.Services.Documents
                             column2.SetSimpleColumn(phrase2, PageSize.A4.Width - 50, y - 20, PageSize.A4.Width - 270, y - 60, 10, Element.ALIGN_RIGHT);
                             column2.Go();
                             // Each signer row takes 84 points of height. Starting at y = 680, the
-                            // second row sits at 596 and the third at 512. Everything is drawn on
-                            // page 1 with no page break, so enough rows will run off the bottom of
-                            // the page.
+                            // second row sits at 596 and the third at 512; the ninth goes to a new
+                            // page.
                             y = y - 84;
                         }
                     }
