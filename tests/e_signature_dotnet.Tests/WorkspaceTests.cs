@@ -163,6 +163,9 @@ public class WorkspaceTests(AppFactory factory)
 
         var verify = new HttpRequestMessage(HttpMethod.Delete, "/api/verify-remove-all-workspaces") { Content = JsonContent.Create(new[] { a, 999999 }) };
         Assert.Equal(HttpStatusCode.NotFound, (await client.SendAsync(verify)).StatusCode);
+        // An empty list fails after the commit: the reply still comes from the handler.
+        foreach (var path in new[] { "softremove-all-workspaces", "remove-all-workspaces" })
+            Assert.Equal(500, (int)(await Json(await client.SendAsync(new HttpRequestMessage(HttpMethod.Delete, $"/api/{path}?ConfirmCode=0") { Content = JsonContent.Create(Array.Empty<int>()) })))["statusCode"]!);
 
         await client.PutAsync($"/api/activate-workspace/{a}", null);
         await client.SendAsync(new HttpRequestMessage(HttpMethod.Delete, "/api/verify-remove-all-workspaces") { Content = JsonContent.Create(new[] { a, b }) });

@@ -371,7 +371,9 @@ namespace e_signature_dotnet.src.Services.Workspaces
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync();
+                // After the commit there is nothing left to roll back.
+                if (dbContext.Database.CurrentTransaction != null)
+                    await transaction.RollbackAsync();
                 return new ResponseType
                 {
                     StatusCode = 500,
@@ -626,7 +628,9 @@ namespace e_signature_dotnet.src.Services.Workspaces
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync();
+                // After the commit there is nothing left to roll back.
+                if (dbContext.Database.CurrentTransaction != null)
+                    await transaction.RollbackAsync();
                 return new ResponseType
                 {
                     StatusCode = 500,
